@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using NorneFen.UI;
+
+namespace NorneFen.Network
+{
+	//--------------------------------------------------------------------------------
+	[PacketDataAttribute("System", (byte)200, (byte)7)]
+	public class SystemMessageRequest : RequestPacketData
+	{
+		//--------------------------------------------------------------------------------
+		public SystemMessageRequest() { }
+
+		//--------------------------------------------------------------------------------
+		public override bool needAuthentication { get { return false; } }
+
+		//--------------------------------------------------------------------------------
+		public override void Clear()
+		{
+			base.Clear();
+		}
+
+		//--------------------------------------------------------------------------------
+		static Dictionary<string, object> mEmptyValues = new Dictionary<string, object>();
+
+		//--------------------------------------------------------------------------------
+		public static void Send(Guid userId, SystemOperation operation, Dictionary<string, object> operationValues, Action<RequestPacket, ResponsePacket> onResponse)
+		{
+			// The parameters are not copied into the packet; the request carries no fields.
+			var packet = ManagerBase<NetworkManager>.instance.NewRequestPacket(typeof(SystemMessageRequest), onResponse);
+			var request = packet.packetData as SystemMessageRequest;
+			ManagerBase<NetworkManager>.instance.SendRequest(packet);
+		}
+
+		//--------------------------------------------------------------------------------
+		public override ResponsePacket NewDummyResponse()
+		{
+			var response = base.NewDummyResponse();
+			var data = response.packetData as SystemMessageResponse;
+			{
+				// An empty message makes OnPostReceive show no popup.
+				data.Message = string.Empty;
+			}
+			return response;
+		}
+	}
+
+	//--------------------------------------------------------------------------------
+	[PacketDataAttribute("System", (byte)200, (byte)7)]
+	public class SystemMessageResponse : ResponsePacketData
+	{
+		[PacketDataMemberAttribute((byte)1)]
+		public string Message;
+
+		/// <summary>
+		/// Duration is passed as is to the popup.
+		/// </summary>
+		[PacketDataMemberAttribute((byte)2)]
+		public float Duration;
+
+		//--------------------------------------------------------------------------------
+		public SystemMessageResponse() { }
+
+		//--------------------------------------------------------------------------------
+		public Guid RequestUserId { get { return (requestPacket.packetData as SystemRequest).UserId; } }
+
+		//--------------------------------------------------------------------------------
+		public override void Clear()
+		{
+			base.Clear();
+
+			Message = null;
+		}
+
+		//--------------------------------------------------------------------------------
+		public override void OnPostReceive(ResponsePacket response)
+		{
+			base.OnPostReceive(response);
+
+			// Skipped when no UI exists yet or the message is null or empty.
+			if (UIManager.instance != null && string.IsNullOrEmpty(Message) == false)
+			{
+				UIManager.instance.AddPopupMessage(UIManager.instance.systemPopupMessageType, Message, Duration);
+			}
+		}
+	}
+}

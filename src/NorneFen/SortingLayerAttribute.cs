@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace NorneFen
+{
+	public class SortingLayerAttribute : PropertyAttribute {
+
+		/// <summary>
+		/// Marker with no data; only its presence on a field matters.
+		/// </summary>
+		public SortingLayerAttribute() {
+		}
+	}
+}

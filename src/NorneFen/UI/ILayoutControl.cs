@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace NorneFen.UI
+{
+	public interface ILayoutControl
+	{
+		void Save();
+		void Apply();
+	}	
+}

@@ -1,0 +1,11 @@
+namespace TORRILIO
+{
+	public enum CharacterStatus
+	{
+		Normal,
+		Dead,
+		Paralyzed,
+		Stun,
+		Waiting,
+	}
+}

@@ -1,0 +1,7 @@
+namespace TORRILIO
+{
+	public interface IUIEnchantItemContainer
+	{
+		void OnEnchant();
+	}
+}

@@ -1,0 +1,30 @@
+using UnityEngine;
+using NorneFen;
+using NorneFen.FX;
+using Newtonsoft.Json;
+using NorneFen.UI;
+using NorneFen.GDK.Resource;
+using NorneFen.Quest;
+using NorneFen.GDK;
+using NorneFen.Story;
+using TOP_Darwin;
+using NorneFen.Debugging;
+using NorneFen.GDK.Template;
+
+namespace TORRILIO
+{
+    using NorneFen.GDK;
+    using NorneFen.GDK.UI;
+    using NorneFen.Network;
+
+    /// <summary>
+    /// Lets an enchant type be picked from the list that ItemManager.GetEnchantTypeList returns.
+    /// </summary>
+    public class ItemEnchantTypeAttribute : KeySelectionAttribute
+    {
+        public ItemEnchantTypeAttribute() : base(typeof(ItemManager), "GetEnchantTypeList", false, true)
+        {
+        }
+    }
+
+}

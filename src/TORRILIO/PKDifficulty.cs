@@ -1,0 +1,10 @@
+namespace TORRILIO
+{
+	public enum PKDifficulty
+	{
+		None,
+		Easy,
+		Normal,
+		Hard,
+	}
+}

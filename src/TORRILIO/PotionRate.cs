@@ -1,0 +1,9 @@
+namespace TORRILIO
+{
+	public enum PotionRate
+	{
+		Low,
+		Medium,
+		High,
+	}
+}

@@ -1,0 +1,10 @@
+namespace TORRILIO
+{
+	public enum SettingCategory
+	{
+		Game = 0,
+		Graphic,		
+		Info,
+		Etc,
+	}
+}
