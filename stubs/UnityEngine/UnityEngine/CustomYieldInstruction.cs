@@ -1,0 +1,22 @@
+// Stand-in for Unity's UnityEngine.CustomYieldInstruction: a coroutine that yields one waits
+// while keepWaiting is true, checked once a frame.
+using System.Collections;
+
+namespace UnityEngine
+{
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+
+		public object Current { get { return null; } }
+
+		public bool MoveNext()
+		{
+			return keepWaiting;
+		}
+
+		public virtual void Reset()
+		{
+		}
+	}
+}

@@ -1,0 +1,113 @@
+// Stand-in for Unity's UnityEngine.Debug: the log, written to the console and raised through
+// Application.logMessageReceived; drawing calls draw nothing.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static bool isDebugBuild { get { return true; } }
+
+		static void Write(LogType type, object message, Object context)
+		{
+			string text = message == null ? "Null" : message.ToString();
+			string prefix = type == LogType.Log ? string.Empty : type == LogType.Warning ? "Warning: " : type == LogType.Exception ? "Exception: " : "Error: ";
+			Console.Out.WriteLine(prefix + text);
+			Application.RaiseLog(text, type == LogType.Log ? string.Empty : Environment.StackTrace, type);
+		}
+
+		public static void Log(object message)
+		{
+			Write(LogType.Log, message, null);
+		}
+
+		public static void Log(object message, Object context)
+		{
+			Write(LogType.Log, message, context);
+		}
+
+		public static void LogFormat(string format, params object[] args)
+		{
+			Write(LogType.Log, string.Format(format, args), null);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(LogType.Warning, message, null);
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			Write(LogType.Warning, message, context);
+		}
+
+		public static void LogWarningFormat(string format, params object[] args)
+		{
+			Write(LogType.Warning, string.Format(format, args), null);
+		}
+
+		public static void LogError(object message)
+		{
+			Write(LogType.Error, message, null);
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			Write(LogType.Error, message, context);
+		}
+
+		public static void LogErrorFormat(string format, params object[] args)
+		{
+			Write(LogType.Error, string.Format(format, args), null);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			LogException(exception, null);
+		}
+
+		public static void LogException(Exception exception, Object context)
+		{
+			string text = exception.GetType().Name + ": " + exception.Message;
+			Console.Out.WriteLine("Exception: " + exception);
+			Application.RaiseLog(text, exception.StackTrace ?? string.Empty, LogType.Exception);
+		}
+
+		public static void LogAssertion(object message)
+		{
+			Write(LogType.Assert, message, null);
+		}
+
+		public static void Assert(bool condition)
+		{
+			if (!condition)
+				Write(LogType.Assert, "Assertion failed", null);
+		}
+
+		public static void Assert(bool condition, object message)
+		{
+			if (!condition)
+				Write(LogType.Assert, message, null);
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
+		{
+		}
+
+		public static void Break()
+		{
+		}
+	}
+}

@@ -1,0 +1,6 @@
+// Stand-in for Unity's UnityEngine.Events.UnityAction<T0, T1, T2>: a callback with three
+// arguments, the listener of a UnityEvent<T0, T1, T2>.
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+}
