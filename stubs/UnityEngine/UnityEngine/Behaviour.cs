@@ -19,6 +19,15 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// The per-frame work of an engine component (an agent moving, an animator's clock),
+		/// called after the scripts' Update while the component is enabled and active, once it has
+		/// asked for it with UnityPlayer.AddEngineUpdate.
+		/// </summary>
+		internal virtual void EngineUpdate()
+		{
+		}
+
 		internal void SetEnabledRaw(bool value)
 		{
 			mEnabled = value;

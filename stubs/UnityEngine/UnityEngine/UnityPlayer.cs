@@ -30,6 +30,7 @@ namespace UnityEngine
 		static readonly List<GameObject> sGameObjects = new List<GameObject>();
 		static readonly List<Object> sOtherObjects = new List<Object>();
 		static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();
+		static readonly List<Behaviour> sEngineBehaviours = new List<Behaviour>();
 		static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> sInvokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> sDestroys = new List<KeyValuePair<Object, float>>();
@@ -89,6 +90,7 @@ namespace UnityEngine
 
 			RunStarts();
 			ForEachBehaviour("Update");
+			RunEngineUpdates();
 			RunInvokes();
 			RunCoroutines(false);
 			RunStarts();
@@ -117,6 +119,32 @@ namespace UnityEngine
 			{
 				if (b.mStarted && b.mEnableSent && !b.mDestroyed)
 					SendMessageTo(b, message, null);
+			}
+		}
+
+		/// <summary>Asks for the component's EngineUpdate each frame, until it is destroyed.</summary>
+		internal static void AddEngineUpdate(Behaviour behaviour)
+		{
+			if (!sEngineBehaviours.Contains(behaviour))
+				sEngineBehaviours.Add(behaviour);
+		}
+
+		static void RunEngineUpdates()
+		{
+			sEngineBehaviours.RemoveAll(b => b.mDestroyed);
+			foreach (Behaviour b in sEngineBehaviours.ToArray())
+			{
+				if (b.isActiveAndEnabled && b.gameObject.isLive)
+				{
+					try
+					{
+						b.EngineUpdate();
+					}
+					catch (Exception e)
+					{
+						Debug.LogException(e);
+					}
+				}
 			}
 		}
 
@@ -203,6 +231,7 @@ namespace UnityEngine
 			sGameObjects.Clear();
 			sOtherObjects.Clear();
 			sBehaviours.Clear();
+			sEngineBehaviours.Clear();
 			sCoroutines.Clear();
 			sInvokes.Clear();
 			sDestroys.Clear();
