@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using NorneFen.ObjectModel;
-using NorneFen.ComponentModel;
 
 namespace NorneFen
 {

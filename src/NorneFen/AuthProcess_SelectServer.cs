@@ -4,7 +4,6 @@ using TORRILIO;
 
 namespace NorneFen
 {
-    using Stores;
 
     /// <summary>
     /// Login step for choosing a game server; it always reports success and shows no selection.

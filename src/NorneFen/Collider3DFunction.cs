@@ -14,7 +14,7 @@ namespace NorneFen
         protected override void OnClickedCollider(List<Collider3D> colliderList)
 		{
 			// dataContainer must be assigned or a click throws.
-			dataContainer.Invoke(dataFunction);
+			dataContainer.Invoke(dataFunction, 0f);
 		}
 	}
 }

@@ -71,11 +71,11 @@ namespace NorneFen
             return currentNumberCryptor.ToUInt16(value);
         }
 
-        public static ulong Encrypt(System.Int32 value)
+        public static ulong Encrypt(this System.Int32 value)
         {
             return currentNumberCryptor.Encrypt(value);
         }
-        public static System.Int32 ToInt32(ulong value)
+        public static System.Int32 ToInt32(this ulong value)
         {
             return currentNumberCryptor.ToInt32(value);
         }

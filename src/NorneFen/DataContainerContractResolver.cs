@@ -14,7 +14,7 @@ namespace NorneFen
 		public bool includeObservableData;
 		public List<string> flags;
 
-		public DataContainerContractResolver(bool includeNetworkData, bool includeObservableData) : base(false)
+		public DataContainerContractResolver(bool includeNetworkData, bool includeObservableData) : base()
 		{
 			this.includeNetworkData = includeNetworkData;
 			this.includeObservableData = includeObservableData;

@@ -63,6 +63,14 @@ namespace NorneFen
             return dataContainer.CheckUpdateData(dataName, false, ref oldValue, newValue);
         }
 
+        /// <summary>
+        /// Called from a property's setter, the data name is the property's own name.
+        /// </summary>
+        public static bool CheckUpdateData<T>(this IDataContainer dataContainer, ref T oldValue, T newValue, [System.Runtime.CompilerServices.CallerMemberName] string dataName = "")
+        {
+            return dataContainer.CheckUpdateData(dataName, ref oldValue, newValue);
+        }
+
         public static bool CheckUpdateData<T>(this IDataContainer dataContainer, string dataName, bool isSame, ref T oldValue, T newValue)
         {
             if (isSame)

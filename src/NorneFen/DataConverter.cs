@@ -31,7 +31,7 @@ namespace NorneFen
         /// Applies converters in list order, each receiving the previous result; a null value stops
         /// the chain and returns null.
         /// </summary>
-        public static object Convert(object value, List<string> converters)
+        public static object Convert(this object value, List<string> converters)
         {
             if (value == null)
             {

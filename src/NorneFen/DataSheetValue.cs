@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Linq;
 
 using UnityEngine;
+using Component = UnityEngine.Component;
 
-using SampleClassLibrary;
 
 
 namespace NorneFen

@@ -13,7 +13,14 @@ namespace NorneFen
 		public bool showLabel = true;
 		public string captionDefault = string.Empty;
 		public string captionToggled = string.Empty;
+		public string parentMember;
+		public int order;
 
+		/// <summary>
+		/// A button that names no method of its own.
+		/// </summary>
+		public EditorButtonAttribute() {
+		}
 
 		/// <summary>
 		/// Both captions fall back to the method name, so a button always has a label.

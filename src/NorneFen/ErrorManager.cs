@@ -6,7 +6,7 @@ using NorneFen.Network;
 using NorneFen.UI;
 using NorneFen.Util;
 
-using StringAdapter = StringBuilderExtensions;
+using StringAdapter = NorneFen.StringBuilderExtensions;
 
 namespace NorneFen
 {
@@ -41,7 +41,7 @@ namespace NorneFen
 			}
 		}
 
-		protected UnityEngine.LogType mLogType;
+		protected LogType mLogType;
 		
 		[DialogType]
 		public string reportDialog;
@@ -202,7 +202,7 @@ namespace NorneFen
 		{
 			isSendingReport = false;
 
-			if(response.errorCode == ResponseErrorCode.OK)
+			if(response.errorCode == NetworkErrorCode.OK)
 			{
 				if(mReportDialog)
 				{

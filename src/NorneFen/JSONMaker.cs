@@ -6,7 +6,7 @@ namespace NorneFen
 {
     public class JSONMaker : MonoBehaviour
     {
-        [ComponentSelector]
+        [ComponentSelector(typeof(Component))]
         public Component component;
 
         public bool onlyAttribute;

@@ -50,7 +50,7 @@ namespace NorneFen
             {
                 mJsonConverterList = jsonConverterList;
                 mDataContainerContractResolver = null;
-                mContractResolver = DefaultContractResolver.Instance;
+                mContractResolver = new DefaultContractResolver();
             }
 
             public JsonSerializerSettings jsonSettings

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using NorneFen.ObjectModel;
 
 namespace NorneFen
 {

@@ -909,7 +909,7 @@ namespace NorneFen
             }
 
             // check login fail
-            if (responsePacket.errorCode != ErrorCode.None || response.AuthResult == AuthenticateResult.UnAuthenticated)
+            if (responsePacket.errorCode != NetworkErrorCode.OK || response.AuthResult == AuthenticateResult.UnAuthenticated)
             {
                 if (!string.IsNullOrEmpty(messageAuthenticationFailed) && DataProxy.instance)
                     DataProxy.instance.AddLoadingLog(LocalizationManager.instance.Format(messageAuthenticationFailed, responsePacket.errorString), false, true);
@@ -1047,7 +1047,7 @@ namespace NorneFen
             UnAuthenticateResponse response = responsePacket.packetData as UnAuthenticateResponse;
 
             // retry until success
-            if (responsePacket.errorCode != ErrorCode.None)
+            if (responsePacket.errorCode != NetworkErrorCode.OK)
             {
                 LogMon.Log("<color=#0000ff>LoginManager.OnLoggedOut() : LoginUser (" + response.UserId + ") error returned (" + responsePacket.errorString + ")</color>");
                 UnAuthenticateRequest.Send(response.UserId, OnLoggedOut);
@@ -1129,7 +1129,7 @@ namespace NorneFen
         /// </summary>
         protected virtual void OnResponseUserData(RequestPacket requestPacket, ResponsePacket responsePacket)
         {
-            if (responsePacket.errorCode != ErrorCode.None)
+            if (responsePacket.errorCode != NetworkErrorCode.OK)
             {
                 if (!string.IsNullOrEmpty(messageUserDataFailed) && DataProxy.instance)
                     DataProxy.instance.AddLoadingLog(LocalizationManager.instance.Format(messageUserDataFailed, responsePacket.errorCode.ToString()), false, true);

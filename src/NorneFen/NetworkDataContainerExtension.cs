@@ -86,7 +86,7 @@ namespace NorneFen
 		/// A negative delay saves at once; otherwise the save waits in the dirty queue. Unless
 		/// forced, changes made while loading are ignored so loaded data is not echoed back.
 		/// </summary>
-		public static void MakeDirty(this INetworkDataContainer dataContainer, float delay, bool force = false, params string[] flags)
+		public static void MakeDirty(this INetworkDataContainer dataContainer, float delay = 0f, bool force = false, params string[] flags)
 		{
 			if (dataContainer.ignoreNetworkSave)
 				return;
@@ -255,7 +255,7 @@ namespace NorneFen
 		/// Forces pending saves, then waits for outstanding requests; a timeout of 0 or less waits
 		/// with no limit.
 		/// </summary>
-		public static System.Collections.IEnumerator ProcessFlushNetworkData(float timeout, bool clearAfterFlush)
+		public static System.Collections.IEnumerator ProcessFlushNetworkData(float timeout, bool clearAfterFlush = false)
 		{
 			FlushNetworkData();
 

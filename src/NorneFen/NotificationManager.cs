@@ -75,17 +75,17 @@ namespace NorneFen
             base.OnPostAwake();
 
             // Registration Id를 얻을 때 콜백 함수를 등록
-            Manager.Instance.OnSendRegistrationId += OnSendRegistrationId;
+            UTNotifications.Manager.Instance.OnSendRegistrationId += OnSendRegistrationId;
             // 클릭 Notification을 수신했을 때 콜백 함수를 등록
-            Manager.Instance.OnNotificationClicked += OnNotificationClicked;
+            UTNotifications.Manager.Instance.OnNotificationClicked += OnNotificationClicked;
             // Notification을 수신했을 때 콜백함수를 등록
-            Manager.Instance.OnNotificationsReceived += OnNotificationReceived;
+            UTNotifications.Manager.Instance.OnNotificationsReceived += OnNotificationReceived;
 
             // Notification Manager 초기화
             isInitializing = true;
             // On failure the state is reset so callers do not wait for initialization forever;
             // isInitialized stays false.
-            if (!Manager.Instance.Initialize(receiveNotifications)) { isInitializing = false; LogMon.LogError("NotificationManager.Start() error : UTNotification.Manager.Initialize() failed !!!"); return; }
+            if (!UTNotifications.Manager.Instance.Initialize(receiveNotifications)) { isInitializing = false; LogMon.LogError("NotificationManager.Start() error : UTNotification.Manager.Initialize() failed !!!"); return; }
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace NorneFen
             // badgeNumber are not forwarded.
             if (firstSeconds == 0 && intervalSeconds == 0)
             {
-                Manager.Instance.PostLocalNotification(title, text, id, null, null, -1);
+                UTNotifications.Manager.Instance.PostLocalNotification(title, text, id, null, null, -1);
                 return;
             } 
 
@@ -169,11 +169,11 @@ namespace NorneFen
             // intervalSeconds after the first firing, e.g. 10 and 5 fire at 10s, 15s, 20s.
             if (intervalSeconds == 0)
             {
-                Manager.Instance.ScheduleNotification(firstSeconds, title, text, id, userData, profile, badgeNumber);
+                UTNotifications.Manager.Instance.ScheduleNotification(firstSeconds, title, text, id, userData, profile, badgeNumber);
             }
             else
             {
-                Manager.Instance.ScheduleNotificationRepeating(firstSeconds, intervalSeconds, title, text, id, userData, profile, badgeNumber);
+                UTNotifications.Manager.Instance.ScheduleNotificationRepeating(firstSeconds, intervalSeconds, title, text, id, userData, profile, badgeNumber);
             }
         }
 
@@ -193,11 +193,11 @@ namespace NorneFen
             // Same split as the seconds overload, but the first firing is at an absolute time.
             if (intervalSeconds == 0)
             {
-                Manager.Instance.ScheduleNotification(firstDateTime, title, text, id, userData, profile, badgeNumber);
+                UTNotifications.Manager.Instance.ScheduleNotification(firstDateTime, title, text, id, userData, profile, badgeNumber);
             }
             else
             {
-                Manager.Instance.ScheduleNotificationRepeating(firstDateTime, intervalSeconds, title, text, id, userData, profile, badgeNumber);
+                UTNotifications.Manager.Instance.ScheduleNotificationRepeating(firstDateTime, intervalSeconds, title, text, id, userData, profile, badgeNumber);
             }
         }
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using NorneFen.Extensions;
-using NorneFen.Transforms;
 using NorneFen.Util;
 using Object = UnityEngine.Object;
 

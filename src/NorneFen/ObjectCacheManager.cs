@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using NorneFen.Extensions;
-using NorneFen.Transforms;
 using NorneFen.Util;
 using Object = UnityEngine.Object;
 

@@ -72,7 +72,7 @@ namespace NorneFen
             // Listeners run after the option is stored and sorted, so GetOption inside them
             // already finds it.
             if (delegates != null)
-                delegates(option);
+                delegates.Invoke(option);
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace NorneFen
             // 델리게이트 실행 - 리스트 미완성일 수 있을 떄를 대비해서 마지막으로 델리게이트 전달.
             EventDelegates1<IOption> delegates = GetDelegates(optionName, false);
             if (delegates != null)
-                delegates(option);
+                delegates.Invoke(option);
 
             return true;
         }
@@ -165,7 +165,7 @@ namespace NorneFen
         {
             EventDelegates1<IOption> event_delegates = GetDelegates(option.optionName, false);
             if (event_delegates != null)
-                event_delegates(option);
+                event_delegates.Invoke(option);
 
             // Subclass hook runs after the per-name listeners.
             OnChangeOption(option);

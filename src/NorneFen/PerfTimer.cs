@@ -215,7 +215,7 @@ namespace NorneFen
             }
         }
         
-        public static PerfTimer GetTimer(string tag, bool add, bool profile = true)
+        public static PerfTimer GetTimer(string tag, bool add = true, bool profile = true)
         {
             lock (mLockObject)
             {

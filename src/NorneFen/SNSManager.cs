@@ -234,7 +234,7 @@ namespace NorneFen
 				return null;
 			}
 
-			public SNSUser GetUser(string userId, string snsType, bool add)
+			public SNSUser GetUser(string userId, string snsType, bool add = true)
 			{
 				ISNSPlatformBase snsPlatform = GetPlatform(snsType);
 				if (snsPlatform == null)
@@ -472,7 +472,7 @@ namespace NorneFen
 				snsPlatform.isAuthenticating = false;
 
 				// -- rsp, errorcode = 0
-				if (response.errorCode != NetworkErrorCode.NONE)
+				if (response.errorCode != NetworkErrorCode.OK)
 				{
 					if (debug) LogMon.Log("<color=#ff00ff>SNSManager.OnResponseAuthSns() response : " + response.errorCode.ToString() + "</color>");
 					if (!string.IsNullOrEmpty(authenticateFailedFormat) && UIManager.instance)
@@ -515,7 +515,7 @@ namespace NorneFen
 					return;
 				}
 				// Success also completes the login result, which raises onChangeLoginStatus.
-				if (authSnsResponse.AuthResult == AuthenticateSNSResult.Success)
+				if (authSnsResponse.AuthResult == AuthenticateSNSResult.Connected)
 				{
 					snsPlatform.isAuthenticated = true;
 					OnResultLogin(snsPlatform, string.Empty);
@@ -630,7 +630,7 @@ namespace NorneFen
 					userId = friendsRequest.UserId;
 				}
 
-				if (response.errorCode != NetworkErrorCode.NONE)
+				if (response.errorCode != NetworkErrorCode.OK)
 				{
 					// On any error the request is sent again while a user id is known; listeners
 					// are only notified after a successful response.

@@ -101,17 +101,17 @@ namespace NorneFen {
             get {
                 // Fetched again whenever the cached template is missing or its id differs from
                 // templateId.
-                if (!mTemplate || mTemplate.templateId != templateId) {
+                if (!mTemplate || ((ITemplateBase)mTemplate).templateId != templateId) {
                     mTemplate = TemplateAndInstanceManager<T>.instance.GetTemplate(templateId);
                 }
                 return mTemplate;
             }
             set {
-                if (CheckUpdateData(ref mTemplate, value)) {
+                if (this.CheckUpdateData(ref mTemplate, value)) {
                     // Assigning a template copies its id and name; in play mode the id copy is
                     // refused by the templateId setter.
-                    templateId = mTemplate ? mTemplate.templateId : Guid.Empty;
-                    templateName = mTemplate ? mTemplate.templateName : string.Empty;
+                    templateId = mTemplate ? ((ITemplateBase)mTemplate).templateId : Guid.Empty;
+                    templateName = mTemplate ? ((ITemplateBase)mTemplate).templateName : string.Empty;
                 }
             }
         }

@@ -271,7 +271,7 @@ namespace NorneFen {
         }
 
         // SubData Dirty 설정
-        public static void MakeDirtySubData ( this ITemplateInstanceBase templateInstance, float delay ) {
+        public static void MakeDirtySubData ( this ITemplateInstanceBase templateInstance, float delay = 0f ) {
             if ( templateInstance.subDataList == null ) return;
             for ( int i = 0; i < templateInstance.subDataList.Count; ++i ) {
                 var subData = templateInstance.subDataList[ i ];
@@ -326,7 +326,7 @@ namespace NorneFen {
         /// waits 60.
         /// </summary>
         public const int SYSTEM_LOG_FLUSH_COUNT = 5;
-        public static Network.NetworkSystemLog AddSystemLog ( this ITemplateInstanceBase templateInstance , Network.NetworkSystemLogLevel logLevel , string shortMessage , string fullMessage , params string[] logValues ) {
+        public static Network.NetworkSystemLog AddSystemLog ( this ITemplateInstanceBase templateInstance , Network.NetworkSystemLogLevel logLevel , string shortMessage , string fullMessage = null , params string[] logValues ) {
             // No logs while quitting or restarting, and none above the configured level.
             if ( AppManager.isQuitting || AppManager.isRestarting ) return dummyLog;
             if ( LogManager.templateInstanceSystemLogLevel < logLevel ) return dummyLog;

@@ -71,7 +71,7 @@ namespace NorneFen {
         public static void OnResponseNetworkInstance ( Network.RequestPacket request , Network.ResponsePacket response ) {
             var tiresponse = response.packetData as Network.TInstanceResponse;
             // 실패
-            if ( response.errorCode != Network.Protocol.ErrorDefine.SUCCESS ) {
+            if ( response.errorCode != Network.NetworkErrorCode.OK ) {
                 return;
             }
 

@@ -547,7 +547,7 @@ namespace NorneFen
                 bool changed = false;
                 // Editing a template that is not already listed adds it to the client list, so the
                 // change is included in the next Send To Server.
-                if (template.DrawAdmin(selected, admin: true))
+                if (template.DrawAdmin(selected, editable: true))
                     changed = true;
                 if (changed && !added)
                     clientTemplateList.Add(template);

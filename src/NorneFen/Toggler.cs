@@ -131,7 +131,7 @@ namespace NorneFen {
 		/// Inverse is applied before showInOnlyEditor, so showInOnlyEditor forces off even when
 		/// inverted. isOn stores the value after both adjustments.
 		/// </summary>
-		public void Toggle(bool on, bool checkController, bool checkDestroy) {
+		public void Toggle(bool on, bool checkController, bool checkDestroy = true) {
 			if (inverse) {
 				on = !on;
 			}

@@ -5,6 +5,7 @@ using UnityEngine;
 
 using NorneFen;
 using NorneFen.Bson;
+using NorneFen.GDK;
 using NorneFen.Network;
 
 namespace TORRILIO

@@ -104,7 +104,7 @@ namespace TORRILIO
         /// </summary>
         public void OnPostReceive(ResponsePacket response)
         {
-            if (response.errorCode == ResponseErrorCode.Success)
+            if (response.errorCode == NetworkErrorCode.OK)
             {
                 mSyncDict.Clear();
             }
@@ -119,7 +119,7 @@ namespace TORRILIO
         }
         public virtual void OnSavedNetworkData(ResponsePacket response)
         {
-            if (response.errorCode == ResponseErrorCode.Success)
+            if (response.errorCode == NetworkErrorCode.OK)
             {
                 mSyncDict.Clear();
             }

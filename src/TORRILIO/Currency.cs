@@ -308,7 +308,7 @@ namespace TORRILIO
             currencyType = source.currencyType;
             customItemId = source.customItemId;
             currencyCount = source.currencyCount;
-            UpdateData("isValid", isValid);
+            this.UpdateData("isValid", isValid);
         }
 
         public virtual void Reset()
@@ -316,7 +316,7 @@ namespace TORRILIO
             currencyType = CurrencyType.None;
             customItemId = Guid.Empty.ToString();
             currencyCount = 0;
-            UpdateData("isValid", isValid);
+            this.UpdateData("isValid", isValid);
         }
 
         /// <summary>

@@ -472,7 +472,7 @@ namespace TORRILIO {
         /// Keeps pending entries on error, so the next save includes them again.
         /// </summary>
         public virtual void OnSavedNetworkData(ResponsePacket response) {
-            if (response.errorCode == NorneFen.ErrorCode.NoError) {
+            if (response.errorCode == NetworkErrorCode.OK) {
                 mSyncDict.Clear();
             }
         }

@@ -199,7 +199,7 @@ namespace TORRILIO
         public override void OnPostReceive(ResponsePacket response)
         {
             base.OnPostReceive(response);
-            if (response.errorCode == ResponseErrorCode.None)
+            if (response.errorCode == NetworkErrorCode.OK)
             {
                 if (Result)
                 {
@@ -329,7 +329,7 @@ namespace TORRILIO
             base.OnPostReceive(response);
             if (StartTime.Kind == DateTimeKind.Local)
                 StartTime = StartTime.ToUniversalTime();
-            if (response.errorCode == ResponseErrorCode.None)
+            if (response.errorCode == NetworkErrorCode.OK)
             {
                 if (D.selfCharacter)
                 {

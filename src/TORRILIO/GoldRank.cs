@@ -234,7 +234,7 @@ namespace TORRILIO
 			// Cleared before any early return so a failed request does not leave loading set.
 			GoldRankManager.instance.isLoading = false;
 
-			if(response.errorCode != (short)ErrorType.Success)
+			if(response.errorCode != NetworkErrorCode.OK)
 				return;
 
 			GoldRankStartResponse packetData = response.packetData as GoldRankStartResponse;

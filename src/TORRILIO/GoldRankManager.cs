@@ -528,7 +528,7 @@ namespace TORRILIO
             isLoading = false;
 
             // 실패했으면 다시 요청
-            if (response.errorCode != ErrorCode.ErrorNone)
+            if (response.errorCode != NetworkErrorCode.OK)
             {
                 mNeedRefresh = true;
                 return;

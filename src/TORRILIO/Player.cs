@@ -222,7 +222,7 @@ namespace TORRILIO
 		{
 			base.OnReceivePlayerData(request, response);
 
-			if(response.errorCode == (short)LoginErrorType.Success)
+			if(response.errorCode == NetworkErrorCode.OK)
 			{
 				DataProxy.instance.AddLoadingLog(LocalizationManager.instance.Get("Message/LoadingPlayer/OK"), false);
 			}

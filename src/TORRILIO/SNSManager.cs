@@ -63,7 +63,7 @@ namespace TORRILIO
 		{
 			base.OnResponseFriends(request, response);
 
-			if (response.errorCode != ErrorCode.Success) return;
+			if (response.errorCode != NetworkErrorCode.OK) return;
 
 			var packetData = response.packetData as SNSFriendsResponse;
 

@@ -25,7 +25,7 @@ namespace TORRILIO
 				// chosen; an empty list throws here.
 				GameObject toInstantiate = prefabs[UnityEngine.Random.Range(0, prefabs.Count)];
 
-				GameObject go = Util.Generic.Instantiate(toInstantiate, transform, true);
+				GameObject go = NorneFen.Util.Generic.Instantiate(toInstantiate, transform, true);
 				// Without local rotation the instance keeps the prefab's own world rotation
 				// instead of the parent's.
 				if (!useLocalRotation)

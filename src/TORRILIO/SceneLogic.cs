@@ -315,7 +315,7 @@ namespace TORRILIO
         AutoResultRequest.Send(character.userId, character.instanceId, (request, response) =>
           {
             mWaitAutoResponse = false;
-            if (response.errorCode != ErrorCode.None)
+            if (response.errorCode != NetworkErrorCode.OK)
               return;
 
             // Any error-free response ends the retry loop, even if the result is rejected further

@@ -80,7 +80,7 @@ namespace TORRILIO
 		public void FinalizeBaker()
 		{
 			// NameToLayer returns -1 for an unknown or empty layer name.
-			Util.Generic.SetLayer(transform, LayerMask.NameToLayer(layerName));
+			NorneFen.Util.Generic.SetLayer(transform, LayerMask.NameToLayer(layerName));
 
 			foreach (MeshRenderer renderer in transform.GetComponentsInChildren<MeshRenderer>())
 			{

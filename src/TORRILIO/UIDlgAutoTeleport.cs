@@ -1,6 +1,7 @@
 using UnityEngine;
 using NorneFen;
 using NorneFen.UI;
+using NorneFen.Util;
 
 namespace TORRILIO
 {

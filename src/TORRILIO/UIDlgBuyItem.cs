@@ -73,7 +73,7 @@ namespace TORRILIO
 				// The count control is shown only for single-unit prices of stackable items.
 				showItemCount = mItemPrice.itemCount == 1 && mItemPrice.parentItem.maxStackCount > 1;
 
-				UpdateData();
+				this.UpdateData();
 			}
 		}
 

@@ -276,9 +276,9 @@ namespace TORRILIO
 			}
 			
 			// Pushes the totals to bound UI fields; the name strings must match the field names.
-			UpdateData("sellPricesGold", sellPricesGold);
-			UpdateData("sellPricesMoney", sellPricesMoney);
-			UpdateData("sellPricesCc", sellPricesCc);
+			this.UpdateData("sellPricesGold", sellPricesGold);
+			this.UpdateData("sellPricesMoney", sellPricesMoney);
+			this.UpdateData("sellPricesCc", sellPricesCc);
 		}
 		
 		/// <summary>
@@ -382,7 +382,7 @@ namespace TORRILIO
 		{
 			isSellMode = true;
 			
-			UpdateData("isSellMode", isSellMode);
+			this.UpdateData("isSellMode", isSellMode);
 			
 			if (sellWindow)
 				sellWindow.SetActive(true);
@@ -400,7 +400,7 @@ namespace TORRILIO
 		{
 			isSellMode = false;
 
-			UpdateData("isSellMode", isSellMode);
+			this.UpdateData("isSellMode", isSellMode);
 			
 			if (sellWindow)
 				sellWindow.SetActive(false);

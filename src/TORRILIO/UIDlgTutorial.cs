@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using NorneFen;
 using NorneFen.UI;
+using NorneFen.Util;
 using System;
 
 namespace TORRILIO

@@ -60,13 +60,13 @@ namespace TORRILIO
 			var packetData = response.packetData as TInstanceResponse;
 
 			// Only a reply for this game's character branch supplies the character id to show.
-			if (response.errorCode == ErrorCode.Success && packetData != null && CharacterManager.instance && packetData.TemplateType == CharacterManager.instance.networkBranchName)
+			if (response.errorCode == NetworkErrorCode.OK && packetData != null && CharacterManager.instance && packetData.TemplateType == CharacterManager.instance.networkBranchName)
 			{
 				mCharacterId = packetData.InstanceId;
 			}
 
 			// A reply may arrive in several packets; the dialog opens once, after the last one.
-			if (response.isLastPacket && response.errorCode == ErrorCode.Success)
+			if (response.isLastPacket && response.errorCode == NetworkErrorCode.OK)
 				OpenFriendEquipments();
 		}
 

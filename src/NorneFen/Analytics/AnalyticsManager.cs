@@ -63,7 +63,7 @@ namespace NorneFen.Analytics
                     );
                     break;
 
-                case AppManager.Status.Running :
+                case AppManager.Status.Normal :
                     TraverseAnalyzer(
                         (analyzer) =>
                         {
@@ -86,7 +86,7 @@ namespace NorneFen.Analytics
             );
         }
 
-        public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value)
+        public void LogEvent(string eventCategory, string eventAction, string eventLabel, long value = 0)
         {
             // Only null falls back to the action; for example ("ui", "click", null, 1) is logged
             // with label "click". An empty label is sent as is.

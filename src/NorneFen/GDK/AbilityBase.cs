@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using NorneFen.SchemaBuilder;
-using Spine.Unity;
 
 namespace NorneFen.GDK
 {

@@ -521,7 +521,7 @@ namespace NorneFen.GDK
 			}
 		}
 
-		public IEnumerator LoadAsync(bool instantiate)
+		public IEnumerator LoadAsync(bool instantiate = true)
 		{
 			if(debug)
 				LogMon.Log("ActorBase.LoadAsync() : actor (" + name + ") load resource (" + actorResRef.resourcePath + "," + actorResRef.resourceName + ")", this);

@@ -1,4 +1,3 @@
-using ObservableCollections;
 using System;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using NorneFen.Network;
 using NorneFen.Util;
-using ObservableCollections;
 
 namespace NorneFen.GDK
 {

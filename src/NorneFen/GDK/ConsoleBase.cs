@@ -1,5 +1,4 @@
 using System;
-using ObservableCollections;
 
 namespace NorneFen.GDK
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ObservableCollections;
 using System.Collections.Generic;
 
 namespace NorneFen.GDK

@@ -71,7 +71,7 @@ namespace NorneFen.GDK
 		public override void OnPostReceive(NorneFen.Network.ResponsePacket response)
 		{
 			base.OnPostReceive(response);
-			if (response.errorCode == NorneFen.Network.PacketError.NONE && ChatManager.instance)
+			if (response.errorCode == NorneFen.Network.NetworkErrorCode.OK && ChatManager.instance)
 			{
 				// An existing channel of another type is reported and left unrenamed, so its name
 				// is only set when the types agree.
@@ -161,7 +161,7 @@ namespace NorneFen.GDK
 		public override void OnPostReceive(NorneFen.Network.ResponsePacket response)
 		{
 			base.OnPostReceive(response);
-			if (response.errorCode == NorneFen.Network.PacketError.NONE && ChatManager.instance)
+			if (response.errorCode == NorneFen.Network.NetworkErrorCode.OK && ChatManager.instance)
 			{
 				// Both branches need no transport error; a server refusal arrives as a non-success
 				// Result.
@@ -239,7 +239,7 @@ namespace NorneFen.GDK
 		public override void OnPostReceive(NorneFen.Network.ResponsePacket response)
 		{
 			base.OnPostReceive(response);
-			if (response.errorCode == NorneFen.Network.PacketError.NONE && ChatManager.instance)
+			if (response.errorCode == NorneFen.Network.NetworkErrorCode.OK && ChatManager.instance)
 				ChatManager.instance.OnSuccessEnterChannel(ChannelId, UserId, UserName);
 		}
 	}
@@ -318,7 +318,7 @@ namespace NorneFen.GDK
 		public override void OnPostReceive(NorneFen.Network.ResponsePacket response)
 		{
 			base.OnPostReceive(response);
-			if (response.errorCode == NorneFen.Network.PacketError.NONE && ChatManager.instance)
+			if (response.errorCode == NorneFen.Network.NetworkErrorCode.OK && ChatManager.instance)
 				ChatManager.instance.OnReceiveChatMessage(ChannelId, UserId, UserName, Message);
 		}
 	}

@@ -4,6 +4,9 @@ using UnityEngine;
 
 namespace NorneFen.GDK
 {
+    // The sample enums below stand again, fuller, beside their users in TestAction.cs and
+    // TestItemEquipments.cs, which are built; these copies are not.
+#if SAMPLE_ENUM_COPIES
     /// <summary>
     /// These are sample enums. TestActionDefault and TestAction share names and values but are
     /// distinct types that need a cast to convert.
@@ -26,6 +29,7 @@ namespace NorneFen.GDK
         Move,
         Attack,
     }
+#endif
     
     public interface IObjectContainerEnumBase<TData> : IObjectContainerBase
     {

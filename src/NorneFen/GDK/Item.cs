@@ -510,7 +510,7 @@ namespace NorneFen.GDK
 			base.OnPostReceive(response);
 			// A failed response still clears the server fields, so stale values are not applied on
 			// the next receive.
-			if (response != null && response.errorCode != ErrorCode.Success)
+			if (response != null && response.errorCode != NetworkErrorCode.OK)
 			{
 				ResetServerContainerInfo();
 				return;
@@ -607,7 +607,7 @@ namespace NorneFen.GDK
 
 		public virtual void ErrorItem(ITemplateInstanceBase owner, string shortMessage, params string[] logValues)
 		{
-			LogMon.LogError("Item.OnErrorItem() error : Item (" + debugInfo + "), " + shortMessage + " !!!" + "\n" + logValues.ToJson(), this);
+			LogMon.LogError("Item.OnErrorItem() error : Item (" + debugInfo + "), " + shortMessage + " !!!" + "\n" + JsonDotNetHelper.ToJson(logValues), this);
 			if (!string.IsNullOrEmpty(shortMessage))
 			{
 				var stackTrace = new System.Diagnostics.StackTrace(1);

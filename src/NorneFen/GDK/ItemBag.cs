@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using NorneFen.Numeric;
 using NorneFen.Network;
 using NorneFen.GDK;
 using NorneFen.UI;
@@ -590,7 +589,7 @@ namespace NorneFen.GDK
             return AddItemForce(itemInstance, stack, onStacked, logMessage);
         }
         
-        public virtual bool AddItemForce(Item itemInstance, bool stack, Action<Item, int, int> onStacked = null, string logMessage = "", bool overSlot = false)
+        public virtual bool AddItemForce(Item itemInstance, bool stack = true, Action<Item, int, int> onStacked = null, string logMessage = "", bool overSlot = false)
         {
             // An item already in this bag is refused outright, so a caller cannot add the same
             // item twice.
@@ -1194,6 +1193,11 @@ namespace NorneFen.GDK
                 itemCount += itemInstance.itemCount;
             }
             return itemCount;
+        }
+
+        public int GetItemCount(Guid templateId)
+        {
+            return GetItemCount<Item>(templateId);
         }
 
         public int GetItemCount<T>(Predicate<T> predicate) where T : Item

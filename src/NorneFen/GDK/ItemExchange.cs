@@ -573,7 +573,7 @@ namespace NorneFen.GDK
             }
             this.UpdateData();
 
-            exchangeSlots.onChangeSlot(this);
+            exchangeSlots.onChangeSlot.Invoke(this);
         }
 
         protected virtual Item CreateResultItem()
@@ -695,7 +695,7 @@ namespace NorneFen.GDK
             timer.isActive = false;
             TimerManager.instance.RemoveTimer(timer);
 
-            exchangeSlots.onChangeSlot(this);
+            exchangeSlots.onChangeSlot.Invoke(this);
         }
 
         /// <summary>
@@ -789,7 +789,7 @@ namespace NorneFen.GDK
             // returned is deleted or detached again.
             this.Clear();
             exchangeSlots.ValidateSlots();
-            exchangeSlots.onChangeSlot(this);
+            exchangeSlots.onChangeSlot.Invoke(this);
 
             return true;
         }
@@ -893,7 +893,7 @@ namespace NorneFen.GDK
                 exchangeSlots.MakeDirty(0f, false, string.Empty, "Container");
 
             this.UpdateData();
-            exchangeSlots.onChangeSlot(this);
+            exchangeSlots.onChangeSlot.Invoke(this);
 
             if (exchangeSlots.owner && exchangeSlots.owner.useSystemLog)
                 exchangeSlots.owner.AddSystemLog(NetworkSystemLogLevel.Information, "ExchangeItem.Play", string.Empty, "category", "ItemExchange").AddLogValues(this, "ItemExchangeSlot");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using NorneFen.TableExtension;
 using NorneFen.UI;
 
 namespace NorneFen.GDK

@@ -21,7 +21,7 @@ namespace NorneFen.GDK
 	public class ObjectSpawnerGeneric_M<T> : DataContainer, IObjectSpawner where T : ObjectSpawnDataBase, new()
 	{
 		[JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
-		[CustomList(drawGUI: "OnDrawSpawnList")]
+		[CustomList(0, "OnDrawSpawnList")]
 		public List<T> spawnDataList = new List<T>();
 
 		public virtual Type spawnType { get { return typeof(T); } }

@@ -302,7 +302,7 @@ namespace NorneFen.GDK
         /// Adds a character once per instance id; loadData loads it, createNew marks both dirty
         /// with -1, else only the player is dirty with 0.
         /// </summary>
-        public void AddCharacter(Character character, bool loadData, bool createNew = false)
+        public void AddCharacter(Character character, bool loadData = false, bool createNew = false)
         {
             if(this.mCharacterDict.ContainsKey(character.instanceId))
             {
@@ -333,12 +333,12 @@ namespace NorneFen.GDK
             }
             else if(createNew) // 캐릭터 생성
             {
-                this.MakeDirty(this, -1);
-                this.MakeDirty(character, -1);
+                this.MakeDirty(-1);
+                character.MakeDirty(-1);
             }
             else // 기존 캐릭터로 설정
             {
-                this.MakeDirty(this, 0);
+                this.MakeDirty(0);
             }
         }
         
@@ -360,7 +360,7 @@ namespace NorneFen.GDK
             
             this.OnRemoveCharacter(character);
             
-            this.MakeDirty(this, 0);
+            this.MakeDirty(0);
         }
         
         public Character GetCharacter(System.Guid instanceId)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NorneFen.Util.Coroutine;
 using UnityEngine;
 
 namespace NorneFen.GDK

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Xml.Schema;
-using SimpleSQL;
 
 namespace NorneFen.GDK
 {

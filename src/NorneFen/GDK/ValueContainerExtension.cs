@@ -78,7 +78,7 @@ namespace NorneFen.GDK
 		/// successful write marks the container dirty, except while UpdateValues is recomputing it,
 		/// so the recompute does not schedule itself again.
 		/// </summary>
-		public static bool UpdateValue(this IValueContainerBase container, ref float variable, float value, string dataName, bool makeDirty = true)
+		public static bool UpdateValue(this IValueContainerBase container, ref float variable, float value, [System.Runtime.CompilerServices.CallerMemberName] string dataName = "", bool makeDirty = true)
 		{
 			if (!container.CheckUpdateData(dataName, ref variable, value))
 				return false;

@@ -31,7 +31,7 @@ namespace NorneFen.IAP //@
 		{
 			// Falls back to Waiting when the list is empty, although the constructor always adds
 			// one status.
-			get { return (statusList.Count == 0) ? IAPHistoryStatus.Waiting : statusList[statusList.Count - 1]; }
+			get { return (statusList.Count == 0) ? IAPHistoryStatus.WaitingIAP : statusList[statusList.Count - 1]; }
 		}
 
 		/// <summary>

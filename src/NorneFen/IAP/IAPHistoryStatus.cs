@@ -1,4 +1,3 @@
-using LitJson;
 
 namespace NorneFen.IAP
 {

@@ -281,7 +281,7 @@ namespace NorneFen.IAP
         /// </summary>
         void OnResponseConfirm(Network.RequestPacket request, Network.ResponsePacket response)
         {
-            if (response.errorCode != Network.NetworkErrorCode.Success)
+            if (response.errorCode != Network.NetworkErrorCode.OK)
                 return;
 	
 	        UI.DialogManager.instance.EndWaiting("IAP");
@@ -321,7 +321,7 @@ namespace NorneFen.IAP
             // not retried from this map.
             mWaitingConfirmPurchase.Remove(responsePacket.PurcahseId);
 
-            if (responsePacket.Result != Network.NetworkErrorCode.Success)
+            if (responsePacket.Result != Network.IAPResult.Confirmed)
             {
                 history.statusList.Add(IAPHistoryStatus.FailureConfirm);
 

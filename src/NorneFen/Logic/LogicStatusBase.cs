@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using NorneFen.ObjectModel;
-using NorneFen.ComponentModel;
 
 namespace NorneFen.Logic
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using NorneFen;
 using NorneFen.Network;
-using NorneFen.MiniJSON;
 using NorneFen.GDK;
 using NorneFen.UI;
 

@@ -274,7 +274,7 @@ namespace NorneFen.Mail
 
 			// On error the refresh coroutine retries on the next frame instead of waiting the full
 			// refreshTime.
-			if(response.errorCode != NetworkError.Success)
+			if(response.errorCode != NetworkErrorCode.OK)
 			{
 				mNeedRefresh = true;
 				return;
@@ -289,7 +289,7 @@ namespace NorneFen.Mail
 		{
 			isLoading = false;
 
-			if(response.errorCode != NetworkError.Success)
+			if(response.errorCode != NetworkErrorCode.OK)
 			{
 				mNeedRefresh = true;
 				return;

@@ -90,7 +90,7 @@ namespace NorneFen.Network
 			responseData.UserId = UserId == Guid.Empty ? Guid.NewGuid() : UserId;
 			responseData.AuthId = AuthId;
 			responseData.UserName = string.IsNullOrEmpty(UserName) ? "Dummy_" + UnityEngine.Random.Range(1000, 10000) : UserName;
-			responseData.AuthResult = responseData.UserId == UserId ? AuthenticateResult.Authenticated : AuthenticateResult.Failed;
+			responseData.AuthResult = responseData.UserId == UserId ? AuthenticateResult.Authenticated : AuthenticateResult.UnAuthenticated;
 			return response;
 		}
 	}
@@ -210,7 +210,7 @@ namespace NorneFen.Network
 			base.OnPostReceive(response);
 			// A null request marks a server-initiated logout; only a clean success is passed to
 			// the login manager.
-			if (requestPacket == null && response.errorCode == PacketError.NONE && UnAuthResult == UnAuthenticateResult.Success)
+			if (requestPacket == null && response.errorCode == NetworkErrorCode.OK && UnAuthResult == UnAuthenticateResult.Success)
 			{
 				if (LoginManager.instance)
 					LoginManager.instance.OnLoggedOut(UserId, AuthId, Reason);

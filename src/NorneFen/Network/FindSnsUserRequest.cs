@@ -107,7 +107,7 @@ namespace NorneFen.Network
 
 			// Local state changes only on success, and only for the fields the original request
 			// carried.
-			if (response.errorCode == ErrorCode.Success)
+			if (response.errorCode == NetworkErrorCode.OK)
 			{
 				var loginUser = LoginManager.instance.GetUser(UserId);
 				var req = request;

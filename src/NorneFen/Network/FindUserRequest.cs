@@ -84,7 +84,7 @@ namespace NorneFen.Network
 			var res = response.packetData as FindUserResponse;
 
 			// The player is updated only when the call succeeded and the player was found.
-			if (response.errorCode == ErrorCode.Success && res.FindResult == FindUserResult.Found)
+			if (response.errorCode == NetworkErrorCode.OK && res.FindResult == FindUserResult.Found)
 			{
 				var loginUser = LoginManager.instance.GetUser(UserId);
 				loginUser.userName = UserName;

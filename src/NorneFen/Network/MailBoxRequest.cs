@@ -103,7 +103,7 @@ namespace NorneFen.Network
 			base.OnPostReceive(response);
 
 			// A failed call leaves the local mailbox untouched.
-			if (response.errorCode != ErrorCode.Success)
+			if (response.errorCode != NetworkErrorCode.OK)
 			{
 				return;
 			}

@@ -274,7 +274,7 @@ namespace NorneFen.Network {
 		public override void OnPostReceive(ResponsePacket response) {
 			base.OnPostReceive(response);
 
-			if(response.errorCode != ErrorCode.Success)
+			if(response.errorCode != NetworkErrorCode.OK)
 				return;
 
 			// TemplateType and InstanceId come back from the server, so the owner is looked up

@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using NorneFen;
-using NorneFen.Collection;
-using Core;
 
 namespace NorneFen.Network
 {
@@ -415,7 +413,7 @@ protected virtual void UpdateCSStatus()
 {
 	if (!isConnected)
 		return;
-	if (AppManager.instance && AppManager.instance.appStatus != AppStatus.Normal)
+	if (AppManager.instance && AppManager.instance.appStatus != AppManager.Status.Normal)
 		return;
 	if (mLastProcessCSStatus + checkCSStatusTime > Time.unscaledTime)
 		return;

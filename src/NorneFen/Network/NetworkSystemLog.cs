@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Linq;
 using Newtonsoft.Json;
 using Facebook.Unity;
 

@@ -613,7 +613,7 @@ namespace NorneFen.Network{
 		/// SNS 정보를 업데이트 요청하고 결과를 돌려준다.
 		/// <br/> infoValues는 SNS에서 얻은 정보를 NorneFen 정보에 병합하기 위해 필요하다.
 		/// </summary>
-		public static void Send(Guid userId, string snsType, Dictionary<string, string> infoValues, Action<RequestPacket, ResponsePacket> onResponse) {
+		public static void Send(Guid userId, string snsType, Dictionary<string, string> infoValues, Action<RequestPacket, ResponsePacket> onResponse = null) {
 			if (userId == Guid.Empty) {
 				LogMon.LogError("UpdateSNSInfoRequest.Send() error : Guid is Empty !!!");
 				return;

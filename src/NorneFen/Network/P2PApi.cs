@@ -56,7 +56,7 @@ namespace NorneFen.Network
 			if (request.rawPacketData != null)
 			{
 				request.packetData.OnPreSend(request);
-				request.rawPacketData.UpdatePacket(request.packetData);
+				request.rawPacketData.UpdatePacket(request.packetData, null);
 				request.packetData.OnPostSend(request);
 
 				for (int i = 0; i < containers.Length; ++i)

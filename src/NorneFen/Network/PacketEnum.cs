@@ -1,5 +1,3 @@
-using LitJson;
-
 namespace NorneFen.Network
 {
 	public enum SystemOperation

@@ -140,7 +140,7 @@ namespace NorneFen.Network
 			base.OnPostReceive(response);
 
 			// Clock and asset bundle sizes are only set on a successful reply.
-			if (response.errorCode == NetworkErrorCode.NONE)
+			if (response.errorCode == NetworkErrorCode.OK)
 			{
 				// An Unspecified kind cannot be converted safely, so the clock is left
 				// uninitialized.

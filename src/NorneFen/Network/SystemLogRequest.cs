@@ -90,7 +90,7 @@ namespace NorneFen.Network
 			Send(userId, logLevel, shortMessage, fullMessage, logValuePair, null);
 		}
 
-		public static void Send(System.Guid userId, NetworkSystemLogLevel logLevel, string shortMessage, string fullMessage, System.Collections.Generic.Dictionary<System.String, System.String> logValues, System.Action<RequestPacket, ResponsePacket> onResponse)
+		public static void Send(System.Guid userId, NetworkSystemLogLevel logLevel, string shortMessage, string fullMessage, System.Collections.Generic.Dictionary<System.String, System.String> logValues = null, System.Action<RequestPacket, ResponsePacket> onResponse = null)
 		{
 			var requestPacket = ManagerBase<NetworkManager>.instance.NewRequestPacket(typeof(SystemLogRequest), onResponse);
 			var pd = requestPacket.packetData as SystemLogRequest;

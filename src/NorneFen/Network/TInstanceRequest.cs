@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NorneFen.Template;
 
 namespace NorneFen.Network
 {
@@ -157,7 +156,7 @@ namespace NorneFen.Network
 			}
 
 			// Errors other than NORECORD leave the instance marked as loading.
-			if (response.errorCode == NetworkErrorCode.NONE)
+			if (response.errorCode == NetworkErrorCode.OK)
 			{
 				tInstance.RemoveFromLoading();
 			}

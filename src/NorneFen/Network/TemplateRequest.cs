@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using NorneFen.Template;
 
 namespace NorneFen.Network
 {
@@ -115,7 +114,7 @@ namespace NorneFen.Network
 			base.OnPostReceive(response);
 
 			// Templates are applied only on success and only when TemplateNetworkManager exists.
-			if (response.errorCode == NetworkErrorCode.NONE)
+			if (response.errorCode == NetworkErrorCode.OK)
 			{
 				if (TemplateNetworkManager.instance != null)
 				{

@@ -1,5 +1,4 @@
 using System;
-using NorneFen.Template;
 
 namespace NorneFen.Network
 {

@@ -29,8 +29,8 @@ namespace NorneFen.SNS {
                 // Changing the friend also changes whether this row matches the list's selection,
                 // so isSelected is pushed again; the child view shows only the first linked social
                 // account.
-                if (CheckUpdateData(ref mSnsFriend, value)) {
-                    UpdateData("isSelected", isSelected);
+                if (this.CheckUpdateData(ref mSnsFriend, value)) {
+                    this.UpdateData("isSelected", isSelected);
                     if (mUiSnsUser) {
                         if (mSnsFriend == null || mSnsFriend.snsUsers.Count == 0) {
                             mUiSnsUser.snsUser = null;
@@ -44,8 +44,8 @@ namespace NorneFen.SNS {
         public SNSUser snsUser {
             get { return mSnsUser; }
             set {
-                if (CheckUpdateData(ref mSnsUser, value))
-                    UpdateData("customDataValue", customDataValue);
+                if (this.CheckUpdateData(ref mSnsUser, value))
+                    this.UpdateData("customDataValue", customDataValue);
             }
         }
         [DataObservable]
@@ -55,8 +55,8 @@ namespace NorneFen.SNS {
         public string customDataName {
             get { return mCustomDataName; }
             set {
-                if (CheckUpdateData(ref mCustomDataName, value))
-                    UpdateData("customDataValue", customDataValue);
+                if (this.CheckUpdateData(ref mCustomDataName, value))
+                    this.UpdateData("customDataValue", customDataValue);
             }
         }
         [DataObservable]
@@ -108,7 +108,7 @@ namespace NorneFen.SNS {
             if (snsFriend == null || snsFriend.snsUsers.Count == 0) snsUser = null; else snsUser = snsFriend.snsUsers[0];
             if (mUiSnsUser) mUiSnsUser.snsUser = snsUser;
             customDataName = friendList.customDataName;
-            UpdateData();
+            this.UpdateData();
         }
 
         protected override void OnClickItem(PointerEventData eventData) {

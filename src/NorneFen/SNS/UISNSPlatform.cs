@@ -31,7 +31,7 @@ namespace NorneFen.SNS {
         protected virtual void OnChangeSNSLogin(ISNSPlatformBase snsPlatform) {
             // Login changes for other platforms are ignored.
             if (this.snsPlatform != snsPlatform) return;
-            UpdateData();
+            this.UpdateData();
         }
 
         [DataFunction]

@@ -13,7 +13,7 @@ namespace NorneFen.SNS {
         public SNSUser snsUser {
             get { return mSnsUser; }
             set {
-                if (CheckUpdateData(ref mSnsUser, value))
+                if (this.CheckUpdateData(ref mSnsUser, value))
                     RefreshUserInfo();
             }
         }

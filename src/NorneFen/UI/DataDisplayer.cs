@@ -695,7 +695,7 @@ namespace NorneFen.UI
                 // show FX
                 if(updateFXPrefab)
                 {
-                    updateFXPrefab.PlayClone( fxParent ? fxParent : transform, true );
+                    updateFXPrefab.PlayClone( fxParent ? fxParent : transform, true, Vector3.zero, Quaternion.identity );
                 }
 
 			    // check dictionary data

@@ -126,8 +126,9 @@ namespace Pelnevel.Logging {
 			lock (thisLock) {
 				DateTime now = DateTime.Now;
 
-				// lastTimeLog starts at DateTime.MinValue, so the first item always triggers Reset
-				// and opens the file; sw is null until then.
+				// A break that is due re-opens the file. lastTimeLog starts at DateTime.MinValue,
+				// so the first item usually finds a break due, but not in the Overwrite and
+				// AlwaysAppend modes or early in January: a file not yet open is opened below.
 				switch(breakBehaviour) {
 					case BreakBehaviour.HourlyBreak:
 						// Comparing the hour alone would miss a gap of exactly 24 hours, so the
@@ -147,6 +148,9 @@ namespace Pelnevel.Logging {
 							Reset();
 						}
 						break;
+				}
+				if (sw == null) {
+					Reset();
 				}
 
 				sw.WriteLine(OnLogString(item));

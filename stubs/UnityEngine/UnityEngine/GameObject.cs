@@ -146,6 +146,12 @@ namespace UnityEngine
 				return transform;
 			}
 
+			foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (required.requiredComponent != null && GetComponent(required.requiredComponent) == null)
+					AddComponent(required.requiredComponent);
+			}
+
 			Component component = (Component)Activator.CreateInstance(componentType, true);
 			component.Attach(this);
 			ObjectCopier.PrepareSerializedFields(component);
@@ -463,9 +469,24 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
+		/// <summary>
+		/// A game object of the shape with a MeshFilter (the shape's mesh), a MeshRenderer with
+		/// the default material and the matching collider, as Unity makes them.
+		/// </summary>
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
 			GameObject go = new GameObject(type.ToString());
+			Mesh mesh = PrimitiveMesh.Get(type);
+			go.AddComponent<MeshFilter>().sharedMesh = mesh;
+			go.AddComponent<MeshRenderer>().sharedMaterial = PrimitiveMesh.defaultMaterial;
+			if (type == PrimitiveType.Cube)
+				go.AddComponent<BoxCollider>();
+			else if (type == PrimitiveType.Sphere)
+				go.AddComponent<SphereCollider>();
+			else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder)
+				go.AddComponent<CapsuleCollider>();
+			else
+				go.AddComponent<MeshCollider>().sharedMesh = mesh;
 			return go;
 		}
 		#endregion

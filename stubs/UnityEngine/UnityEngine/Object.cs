@@ -40,13 +40,16 @@ namespace UnityEngine
 
 		internal bool isAlive { get { return !mDestroyed; } }
 
+		/// <summary>
+		/// An object equals itself, and a destroyed one equals null; two objects are never equal,
+		/// so that lists of objects find the very one asked for.
+		/// </summary>
 		public override bool Equals(object other)
 		{
-			Object o = other as Object;
-			if (other != null && o == null)
-				return false;
+			if (ReferenceEquals(this, other))
+				return true;
 
-			return this == o;
+			return ReferenceEquals(other, null) && mDestroyed;
 		}
 
 		public override int GetHashCode()

@@ -32,7 +32,7 @@ namespace UnityEngine
 			if (source == null)
 			{
 				Object copy = (Object)NewInstance(original.GetType());
-				CopyFields(original, copy, new Dictionary<object, object>(), 0);
+				CopyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), 0);
 				copy.name = original.name + "(Clone)";
 				if (copy is ScriptableObject)
 				{
@@ -42,7 +42,7 @@ namespace UnityEngine
 				return copy;
 			}
 
-			Dictionary<object, object> map = new Dictionary<object, object>();
+			Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			GameObject clone = CloneHierarchy(source, map);
 			foreach (KeyValuePair<object, object> pair in new List<KeyValuePair<object, object>>(map))
 			{
@@ -144,7 +144,7 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo field in SerializedFields(target.GetType()))
 			{
-				if (field.GetValue(target) == null)
+				if (field.DeclaringType.Assembly != typeof(Object).Assembly && field.GetValue(target) == null)
 					field.SetValue(target, DefaultValue(field.FieldType, 0));
 			}
 		}
@@ -230,6 +230,13 @@ namespace UnityEngine
 			return ctor != null ? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
 		}
 
+		/// <summary>The types whose fields hold the player's own bookkeeping, never copied.</summary>
+		static bool IsCoreType(Type type)
+		{
+			return type == typeof(Object) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)
+				|| type == typeof(ScriptableObject) || type == typeof(Transform) || type == typeof(GameObject);
+		}
+
 		static bool IsMarkedSerializable(Type type)
 		{
 			return (type.Attributes & TypeAttributes.Serializable) != 0;
@@ -250,14 +257,16 @@ namespace UnityEngine
 			}
 
 			List<FieldInfo> list = new List<FieldInfo>();
-			for (Type t = type; t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+			for (Type t = type; t != null && t != typeof(object) && !IsCoreType(t); t = t.BaseType)
 			{
+				// The engine's own components keep all their state, as Unity copies its native side.
+				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo field in t.GetFields(kFields))
 				{
 					if (field.IsInitOnly || field.IsLiteral || (field.Attributes & FieldAttributes.NotSerialized) != 0)
 						continue;
 
-					if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), true))
+					if (!engine && !field.IsPublic && !field.IsDefined(typeof(SerializeField), true))
 						continue;
 
 					if (IsSerializableType(field.FieldType, true))

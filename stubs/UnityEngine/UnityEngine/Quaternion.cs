@@ -428,7 +428,8 @@ namespace UnityEngine
 			{
 				degrees -= 360f;
 			}
-			return degrees;
+			// No negative zero.
+			return degrees + 0f;
 		}
 
 		#endregion

@@ -97,6 +97,30 @@ namespace UnityEngine
 		}
 
 		/// <summary>
+		/// The response body as it came; empty until done.
+		/// </summary>
+		public byte[] bytes
+		{
+			get { return mIsDone ? mBytes : new byte[0]; }
+		}
+
+		/// <summary>
+		/// A new blank texture for the image in the response each time (images are not decoded):
+		/// of the size a PNG's header gives, else 8 by 8.
+		/// </summary>
+		public Texture2D texture
+		{
+			get
+			{
+				byte[] b = bytes;
+				bool png = b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G';
+				int width = png ? (b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19] : 8;
+				int height = png ? (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23] : 8;
+				return new Texture2D(width, height);
+			}
+		}
+
+		/// <summary>
 		/// Stops a request that is still running; it then ends with an "aborted" error.
 		/// </summary>
 		public void Dispose()

@@ -1,0 +1,11 @@
+namespace NorneFen.GDK
+{
+    /// <summary>
+    /// Actions of an ActorSimple; Idle, the default, stands for no current action.
+    /// </summary>
+    public enum ActionSimple
+    {
+        Idle,
+        Move,
+    }
+}

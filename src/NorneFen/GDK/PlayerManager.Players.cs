@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+
+namespace NorneFen.GDK
+{
+    public partial class PlayerManager
+    {
+        /// <summary>
+        /// The player of that user id, made from the prefab (the default player prefab when none
+        /// is given) the first time, with the user id as its instance id.
+        /// </summary>
+        public T AddPlayer<T>(Guid userId, T prefab) where T : Player
+        {
+            Player player = this.GetInstance(userId);
+            if (player)
+                return player as T;
+
+            Player template = prefab ? prefab : this.defaultPlayerPrefab;
+            if (!template)
+            {
+                LogMon.LogError("PlayerManager.AddPlayer() error : no player prefab !!!");
+                return null;
+            }
+
+            return this.CreateInstance(template.templateId, userId) as T;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for Unity's UnityEngine.AnimatorOverrideController: a controller asset that plays
+// another controller's state machine with some clips replaced; here only a reference.
+namespace UnityEngine
+{
+	public class AnimatorOverrideController : RuntimeAnimatorController
+	{
+	}
+}

@@ -1,0 +1,12 @@
+// Stand-in for Unity's UnityEngine.RaycastHit: where a physics ray hit a collider.
+namespace UnityEngine
+{
+	public struct RaycastHit
+	{
+		public Vector3 point { get; set; }
+
+		public float distance { get; set; }
+
+		public Collider collider { get; internal set; }
+	}
+}
