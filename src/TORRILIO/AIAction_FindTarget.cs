@@ -112,7 +112,7 @@ namespace TORRILIO
 
             base.OnUpdateAction(instance, instanceData);
 
-            if (aiCharacter.status != Character.Status.Alive)
+            if (aiCharacter.status != CharacterStatus.Normal)
             {
                 return;
             }

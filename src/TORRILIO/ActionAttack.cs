@@ -5,7 +5,6 @@ namespace TORRILIO
     using System.Collections.Generic;
     using System;
     using NorneFen;
-    using NorneFen.Datum;
     using NorneFen.GDK;
     using NorneFen.FX;
 
@@ -316,7 +315,7 @@ namespace TORRILIO
             {
                 logReason                   = false;
             }
-            if (character && character.status != CharacterStatus.Active)
+            if (character && character.status != CharacterStatus.Normal)
             {
                 if (logReason)
                 {

@@ -4,7 +4,6 @@ namespace TORRILIO
     using System.Collections;
     using System.Collections.Generic;
     using NorneFen;
-    using NorneFen.Json;
     using NorneFen.FX;
     using NorneFen.GDK;
     

@@ -55,7 +55,7 @@ namespace TORRILIO
             {
                 return false;
             }
-            if (source.character && (source.character as Character).status != CharacterStatus.Active)
+            if (source.character && (source.character as Character).status != CharacterStatus.Normal)
             {
                 return false;
             }

@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 
 using NorneFen;
-using NorneFen.Bson;
 using NorneFen.GDK;
 using NorneFen.Network;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using NorneFen;
 using NorneFen.GDK;
-using NorneFen.Auth;
-using NorneFen.Tool;
 using NorneFen.UI;
 using NorneFen.Util;
 using NorneFen.Network;
@@ -49,7 +47,7 @@ namespace TORRILIO
 		#endregion
 
 		#region Simulation Vars
-		private List<GDK.CharacterSpawnData> mSceneMonsters = new List<GDK.CharacterSpawnData>();
+		private List<NorneFen.GDK.CharacterSpawnData> mSceneMonsters = new List<NorneFen.GDK.CharacterSpawnData>();
 		private ItemRefererList mRewardedItems = new ItemRefererList();
         private List<CharacterReferer> mKillerList = new List<CharacterReferer>();
         private ItemRefererList mDroppedItems = new ItemRefererList();

@@ -10,7 +10,6 @@ using NorneFen.UI;
 using UnityEngine;
 using TORRILIO;
 using Newtonsoft.Json;
-using NorneFen.UI.Common;
 
 #endregion using
 

@@ -1,7 +1,4 @@
 using NorneFen;
-using NorneFen.ACT.IsoARPG;
-using NorneFen.Content.Store;
-using NorneFen.Content.Store.UI;
 using NorneFen.GDK;
 using NorneFen.Mail;
 using UnityEngine;

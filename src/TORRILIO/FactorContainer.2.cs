@@ -3,12 +3,16 @@ using System;
 
 namespace TORRILIO
 {
+	// ICommonFactorContainer stands again, fuller, in FactorInterface.cs, which is built; this
+	// empty copy is not.
+#if EMPTY_FACTOR_INTERFACE_COPIES
 	/// <summary>
 	/// Empty marker interface. It declares no members, so implementing it adds no obligations.
 	/// </summary>
 	public interface ICommonFactorContainer
 	{
 	}
+#endif
 
 	/// <summary>
 	/// Holds a character's adjustable stats as float values keyed by Factor. Each stat has a

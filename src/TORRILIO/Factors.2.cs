@@ -1,16 +1,19 @@
 using System;
 using NorneFen.GDK;
-using CSV;
 using UnityEngine;
 using NorneFen;
 
 namespace TORRILIO
 {
+    // IFactorContainer stands again, fuller, in FactorInterface.cs, which is built; this copy
+    // is not.
+#if EMPTY_FACTOR_INTERFACE_COPIES
     // the interface for factor container
     public interface IFactorContainer : IValueContainerEnum<Factor, float>
     {
 
     }
+#endif
 
     /// <summary>
     /// Holds one float per supported Factor for an item. Each is kept in a private serialized field

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorneFen.GDK;
-using CSV;
 using UnityEngine;
 using NorneFen;
 

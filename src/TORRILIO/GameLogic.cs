@@ -1,6 +1,5 @@
 using NorneFen;
 using NorneFen.GDK;
-using NorneFen.Log;
 using NorneFen.UI;
 using System;
 using System.Collections;

@@ -1475,7 +1475,7 @@ namespace TORRILIO
                 }
             }
 
-            if (itemFactorContainer && itemFactorContainer.valueOp == ValueOperation.None)
+            if (itemFactorContainer && itemFactorContainer.valueOp == ValueOperator.None)
             {
                 LogMon.LogError("Item.ValidateItem() error : Item (" + this.debugInfo + ") ItemFactorContainer.valueOp is None !!!", this);
             }

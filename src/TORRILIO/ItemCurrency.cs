@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
-using NorneFen.Collection;
 using NorneFen.Network;
 using NorneFen.UI;
 using Math = System.Math;

@@ -3,18 +3,11 @@ using NorneFen;
 using NorneFen.FX;
 using Newtonsoft.Json;
 using NorneFen.UI;
-using NorneFen.GDK.Resource;
-using NorneFen.Quest;
 using NorneFen.GDK;
-using NorneFen.Story;
-using TOP_Darwin;
-using NorneFen.Debugging;
-using NorneFen.GDK.Template;
 
 namespace TORRILIO
 {
     using NorneFen.GDK;
-    using NorneFen.GDK.UI;
     using NorneFen.Network;
 
     /// <summary>

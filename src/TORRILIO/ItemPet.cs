@@ -1,4 +1,3 @@
-using Photon;
 using NorneFen;
 using Newtonsoft.Json;
 using NorneFen.GDK;

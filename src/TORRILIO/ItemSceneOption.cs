@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
 using Newtonsoft.Json;
-using SimpleJSON;
 
 namespace TORRILIO
 {

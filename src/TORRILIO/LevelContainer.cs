@@ -3,8 +3,6 @@ using NorneFen;
 using NorneFen.GDK;
 using Newtonsoft.Json;
 using UnityEngine;
-using TORRILIO.Skill;
-using TORRILIO.Trigger;
 
 namespace TORRILIO
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.UI;
-using NorneFen.SocialPlatforms;
 using UnityEngine;
 
 namespace TORRILIO

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TORRILIO.Core;
 using NorneFen;
 
 namespace TORRILIO

@@ -268,9 +268,9 @@ namespace TORRILIO
 				// A house with a different id is removed before the new one is fetched, so only
 				// one house instance stays tied to this player.
 				if(house && house.idPair != houseIdPair)
-					StructureManager.instance.RemoveInstance(house);
+					GDK.StructureManager.instance.RemoveInstance(house);
 
-				mHouse = StructureManager.instance.GetOrRequestNetworkInstance(houseIdPair, false, true, null) as House;
+				mHouse = GDK.StructureManager.instance.GetOrRequestNetworkInstance(houseIdPair, false, true, null) as House;
 
 				if(!house)
 				{

@@ -239,7 +239,7 @@ namespace TORRILIO
 			if( !playerController.isSelfPlayer || !playerController.character.pathMover)
 				return;
 
-			if( character.status != Character.Status.Alive )
+			if( character.status != CharacterStatus.Normal )
 			{
 				if( character.showDebugString )
 				{

@@ -1,7 +1,6 @@
 using NorneFen;
 using NorneFen.UI;
 using NorneFen.GDK;
-using TORRILIO.GDK_Plugin;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,13 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using NorneFen;
-using NorneFen.NetOS;
-using NorneFen.NetOS.Client;
-using NorneFen.General.UserData;
-using NorneFen.Photon;
-using NorneFen.Administration;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using UtilityEx;
-using DG.Tweening;
 using NorneFen;
 
 namespace TORRILIO

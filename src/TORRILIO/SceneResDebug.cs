@@ -1,6 +1,4 @@
 using UnityEngine;
-using UtilityEx;
-using DG.Tweening;
 using NorneFen;
 using NorneFen.Network;
 using ExitGames.Client.Photon;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using Newtonsoft.Json;
 using NorneFen;
 using NorneFen.Network;
-using PP = ExitGames.Client.Photon.Protocol;
 
 namespace TORRILIO
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.Network;
-using TORRILIO.GDK_Plugin;
 
 namespace TORRILIO
 {

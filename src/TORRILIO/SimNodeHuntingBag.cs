@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using NorneFen;
-using TORRILIO.GDK_Plugin;
 
 namespace TORRILIO
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using NorneFen;
 using NorneFen.Network;
-using TORRILIO.GDK_Plugin;
 
 namespace TORRILIO
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using NorneFen;
-using TORRILIO.GDK_Plugin;
 
 namespace TORRILIO
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.FX;
-using LitJson;
 using NorneFen.Network;
 
 namespace TORRILIO

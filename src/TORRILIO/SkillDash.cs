@@ -2,7 +2,6 @@ using NorneFen;
 using NorneFen.FX;
 using NorneFen.GDK;
 using NorneFen.Network;
-using LitJson;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.Network;
-using LitJson;
 using UnityEngine;
 
 namespace TORRILIO

@@ -7,7 +7,6 @@ using NorneFen;
 using NorneFen.GDK;
 using NorneFen.Network;
 using NorneFen.UI;
-using NorneFen.Resource;
 
 namespace TORRILIO
 {

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.UI;
-using NorneFen.Resource;
 using NorneFen.Network;
 
 namespace TORRILIO

@@ -2,8 +2,6 @@ using System;
 using NorneFen;
 using NorneFen.UI;
 using NorneFen.Grid;
-using NorneFen.Content.Store;
-using NorneFen.Content.Store.UI;
 using UnityEngine;
 
 namespace TORRILIO

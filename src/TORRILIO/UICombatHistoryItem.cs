@@ -4,8 +4,6 @@ using NorneFen;
 using NorneFen.UI;
 using NorneFen.Grid;
 using NorneFen.SNS;
-using NorneFen.Content.Store;
-using NorneFen.Content.Store.UI;
 using UnityEngine;
 
 namespace TORRILIO

@@ -1,7 +1,5 @@
 using NorneFen.GDK;
 using NorneFen.SNS;
-using NorneFen.Content.Store;
-using NorneFen.Content.Store.UI.Item;
 using NorneFen.UI;
 using UnityEngine;
 

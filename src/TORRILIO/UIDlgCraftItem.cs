@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.UI;
-using XLua;
 
 namespace TORRILIO
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.UI;
-using XLua;
 
 
 namespace TORRILIO

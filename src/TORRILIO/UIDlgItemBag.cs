@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using NorneFen;
-using LuaInterface;
 using NorneFen.GDK;
 using NorneFen.UI;
-using XLua;
 
 namespace TORRILIO
 {

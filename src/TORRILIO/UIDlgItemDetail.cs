@@ -1,6 +1,5 @@
 using NorneFen;
 using NorneFen.Network;
-using Stores;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

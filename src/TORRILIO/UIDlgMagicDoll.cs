@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.UI;
+using FX = NorneFen.FX;
 
 namespace TORRILIO
 {

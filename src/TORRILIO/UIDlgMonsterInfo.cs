@@ -25,7 +25,7 @@ namespace TORRILIO
         public Transform monsterParent;
         [NorneFen.EditorButton("MakeRewardable")] public bool makeRewardable;
         [AdvancedList]
-        public List<ReplaceShader> replaceShaderList = new List<ReplaceShader>();
+        public List<UI3DRenderer.ReplaceShader> replaceShaderList = new List<UI3DRenderer.ReplaceShader>();
 
         public SceneGroup sceneGroup
         {

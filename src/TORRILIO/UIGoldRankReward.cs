@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
-using NorneFen.NetData;
 using NorneFen.UI;
 
 namespace TORRILIO

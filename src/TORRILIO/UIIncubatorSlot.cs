@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using NorneFen.UI;
-using TORRILIO.Core;
 using NorneFen;
 
 namespace TORRILIO

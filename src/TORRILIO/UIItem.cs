@@ -1,7 +1,6 @@
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.UI;
-using PathologicalGames;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using NorneFen;
 using NorneFen.Analytics;
 using NorneFen.UI;
-using NorneFen.UI.Network;
 
 using UnityEngine;
 using UnityEngine.UI;

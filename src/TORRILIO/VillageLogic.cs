@@ -1,5 +1,4 @@
 using NorneFen;
-using TORRILIO.Town;
 using System;
 using System.Collections;
 using UnityEngine;

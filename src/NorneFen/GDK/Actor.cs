@@ -949,7 +949,7 @@ namespace NorneFen.GDK
 			return actionInstance;
 		}
 
-		public ActionInstanceBase Execute(T actionType, ActorBase target, object arg)
+		public ActionInstanceBase Execute(T actionType, ActorBase target, object arg = null)
 		{
 			if(debug)
 				LogMon.Log("ActorBase.Execute() : actor(" + name + ") actionType(" + actionType.ToString() + ") target(" + (target ? target.name : "<null>") + ") arg(" + (arg != null ? arg.ToString() : "<null>") + ")", this);
@@ -978,7 +978,7 @@ namespace NorneFen.GDK
 			return actionInstance;
 		}
 
-		public ActionInstanceBase ClearAndExecute(T actionType, ActorBase target, object arg, bool force, bool includeNonCancellable)
+		public ActionInstanceBase ClearAndExecute(T actionType, ActorBase target = null, object arg = null, bool force = false, bool includeNonCancellable = false)
 		{
 			var actionInstance = Prepare(actionType, target, arg);
 			if(actionInstance == null)
@@ -997,7 +997,7 @@ namespace NorneFen.GDK
 			return actionInstance;
 		}
 
-		public bool ClearAndExecute(ActionInstanceBase actionInstance, bool force, bool includeNonCancellable)
+		public bool ClearAndExecute(ActionInstanceBase actionInstance, bool force, bool includeNonCancellable = false)
 		{
 			// If an action is running, Execute queues the new instance. The running action is then
 			// stopped, and the new instance is left in the queue to run after it.

@@ -226,7 +226,7 @@ namespace NorneFen.GDK
             ExecuteAction(actionInstance.action.actionName, speed, blend);
         }
 
-        public void ExecuteAction(string actionName, float speed, bool blend)
+        public void ExecuteAction(string actionName, float speed = 1f, bool blend = true)
         {
             _ExecuteAction(actionName, speed, blend);
         }

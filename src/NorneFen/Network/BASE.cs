@@ -85,12 +85,12 @@ namespace NorneFen.Network
 		{
 			ResponsePacket response = base.NewDummyResponse();
 			AuthenticateResponse responseData = response.packetData as AuthenticateResponse;
-			// An empty request id makes a fresh id, so the dummy result is Failed unless a user id
+			// An empty request id makes a fresh id: the dummy creates a new user unless a user id
 			// was sent.
 			responseData.UserId = UserId == Guid.Empty ? Guid.NewGuid() : UserId;
 			responseData.AuthId = AuthId;
 			responseData.UserName = string.IsNullOrEmpty(UserName) ? "Dummy_" + UnityEngine.Random.Range(1000, 10000) : UserName;
-			responseData.AuthResult = responseData.UserId == UserId ? AuthenticateResult.Authenticated : AuthenticateResult.UnAuthenticated;
+			responseData.AuthResult = responseData.UserId == UserId ? AuthenticateResult.Authenticated : AuthenticateResult.Created;
 			return response;
 		}
 	}

@@ -75,6 +75,20 @@ namespace UnityEngine
 			SetGlobalColor(IDToProperty(nameID), value);
 		}
 
+		/// <summary>The global set under the name, or 0 when none is.</summary>
+		public static float GetGlobalFloat(string name)
+		{
+			object value;
+			return sGlobals.TryGetValue(name, out value) && value is float ? (float)value : 0f;
+		}
+
+		/// <summary>The global set under the name, or clear when none is.</summary>
+		public static Color GetGlobalColor(string name)
+		{
+			object value;
+			return sGlobals.TryGetValue(name, out value) && value is Color ? (Color)value : new Color(0f, 0f, 0f, 0f);
+		}
+
 		public static void EnableKeyword(string keyword)
 		{
 			sKeywords.Add(keyword);

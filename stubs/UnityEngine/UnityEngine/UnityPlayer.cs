@@ -38,6 +38,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> sResources = new Dictionary<string, Object>();
 		static readonly Dictionary<string, MethodInfo> sMessages = new Dictionary<string, MethodInfo>();
 		static bool sQuitRequested;
+		static bool sClosed;
 
 		internal static bool creatingAsset;
 
@@ -59,8 +60,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Plays frames until Application.Quit is called or maxFrames have run (no limit when
-		/// negative); on quit the scripts get OnApplicationQuit and the player prefs are saved.
-		/// Returns the number of frames played.
+		/// negative); a quit closes the player. Returns the number of frames played.
 		/// </summary>
 		public static int Run(int maxFrames)
 		{
@@ -72,11 +72,22 @@ namespace UnityEngine
 			}
 
 			if (sQuitRequested)
-			{
-				SendToAll("OnApplicationQuit", null);
-				PlayerPrefs.Save();
-			}
+				Close();
 			return frames;
+		}
+
+		/// <summary>
+		/// Closes the player, as when the application quits or its window is closed: the scripts
+		/// get OnApplicationQuit once and the player prefs are written.
+		/// </summary>
+		public static void Close()
+		{
+			if (sClosed)
+				return;
+
+			sClosed = true;
+			SendToAll("OnApplicationQuit", null);
+			PlayerPrefs.Save();
 		}
 
 		/// <summary>Plays one frame: Start, Update, coroutines, invokes, LateUpdate, end of frame.</summary>
@@ -214,11 +225,24 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Ends every object, coroutine and scene without their messages and starts the clock and
-		/// the first scene again, so that each test begins in a new player. Settings stay.
+		/// Ends every object, coroutine and scene, as unloading all scenes does (the scripts get
+		/// OnDisable and OnDestroy, prefabs end without messages), and starts the clock and the
+		/// first scene again, so that each test begins in a new player. Settings stay.
 		/// </summary>
 		public static void Reset()
 		{
+			foreach (GameObject root in EnumerateRoots().ToArray())
+			{
+				try
+				{
+					DestroyGameObject(root);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
+
 			foreach (GameObject go in sGameObjects.ToArray())
 			{
 				foreach (Component c in go.mComponents)
@@ -238,6 +262,7 @@ namespace UnityEngine
 			sFrameEndActions.Clear();
 			sResources.Clear();
 			sQuitRequested = false;
+			sClosed = false;
 			Time.sTime = Time.sDeltaTime = Time.sUnscaledTime = Time.sUnscaledDeltaTime = Time.sLevelLoadTime = 0f;
 			Time.sFrameCount = 0;
 			Time.timeScale = 1f;

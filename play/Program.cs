@@ -1,0 +1,21 @@
+// The start: makes the first scene's objects, as Unity's player loads them from the scene file,
+// and plays frames until Application.Quit or the frame count given as the first argument; then
+// the player closes.
+using System;
+using UnityEngine;
+
+namespace Play
+{
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			int frames = args.Length > 0 ? int.Parse(args[0]) : -1;
+			FirstScene.Load();
+			int played = UnityPlayer.Run(frames);
+			UnityPlayer.Close();
+			Console.WriteLine("Played " + played + " frames.");
+			return 0;
+		}
+	}
+}
