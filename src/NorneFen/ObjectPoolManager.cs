@@ -100,6 +100,11 @@ namespace NorneFen
 				pool.Return(obj);
 		}
 
+		public static void Return<T>(T obj) where T : class
+		{
+			Return((object)obj);
+		}
+
 		/// <summary>
 		/// An empty pooled list.
 		/// </summary>

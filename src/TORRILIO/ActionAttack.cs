@@ -165,7 +165,7 @@ namespace TORRILIO
             }
             if (target.actorRes && target.actorRes.audioDamaged)
             {
-                SoundManager.instance.PlaySound(target.actorRes.audioDamaged, "Damage", soundAttachType: SoundManager.SoundAttachType.TargetPosition, attach: target.actorRes.transform);
+                SoundManager.instance.PlaySound(target.actorRes.audioDamaged, "Damage", attachType: SoundManager.SoundAttachType.TargetPosition, target: target.actorRes.transform);
             }
 
             if (damage.isCriticalHit)
@@ -403,7 +403,7 @@ namespace TORRILIO
                 // Sound On Attack
                 if (source && source.actorRes.audioDamage)
                 {
-                    SoundManager.instance.PlaySound(source.actorRes.audioDamage, "Damage", soundAttachType: SoundManager.SoundAttachType.TargetPosition, attach: source.actorRes.transform);
+                    SoundManager.instance.PlaySound(source.actorRes.audioDamage, "Damage", attachType: SoundManager.SoundAttachType.TargetPosition, target: source.actorRes.transform);
                 }
 
                 // Wait for attack animation

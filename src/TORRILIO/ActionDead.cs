@@ -31,7 +31,7 @@ namespace TORRILIO
             var sourceRes                   = actionInstance.source.actorRes as ActorRes;
             if (sourceRes && sourceRes.audioDead)
             {
-                SoundManager.instance.PlaySound(sourceRes.audioDead, "Dead", soundAttachType: SoundManager.SoundAttachType.TargetAttach, attach: sourceRes.transform);
+                SoundManager.instance.PlaySound(sourceRes.audioDead, "Dead", attachType: SoundManager.SoundAttachType.TargetAttach, target: sourceRes.transform);
             }
 
             while (!actionInstance.requestStop)

@@ -47,7 +47,7 @@ namespace TORRILIO
                 // The drop sound plays only for items going to the self character.
                 if (sourceActor.item.audioDrop && owner == D.selfCharacter)
                 {
-                    SoundManager.instance.PlaySound(sourceActor.item.audioDrop, sourceActor.item.soundTypeDrop, 1f, 1f, soundAttachType: SoundManager.SoundAttachType.TargetAttach);
+                    SoundManager.instance.PlaySound(sourceActor.item.audioDrop, sourceActor.item.soundTypeDrop, 1f, 1f, attachType: SoundManager.SoundAttachType.TargetAttach);
                 }
             }
 

@@ -335,7 +335,7 @@ namespace TORRILIO
         /// Spawns at fxSlots when present, otherwise under damageParent, otherwise at half the
         /// scaled height on the root. Only the first two paths apply the scale.
         /// </summary>
-        public void PlayFX(FXSet fx, Quaternion rotation, bool attach, float scale = 1.0f)
+        public void PlayFX(FXSet fx, Quaternion rotation, bool attach = false, float scale = 1.0f)
         {
             FXSet instance = null;
             // The scale is passed through a field because the pre-play callback takes only the
@@ -359,6 +359,11 @@ namespace TORRILIO
             {
                 instance.transform.rotation = rotation;
             }
+        }
+
+        public void PlayFX(FXSet fx)
+        {
+            PlayFX(fx, Quaternion.identity);
         }
 
         void OnPrePlayFX(FXBase fxBase)

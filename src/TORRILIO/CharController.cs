@@ -590,7 +590,7 @@ namespace TORRILIO
             return true;
         }
 
-        public SkillAttack GetNextAttackSkill(bool remove)
+        public SkillAttack GetNextAttackSkill(bool remove = false)
         {
             if (mQueuedAttackSkills.Count == 0)
             {
@@ -721,7 +721,7 @@ namespace TORRILIO
             }
         }
 
-        public ActionInstanceBase TeleportTo(System.Guid sceneId, string targetName, bool immediate, bool force, float castingTime)
+        public ActionInstanceBase TeleportTo(System.Guid sceneId, string targetName, bool immediate, bool force, float castingTime = 0f)
         {
             return TeleportTo(sceneId, targetName, Character.INVALID_POSITION, immediate, force, castingTime);
         }
@@ -731,7 +731,7 @@ namespace TORRILIO
             return TeleportTo(sceneId, string.Empty, targetPosition, immediate, force, castingTime);
         }
 
-        public ActionInstanceBase TeleportTo(System.Guid sceneId, bool immediate, bool force, float castingTime)
+        public ActionInstanceBase TeleportTo(System.Guid sceneId, bool immediate = false, bool force = false, float castingTime = 0f)
         {
             var scene = SceneManager.instance.GetTemplate(sceneId) as TORRILIO.Scene;
             if (!scene)
@@ -859,7 +859,7 @@ namespace TORRILIO
             }
         }
 
-        public virtual void Stop(bool force, bool includeNonCancellable = false)
+        public virtual void Stop(bool force = false, bool includeNonCancellable = false)
         {
             if (actor.debug)
             {
@@ -877,7 +877,7 @@ namespace TORRILIO
             }
         }
 
-        public virtual void StopAction(bool force, bool includeNonCancellable = false)
+        public virtual void StopAction(bool force = false, bool includeNonCancellable = false)
         {
             actor.ClearActions(force, includeNonCancellable);
         }

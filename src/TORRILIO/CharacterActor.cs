@@ -183,7 +183,7 @@ namespace TORRILIO
 			return false;
 		}
 
-		public void SetDead(bool dead)
+		public void SetDead(bool dead = true)
 		{
 			// Death is ignored outside a scene, in towns, and for untargettable actors, so status
 			// is never set to Dead there.

@@ -334,7 +334,7 @@ namespace TORRILIO
             return sceneData.monsterTickets;
         }
 
-        public int AddPkTicket(Scene scene, int ticketCount)
+        public int AddPkTicket(Scene scene, int ticketCount = 1)
         {
             if (!scene) return 0;
             SceneData sceneData = GetSceneData(scene.templateId, true);

@@ -503,7 +503,7 @@ namespace TORRILIO
 		/// Steps in one-second hits until the target's maximum HP is used up, capped at maxTime, so
 		/// the result is a whole number of seconds.
 		/// </summary>
-		public static float SimulateKillTime(Character attacker, Character target, float maxTime)
+		public static float SimulateKillTime(Character attacker, Character target, float maxTime = 60f)
 		{
 			float hp = target.pointContainer.MaxHP;
 			float t = 0;

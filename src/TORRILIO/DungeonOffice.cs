@@ -587,7 +587,7 @@ namespace TORRILIO {
         /// in an available scene group, and otherwise returns null. SceneManager.instance is used
         /// without a null check.
         /// </summary>
-        public UpgradeData GetUpgradeData(Guid sceneId, bool add) {
+        public UpgradeData GetUpgradeData(Guid sceneId, bool add = false) {
             string key = sceneId.ToString();
             UpgradeData upgradeData;
             Scene scene = SceneManager.instance.GetTemplate(sceneId) as Scene;

@@ -73,7 +73,7 @@ namespace TORRILIO
         // Saved data
         [DataObservable]
         [JsonProperty]
-        public ItemGrade itemGrade = ItemGrade.Common;
+        public ItemGrade itemGrade = ItemGrade.C;
         [DataObservable]
         [JsonProperty]
         public ItemShop shopType = ItemShop.Etc;
@@ -808,7 +808,7 @@ namespace TORRILIO
             }
         }
 
-        public NetworkSystemLog Trash(Character character, ItemStatus itemStatus, NetworkSystemLogLevel logLevel, string shortMessage, string fullMessage, params string[] logValues)
+        public NetworkSystemLog Trash(Character character, ItemStatus itemStatus, NetworkSystemLogLevel logLevel, string shortMessage, string fullMessage = "", params string[] logValues)
         {
             this.itemStatus = itemStatus;
             NetworkSystemLog log = TemplateInstanceExtension.dummyLog;

@@ -174,12 +174,12 @@ namespace TORRILIO
 					// count changes.
 					this.UpdateData("bonusSlotPrice", bonusSlotPrice);
 
-					onChangeSlotCount(this);
+					onChangeSlotCount.Invoke(this);
 
 					if (!ItemManager.instance.useItemContainerAsSubData)
 						this.MakeDirty();
 					else
-						this.MakeDirty(string.Empty, "Container");				
+						this.MakeDirty(0f, false, string.Empty, "Container");				
 				}
 			}
 		}
@@ -213,7 +213,7 @@ namespace TORRILIO
 			mBonusSlotCount = 0;
 		}
 
-		public override bool AddItemForce(NorneFen.GDK.Item itemInstance, bool stack,
+		public override bool AddItemForce(NorneFen.GDK.Item itemInstance, bool stack = true,
 			System.Action<NorneFen.GDK.Item, int, int> onStacked = null,
 			string logMessage = "",
 			bool overSlot = false)
@@ -348,7 +348,7 @@ namespace TORRILIO
 		//------------------------------------------------------------------------
 		#region Bonus Slot Implementation
 
-		public bool BuyBonusSlot(bool confirmBuy)
+		public bool BuyBonusSlot(bool confirmBuy = true)
 		{
 			var price = bonusSlotPrice;
 			if (price == null)

@@ -255,7 +255,7 @@ namespace TORRILIO
         /// </summary>
         public int GetMaxItemBagSlot(int count, bool isInventory)
         {
-            if (diceType == ItemDiceType.Chance)
+            if (diceType == ItemDiceType.Each)
             {
                 int requireSlot = 0;
                 foreach (ItemDropData spawnData_i in spawnDataList)

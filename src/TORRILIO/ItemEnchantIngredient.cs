@@ -88,8 +88,8 @@ namespace TORRILIO
 			if (!CanEnchantItem(enchantType, isFixedEnchant))
 				return false;
 
-			// Grade All skips the grade check; any other grade needs an exact or All rate entry.
-			if (itemGrade != ItemGrade.All)
+			// Grade None (all grades) skips the grade check; any other grade needs an exact or None rate entry.
+			if (itemGrade != ItemGrade.None)
 			{
 				ItemEnchantRate		ier		= GetItemEnchantRate(itemGrade);
 				if (ier == null)	return false;
@@ -108,7 +108,7 @@ namespace TORRILIO
 			{
 				if (enchantRates[i].itemGrade == itemGrade)
 					return enchantRates[i];
-				if (enchantRates[i].itemGrade == ItemGrade.All && normal == null)
+				if (enchantRates[i].itemGrade == ItemGrade.None && normal == null)
 					normal = enchantRates[i];
 			}
 			return normal;

@@ -1,5 +1,6 @@
 using System.Text;
 using NorneFen;
+using NorneFen.GDK;
 using UnityEngine;
 
 namespace TORRILIO

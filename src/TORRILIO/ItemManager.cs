@@ -156,7 +156,7 @@ namespace TORRILIO
             return GetItemDisplayname(item.templateName, item.itemGrade, item.displayEnchant, item.isFixedEnchant);
         }
 
-        public string GetItemDisplayname(string templateName, ItemGrade itemGrade, string displayEnchant, bool isFixedEnchant)
+        public string GetItemDisplayname(string templateName, ItemGrade itemGrade, string displayEnchant, bool isFixedEnchant = false)
         {
             sb.Length = 0;
             sb.Append("<color=#").Append(GetGradeColorString(itemGrade)).Append(">");

@@ -54,7 +54,7 @@ namespace TORRILIO
 
             // Runs even when nothing was rolled, so the cleared options are still applied and the
             // item is saved.
-            item.itemOptions.UpdateValues(mobilization: true);
+            item.itemOptions.UpdateValues(force: true);
             item.UpdateData("factorString", item.factorString);
             if (debug)
             {

@@ -127,7 +127,7 @@ namespace TORRILIO
 
 			// A merged or otherwise invalid result is reported as null while still returning
 			// success.
-			if (newItem.itemStatus != ItemStatus.Valid)
+			if (newItem.itemStatus != ItemStatus.Normal)
 				newItem = null;
 
 			return true;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using NorneFen.Network;
 using NorneFen.FX;
+using NorneFen.GDK;
 using NorneFen;
 
 namespace TORRILIO

@@ -197,7 +197,7 @@ namespace TORRILIO
         /// </summary>
         public override List<Item>     SpawnDropItems(Character killer, float rateScale, Scene scene = null)
         {
-            Drop dropInfo = null;
+            Drop dropInfo = default(Drop);
 
             float rateScale2 = rateScale;
             mItemDropDataList.Clear();

@@ -368,7 +368,7 @@ namespace TORRILIO
 			rate += pkingRate;
 
 			int goldCount = 0;
-			List<Item> items = playerController.character.huntingBag.slots;
+			List<NorneFen.GDK.Item> items = playerController.character.huntingBag.slots;
 			int itemCount = 0;
 			for (int i = 0; i < items.Count; i++)
 			{

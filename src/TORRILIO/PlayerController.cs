@@ -454,7 +454,7 @@ namespace TORRILIO
 					float itemDropRateScale = 1.0f;
 
 					if (killer)
-						itemDropRateScale = SceneManager.instance.GetDropRateScale(killer, item);
+						itemDropRateScale = SceneManager.instance.GetDropRateScale(killer, item, true);
 
 					ItemCurrency itemCurrency = item as ItemCurrency;
 					if (itemCurrency)
@@ -1053,7 +1053,7 @@ namespace TORRILIO
 		/// Exits without doing anything while already teleporting, while PKing with requirement
 		/// checks on, or with no scene.
 		/// </summary>
-		public void UsePortal(bool selectScene, bool checkRequirements, bool immediate = false, params SceneGroup[] sceneGroups)
+		public void UsePortal(bool selectScene = false, bool checkRequirements = true, bool immediate = false, params SceneGroup[] sceneGroups)
 		{
 			if (actor.debug)
 				LogMon.Log("PlayerController.UsePortal() : (" + character.characterName + ") selectScene (" + selectScene + ") checkRequirements (" + checkRequirements + ")");
@@ -1416,7 +1416,7 @@ namespace TORRILIO
 			if (clickedActor && clickedActor.character && clickedActor.character.status == CharacterStatus.Dead)
 				clickedActor = null;
 
-			if (isPlayingGame && actor.currentActionType == ActionType.None)
+			if (isPlayingGame && actor.currentActionType == ActionType.Idle)
 			{
 				CheckPlayAi();
 			}
@@ -1587,16 +1587,16 @@ namespace TORRILIO
 			{
 				if (D.selfScene.sceneOptions.isTown)
 				{
-					UIMainLayout.instance.MoveToTop(inputLocked: false, immediate: false);
+					UIMainLayout.instance.MoveToTop(animate: false, saveTarget: false);
 					DataProxy.instance.HideBarEditor();
 				}
 				else
 				{
 					if (UIMainLayout.editBarOpened == false)
-						UIMainLayout.instance._ReturnToSaved(inputLocked: false);
+						UIMainLayout.instance._ReturnToSaved(animate: false);
 
 					else if (UIMainLayout.status == UIMainLayout.Status.Top)
-						UIMainLayout.instance._MoveToEditBar(inputLocked: false);
+						UIMainLayout.instance._MoveToEditBar(animate: false);
 				}
 
 				UIMainLayout.instance.ChangedScene();
@@ -1837,14 +1837,14 @@ namespace TORRILIO
 				if (character.combatHistory)
 				{
 					character.combatHistory.CommitPKEvent(killer, killer.controller.combatScene,
-						isPortal ? CombatResult.PkPortal_Lose : CombatResult.PK_Lose, mDropItems,
+						isPortal ? CombatResult.PK_Lose_Portal : CombatResult.PK_Lose, mDropItems,
 						isSimulating ? simulatingTime : Clock.UtcNow);
                 }
 
 				if (killer.combatHistory)
 				{
 					killer.combatHistory.CommitPKEvent(character, killer.controller.combatScene,
-						isPortal ? CombatResult.PkPortal_Win : CombatResult.PK_Win, mDropItems,
+						isPortal ? CombatResult.PK_Win_Portal : CombatResult.PK_Win, mDropItems,
 						isSimulating ? simulatingTime : Clock.UtcNow);
 				}
 			}

@@ -260,7 +260,7 @@ namespace TORRILIO
 			}
 			return result;
 		}
-		public virtual bool IsSatisfied(Character character, Requirements consumedRequirements)
+		public virtual bool IsSatisfied(Character character, Requirements consumedRequirements = null)
 		{
 			CheckSetup();
 			if (!character) return false;
@@ -287,7 +287,7 @@ namespace TORRILIO
 		/// Groups are spent first, then ungrouped entries; nothing here checks again whether they
 		/// are satisfied.
 		/// </summary>
-		public virtual void Consume(Character character, Requirements consumedRequirements)
+		public virtual void Consume(Character character, Requirements consumedRequirements = null)
 		{
 			CheckSetup();
 			if (!character) return;

@@ -280,7 +280,7 @@ namespace TORRILIO
 		{
 		}
 
-		public float GetDropRateScale(Character character, Item item, bool fromPlayer)
+		public float GetDropRateScale(Character character, Item item, bool fromPlayer = false)
 		{
 			if (!character)
 				return 1f;

@@ -321,7 +321,7 @@ namespace TORRILIO
 			return monster;
 		}
 
-		public void SpawnMonsters(int count, List<MonsterController> monsters)
+		public void SpawnMonsters(int count, List<MonsterController> monsters = null)
 		{
 			if(AppManager.debugMode)
 				Debug.Log("SceneSpawnManager.SpawnMonsters() : scene (" + scene.templateName + ") / count (" + count + ")");
@@ -461,7 +461,7 @@ namespace TORRILIO
 			playerRespawnInfo.Sort(CompareRespawnInfo);
 		}
 
-		public void SpawnOtherPlayers(int count, bool dummyOnly)
+		public void SpawnOtherPlayers(int count, bool dummyOnly = false)
 		{
 			if(AppManager.debugMode)
 				Debug.Log("SceneSpawnManager.SpawnOtherPlayers() : scene (" + scene.templateName + ") / count (" + count + ")");

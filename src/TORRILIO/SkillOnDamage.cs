@@ -179,7 +179,7 @@ namespace TORRILIO {
 						"DamageScale", totalScale.ToString()
 					));
 
-				ActionAttack.ApplyDamage(damage.attacker as CharacterActor, damage.target as CharacterActor, 1.0f, totalScale, uiDamage: uiDamage, track: true);
+				ActionAttack.ApplyDamage(damage.attacker as CharacterActor, damage.target as CharacterActor, 1.0f, totalScale, uiDamage: uiDamage, isSkill: true);
 			}
 
 			if(fxDamage != null && owner.actor.actorRes.fxSlots != null)

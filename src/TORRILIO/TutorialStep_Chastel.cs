@@ -48,7 +48,7 @@ namespace TORRILIO
         {
             base.Release();
 
-            Item unequipped;
+            NorneFen.GDK.Item unequipped;
 
             // ProcessInventory unequips the weapon into the inventory, so an interrupted step
             // would leave the player unarmed without this.

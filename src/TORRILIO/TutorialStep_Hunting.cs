@@ -126,7 +126,7 @@ namespace TORRILIO
 
         protected override IEnumerator _ProcessCustomInput(string inputName) {
             if (inputName == "PickupItem") {
-                UIConsoleItem consoleItem = UIConsole.instanceList[0].FindConsoleItem<ConsoleItem_PickupItem>(x => x.itemTemplateId == firstDropItem.templateGuid);
+                NorneFen.UI.UIConsoleItem consoleItem = UIConsole.instanceList[0].FindConsoleItem<ConsoleItem_PickupItem>(x => x.itemTemplateId == firstDropItem.templateGuid);
 
                 if (consoleItem) {
                     dialog.SetupInputObject(consoleItem.gameObject, true, false);
@@ -417,7 +417,7 @@ namespace TORRILIO
             TimerManager.RemoveTimeScale("Tutorial");
         }
 
-        void OnChangeInventory1(ItemBag itemBag, int index, Item item)
+        void OnChangeInventory1(NorneFen.GDK.ItemBag itemBag, int index, NorneFen.GDK.Item item)
         {
             ItemUsable usable = item as ItemUsable;
             if (usable && usable.usableType == UsableItemType.HPPotion)
@@ -426,7 +426,7 @@ namespace TORRILIO
             }
         }
 
-        void OnChangeInventory2(ItemBag itemBag, Item item, int itemCount)
+        void OnChangeInventory2(NorneFen.GDK.ItemBag itemBag, NorneFen.GDK.Item item, int itemCount)
         {
             ItemUsable usable = item as ItemUsable;
             if (usable && usable.usableType == UsableItemType.HPPotion)
@@ -439,7 +439,7 @@ namespace TORRILIO
         /// Either bag event for the exact reward instance completes the step and persists it at
         /// once.
         /// </summary>
-        private void OnChangeHuntingBag1(ItemBag itemBag, int index, Item item)
+        private void OnChangeHuntingBag1(NorneFen.GDK.ItemBag itemBag, int index, NorneFen.GDK.Item item)
         {
             if (mRewardedItem == item)
             {
@@ -450,7 +450,7 @@ namespace TORRILIO
             }
         }
 
-        private void OnChangeHuntingBag2(ItemBag itemBag, Item item, int itemCount)
+        private void OnChangeHuntingBag2(NorneFen.GDK.ItemBag itemBag, NorneFen.GDK.Item item, int itemCount)
         {
             if (mRewardedItem == item)
             {

@@ -385,7 +385,7 @@ namespace TORRILIO
 			step.Release();
 		}
 
-		private void OnChangeHuntingBag(ItemBag itemBag, int index, NorneFen.GDK.Item item)
+		private void OnChangeHuntingBag(NorneFen.GDK.ItemBag itemBag, int index, NorneFen.GDK.Item item)
 		{
 		}
 
@@ -475,7 +475,7 @@ namespace TORRILIO
 				if (D.selfCharacter)
 					D.selfCharacter.AddSystemLog(NetworkSystemLogLevel.Information, "Tutorial.Skip", string.Empty, "Step", currentStep.tutorialName, "Description", currentStep.currentDescription, "Number", currentStep.currentNumber.ToString());
 				if (NorneFen.Analytics.AnalyticsManager.instance)
-					NorneFen.Analytics.AnalyticsManager.instance.LogEvent("Tutorial", string.Format("Skip-{0}/{1}", currentStep.tutorialName, currentStep.currentDescription), "Skip Tutorial", (double)currentStep.currentNumber);
+					NorneFen.Analytics.AnalyticsManager.instance.LogEvent("Tutorial", string.Format("Skip-{0}/{1}", currentStep.tutorialName, currentStep.currentDescription), "Skip Tutorial", (long)currentStep.currentNumber);
 
 				currentStep.isSkip = true;
 				currentStep.isComplete = true;

@@ -241,8 +241,8 @@ public class UIDlgItemDetail : DlgCommon
 	protected virtual void OnChangeItemStatus(NorneFen.GDK.Item _item, ItemStatus oldStatus)
 	{
 		var item = _item as Item;
-		// Closes when an item that was New changes status.
-		if (item && oldStatus == ItemStatus.New)
+		// Closes when an item that was Normal changes status.
+		if (item && oldStatus == ItemStatus.Normal)
 			CloseDialog();
 	}
 
@@ -526,10 +526,10 @@ public class UIDlgItemDetail : DlgCommon
 				uiItem.enchantLevel = data.enchantLevel;
 				// A fixed count shows as "(5)" and a range as "(1-3)".
 				uiItem.customText = data.itemCount.x == data.itemCount.y ? ("(" + data.itemCount.x.ToString("N0") + ")") : ("(" + data.itemCount.x.ToString("N0") + "-" + data.itemCount.y.ToString("N0") + ")");
-				// For DiceType.Independent each entry's spawnRate is shown as its own chance;
+				// For ItemDiceType.Each each entry's spawnRate is shown as its own chance;
 				// otherwise it is its share of the summed rates, e.g. rates 1, 1 and 2 show as
 				// 0.25, 0.25 and 0.5.
-				uiItem.dropRate = itemDrop.diceType == DiceType.Independent ? data.spawnRate : data.spawnRate / totalSpawnRate;
+				uiItem.dropRate = itemDrop.diceType == ItemDiceType.Each ? data.spawnRate : data.spawnRate / totalSpawnRate;
 				mDropBoxItemList.Add(uiItem);
 			}
 		}

@@ -502,7 +502,7 @@ namespace TORRILIO
 		protected virtual void Update()
 		{
 			if (pet)
-				this.UpdateData(pet, "incubationRate", pet.incubationRate);
+				pet.UpdateData("incubationRate", pet.incubationRate);
 		}
 
 		private Coroutine mMessageCoroutine = null;
@@ -558,7 +558,7 @@ namespace TORRILIO
 			if (!uiItemBag)
 				return;
 
-			if (petItem && petItem.itemStatus != ItemStatus.Equipped)
+			if (petItem && petItem.itemStatus != ItemStatus.Normal)
 				petItem = null;
 
 			if (uiItemBag.itemBag != D.selfCharacter.itemInventory)
@@ -571,7 +571,7 @@ namespace TORRILIO
 
 		/// <summary>
 		/// The Ingredient tab is the union of food, doll scrolls and incubators. The Pet tab shows
-		/// every ItemPet, while petItem only keeps equipped pets.
+		/// every ItemPet.
 		/// </summary>
 		protected virtual bool IsInList(NorneFen.GDK.Item _item)
 		{
@@ -611,7 +611,7 @@ namespace TORRILIO
 		/// One click can set several slots. A pet item selects the pet and a food item also becomes
 		/// the pet's chosen food. An incubator is only taken when the current pet can incubate.
 		/// </summary>
-		private void OnClickInventory(UIItemBagItem bagItem)
+		private void OnClickInventory(NorneFen.GDK.UIItemBagItem bagItem)
 		{
 			var item = bagItem.item as Item;
 
@@ -659,7 +659,7 @@ namespace TORRILIO
 		/// Equipped items are not in the inventory, so the matching ones are put at the front of
 		/// the list in the order of the EquipSlot enum, keeping the equipped pet first.
 		/// </summary>
-		private void OnBuildItemList(UIItemBag itemBag, List<NorneFen.GDK.Item> itemList)
+		private void OnBuildItemList(NorneFen.GDK.UIItemBag itemBag, List<NorneFen.GDK.Item> itemList)
 		{
 			if (D.selfCharacter == null)
 				return;
@@ -678,12 +678,12 @@ namespace TORRILIO
 		}
 
 		/// <summary>
-		/// An unequipped pet is dropped first, so the dialog only ever shows the equipped pet. Pass
+		/// A pet no longer in Normal status (sold, consumed...) is dropped first. Pass
 		/// refresh3D=false when only the bag tab changed, to skip rebuilding the preview actor.
 		/// </summary>
 		public void RefreshPet(bool refresh3D = true)
 		{
-			if (petItem && petItem.itemStatus != ItemStatus.Equipped)
+			if (petItem && petItem.itemStatus != ItemStatus.Normal)
 				petItem = null;
 
 			this.UpdateData();
@@ -744,7 +744,7 @@ namespace TORRILIO
 		/// </summary>
 		public void RefreshSlots()
 		{
-			if (petItem && petItem.itemStatus != ItemStatus.Equipped)
+			if (petItem && petItem.itemStatus != ItemStatus.Normal)
 				petItem = null;
 
 			foodItem = uiFoodSlot.item as ItemPetFood;

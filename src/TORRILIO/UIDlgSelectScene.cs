@@ -137,7 +137,7 @@ public class UIDlgSelectScene : NorneFen.GDK.UIDlgSelectScene
 	/// Loops until the dialog closes: waits for a selection, then runs the checks. A check that
 	/// clears selectedDone sends the loop back to waiting instead of breaking out.
 	/// </summary>
-	public IEnumerator ProcessSelectScene (bool checkRequirements, bool checkPenalty)
+	public IEnumerator ProcessSelectScene (bool checkRequirements, bool checkPenalty = true)
 	{
 		while (!closeCalled) {
 

@@ -21,7 +21,7 @@ namespace TORRILIO
         /// <summary>
         /// Static, so reopening the dialog returns to the same tab.
         /// </summary>
-        public static SettingCategory settingCategory = SettingCategory.Sound;
+        public static SettingCategory settingCategory = SettingCategory.Game;
 
         protected override void Awake()
         {

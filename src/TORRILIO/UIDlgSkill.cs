@@ -313,7 +313,7 @@ namespace TORRILIO
 			return true;
 		}
 
-		override protected void OnClickItemBag1(UIItemBagItem bagItem)
+		override protected void OnClickItemBag1(NorneFen.GDK.UIItemBagItem bagItem)
 		{
 			if (uiEnchantItem.isEnchanting)
 				return;

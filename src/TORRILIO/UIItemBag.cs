@@ -61,7 +61,7 @@ namespace TORRILIO
             base.BuildList();
         }
 
-        public void AddSelectedItem(Item item, bool clear)
+        public void AddSelectedItem(Item item, bool clear = false)
         {
             if (clear)
             {

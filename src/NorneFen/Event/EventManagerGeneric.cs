@@ -140,7 +140,7 @@ namespace NorneFen.Event
         public void RegisterHandler(T eventType, Action<T, IEventThrower, IEventTarget, object> handler, IEventThrower thrower) { GetHandlers(eventType).RegisterHandler(handler, thrower); }
         public void UnregisterHandler(T eventType, Action<T, IEventTarget, object> handler) { GetHandlers(eventType).UnregisterHandler(handler); }
         public void UnregisterHandler(T eventType, Action<T, IEventThrower, IEventTarget, object> handler, IEventThrower thrower) { GetHandlers(eventType).UnregisterHandler(handler, thrower); }
-        public void ThrowEvent(T eventType, object argument) { ThrowEvent(eventType, argument, 0.0f, null, null);  }
+        public void ThrowEvent(T eventType, object argument = null) { ThrowEvent(eventType, argument, 0.0f, null, null);  }
         public void ThrowEvent(T eventType, object argument, IEventThrower thrower) { ThrowEvent(eventType, argument, 0.0f, thrower, null); }
         public void ThrowEvent(T eventType, object argument, IEventTarget target) { ThrowEvent(eventType, argument, 0.0f, null, target); }
         public void ThrowEvent(T eventType, object argument, float delay) { ThrowEvent(eventType, argument, delay, null, null); }

@@ -139,6 +139,14 @@ namespace NorneFen.FX
                 attach, offset, instantiateRotation, onPrePlay, onPostPlay, mAdditionalTransforms);
         }
 
+        /// <summary>
+        /// Plays a clone under the given parent with this set's own attach, offset and rotation.
+        /// </summary>
+        public virtual FXSet PlayClone(Transform parent)
+        {
+            return PlayClone(parent, attach, offset, Quaternion.Euler(rotation));
+        }
+
         public virtual FXSet PlayClone(Transform parent, bool attach, Vector3 offset, Quaternion rotation, Action<FXBase> onPrePlay = null, Action<FXBase> onPostPlay = null, List<Transform> transforms = null)
         {
             // Offset and rotation are applied after cache instantiation, so the offset adds to

@@ -138,7 +138,7 @@ namespace NorneFen.GDK
 		/// Picks count entries by weight with replacement, so one entry can appear several times.
 		/// With rates 1 and 3, the second is picked about three times in four.
 		/// </summary>
-		public static void DiceCount<T>(this IObjectSpawner spawner, List<T> spawns, int count, bool clear = true) where T : ObjectSpawnDataBase, new()
+		public static void DiceCount<T>(this IObjectSpawner spawner, List<T> spawns, int count = 1, bool clear = true) where T : ObjectSpawnDataBase, new()
 		{
 			if (clear)
 				spawns.Clear();

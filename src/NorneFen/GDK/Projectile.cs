@@ -139,7 +139,7 @@ namespace NorneFen.GDK
             Clear();
         }
 
-        public Projectile PlayClone(FXSlots sourceSlots, FXSlots targetSlots, Vector3 targetOffset)
+        public Projectile PlayClone(FXSlots sourceSlots, FXSlots targetSlots, Vector3 targetOffset = default(Vector3))
         {
             // Each clone comes from the object cache and is returned there at the end of
             // ProcessPlay.
@@ -148,7 +148,7 @@ namespace NorneFen.GDK
             return clone;
         }
 
-        public Projectile PlayClone(Vector3 sourcePosition, FXSlots targetSlots, Vector3 targetOffset)
+        public Projectile PlayClone(Vector3 sourcePosition, FXSlots targetSlots, Vector3 targetOffset = default(Vector3))
         {
             Projectile clone = ObjectCacheManager.instance.InstantiateComponent<Projectile>(this, null, true);
             clone.Play(sourcePosition, targetSlots, targetOffset);

@@ -25,5 +25,22 @@ namespace NorneFen.GDK
         {
             get { return _dataSheet; }
         }
+
+        /// <summary>
+        /// Deselects the input object of every loaded structure, so none stays selected.
+        /// </summary>
+        public void ClearSelection()
+        {
+            foreach (var item in allInstances)
+            {
+                var structure = item as Structure;
+                if (!structure || !structure.actor || !structure.isLoaded)
+                    continue;
+
+                var inputObject = structure.actor.actorRes.GetComponentInChildren<InputObjectBase>();
+                if (inputObject)
+                    inputObject.isSelected = false;
+            }
+        }
     }
 }

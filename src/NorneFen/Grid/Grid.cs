@@ -1054,7 +1054,7 @@ namespace NorneFen.Grid {
       UpdateList();
     }
 
-    public void MoveToItem(float row, float col, bool immediate, bool freeMove = false, float duration = -1) {
+    public void MoveToItem(float row, float col, bool immediate = true, bool freeMove = false, float duration = -1) {
       if (!gridCamera) {
         if (scrollRect) {
           // Without a GridCamera the fallback feeds row into the x and col into the y of the
@@ -1071,7 +1071,7 @@ namespace NorneFen.Grid {
         return;
       MoveToPosition(mCameraTransform.parent.InverseTransformPoint(position), immediate, freeMove, duration);
     }
-    public void MoveToPosition(Vector3 position, bool immediate, float duration) {
+    public void MoveToPosition(Vector3 position, bool immediate, float duration = -1) {
       MoveToPosition(position, immediate, false, duration);
     }
     public void MoveToPosition(Vector3 position, bool immediate, bool freeMove, float duration) {

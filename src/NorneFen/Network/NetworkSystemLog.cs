@@ -111,7 +111,7 @@ namespace NorneFen.Network
 			return this;
 		}
 		
-		public NetworkSystemLog AddLogValues(INetworkSystemLogger logger, string key)
+		public NetworkSystemLog AddLogValues(INetworkSystemLogger logger, string key = "Item")
 		{
 			if (this == TemplateInstanceExtension.dummyLog)
 				return this;//ignore
