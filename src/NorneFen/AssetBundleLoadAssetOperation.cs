@@ -5,6 +5,10 @@ namespace NorneFen
 	/// </summary>
 	public abstract class AssetBundleLoadAssetOperation : AssetBundleLoadOperation
 	{
+		protected AssetBundleLoadAssetOperation(string assetBundleName) : base(assetBundleName)
+		{
+		}
+
 		/// <summary>
 		/// Null while loading, and when the bundle or the asset could not be loaded.
 		/// </summary>

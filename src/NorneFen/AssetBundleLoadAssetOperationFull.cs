@@ -7,23 +7,16 @@ namespace NorneFen
 	/// </summary>
 	public class AssetBundleLoadAssetOperationFull : AssetBundleLoadAssetOperation
 	{
-		private string mAssetBundleName;
 		private string mAssetName;
 		private Type mType;
 
 		private UnityEngine.Object mAsset;
 		private bool mIsDone = false;
 
-		public AssetBundleLoadAssetOperationFull(string assetBundleName, string assetName, Type type)
+		public AssetBundleLoadAssetOperationFull(string assetBundleName, string assetName, Type type) : base(assetBundleName)
 		{
-			mAssetBundleName = assetBundleName;
 			mAssetName = assetName;
 			mType = type;
-		}
-
-		private AssetBundleInfo assetBundle
-		{
-			get { return ManagerBase<AssetBundleManager>.instance ? ManagerBase<AssetBundleManager>.instance.GetAssetBundle(mAssetBundleName) : null; }
 		}
 
 		public override float Progress

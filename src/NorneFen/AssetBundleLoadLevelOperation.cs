@@ -8,23 +8,16 @@ namespace NorneFen
 	/// </summary>
 	public class AssetBundleLoadLevelOperation : AssetBundleLoadOperation
 	{
-		private string mAssetBundleName;
 		private string mLevelName;
 		private bool mIsAdditive;
 
 		private AsyncOperation mRequest;
 		private bool mIsDone = false;
 
-		public AssetBundleLoadLevelOperation(string assetBundleName, string levelName, bool isAdditive)
+		public AssetBundleLoadLevelOperation(string assetBundleName, string levelName, bool isAdditive) : base(assetBundleName)
 		{
-			mAssetBundleName = assetBundleName;
 			mLevelName = levelName;
 			mIsAdditive = isAdditive;
-		}
-
-		private AssetBundleInfo assetBundle
-		{
-			get { return ManagerBase<AssetBundleManager>.instance ? ManagerBase<AssetBundleManager>.instance.GetAssetBundle(mAssetBundleName) : null; }
 		}
 
 		/// <summary>
@@ -61,7 +54,7 @@ namespace NorneFen
 
 				if (!bundle || !bundle.isLoaded)
 				{
-					LogMon.LogError("AssetBundleLoadLevelOperation.IsDone() error : AssetBundle (" + mAssetBundleName + ") is not loaded, Level (" + mLevelName + ") !!!");
+					LogMon.LogError("AssetBundleLoadLevelOperation.IsDone() error : AssetBundle (" + assetBundleName + ") is not loaded, Level (" + mLevelName + ") !!!");
 					mIsDone = true;
 					return true;
 				}

@@ -8,6 +8,26 @@ namespace NorneFen
 	/// </summary>
 	public abstract class AssetBundleLoadOperation : IEnumerator
 	{
+		private string mAssetBundleName;
+
+		protected AssetBundleLoadOperation(string assetBundleName)
+		{
+			mAssetBundleName = assetBundleName;
+		}
+
+		protected string assetBundleName
+		{
+			get { return mAssetBundleName; }
+		}
+
+		/// <summary>
+		/// Null while the manager is gone or the bundle was never asked for.
+		/// </summary>
+		protected AssetBundleInfo assetBundle
+		{
+			get { return ManagerBase<AssetBundleManager>.instance ? ManagerBase<AssetBundleManager>.instance.GetAssetBundle(mAssetBundleName) : null; }
+		}
+
 		/// <summary>
 		/// How far the load is, from 0 to 1.
 		/// </summary>

@@ -1,75 +1,21 @@
 using System;
-using System.Collections.Generic;
 
 namespace NorneFen
 {
 	/// <summary>
-	/// A list of handlers taking no argument, called in the order they were added. A handler
-	/// added twice is called twice; Remove takes out one of them.
+	/// A list of handlers taking no argument, called in the order they were added (the list is
+	/// EventDelegatesBase's).
 	/// </summary>
-	public class EventDelegates0
+	public class EventDelegates0 : EventDelegatesBase<Action, ValueTuple>
 	{
-		public List<Action> delegates = new List<Action>();
-
-		public int Count
-		{
-			get { return delegates.Count; }
-		}
-
-		public void Add(Action handler)
-		{
-			if (handler == null)
-				return;
-
-			delegates.Add(handler);
-		}
-
-		public void Remove(Action handler)
-		{
-			delegates.Remove(handler);
-		}
-
-		public void Clear()
-		{
-			delegates.Clear();
-		}
-
-		/// <summary>
-		/// Takes the handlers of source in place of this list's own.
-		/// </summary>
-		public void CopyFrom(EventDelegates0 source)
-		{
-			delegates.Clear();
-			if (source != null)
-				delegates.AddRange(source.delegates);
-		}
-
-		/// <summary>
-		/// Calls the handlers of the moment: a handler added during the call is first called by
-		/// the next Invoke, one removed during it is not called any more.
-		/// </summary>
 		public void Invoke()
 		{
-			int count = delegates.Count;
-			if (count == 0)
-				return;
+			InvokeAll(default(ValueTuple));
+		}
 
-			if (count == 1)
-			{
-				Action handler = delegates[0];
-				handler();
-				return;
-			}
-
-			Action[] handlers = delegates.ToArray();
-			for (int i = 0; i < handlers.Length; ++i)
-			{
-				// Skipped when a handler called before it removed it.
-				if (i > 0 && !delegates.Contains(handlers[i]))
-					continue;
-
-				handlers[i]();
-			}
+		protected override void Call(Action handler, ValueTuple args)
+		{
+			handler();
 		}
 	}
 }

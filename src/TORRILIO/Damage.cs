@@ -86,28 +86,14 @@ namespace TORRILIO
 			ObjectPoolManager.Return(this);
 		}
 
+		/// <summary>
+		/// What Clear copies: a damage as new, never handed out.
+		/// </summary>
+		static readonly Damage sCleared = new Damage();
+
 		void Clear()
 		{
-			attacker = null;
-			target = null;
-			isSkill = false;
-			isMissed = false;
-			isCriticalHit = false;
-			damageTime = 0f;
-			basePhysicalDamage = 0f;
-			baseMagicalDamage = 0f;
-			damageRangeValue = 0f;
-			criticalRate = 0f;
-			hitDamage = 0f;
-			resultDamage = 0f;
-			physicalDamage = 0f;
-			magicalDamage = 0f;
-			reflectionDamage = 0f;
-			reflectedCount = 0;
-			uiDamage = null;
-			damageColor = Color.white;
-			projectile = null;
-			projectilePrefab = null;
+			CopyFrom(sCleared);
 		}
 
 		public void CopyFrom(Damage source)

@@ -83,11 +83,7 @@ namespace NorneFen.GDK
                 return null;
 
             while (mSlots.Count <= index)
-            {
-                var slot = new T();
-                mSlots.Add(slot);
-                SetupSlot(slot, mSlots.Count - 1);
-            }
+                AddSlot();
             return mSlots[index];
         }
 
@@ -119,9 +115,7 @@ namespace NorneFen.GDK
             if (checkSlotCount)
                 return null;
 
-            var newSlot = new T();
-            mSlots.Add(newSlot);
-            SetupSlot(newSlot, mSlots.Count - 1);
+            var newSlot = AddSlot();
             onChangeSlots.Invoke(this);
             newSlot.itemExchangeData = exchangeData;
             return newSlot;
@@ -259,6 +253,14 @@ namespace NorneFen.GDK
         static bool IsEmptySlot(T slot)
         {
             return slot == null || (string.IsNullOrEmpty(slot.exchangeId) && slot.resultItem.instanceId == Guid.Empty && slot.sourceItems.Count == 0);
+        }
+
+        T AddSlot()
+        {
+            var slot = new T();
+            mSlots.Add(slot);
+            SetupSlot(slot, mSlots.Count - 1);
+            return slot;
         }
 
         void SetupSlot(T slot, int index)

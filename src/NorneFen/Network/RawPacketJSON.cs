@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
 
 namespace NorneFen.Network
 {
@@ -31,17 +29,7 @@ namespace NorneFen.Network
 				json["PacketId"] = packet.packetId;
 			}
 
-			DataManager.DataClass dataClass = DataManager.instance.GetDataClass(dataContainer.GetType());
-			if (dataClass == null)
-				return;
-			for (int i = 0; i < dataClass.networkDataItemList.Count; ++i)
-			{
-				DataManager.DataItem item = dataClass.networkDataItemList[i];
-				if (!item.networkData.HasFlag(flags))
-					continue;
-				object value = item.GetValue(dataContainer);
-				json[item.dataName] = item.networkData.isJson ? JsonDotNetHelper.ToJson(value) : value;
-			}
+			RawPacketMembers.Write(json, item => item.dataName, dataContainer, flags);
 		}
 
 		/// <summary>
@@ -50,33 +38,7 @@ namespace NorneFen.Network
 		/// </summary>
 		public bool ParsePacket(IDataContainer dataContainer, ref string error)
 		{
-			DataManager.DataClass dataClass = DataManager.instance.GetDataClass(dataContainer.GetType());
-			if (dataClass == null)
-			{
-				error = "RawPacketJSON.ParsePacket() : (" + dataContainer.GetType() + ") is not a data class";
-				return false;
-			}
-			for (int i = 0; i < dataClass.networkDataItemList.Count; ++i)
-			{
-				DataManager.DataItem item = dataClass.networkDataItemList[i];
-				object value;
-				if (!json.TryGetValue(item.dataName, out value))
-					continue;
-				try
-				{
-					if (item.networkData.isJson && value is string)
-						value = Newtonsoft.Json.JsonConvert.DeserializeObject((string)value, item.dataType, JsonDotNetHelper.serializer_Default.jsonSettings);
-					else if (value != null && !item.dataType.IsInstanceOfType(value))
-						value = JToken.FromObject(value).ToObject(item.dataType, JsonDotNetHelper.serializer_Default.jsonSerializer);
-					item.SetValue(dataContainer, value);
-				}
-				catch (Exception e)
-				{
-					error = "RawPacketJSON.ParsePacket() : (" + dataContainer.GetType() + "." + item.dataName + ") " + e.Message;
-					return false;
-				}
-			}
-			return true;
+			return RawPacketMembers.Read(json, item => item.dataName, true, dataContainer, "RawPacketJSON.ParsePacket()", ref error);
 		}
 
 		public string ToJson()

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace NorneFen.Network
@@ -39,17 +38,7 @@ namespace NorneFen.Network
 				parameters[(byte)PacketData.PacketId] = packet.packetId;
 			}
 
-			DataManager.DataClass dataClass = DataManager.instance.GetDataClass(dataContainer.GetType());
-			if (dataClass == null)
-				return;
-			for (int i = 0; i < dataClass.networkDataItemList.Count; ++i)
-			{
-				DataManager.DataItem item = dataClass.networkDataItemList[i];
-				if (!item.networkData.HasFlag(flags))
-					continue;
-				object value = item.GetValue(dataContainer);
-				parameters[item.networkData.parameterCode] = item.networkData.isJson ? JsonDotNetHelper.ToJson(value) : value;
-			}
+			RawPacketMembers.Write(parameters, item => item.networkData.parameterCode, dataContainer, flags);
 		}
 
 		/// <summary>
@@ -63,30 +52,7 @@ namespace NorneFen.Network
 			if (response != null && parameters.TryGetValue((byte)PacketData.IsLastPacket, out value) && value is bool)
 				response.isLastPacket = (bool)value;
 
-			DataManager.DataClass dataClass = DataManager.instance.GetDataClass(dataContainer.GetType());
-			if (dataClass == null)
-			{
-				error = "RawPacketPUN.ParsePacket() : (" + dataContainer.GetType() + ") is not a data class";
-				return false;
-			}
-			for (int i = 0; i < dataClass.networkDataItemList.Count; ++i)
-			{
-				DataManager.DataItem item = dataClass.networkDataItemList[i];
-				if (!parameters.TryGetValue(item.networkData.parameterCode, out value))
-					continue;
-				try
-				{
-					if (item.networkData.isJson && value is string)
-						value = Newtonsoft.Json.JsonConvert.DeserializeObject((string)value, item.dataType, JsonDotNetHelper.serializer_Default.jsonSettings);
-					item.SetValue(dataContainer, value);
-				}
-				catch (Exception e)
-				{
-					error = "RawPacketPUN.ParsePacket() : (" + dataContainer.GetType() + "." + item.dataName + ") " + e.Message;
-					return false;
-				}
-			}
-			return true;
+			return RawPacketMembers.Read(parameters, item => item.networkData.parameterCode, false, dataContainer, "RawPacketPUN.ParsePacket()", ref error);
 		}
 
 		public string ToJson()
