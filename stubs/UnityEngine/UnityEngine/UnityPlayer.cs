@@ -36,7 +36,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> sDestroys = new List<KeyValuePair<Object, float>>();
 		static readonly List<Action> sFrameEndActions = new List<Action>();
 		static readonly Dictionary<string, Object> sResources = new Dictionary<string, Object>();
-		static readonly Dictionary<string, MethodInfo> sMessages = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, bool), MethodInfo> sMessages = new Dictionary<(Type, string, bool), MethodInfo>();
 		static bool sQuitRequested;
 		static bool sClosed;
 
@@ -556,7 +556,7 @@ namespace UnityEngine
 
 		static MethodInfo FindMessage(Type type, string name, bool withValue)
 		{
-			string key = type.FullName + ":" + name + (withValue ? ":1" : ":0");
+			var key = (type, name, withValue);
 			MethodInfo method;
 			lock (sMessages)
 			{
