@@ -7,5 +7,15 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 
 		public Vector3 size { get; set; } = Vector3.one;
+
+		public override Bounds bounds
+		{
+			get { return WorldBounds(new Bounds(center, size)); }
+		}
+
+		internal override bool Intersect(Ray ray, out float distance)
+		{
+			return IntersectBox(ray, new Bounds(center, size), out distance);
+		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.RaycastHit: where a physics ray hit a collider.
+// Stand-in for Unity's UnityEngine.RaycastHit: where a physics ray hit a collider, and how far
+// along the ray.
 namespace UnityEngine
 {
 	public struct RaycastHit
