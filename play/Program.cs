@@ -1,6 +1,6 @@
 // The start: makes the first scene's objects, as Unity's player loads them from the scene file,
-// and plays frames until Application.Quit or the frame count given as the first argument; then
-// the player closes.
+// and plays frames until Application.Quit or the frame count given as the first argument, with
+// the lines of standard input as the player's touches and keys; then the player closes.
 using System;
 using UnityEngine;
 
@@ -12,6 +12,7 @@ namespace Play
 		{
 			int frames = args.Length > 0 ? int.Parse(args[0]) : -1;
 			FirstScene.Load();
+			UnityPlayer.input = Console.In;
 			int played = UnityPlayer.Run(frames);
 			UnityPlayer.Close();
 			Console.WriteLine("Played " + played + " frames.");

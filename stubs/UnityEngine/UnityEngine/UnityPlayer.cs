@@ -1,11 +1,13 @@
 // Part of the Unity stand-in (no Unity type): the player, which Unity runs for the scripts. It
 // keeps the objects, sends the scripts' messages, runs their coroutines and invoked methods,
-// and drives the frame loop: Run(frames) plays frames until Application.Quit or the count. The
-// start and the tests use its settings (version, paths, platform) and NewPrefab, AddResource,
-// Pause, Focus and Reset, which Unity's own player does through its build and editor.
+// and drives the frame loop: Run(frames) plays frames until Application.Quit or the count,
+// reading the player's input lines (input) between them. The start and the tests use its
+// settings (version, paths, platform), input, and NewPrefab, AddResource, Pause, Focus and
+// Reset, which Unity's own player does through its build, editor and devices.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine.SceneManagement;
@@ -25,6 +27,11 @@ namespace UnityEngine
 		public static string persistentDataPath;
 		/// <summary>The name of the scene the player starts in.</summary>
 		public static string firstSceneName = "Main";
+		/// <summary>
+		/// The player's input device: lines of text, one read between frames (see InputDevice);
+		/// none after its end. Reset clears it.
+		/// </summary>
+		public static TextReader input;
 		#endregion
 
 		static readonly List<GameObject> sGameObjects = new List<GameObject>();
@@ -60,13 +67,15 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Plays frames until Application.Quit is called or maxFrames have run (no limit when
-		/// negative); a quit closes the player. Returns the number of frames played.
+		/// negative), carrying out the input's lines between them; a quit closes the player.
+		/// Returns the number of frames played.
 		/// </summary>
 		public static int Run(int maxFrames)
 		{
 			int frames = 0;
 			while (!sQuitRequested && (maxFrames < 0 || frames < maxFrames))
 			{
+				InputDevice.BeforeFrame();
 				RunFrame();
 				frames++;
 			}
@@ -226,8 +235,9 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Ends every object, coroutine and scene, as unloading all scenes does (the scripts get
-		/// OnDisable and OnDestroy, prefabs end without messages), and starts the clock and the
-		/// first scene again, so that each test begins in a new player. Settings stay.
+		/// OnDisable and OnDestroy, prefabs end without messages), and starts the clock, the
+		/// input device and the first scene again, so that each test begins in a new player.
+		/// Settings stay; the input is cleared.
 		/// </summary>
 		public static void Reset()
 		{
@@ -267,6 +277,7 @@ namespace UnityEngine
 			Time.sFrameCount = 0;
 			Time.timeScale = 1f;
 			SceneManager.Reset();
+			InputDevice.Reset();
 			PlayerPrefs.Unload();
 		}
 		#endregion

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.EventSystems.EventSystem: the scene's hub of UI events. It
 // holds the selected object (sending deselect and select to the objects through ExecuteEvents),
 // runs the first enabled input module on its object each frame, and answers whether a pointer
-// is over an object. Its raycasts find nothing: nothing is rendered to be hit.
+// is over an object: in the frame of a UI tap from the player's input device, or as the input
+// module tracks it. Its raycasts find nothing: nothing is rendered to be hit.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -109,11 +110,14 @@ namespace UnityEngine.EventSystems
 			return IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
 		}
 
-		/// <summary>Whether the pointer of that id is over an object, as the input module in use tracks it.</summary>
+		/// <summary>
+		/// Whether the pointer of that id is over an object: in the frame of a UI tap from the
+		/// player's input device, or as the input module in use tracks it.
+		/// </summary>
 		public bool IsPointerOverGameObject(int pointerId)
 		{
 			BaseInputModule module = currentInputModule;
-			return module != null && module.IsPointerOverGameObject(pointerId);
+			return InputDevice.pointerOverUI || (module != null && module.IsPointerOverGameObject(pointerId));
 		}
 
 		/// <summary>Nothing is rendered, so no raycaster hits anything: the list comes back empty.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems.RaycastResult: one hit of an event system
-// raycast, the object hit and where. The stand-in's raycasts find nothing, so results are the
-// ones a caller fills in.
+// raycast, the object hit and where. The stand-in's event system raycasts find nothing, so
+// results are the ones a caller fills in.
 namespace UnityEngine.EventSystems
 {
 	public struct RaycastResult

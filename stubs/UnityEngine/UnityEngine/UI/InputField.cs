@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.UI.InputField: a text entry. It keeps its text, raising
-// onValueChanged when the text changes, and the check for typed characters (onValidateInput)
-// that typing would go through; nothing is typed here, so only the scripts set the text.
+// onValueChanged when the text changes. The player's input device types into it: the typed
+// characters replace the text (as the field selects all when it takes the focus), each through
+// the check for typed characters (onValidateInput), and then the edit ends (onEndEdit).
 using System;
 using UnityEngine.Events;
 
@@ -16,10 +17,17 @@ namespace UnityEngine.UI
 		{
 		}
 
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
 		[SerializeField]
 		string mText = string.Empty;
 		[SerializeField]
 		OnChangeEvent mOnValueChanged = new OnChangeEvent();
+		[SerializeField]
+		SubmitEvent mOnEndEdit = new SubmitEvent();
 
 		public OnValidateInput onValidateInput { get; set; }
 
@@ -41,6 +49,26 @@ namespace UnityEngine.UI
 		{
 			get { return mOnValueChanged; }
 			set { mOnValueChanged = value; }
+		}
+
+		/// <summary>Raised with the text when an edit ends.</summary>
+		public SubmitEvent onEndEdit
+		{
+			get { return mOnEndEdit; }
+			set { mOnEndEdit = value; }
+		}
+
+		/// <summary>Types the characters in place of the text, as the device's keyboard does, then ends the edit.</summary>
+		internal void Type(string typed)
+		{
+			text = string.Empty;
+			foreach (char c in typed)
+			{
+				char added = onValidateInput != null ? onValidateInput(mText, mText.Length, c) : c;
+				if (added != '\0')
+					text = mText + added;
+			}
+			mOnEndEdit.Invoke(mText);
 		}
 	}
 }
