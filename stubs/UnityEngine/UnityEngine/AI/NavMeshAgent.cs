@@ -1,9 +1,11 @@
 // Stand-in for Unity's UnityEngine.AI.NavMeshAgent: moves its game object over the navigation
-// mesh. With the stand-in's mesh walkable everywhere, a destination is reached in a straight line
-// at the agent's speed, a step each frame of the game clock, turning the object to face its way
-// unless updateRotation is off; it stops at the destination. Without a path, a velocity that is
-// set moves the agent and slows down at the agent's acceleration. An agent that is disabled or
-// on an inactive game object does not move, and calls that would move it do nothing.
+// mesh (the stand-in's walkable ground, see NavMesh). A destination is taken to the nearest point
+// of the ground and reached in a straight line at the agent's speed, a step each frame of the
+// game clock, turning the object to face its way unless updateRotation is off; the agent stops
+// at its stopping distance from the destination, and where a step would leave the ground.
+// Without a path, a velocity that is set moves the agent and slows down at the agent's
+// acceleration. An agent that is not on the ground, disabled or on an inactive game object does
+// not move, and calls that would move it do nothing.
 namespace UnityEngine.AI
 {
 	public sealed class NavMeshAgent : Behaviour
@@ -25,13 +27,20 @@ namespace UnityEngine.AI
 
 		public float radius { get; set; } = 0.5f;
 
+		/// <summary>How far from the destination the agent stops.</summary>
+		public float stoppingDistance { get; set; }
+
 		/// <summary>While stopped, the agent keeps its path but does not move along it.</summary>
 		public bool isStopped { get; set; }
 
-		/// <summary>Whether the agent stands on the mesh: an active one always does, as the mesh is everywhere.</summary>
+		/// <summary>Whether the agent is active and on the ground.</summary>
 		public bool isOnNavMesh
 		{
-			get { return isActiveAndEnabled; }
+			get
+			{
+				Vector3 ground;
+				return isActiveAndEnabled && NavMesh.OnGround(transform.position, out ground);
+			}
 		}
 
 		public bool hasPath
@@ -71,9 +80,10 @@ namespace UnityEngine.AI
 			}
 		}
 
+		/// <summary>Goes to the point of the ground nearest the target; false off the ground.</summary>
 		public bool SetDestination(Vector3 target)
 		{
-			if (!isActiveAndEnabled)
+			if (!isOnNavMesh || !NavMesh.Nearest(target, out target))
 				return false;
 
 			mDestination = target;
@@ -99,10 +109,10 @@ namespace UnityEngine.AI
 			isStopped = false;
 		}
 
-		/// <summary>Puts the agent at the point at once, with no path.</summary>
+		/// <summary>Puts the agent at once on the ground at the point, with no path; false where there is no ground.</summary>
 		public bool Warp(Vector3 newPosition)
 		{
-			if (!isActiveAndEnabled)
+			if (!isActiveAndEnabled || !NavMesh.OnGround(newPosition, out newPosition))
 				return false;
 
 			transform.position = newPosition;
@@ -111,7 +121,7 @@ namespace UnityEngine.AI
 			return true;
 		}
 
-		/// <summary>True when the straight line to the target leaves the mesh, which it never does: the hit is the target.</summary>
+		/// <summary>True when the straight line to the target leaves the ground: the hit is where it leaves.</summary>
 		public bool Raycast(Vector3 targetPosition, out NavMeshHit hit)
 		{
 			Vector3 position = transform.position;
@@ -125,6 +135,12 @@ namespace UnityEngine.AI
 				return;
 
 			Transform t = transform;
+			if (!isOnNavMesh)
+			{
+				mVelocity = Vector3.zero;
+				return;
+			}
+
 			if (!mHasPath)
 			{
 				// A set velocity moves the agent for this frame, then dies out.
@@ -142,9 +158,10 @@ namespace UnityEngine.AI
 			}
 
 			Vector3 toGo = mDestination - t.position;
-			if (toGo.magnitude <= speed * deltaTime)
+			float left = toGo.magnitude - stoppingDistance;
+			if (left <= speed * deltaTime)
 			{
-				t.position = mDestination;
+				Move(t, toGo.normalized * Mathf.Max(0f, left));
 				mHasPath = false;
 				mVelocity = Vector3.zero;
 				return;
@@ -154,9 +171,12 @@ namespace UnityEngine.AI
 			Move(t, mVelocity * deltaTime);
 		}
 
+		/// <summary>Steps, up to where the step would leave the ground.</summary>
 		void Move(Transform t, Vector3 step)
 		{
-			t.position += step;
+			NavMeshHit hit;
+			NavMesh.Raycast(t.position, t.position + step, out hit, NavMesh.AllAreas);
+			t.position = hit.position;
 			Vector3 facing = new Vector3(step.x, 0f, step.z);
 			if (updateRotation && facing.sqrMagnitude > 0f)
 				t.rotation = Quaternion.LookRotation(facing);
