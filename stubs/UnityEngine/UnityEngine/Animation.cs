@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEngine.Animation: the legacy clip player. The stand-in has no
-// animation clips, so an Animation has no states: it keeps its wrap mode, plays nothing and
-// never counts as playing, and animation[name] is null, as for a clip that was never added.
+// Stand-in for Unity's UnityEngine.Animation: the legacy clip player. No clip is ever added to
+// one here, so an Animation has no states: it keeps its wrap mode, plays nothing and never
+// counts as playing, and animation[name] is null, as for a clip that was never added.
 namespace UnityEngine
 {
 	public sealed class Animation : Behaviour

@@ -1,8 +1,13 @@
-// Stand-in for Unity's UnityEngine.Animator: the state-machine animation player. The stand-in
-// has no state machines or clips: an Animator keeps the parameters set on it (triggers stay set
-// until reset, as no transition consumes them) and plays the state that Play or CrossFade names,
-// whose normalized time grows with the game clock at the Animator's speed while it is enabled and
-// active, one pass of a state lasting a second. Rebind forgets the parameters and the state.
+// Stand-in for Unity's UnityEngine.Animator: the state-machine animation player. It keeps the
+// parameters set on it and plays one state at a time, whose time grows with the game clock at
+// the Animator's speed while it is enabled and active. Its controller's clips are its states (see
+// RuntimeAnimatorController): it starts in the default state; a state named after a clip plays
+// it for the clip's length, in passes when the clip loops, and sends each of the clip's events as
+// a message to the scripts of the Animator's game object when its time passes; a state that does
+// not loop goes back to the default state in the frame after its pass ends; a trigger named
+// after a state goes to it from its start, in the Animator's next update. Other triggers stay
+// set until reset. Play and CrossFade go to a state at once; a state with no clip lasts a
+// second. Rebind forgets the parameters and the state.
 using System.Collections.Generic;
 using System.Text;
 
@@ -11,14 +16,22 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		const string kLayerName = "Base Layer";
-		/// <summary>Seconds of one pass of any state, as the stand-in has no clips to measure.</summary>
+		/// <summary>Seconds of one pass of a state that has no clip.</summary>
 		const float kStateLength = 1f;
 
 		static uint[] sCrcTable;
 
 		readonly Dictionary<string, object> mParameters = new Dictionary<string, object>();
+		readonly HashSet<string> mTriggers = new HashSet<string>();
 		string mStateName;
 		float mStateTime;
+
+		public Animator()
+		{
+			UnityPlayer.AddEngineUpdate(this);
+		}
+
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
 		public float speed { get; set; } = 1f;
 
@@ -56,11 +69,13 @@ namespace UnityEngine
 		public void SetTrigger(string name)
 		{
 			mParameters[name] = true;
+			mTriggers.Add(name);
 		}
 
 		public void ResetTrigger(string name)
 		{
 			mParameters[name] = false;
+			mTriggers.Remove(name);
 		}
 
 		public void SetBool(string name, bool value)
@@ -96,6 +111,27 @@ namespace UnityEngine
 		#endregion
 
 		#region States
+		AnimationClip FindClip(string stateName)
+		{
+			return runtimeAnimatorController != null ? runtimeAnimatorController.FindClip(stateName) : null;
+		}
+
+		/// <summary>Seconds of one pass of the state: its clip's length.</summary>
+		float StateLength(AnimationClip clip)
+		{
+			return clip != null && clip.length > 0f ? clip.length : kStateLength;
+		}
+
+		/// <summary>The controller's first clip names the default state.</summary>
+		string defaultState
+		{
+			get
+			{
+				AnimationClip[] clips = runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : null;
+				return clips != null && clips.Length > 0 ? clips[0].name : null;
+			}
+		}
+
 		/// <summary>Plays the state from its start, unless it is the state playing already.</summary>
 		public void Play(string stateName)
 		{
@@ -107,11 +143,10 @@ namespace UnityEngine
 		public void Play(string stateName, int layer, float normalizedTime)
 		{
 			mStateName = stateName;
-			mStateTime = normalizedTime * kStateLength;
-			UnityPlayer.AddEngineUpdate(this);
+			mStateTime = normalizedTime * StateLength(FindClip(stateName));
 		}
 
-		/// <summary>Goes to the state; with no clips to blend, at once.</summary>
+		/// <summary>Goes to the state; with nothing to blend, at once.</summary>
 		public void CrossFade(string stateName, float normalizedTransitionDuration)
 		{
 			Play(stateName);
@@ -121,20 +156,68 @@ namespace UnityEngine
 		public void Rebind()
 		{
 			mParameters.Clear();
+			mTriggers.Clear();
 			mStateName = null;
 			mStateTime = 0f;
 		}
 
-		/// <summary>The state played (with no name and no hashes before any Play).</summary>
+		/// <summary>The state played (with no name and no hashes before any state).</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			UnityPlayer.AddEngineUpdate(this);
-			return new AnimatorStateInfo(mStateName, kLayerName, kStateLength, mStateTime / kStateLength);
+			if (mStateName == null && defaultState != null)
+				Play(defaultState);
+
+			AnimationClip clip = FindClip(mStateName);
+			return new AnimatorStateInfo(mStateName, kLayerName, StateLength(clip), mStateTime / StateLength(clip));
 		}
 
+		/// <summary>
+		/// Goes to the state a trigger names, or back to the default state after a pass that does
+		/// not loop, then plays on, sending the clip's events that the time passes.
+		/// </summary>
 		internal override void EngineUpdate()
 		{
+			foreach (string trigger in mTriggers)
+			{
+				if (FindClip(trigger) != null)
+				{
+					ResetTrigger(trigger);
+					Play(trigger, -1, 0f);
+					break;
+				}
+			}
+
+			AnimationClip clip = FindClip(mStateName);
+			bool ended = (clip == null || !clip.isLooping) && mStateTime >= StateLength(clip);
+			if ((mStateName == null || ended) && defaultState != null && mStateName != defaultState)
+			{
+				Play(defaultState);
+				clip = FindClip(mStateName);
+			}
+
+			if (mStateName == null)
+				return;
+
+			float from = mStateTime;
 			mStateTime += Time.deltaTime * speed;
+			if (clip != null)
+				SendEvents(clip, from, mStateTime);
+		}
+
+		/// <summary>Sends the clip's events whose time lies from the state's time before up to its time now.</summary>
+		void SendEvents(AnimationClip clip, float from, float to)
+		{
+			float length = StateLength(clip);
+			int lastPass = clip.isLooping ? (int)(to / length) : 0;
+			foreach (AnimationEvent evt in clip.mEvents.ToArray())
+			{
+				for (int pass = clip.isLooping ? (int)(from / length) : 0; pass <= lastPass; pass++)
+				{
+					float time = pass * length + evt.time;
+					if (time >= from && time < to)
+						gameObject.SendMessage(evt.functionName, null, SendMessageOptions.RequireReceiver);
+				}
+			}
 		}
 		#endregion
 	}

@@ -5,6 +5,7 @@ namespace UnityEngine
 	public enum WrapMode
 	{
 		Default = 0,
+		Loop = 2,
 		ClampForever = 8,
 	}
 }
