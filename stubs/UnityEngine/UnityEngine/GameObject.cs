@@ -37,7 +37,7 @@ namespace UnityEngine
 			mComponents.Add(t);
 			UnityPlayer.Register(this);
 			if (!asset)
-				MoveToScene(SceneManager.activeSceneData);
+				MoveToScene(SceneManager.newObjectScene);
 
 			if (components != null)
 			{

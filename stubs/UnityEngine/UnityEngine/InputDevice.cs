@@ -3,7 +3,8 @@
 // action, then one frame runs. Each line is echoed as "> line" when it is carried out:
 //   tap NAME         a tap on the active object named NAME, or at the path A/B/C (the end of its
 //                    hierarchy path); the last such object in hierarchy order, the one drawn on
-//                    top. A UI object (under a Canvas, or without a Collider) gets pointer down,
+//                    top; failing that, the active text that reads NAME, as a button's label
+//                    is read. A UI object (under a Canvas, or without a Collider) gets pointer down,
 //                    up and click through ExecuteEvents.ExecuteHierarchy, and the event system
 //                    has the pointer over an object in that frame. An object with a Collider out
 //                    of the UI is touched: the left mouse button goes down at the collider's
@@ -162,6 +163,16 @@ namespace UnityEngine
 			foreach (GameObject go in UnityPlayer.EnumerateGameObjects(false))
 			{
 				if (go.name == name && ("/" + PathOf(go.transform)).EndsWith("/" + path, StringComparison.Ordinal))
+					found = go;
+			}
+			if (found != null)
+				return found;
+
+			// A button is also known by the label it shows, as a person reads it.
+			foreach (GameObject go in UnityPlayer.EnumerateGameObjects(false))
+			{
+				Text text = go.GetComponent<Text>();
+				if (text != null && text.enabled && text.text == path)
 					found = go;
 			}
 			return found;

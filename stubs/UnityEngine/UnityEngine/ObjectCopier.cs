@@ -75,7 +75,7 @@ namespace UnityEngine
 			}
 			else
 			{
-				clone.MoveToScene(SceneManagement.SceneManager.activeSceneData);
+				clone.MoveToScene(SceneManagement.SceneManager.newObjectScene);
 				if (position.HasValue)
 				{
 					t.position = position.Value;

@@ -43,6 +43,7 @@ namespace UnityEngine
 		static readonly List<KeyValuePair<Object, float>> sDestroys = new List<KeyValuePair<Object, float>>();
 		static readonly List<Action> sFrameEndActions = new List<Action>();
 		static readonly Dictionary<string, Object> sResources = new Dictionary<string, Object>();
+		static readonly Dictionary<string, Action> sSceneBuilders = new Dictionary<string, Action>();
 		static readonly Dictionary<(Type, string, bool), MethodInfo> sMessages = new Dictionary<(Type, string, bool), MethodInfo>();
 		static bool sQuitRequested;
 		static bool sClosed;
@@ -309,6 +310,22 @@ namespace UnityEngine
 			sResources[path] = asset;
 		}
 
+		/// <summary>
+		/// Registers the builder of a scene of the build: loading the scene by name runs it, as
+		/// Unity's player loads the scene's file; its new objects go into that scene.
+		/// </summary>
+		public static void AddScene(string name, Action build)
+		{
+			sSceneBuilders[name] = build;
+		}
+
+		internal static void BuildScene(string name)
+		{
+			Action build;
+			if (sSceneBuilders.TryGetValue(name, out build))
+				build();
+		}
+
 		internal static Object GetResource(string path)
 		{
 			Object asset;
@@ -438,6 +455,8 @@ namespace UnityEngine
 				}
 			}
 
+			// Every script gets OnDestroy while the hierarchy's components still live, as in
+			// Unity, where they end together after the messages.
 			foreach (GameObject g in hierarchy)
 			{
 				foreach (Component c in g.mComponents.ToArray())
@@ -445,8 +464,13 @@ namespace UnityEngine
 					MonoBehaviour b = c as MonoBehaviour;
 					if (b != null && b.mAwoken && !b.mDestroyed)
 						SendMessageTo(b, "OnDestroy", null);
-					EndComponent(c);
 				}
+			}
+
+			foreach (GameObject g in hierarchy)
+			{
+				foreach (Component c in g.mComponents.ToArray())
+					EndComponent(c);
 				g.mDestroyed = true;
 				sGameObjects.Remove(g);
 			}

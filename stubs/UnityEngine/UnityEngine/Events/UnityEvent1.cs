@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Events.UnityEvent<T0>: an event with one argument whose
-// listeners, added with AddListener, Invoke calls in the order they were added (the bookkeeping is
+// listeners Invoke calls, the persistent ones first, then those added with AddListener in the order they were added (the bookkeeping is
 // UnityEventBase's).
 using System;
 
@@ -20,6 +20,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistent(arg0);
 			Delegate[] calls = CallsToInvoke();
 			if (calls == null)
 			{

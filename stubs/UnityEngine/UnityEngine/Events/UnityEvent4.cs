@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Events.UnityEvent<T0, T1, T2, T3>: an event with four arguments whose
-// listeners, added with AddListener, Invoke calls in the order they were added (the bookkeeping is
+// listeners Invoke calls, the persistent ones first, then those added with AddListener in the order they were added (the bookkeeping is
 // UnityEventBase's).
 using System;
 
@@ -20,6 +20,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
 		{
+			InvokePersistent(arg0, arg1, arg2, arg3);
 			Delegate[] calls = CallsToInvoke();
 			if (calls == null)
 			{

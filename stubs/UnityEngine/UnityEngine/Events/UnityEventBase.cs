@@ -1,15 +1,28 @@
 // Stand-in for Unity's UnityEngine.Events.UnityEventBase: the listener bookkeeping that UnityEvent
 // and UnityEvent<T0..T3> share. Listeners are called in the order they were added; one added or
 // removed while Invoke runs takes effect from the next Invoke. The inspector's persistent
-// listeners have no stand-in: scenes are built in code, so every listener comes from AddListener.
+// listeners (a target object and the name of its method, serialized, so that a copy made by
+// Instantiate calls the copied target) come first; content code sets them with
+// AddPersistentListener, as the inspector would.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
 	[Serializable]
 	public abstract class UnityEventBase
 	{
+		[Serializable]
+		class PersistentCall
+		{
+			public Object target;
+			public string methodName;
+		}
+
+		[SerializeField]
+		List<PersistentCall> mPersistentCalls = new List<PersistentCall>();
+
 		// Listeners added at run time are not serialized data, so a copy made by Instantiate
 		// starts without them, as in Unity.
 		[NonSerialized]
@@ -65,6 +78,47 @@ namespace UnityEngine.Events
 				mSnapshot = mCalls.ToArray();
 			}
 			return mSnapshot;
+		}
+	
+		/// <summary>A listener set in the inspector: the target's method of that name, public or not.</summary>
+		public void AddPersistentListener(Object target, string methodName)
+		{
+			mPersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+		}
+
+		/// <summary>
+		/// Calls the persistent listeners whose target lives, with the event's arguments where the
+		/// method takes them, or with none.
+		/// </summary>
+		internal void InvokePersistent(params object[] args)
+		{
+			foreach (PersistentCall call in mPersistentCalls.ToArray())
+			{
+				if (!call.target)
+					continue;
+
+				MethodInfo method = null;
+				foreach (MethodInfo m in call.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					int count = m.GetParameters().Length;
+					if (m.Name == call.methodName && (count == 0 || count == args.Length) && (method == null || count > 0))
+						method = m;
+				}
+				if (method == null)
+				{
+					Debug.LogError("UnityEvent: " + call.target.GetType().Name + " has no method " + call.methodName);
+					continue;
+				}
+
+				try
+				{
+					method.Invoke(call.target, method.GetParameters().Length == 0 ? null : args);
+				}
+				catch (TargetInvocationException e)
+				{
+					Debug.LogException(e.InnerException ?? e);
+				}
+			}
 		}
 	}
 }

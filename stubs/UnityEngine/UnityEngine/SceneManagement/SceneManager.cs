@@ -1,7 +1,9 @@
 // Stand-in for Unity's UnityEngine.SceneManagement.SceneManager: scenes by name. Scenes are not
-// written: loading one makes it empty and active; a single load ends the objects of the scenes
-// before it, except those kept with DontDestroyOnLoad. An asynchronous load ends on the next
-// frame, and sceneLoaded is raised for each load.
+// written: loading one runs the builder that the start registered for its name with
+// UnityPlayer.AddScene (a scene without one is empty), whose new objects go into that scene; a
+// single load ends the objects of the scenes before it, except those kept with
+// DontDestroyOnLoad, and makes the new one active. An asynchronous load ends on the next frame,
+// and sceneLoaded is raised for each load.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -12,6 +14,7 @@ namespace UnityEngine.SceneManagement
 		static readonly List<SceneData> sScenes = new List<SceneData>();
 		static SceneData sActive;
 		static SceneData sDontDestroyOnLoad;
+		static SceneData sBuilding;
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
@@ -34,6 +37,12 @@ namespace UnityEngine.SceneManagement
 
 			sActive = new SceneData { name = UnityPlayer.firstSceneName, buildIndex = 0, isLoaded = true };
 			sScenes.Add(sActive);
+		}
+
+		/// <summary>Where a new game object goes: the scene being loaded while its builder runs, else the active one.</summary>
+		internal static SceneData newObjectScene
+		{
+			get { return sBuilding ?? activeSceneData; }
 		}
 
 		internal static SceneData dontDestroyOnLoadScene
@@ -63,6 +72,7 @@ namespace UnityEngine.SceneManagement
 			sScenes.Clear();
 			sActive = null;
 			sDontDestroyOnLoad = null;
+			sBuilding = null;
 		}
 
 		public static int sceneCount { get { EnsureFirstScene(); return sScenes.Count; } }
@@ -179,6 +189,16 @@ namespace UnityEngine.SceneManagement
 				}
 				sActive = scene;
 				Time.sLevelLoadTime = Time.sTime;
+			}
+
+			sBuilding = scene;
+			try
+			{
+				UnityPlayer.BuildScene(scene.name);
+			}
+			finally
+			{
+				sBuilding = null;
 			}
 
 			scene.isLoaded = true;
