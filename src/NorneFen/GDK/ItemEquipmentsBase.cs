@@ -159,12 +159,12 @@ namespace NorneFen.GDK
 
         public bool SaveNetworkData(bool force = false)
         {
-            return ((ITemplateInstanceSubData)this).SaveNetworkData(force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
         }
 
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses)
         {
-            return ((ITemplateInstanceSubData)this).LoadNetworkData(onResponses);
+            return TemplateInstanceSubDataExtension.LoadNetworkData(this, onResponses);
         }
 
         [NetworkData(0x15, false, false, false, "Container")]
