@@ -380,6 +380,19 @@ namespace TORRILIO
 			set { this.CheckUpdateData(nameof(isValidName), ref mIsValidName, value); }
 		}
 
+		/// <summary>
+		/// The server's verdict on a saved name comes with the answer to its save: the name is
+		/// valid when the update succeeded, not when it was refused as not unique or not allowed.
+		/// </summary>
+		public override void OnPreReceive(ResponsePacket response)
+		{
+			base.OnPreReceive(response);
+
+			var update = response.packetData as UpdateTInstanceResponse;
+			if (update != null && response.errorCode == NetworkErrorCode.OK && networkDataStatus.networkSavingFlags.Contains(NETWORK_FLAG_NAME))
+				isValidName = update.Result == TInstanceUpdateResult.Success;
+		}
+
 		public PKDifficulty pkDifficulty
 		{
 			get { return PKManager.instance ? PKManager.instance.GetPKDifficulty(this) : PKDifficulty.None; }

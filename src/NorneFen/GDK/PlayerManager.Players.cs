@@ -7,7 +7,7 @@ namespace NorneFen.GDK
     {
         /// <summary>
         /// The player of that user id, made from the prefab (the default player prefab when none
-        /// is given) the first time, with the user id as its instance id.
+        /// is given) the first time, with the user id as its instance id and its user.
         /// </summary>
         public T AddPlayer<T>(Guid userId, T prefab) where T : Player
         {
@@ -22,7 +22,10 @@ namespace NorneFen.GDK
                 return null;
             }
 
-            return this.CreateInstance(template.templateId, userId) as T;
+            player = this.CreateInstance(template.templateId, userId);
+            if (player)
+                player.userId = userId;
+            return player as T;
         }
     }
 }

@@ -11,7 +11,9 @@ namespace NorneFen.UI
 	public class DialogManager : ManagerBase<DialogManager>
 	{
 		/// <summary>
-		/// Opened dialogs go under this transform; under the manager itself when not set.
+		/// Opened dialogs go under this transform; when not set, at the root of the active scene,
+		/// so that a scene change ends them. The waiting, loading-scene and quitting indicators
+		/// go under the manager itself, as they outlive scene changes.
 		/// </summary>
 		public Transform dialogParent;
 
@@ -230,7 +232,8 @@ namespace NorneFen.UI
 			if (debug)
 				LogMon.Log("DialogManager._OpenDialog() : " + dialogType);
 
-			DialogBase dialog = Instantiate(prefab, dialogParent ? dialogParent : transform);
+			bool indicator = dialogType == waitingDialogType || dialogType == loadingSceneDialogType || dialogType == quittingDialogType;
+			DialogBase dialog = indicator ? Instantiate(prefab, transform) : dialogParent ? Instantiate(prefab, dialogParent) : Instantiate(prefab);
 			dialog.dialogType = dialogType;
 			if (!dialog.gameObject.activeSelf)
 				dialog.gameObject.SetActive(true);
