@@ -1,0 +1,28 @@
+// The texts that the jobs show, in English, as the localization manager's table holds them.
+using NorneFen;
+using UnityEngine;
+using static Play.Content;
+
+namespace Play
+{
+	public static class Localization
+	{
+		static readonly string[,] sEnglish =
+		{
+			{ "Button/OK", "OK" },
+			{ "Button/Cancel", "Cancel" },
+			{ "Dialog/CharacterName/Title", "Name" },
+			{ "Dialog/CharacterName/Content", "Enter your character's name" },
+		};
+
+		public static LocalizationManager Add(GameObject root)
+		{
+			LocalizationManager manager = Add<LocalizationManager>(root);
+			LocalizationManager.Language english = new LocalizationManager.Language { language = SystemLanguage.English.ToString() };
+			for (int i = 0; i < sEnglish.GetLength(0); i++)
+				english.texts.Add(new LocalizationManager.LocalizedString { key = sEnglish[i, 0], text = sEnglish[i, 1] });
+			manager.languages.Add(english);
+			return manager;
+		}
+	}
+}

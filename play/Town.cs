@@ -1,0 +1,61 @@
+// The town: the Unity scene "Town" (its scene logic, camera, ground and the town's main layout)
+// and the game's town scene template, whose level is that Unity scene.
+using TORRILIO;
+using UnityEngine;
+using static Play.Content;
+
+namespace Play
+{
+	public static class Town
+	{
+		/// <summary>The Unity scene's name, as the build lists it.</summary>
+		public const string Name = "Town";
+
+		/// <summary>The game's town scene: its level is the Unity scene, its ground the walkable one there.</summary>
+		public static TORRILIO.Scene NewTownTemplate()
+		{
+			TORRILIO.Scene town = Templates.Template<TORRILIO.Scene>("Town", Templates.TownId);
+			town._templateName = "Town";
+			town.sceneLevel = Name;
+			town.sceneOptions.isTown = true;
+			town.sceneOptions.respawnScene = true;
+			return town;
+		}
+
+		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
+		public static void Load()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.transform.position = new Vector3(0f, 15f, -15f);
+			camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+
+			TORRILIO.SceneRes res = new GameObject("SceneRes").AddComponent<TORRILIO.SceneRes>();
+			res.sceneBounds = new Bounds(Vector3.zero, new Vector3(40f, 10f, 40f));
+			res.accessPoint = Child(res.gameObject, "AccessPoint").transform;
+			GameObject ground = Child(res.gameObject, "Ground");
+			ground.isStatic = true;
+			ground.AddComponent<BoxCollider>().size = new Vector3(40f, 0.1f, 40f);
+			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
+
+			New<TownLogic>("TownLogic", logic => logic.defaultCharacter = Templates.HeroId);
+			NewMainLayout();
+		}
+
+		/// <summary>
+		/// The town's main layout: the self character's name, and the buttons of the jobs that
+		/// start in the town.
+		/// </summary>
+		static void NewMainLayout()
+		{
+			New<UIMainLayout>("MainLayout", layout =>
+			{
+				layout.gameObject.AddComponent<RectTransform>();
+				layout.gameObject.AddComponent<Canvas>();
+				Bind(Text(layout.gameObject, "CharacterName"), DataProxy.instance, "selfCharacter.characterName");
+				Button(layout.gameObject, "BtnRename", CharacterManager.instance, "ChangeCharacterName");
+			});
+		}
+	}
+}
