@@ -18,6 +18,11 @@ namespace TORRILIO
         }
 
         /// <summary>
+        /// The status the character holds while the action lasts.
+        /// </summary>
+        protected virtual CharacterStatus status { get { return CharacterStatus.Paralyzed; } }
+
+        /// <summary>
         /// arg must be a boxed float giving seconds; a character is paralyzed until that runs out
         /// or a stop is asked for.
         /// </summary>
@@ -28,7 +33,7 @@ namespace TORRILIO
             var character                   = actionInstance.source.character as Character;
             if (character)
             {
-                character.status            = CharacterStatus.Paralyzed;
+                character.status            = status;
             }
 
             while (elapsed < duration && !actionInstance.requestStop)
@@ -37,9 +42,9 @@ namespace TORRILIO
                 elapsed                     += Time.deltaTime;
             }
 
-            // Status is reset only if it is still Paralyzed, so a status set by something else
+            // Status is reset only if it is still this one, so a status set by something else
             // during the time, such as death, is kept.
-            if (character && character.status == CharacterStatus.Paralyzed)
+            if (character && character.status == status)
             {
                 character.ResetStatus();
             }
@@ -49,7 +54,7 @@ namespace TORRILIO
         {
             var character                   = actionInstance.source.character as Character;
             // Also resets here, because a stopped sequence may never reach its own reset.
-            if (character && character.status == CharacterStatus.Paralyzed)
+            if (character && character.status == status)
             {
                 character.ResetStatus();
             }

@@ -1,13 +1,13 @@
 namespace TORRILIO
 {
-    using UnityEngine;
-    using System.Collections;
-    using System.Collections.Generic;
-
     /*
      * @brief Stun
      */
-    public class ActionStun : Action
+    /// <summary>
+    /// Paralysis under the Stun status: arg is the duration in seconds, and the character is
+    /// stunned until that runs out or a stop is asked for.
+    /// </summary>
+    public class ActionStun : ActionParalyzed
     {
         public override ActionType      actionType
         {
@@ -17,43 +17,6 @@ namespace TORRILIO
             }
         }
 
-        /// <summary>
-        /// arg must be a boxed float giving seconds; a character is stunned until that runs out
-        /// or a stop is asked for.
-        /// </summary>
-        protected override IEnumerator ProcessExecute(NorneFen.GDK.ActionInstanceBase actionInstance)
-        {
-            var duration                    = (float)actionInstance.arg;
-            var elapsed                     = 0f;
-            var character                   = actionInstance.source.character as Character;
-            if (character)
-            {
-                character.status            = CharacterStatus.Stun;
-            }
-
-            while (elapsed < duration && !actionInstance.requestStop)
-            {
-                yield return null;
-                elapsed                     += Time.deltaTime;
-            }
-
-            // Status is reset only if it is still Stun, so a status set by something else during
-            // the time, such as death, is kept.
-            if (character && character.status == CharacterStatus.Stun)
-            {
-                character.ResetStatus();
-            }
-        }
-
-        protected override IEnumerator  ProcessStop(NorneFen.GDK.ActionInstanceBase actionInstance)
-        {
-            var character                   = actionInstance.source.character as Character;
-            // Also resets here, because a stopped sequence may never reach its own reset.
-            if (character && character.status == CharacterStatus.Stun)
-            {
-                character.ResetStatus();
-            }
-            return base.ProcessStop(actionInstance);
-        }
+        protected override CharacterStatus status { get { return CharacterStatus.Stun; } }
     }
 }
