@@ -1,6 +1,6 @@
-// Stand-in for Unity's UnityEngine.Event: the GUI event being handled. No one types or clicks on
-// this player, so the current event is a plain layout pass unless the start or a test sets one
-// (a key press, for example).
+// Stand-in for Unity's UnityEngine.Event: the GUI event being handled. The player's GUI pass
+// (ImmediateGUI) sets it: a repaint, or the Return key going down when a typed edit ends; outside
+// the pass it is a plain layout pass unless the start or a test sets one.
 namespace UnityEngine
 {
 	public sealed class Event

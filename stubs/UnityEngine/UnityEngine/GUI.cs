@@ -1,6 +1,8 @@
 // Stand-in for Unity's UnityEngine.GUI: the immediate-mode GUI controls placed by rectangle. This
-// player has no screen, so nothing is drawn: a button is never pressed, a window runs its contents
-// and stays where it was put, and the colours and skin are kept for the scripts that read them.
+// player has no screen: labels and buttons are noted for the input device (ImmediateGUI), which
+// prints them and presses a button that a tap names; a window runs its contents under its title
+// and stays where it was put; the keyboard focus is on the text field typed into last; the
+// colours and skin are kept for the scripts that read them.
 namespace UnityEngine
 {
 	public static class GUI
@@ -30,12 +32,13 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text)
 		{
+			ImmediateGUI.Label(text);
 		}
 
-		/// <summary>Never pressed: no one clicks on this player.</summary>
+		/// <summary>True in the pass after a tap on its text.</summary>
 		public static bool Button(Rect position, string text)
 		{
-			return false;
+			return ImmediateGUI.Button(text);
 		}
 
 		public static void DrawTexture(Rect position, Texture image)
@@ -52,19 +55,28 @@ namespace UnityEngine
 		/// </summary>
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
 		{
-			func(id);
+			ImmediateGUI.BeginWindow(text);
+			try
+			{
+				func(id);
+			}
+			finally
+			{
+				ImmediateGUI.EndWindow();
+			}
 			return clientRect;
 		}
 
-		/// <summary>Names the next control; no control takes the focus here, so the name is not kept.</summary>
+		/// <summary>Names the next control, so that it can take the keyboard focus by that name.</summary>
 		public static void SetNextControlName(string name)
 		{
+			ImmediateGUI.SetNextControlName(name);
 		}
 
-		/// <summary>The name of the control that has the keyboard focus: none on this player.</summary>
+		/// <summary>The name of the control that has the keyboard focus: the text field typed into last.</summary>
 		public static string GetNameOfFocusedControl()
 		{
-			return string.Empty;
+			return ImmediateGUI.focused;
 		}
 	}
 }

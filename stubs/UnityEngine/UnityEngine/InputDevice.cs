@@ -1,7 +1,9 @@
 // Part of the Unity stand-in (no Unity type): the player's input device, a person's touches and
 // keys. They come as lines of text from UnityPlayer.input, read between frames: one line, one
 // action, then one frame runs. Each line is echoed as "> line" when it is carried out:
-//   tap NAME         a tap on the active object named NAME, or at the path A/B/C (the end of its
+//   tap NAME         a tap on the button or toggle of that text that the last OnGUI pass drew
+//                    (drawn over all else), pressed in the next pass (ImmediateGUI); failing
+//                    that, on the active object named NAME, or at the path A/B/C (the end of its
 //                    hierarchy path); the last such object in hierarchy order, the one drawn on
 //                    top; failing that, the active text that reads NAME, as a button's label
 //                    is read. A UI object (under a Canvas, or without a Collider) gets pointer down,
@@ -9,15 +11,19 @@
 //                    has the pointer over an object in that frame. An object with a Collider out
 //                    of the UI is touched: the left mouse button goes down at the collider's
 //                    centre on Camera.main's screen, and comes up in a second frame.
-//   type NAME TEXT   TEXT typed into the InputField on NAME in place of its text, then its end
-//                    of edit.
+//   type NAME TEXT   TEXT typed into the OnGUI text field of that name (its control name, or the
+//                    label before it) in the next pass, Return ending the edit; failing that,
+//                    into the InputField on NAME in place of its text, then its end of edit.
 //   key KEYCODE      the key is down for one frame.
 //   wait N           N frames pass.
+//   pause SECONDS    the app goes to the background (OnApplicationPause(true)) while that many
+//                    seconds of the device's clock pass, then comes back (OnApplicationPause(false)).
 //   screen           prints every active Canvas, in hierarchy order (the scenes in load order,
 //                    the objects kept with DontDestroyOnLoad last): its object's name, then
 //                    indented its active texts in quotes and its active buttons' names in
 //                    brackets, in hierarchy order; what lies under a nested active Canvas is
-//                    printed under that Canvas's own heading.
+//                    printed under that Canvas's own heading. Then what the last OnGUI pass
+//                    drew, under the name of each object whose script drew it.
 // A tap or type whose object is not there yet waits for it, frames running, up to 600 frames;
 // then it is given up with an error line. A line that cannot be read is reported and skipped.
 using System;
@@ -101,12 +107,13 @@ namespace UnityEngine
 			{
 				case "tap":
 					if (rest.Length > 0)
-						return WithObject(line, rest, Tap);
+						return WithObject(line, rest, Tap, () => ImmediateGUI.Tap(rest));
 					break;
 				case "type":
 					string[] field = rest.Split(new[] { ' ' }, 2);
+					string typed = field.Length > 1 ? field[1] : string.Empty;
 					if (rest.Length > 0)
-						return WithObject(line, field[0], go => Type(go, field.Length > 1 ? field[1] : string.Empty));
+						return WithObject(line, field[0], go => Type(go, typed), () => ImmediateGUI.Type(field[0], typed));
 					break;
 				case "key":
 					KeyCode key;
@@ -124,6 +131,16 @@ namespace UnityEngine
 						return frames > 0;
 					}
 					break;
+				case "pause":
+					double seconds;
+					if (double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) && seconds >= 0)
+					{
+						UnityPlayer.Pause(true);
+						System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+						UnityPlayer.Pause(false);
+						return true;
+					}
+					break;
 				case "screen":
 					if (rest.Length == 0)
 					{
@@ -138,8 +155,15 @@ namespace UnityEngine
 		}
 
 		/// <summary>Acts on the object at the path, or waits a frame for it to appear.</summary>
-		static bool WithObject(string line, string path, Func<GameObject, bool> act)
+		static bool WithObject(string line, string path, Func<GameObject, bool> act, Func<bool> actOnGUI)
 		{
+			// The immediate-mode GUI is drawn over everything else: its controls are found first.
+			if (actOnGUI())
+			{
+				sWaitingLine = null;
+				sWaitedFrames = 0;
+				return true;
+			}
 			GameObject go = FindActive(path);
 			if (go == null && ++sWaitedFrames < kWaitFrames)
 			{
@@ -238,6 +262,7 @@ namespace UnityEngine
 					PrintContent(go);
 				}
 			}
+			ImmediateGUI.Print(Console.Out);
 		}
 
 		static bool IsCanvas(GameObject go)

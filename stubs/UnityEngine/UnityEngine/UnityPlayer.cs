@@ -100,7 +100,7 @@ namespace UnityEngine
 			PlayerPrefs.Save();
 		}
 
-		/// <summary>Plays one frame: Start, Update, coroutines, invokes, LateUpdate, end of frame.</summary>
+		/// <summary>Plays one frame: Start, Update, coroutines, invokes, LateUpdate, OnGUI, end of frame.</summary>
 		public static void RunFrame()
 		{
 			Time.sFrameCount++;
@@ -116,8 +116,24 @@ namespace UnityEngine
 			RunCoroutines(false);
 			RunStarts();
 			ForEachBehaviour("LateUpdate");
+			RunGUI();
 			RunCoroutines(true);
 			RunFrameEnd();
+		}
+
+		/// <summary>The immediate-mode GUI's pass: OnGUI on each script, once a frame.</summary>
+		static void RunGUI()
+		{
+			ImmediateGUI.BeginPass();
+			foreach (MonoBehaviour b in sBehaviours.ToArray())
+			{
+				if (b.mStarted && b.mEnableSent && !b.mDestroyed)
+				{
+					ImmediateGUI.BeginScript(b);
+					SendMessageTo(b, "OnGUI", null);
+				}
+			}
+			ImmediateGUI.EndPass();
 		}
 
 		static void RunStarts()
@@ -279,6 +295,7 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			SceneManager.Reset();
 			InputDevice.Reset();
+			ImmediateGUI.Reset();
 			PlayerPrefs.Unload();
 		}
 		#endregion
