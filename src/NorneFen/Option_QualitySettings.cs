@@ -78,6 +78,7 @@ namespace NorneFen
         #endregion
         protected virtual void Awake()
         {
+            ManagerBase<OptionManager>.instance.AddOption(this);
         }
     }
 }
