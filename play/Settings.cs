@@ -1,6 +1,6 @@
 // The settings: the settings dialog with its tabs (game, graphic, info, etc.), each option a
 // toggle bound two ways to the game's option manager, the graphic quality with its buttons, the
-// framework's option list (Unity's quality level), and the version.
+// framework's option list (Unity's quality level), the version and the bug report.
 using NorneFen;
 using NorneFen.UI;
 using TORRILIO;
@@ -47,7 +47,8 @@ namespace Play
 			GameObject info = Tab(dialog, "Info");
 			Bind(Text(info, "Version"), app, "appVersion");
 
-			Tab(dialog, "Etc");
+			GameObject etc = Tab(dialog, "Etc");
+			Button(etc, "BtnBugReport", app, "PlayBugReport");
 			return dialog;
 		}
 

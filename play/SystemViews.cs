@@ -1,5 +1,6 @@
 // The system's managers, dialogs and views, as the manager root prefab and the town's main layout
-// hold them: the settings (Settings.cs) and the message log (Admin.cs).
+// hold them: the settings (Settings.cs), the bug report, crash log and anti-abuse checks
+// (Reports.cs) and the message log (Admin.cs), with the texts they show.
 using NorneFen;
 using NorneFen.UI;
 using UnityEngine;
@@ -8,7 +9,15 @@ namespace Play
 {
 	public static class SystemViews
 	{
-		/// <summary>Adds the system's managers and dialogs to the manager root prefab, after the others.</summary>
+		static readonly string[,] sEnglish =
+		{
+			{ "Button/Send", "Send" },
+			{ "Dialog/BugReport/Title", "Bug report" },
+			{ "Dialog/BugReport/Content", "Tell us what went wrong" },
+			{ "Dialog/BugReport/Error", "The report could not be sent: {0}" },
+		};
+
+		/// <summary>Adds the system's managers, dialogs and texts to the manager root prefab, after the others.</summary>
 		public static void Add(GameObject root)
 		{
 			TORRILIO.OptionManager options = root.GetComponentInChildren<TORRILIO.OptionManager>(true);
@@ -17,7 +26,13 @@ namespace Play
 
 			Settings.AddOptions(options);
 			dialogs.dialogPrefabs.Add(Settings.NewDialog(options, app));
+			Reports.AddManagers(root);
+			dialogs.dialogPrefabs.Add(Reports.NewBugReportDialog());
 			Admin.AddManagers(root);
+
+			LocalizationManager.Language english = root.GetComponentInChildren<LocalizationManager>(true).languages[0];
+			for (int i = 0; i < sEnglish.GetLength(0); i++)
+				english.texts.Add(new LocalizationManager.LocalizedString { key = sEnglish[i, 0], text = sEnglish[i, 1] });
 		}
 
 		/// <summary>The main layout's system buttons and the message log.</summary>

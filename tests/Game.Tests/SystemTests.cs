@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using NorneFen;
+using NorneFen.UI;
 using Play;
 using TORRILIO;
 using UnityEngine;
@@ -117,6 +119,29 @@ namespace Game.Tests
 
 			string screen = PrintScreen();
 			Assert.Contains("\"QualitySettings\"\n  \"Very Low\"", screen.Replace("\r", string.Empty));
+		}
+
+		[Fact]
+		public void TheBugReportSendsTheTextAndEmailOfTheCharacter()
+		{
+			string printed = PlayInTown(600, "tap BtnSettings", "tap TabEtc", "tap BtnBugReport",
+				"type InputField The sword vanished", "type Email hero@example.com", "tap Send", "wait 5");
+
+			Assert.Contains("\"Description\": \"hero@example.com\\nThe sword vanished\"", printed);
+			Assert.Contains("\"CharacterName\": \"Heroine\"", printed);
+			Assert.False(ErrorManager.instance.isSendingReport);
+			Assert.IsNotType<DlgBugReport>(DialogManager.instance.topDialog);
+		}
+
+		[Fact]
+		public void APauseOfTheGameLongerThanTheRestoreTimeIsCheckedInASceneWithSpawns()
+		{
+			PlayInTown(600);
+			// The spawn manager that a hunting scene's template holds.
+			D.selfScene.spawnManager = D.selfScene.gameObject.AddComponent<SceneSpawnManager>();
+
+			Assert.DoesNotContain("paused time", Play(2, "pause 0.5"));
+			Assert.Contains("AbusingManager.OnApplicationPase() : paused time", Play(2, "pause 2.5"));
 		}
 	}
 }
