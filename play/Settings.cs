@@ -1,6 +1,7 @@
 // The settings: the settings dialog with its tabs (game, graphic, info, etc.), each option a
 // toggle bound two ways to the game's option manager, the graphic quality with its buttons, the
-// framework's option list (Unity's quality level), the version and the bug report.
+// framework's option list (Unity's quality level), the version, the debug clicks and the bug
+// report.
 using NorneFen;
 using NorneFen.UI;
 using TORRILIO;
@@ -46,6 +47,10 @@ namespace Play
 
 			GameObject info = Tab(dialog, "Info");
 			Bind(Text(info, "Version"), app, "appVersion");
+			Button(info, "BtnDebug", app, "OnClickDebug");
+			BtnOpenDialog admin = Child(info, "BtnAdmin").AddComponent<BtnOpenDialog>();
+			admin.dialogType = Admin.Dialog;
+			admin.gameObject.AddComponent<DebugToggler>().showFlag = DebugToggler.ShowFlag.DebugMode;
 
 			GameObject etc = Tab(dialog, "Etc");
 			Button(etc, "BtnBugReport", app, "PlayBugReport");

@@ -1,6 +1,7 @@
 // The system's managers, dialogs and views, as the manager root prefab and the town's main layout
 // hold them: the settings (Settings.cs), the bug report, crash log and anti-abuse checks
-// (Reports.cs) and the message log (Admin.cs), with the texts they show.
+// (Reports.cs) and the admin and debug views with the consoles (Admin.cs), with the texts they
+// show.
 using NorneFen;
 using NorneFen.UI;
 using UnityEngine;
@@ -29,6 +30,7 @@ namespace Play
 			Reports.AddManagers(root);
 			dialogs.dialogPrefabs.Add(Reports.NewBugReportDialog());
 			Admin.AddManagers(root);
+			dialogs.dialogPrefabs.Add(Admin.NewDialog());
 
 			LocalizationManager.Language english = root.GetComponentInChildren<LocalizationManager>(true).languages[0];
 			for (int i = 0; i < sEnglish.GetLength(0); i++)

@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using NorneFen;
 using NorneFen.UI;
+using Pelnevel.Console;
 using Play;
 using TORRILIO;
 using UnityEngine;
@@ -60,6 +65,8 @@ namespace Game.Tests
 		{
 			return Play(frames, new[] { "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120" }.Concat(lines).ToArray());
 		}
+
+		const string OpenAdmin = "tap BtnSettings\ntap TabInfo\ntap BtnAdmin\nwait 2";
 
 		static string PrintScreen()
 		{
@@ -142,6 +149,102 @@ namespace Game.Tests
 
 			Assert.DoesNotContain("paused time", Play(2, "pause 0.5"));
 			Assert.Contains("AbusingManager.OnApplicationPase() : paused time", Play(2, "pause 2.5"));
+		}
+
+		[Fact]
+		public void AnExceptionGoesToTheServerTheAdminLogAndTheMessageLog()
+		{
+			PlayInTown(600, "tap BtnSettings", "tap TabGame", "tap Console", OpenAdmin);
+			string printed = Play(120, "tap ErrorManager", "tap Exception", "tap ThrowLog", "tap Logger_Admin", "wait 2", "screen");
+
+			Assert.Contains("\"ShortMessage\": \"SystemException: Test Exception\"", printed);
+			Assert.Contains("\"SystemException: Test Exception\" [Open]", printed);
+			Assert.Contains("\"<color=#ff0000>SystemException: Test Exception</color>\"", printed);
+		}
+
+		[Fact]
+		public void TheAdminViewsDrawWhileTheAdminDialogIsOpenAndATypedCommandRuns()
+		{
+			PlayInTown(600, OpenAdmin);
+
+			Assert.True(ManagerRoot.instance.showAdmin);
+			string screen = PrintScreen();
+			Assert.Contains("[AdminManager] [Logger_Admin] [ProfilerManager]", screen);
+			Assert.Contains("GConsole", screen);
+
+			Play(60, "tap C", "type console_cmd_input hello Mary", "wait 2", "type console_cmd_input show now", "wait 2");
+
+			string[] results = GConsole.entries.Skip(GConsole.entries.Count - 2).Select(e => e.message).ToArray();
+			Assert.Equal("Hi Mary, have a nice day", results[0]);
+			Assert.Equal("Command 'Show' takes 0 arguments, not 1", results[1]);
+
+			Play(10, "tap DlgAdmin(Clone)/BtnClose", "wait 2");
+
+			Assert.False(ManagerRoot.instance.showAdmin);
+			Assert.DoesNotContain("GConsole", PrintScreen());
+		}
+
+		[Fact]
+		public void TenDebugClicksSwitchToReleaseModeAndHideTheAdminButton()
+		{
+			PlayInTown(600, new[] { "tap BtnSettings", "tap TabInfo" }.Concat(Enumerable.Repeat("tap BtnDebug", 10)).ToArray());
+
+			Assert.False(NorneFen.AppManager.debugMode);
+			Assert.DoesNotContain("[BtnAdmin]", PrintScreen());
+		}
+
+		[Fact]
+		public void AdminFieldsAreRefusedToACharacterWithoutAdminLevel()
+		{
+			PlayInTown(600, OpenAdmin, "tap AdminManager", "wait 2");
+
+			Assert.DoesNotContain("<Gold:", PrintScreen());
+
+			D.selfCharacter.adminLevel = 1;
+			Play(30, "wait 2", "type Gold 5000", "wait 2");
+
+			Assert.Equal(5000UL, D.selfCharacter.gold);
+		}
+
+		[Fact]
+		public void TheProfilerUploadsItsDataToTheAddressOnThisMachine()
+		{
+			TcpListener port = new TcpListener(IPAddress.Loopback, 0);
+			port.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/file_upload/";
+			port.Stop();
+			List<string> uploads = new List<string>();
+			using (HttpListener server = new HttpListener())
+			{
+				server.Prefixes.Add(url);
+				server.Start();
+				Thread serving = new Thread(() =>
+				{
+					while (uploads.Count < 2)
+					{
+						HttpListenerContext context = server.GetContext();
+						using (StreamReader body = new StreamReader(context.Request.InputStream))
+							uploads.Add(body.ReadToEnd());
+						context.Response.Close();
+					}
+				});
+				serving.Start();
+
+				PlayInTown(600, OpenAdmin, "tap ProfilerManager", "wait 2");
+				Assert.Equal(Admin.ProfilerUploadURL, ProfilerManager.instance.profilerUploadURL);
+				ProfilerManager.instance.profilerUploadURL = url;
+				Play(120, "tap Profile with log file", "tap Start Profiler", "wait 30", "tap Stop Profiler", "tap Send Profiler Data");
+				for (int i = 0; i < 100 && !ProfilerManager.instance.uploadResult.Contains(".data("); i++)
+				{
+					Thread.Sleep(20);
+					UnityPlayer.Run(1);
+				}
+
+				Assert.True(serving.Join(5000));
+				Assert.Contains("Frames ", uploads[0]);
+				Assert.Contains("name=\"uploadfile\"", uploads[1]);
+				Assert.Contains(".data(Done - )", ProfilerManager.instance.uploadResult);
+			}
 		}
 	}
 }
