@@ -17,17 +17,22 @@ namespace Play
 		static ManagerRoot sManagerRoot;
 
 		/// <summary>
-		/// Registers the scenes with the player and makes the first scene's objects. The launcher
-		/// puts the manager root in play as it wakes.
+		/// Registers the scenes with the player and makes the first scene's objects: this one's,
+		/// or the demo build's intro (Demo.IntroName). The launcher puts the manager root in play
+		/// as it wakes.
 		/// </summary>
-		public static void Load()
+		public static void Load(string first = Name)
 		{
-			UnityPlayer.firstSceneName = Name;
+			UnityPlayer.firstSceneName = first;
 			UnityPlayer.productName = "TORRILIO";
 			UnityPlayer.AddScene(Name, Build);
 			UnityPlayer.AddScene(Town.Name, Town.Load);
+			Demo.AddScenes();
 			sManagerRoot = Managers.NewManagerRoot();
-			Build();
+			if (first == Demo.IntroName)
+				Demo.LoadIntro(sManagerRoot);
+			else
+				Build();
 		}
 
 		static void Build()

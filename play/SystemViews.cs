@@ -1,7 +1,7 @@
 // The system's managers, dialogs and views, as the manager root prefab and the town's main layout
 // hold them: the settings (Settings.cs), the bug report, crash log and anti-abuse checks
-// (Reports.cs) and the admin and debug views with the consoles (Admin.cs), with the texts they
-// show.
+// (Reports.cs), the admin and debug views with the consoles (Admin.cs) and the demo's scene
+// template (Demo.cs), with the texts they show.
 using NorneFen;
 using NorneFen.UI;
 using UnityEngine;
@@ -16,6 +16,10 @@ namespace Play
 			{ "Dialog/BugReport/Title", "Bug report" },
 			{ "Dialog/BugReport/Content", "Tell us what went wrong" },
 			{ "Dialog/BugReport/Error", "The report could not be sent: {0}" },
+			{ "Demo/Knight", "Knight" },
+			{ "Demo/Knight/Desc", "A seasoned knight with a sharp sword" },
+			{ "Demo/Rookie", "Rookie" },
+			{ "Demo/Rookie/Desc", "A new adventurer with the starting gear" },
 		};
 
 		/// <summary>Adds the system's managers, dialogs and texts to the manager root prefab, after the others.</summary>
@@ -31,6 +35,7 @@ namespace Play
 			dialogs.dialogPrefabs.Add(Reports.NewBugReportDialog());
 			Admin.AddManagers(root);
 			dialogs.dialogPrefabs.Add(Admin.NewDialog());
+			root.GetComponentInChildren<TORRILIO.SceneManager>(true).templatePrefabs.Add(Demo.NewSceneTemplate(root));
 
 			LocalizationManager.Language english = root.GetComponentInChildren<LocalizationManager>(true).languages[0];
 			for (int i = 0; i < sEnglish.GetLength(0); i++)

@@ -36,11 +36,11 @@ namespace Game.Tests
 		}
 
 		/// <summary>A run of the player, with what the last runs kept on the device.</summary>
-		void NewRun()
+		void NewRun(string firstScene = FirstScene.Name)
 		{
 			UnityPlayer.Reset();
 			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
+			FirstScene.Load(firstScene);
 		}
 
 		/// <summary>Plays the lines and returns what the player printed meanwhile.</summary>
@@ -245,6 +245,27 @@ namespace Game.Tests
 				Assert.Contains("name=\"uploadfile\"", uploads[1]);
 				Assert.Contains(".data(Done - )", ProfilerManager.instance.uploadResult);
 			}
+		}
+
+		[Fact]
+		public void TheDemoPlaysThePresetCharacterChosen()
+		{
+			NewRun(Demo.IntroName);
+			Play(900, "wait 60", "tap BtnStart", "wait 60", "tap Preset1", "tap Preset0", "tap BtnConfirm", "type InputField Paladin", "tap OK", "wait 120");
+
+			Assert.True(TORRILIO.AppManager.instance.isDemo);
+			Assert.Equal(Demo.AssetURL, AssetBundleManager.instance.customDownloadURL);
+			Assert.StartsWith("file://", AssetBundleManager.instance.customDownloadURL);
+			Assert.Equal(SceneLogicStatus.Play, SceneLogic.instance.status);
+			Character knight = D.selfCharacter;
+			Assert.Equal("Paladin", knight.characterName);
+			Assert.Equal(2, knight.levelContainer.Level);
+			Assert.Equal(5000UL, knight.gold);
+			Assert.Equal(100, D.selfPlayer.cc);
+			Item sword = knight.itemEquipments.GetItem(EquipSlot.RightHand) as Item;
+			Assert.Equal(Items.SwordId, sword.templateId.ToString());
+			Assert.Equal(3, sword.enchantLevel);
+			Assert.Null(GameObject.Find("DemoPresets"));
 		}
 	}
 }
