@@ -20,6 +20,7 @@ namespace Play
 			hero.levelFactors.Add(new LevelFactor { MaxEXP = 300f, MaxHP = 150f, MaxMP = 70f, PhysicalDamage = 14f, PhysicalDefense = 3f, Accuracy = 12f, HitRate = 1f, MoveSpeed = 4f });
 			hero.defaultItems.Add(Items.Referer(Items.SwordId));
 			hero.defaultItems.Add(Items.Referer(Items.PotionId, 5));
+			hero.defaultItems.Add(Items.Referer(Shop.GoldId, 1000));
 			GameObject go = hero.gameObject;
 
 			CharacterActor actor = go.AddComponent<CharacterActor>();
@@ -30,6 +31,8 @@ namespace Play
 
 			foreach (ItemBagType type in new[] { ItemBagType.ItemInventory, ItemBagType.HuntingBag, ItemBagType.Storage, ItemBagType.TrashBag })
 				Add<TORRILIO.ItemBag>(go).bagName = type.ToString();
+			TORRILIO.ItemBag inventory = go.GetComponentInChildren<TORRILIO.ItemBag>(true);
+			inventory.filterList.Add(inventory.gameObject.AddComponent<ItemBagFilterCurrency>());
 			Add<ItemEquipments>(go)._equipName = "ItemEquipments";
 			Add<SkillEquipments>(go)._equipName = "SkillEquipments";
 			Add<LevelContainer>(go);

@@ -73,6 +73,7 @@ namespace Play
 			Add<MailManager>(root).mailBoxPrefab = UnityPlayer.NewPrefab("MailBox").AddComponent<MailBox>();
 
 			Templates.AddTemplateManagers(root);
+			Shop.AddManagers(root);
 			return managerRoot;
 		}
 
