@@ -69,6 +69,7 @@ namespace Play
 		{
 			Pet pet = Templates.Template<Pet>("Doll", PetId);
 			pet._templateName = "Doll";
+			pet.levelFactors.Add(new LevelFactor { MaxHP = 50f, MoveSpeed = 4f });
 			pet.petExpTable.Add(new Pet.LevelExp());
 			pet.petExpTable.Add(new Pet.LevelExp { exps = { 0, 100, 200 } });
 			pet.petExpTable.Add(new Pet.LevelExp { exps = { 0, 150, 300 } });
@@ -137,9 +138,9 @@ namespace Play
 			toggler.dataContainer = slot;
 			toggler.dataName = "item";
 
-			dialog.foodSlotParent = Child(go, "Food").transform;
-			dialog.incubatorSlotParent = Child(go, "IncubatorSlot").transform;
-			dialog.evolutionSlotParent = Child(go, "Scroll").transform;
+			dialog.foodSlotParent = Text(go, "Food", "Food:").transform;
+			dialog.incubatorSlotParent = Text(go, "IncubatorSlot", "Incubator:").transform;
+			dialog.evolutionSlotParent = Text(go, "Scroll", "Scroll:").transform;
 
 			Button(go, "BtnDolls", dialog, "OnClickPetBag");
 			Button(go, "BtnIngredients", dialog, "OnClickIngredients");

@@ -94,5 +94,117 @@ namespace Game.Tests
 			Assert.False(hero.BuyItem(doll, 1, doll.price));
 			Assert.Equal(1000ul, hero.gold);
 		}
+
+		static ItemPet BuyDoll(params string[] more)
+		{
+			string[] lines = { "tap BtnShop", "tap Magic Doll", "tap BtnBuy", "wait 2", "tap Doll Food", "tap BtnBuy", "wait 2" };
+			Play(300, lines);
+			Play(300, more);
+			Play(60, "tap DlgShop(Clone)/BtnClose", "tap BtnMagicDoll", "wait 5", "tap Magic Doll", "wait 2");
+			return UIDlgMagicDoll.instance.petItem;
+		}
+
+		[Fact]
+		public void TheMagicDollFeedsItsHungryDoll()
+		{
+			ItemPet doll = BuyDoll();
+			Pet pet = doll.petInstance;
+			Play(30, "tap BtnEquip", "wait 2");
+			Assert.True(doll.isEquipped);
+			Assert.False(pet.canFeed);
+
+			// A quarter of an hour of hunting makes the equipped doll hungry.
+			pet.UpdateHunger(1000f, false);
+			Assert.True(pet.canFeed);
+			Play(30, "tap BtnFeed", "wait 2");
+
+			Assert.Equal(2, pet.petLevel);
+			Assert.Contains(pet.petExp, new[] { 0, 100 });
+			Assert.Equal(1f, pet.petHunger);
+			Assert.Equal(0, Count(MagicDoll.FoodId));
+		}
+
+		[Fact]
+		public void TheIncubatorTakesTheDollAndGivesItBack()
+		{
+			ItemPet doll = BuyDoll("tap Incubator", "tap BtnBuy", "wait 2");
+			Pet pet = doll.petInstance;
+			Play(30, "tap BtnIngredients", "tap Incubator", "tap BtnIncubate", "wait 2");
+
+			Assert.NotNull(pet.incubator);
+			Assert.Equal(0, Count(MagicDoll.IncubatorId));
+			Assert.Equal(1, D.selfCharacter.incubatorSlots);
+			Assert.False(pet.canIncubate);
+			Assert.False(doll.isEquippable);
+
+			// Taken out before its last level, the doll asks first.
+			Play(30, "tap BtnExtract", "wait 2", "tap OK", "wait 2");
+
+			Assert.Null(pet.incubator);
+			Assert.Equal(0, D.selfCharacter.incubatorSlots);
+		}
+
+		[Fact]
+		public void AnIncubatorSlotIsBoughtAtItsPriceAndRefusedWithoutIt()
+		{
+			Play(60, "tap BtnMagicDoll", "wait 5", "tap BtnExpandSlot", "tap OK", "wait 2");
+
+			Assert.Equal(2, D.selfCharacter.maxIncubatorSlots);
+			Assert.Equal(900ul, D.selfCharacter.gold);
+
+			D.selfCharacter.gold = 199;
+			Play(60, "tap BtnExpandSlot", "tap OK", "wait 2");
+
+			Assert.Equal(2, D.selfCharacter.maxIncubatorSlots);
+			Assert.Equal(199ul, D.selfCharacter.gold);
+			Assert.Equal(CurrencyType.Gold, Assert.IsAssignableFrom<Currency>(DialogManager.instance.topDialog.userData).currencyType);
+		}
+
+		[Fact]
+		public void ExperienceCarriesOverLevelsAndAFullLastLevelEvolves()
+		{
+			ItemPet doll = BuyDoll("tap Doll Scroll", "tap BtnBuy", "wait 2");
+			Pet pet = doll.petInstance;
+			bool success;
+
+			// 350 at level 1 (100 to level 2): 250 at level 2, pinned to its 200, a full bar.
+			Assert.True(pet.AddExp(350));
+			Assert.Equal(2, pet.petLevel);
+			Assert.Equal(200, pet.petExp);
+			Assert.True(pet.isMaxLevel);
+			Assert.Equal("Doll G1 Lv.MAX", pet.characterName);
+
+			// Without the scroll's count no evolution; with it, one scroll is spent and it succeeds.
+			Assert.False(pet.Evolve(null, out success));
+			Play(60, "tap BtnEvolve", "wait 10");
+
+			Assert.Equal(2, pet.petGeneration);
+			Assert.Equal(1, pet.petLevel);
+			Assert.Equal(0, pet.petExp);
+			Assert.Equal(0, Count(MagicDoll.ScrollId));
+
+			// The last generation evolves no more.
+			pet.AddExp(450);
+			Assert.True(pet.isMaxLevel);
+			Assert.False(pet.canEvolve);
+		}
+
+		[Fact]
+		public void AFailedEvolutionFixesTheGeneration()
+		{
+			ItemPet doll = BuyDoll("tap Doll Scroll", "tap BtnBuy", "wait 2");
+			Pet pet = doll.petInstance;
+			pet.petEvolutionTable[1].rate = 0f;
+			pet.AddExp(300);
+			bool success;
+
+			Assert.True(pet.Evolve(ItemManager.instance.defaultPetEvolutionScroll, out success));
+
+			Assert.False(success);
+			Assert.Equal(1, pet.petGeneration);
+			Assert.True(pet.generationFixed);
+			Assert.False(pet.canEvolve);
+			Assert.Equal(0, Count(MagicDoll.ScrollId));
+		}
 	}
 }
