@@ -58,6 +58,7 @@ namespace Play
 			ItemIngredient scroll = Shop.ShopItem<ItemIngredient>(items, "Doll Scroll", ScrollId, 100);
 			scroll.ingredientInfo.ingredientType = ItemIngredientType.DollScroll;
 			Set(scroll, "_maxStackCount", 99);
+			scroll.hotTimeDropRateScale = 2f;
 			items.defaultPetEvolutionScroll = scroll;
 		}
 

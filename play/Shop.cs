@@ -55,6 +55,7 @@ namespace Play
 			gold.shopType = ItemShop.Cash;
 			gold.priceList.Clear();
 			gold.priceList.Add(new ItemPrice(CurrencyType.CC, 10, 1000));
+			gold.hotTimeDropCountScale = 2f;
 			gold.ValidateItem();
 
 			// The CC pack: 100 CC for one store purchase.
@@ -117,6 +118,7 @@ namespace Play
 			Button(layout, "BtnGoldShop", CurrencyManager.instance, "OnClickGoldShop");
 			Button(layout, "BtnCashShop", CurrencyManager.instance, "OnClickCashShop");
 			Button(layout, "BtnHotTime", HotTimeManager.instance, "BuyHotTime");
+			Bind(Text(layout, "HotTimes"), TORRILIO.DataProxy.instance, "selfCharacter.hotTime_Count").GetComponent<DataDisplayer>().prefixes.Add("Hot times today ");
 			Button(layout, "BtnCoupon", CouponManager.instance, "OpenInputDialogSelfUser");
 			MagicDoll.AddTownButtons(layout);
 		}

@@ -677,6 +677,7 @@ namespace TORRILIO
 		/// Local time of the last hot time bought; the count starts again on a new day.
 		/// </summary>
 		[NetworkData((byte)NetworkData.HotTimeStartTime)]
+		[DataObservable]
 		public DateTime hotTime_StartTime
 		{
 			get { return mHotTimeStartTime; }

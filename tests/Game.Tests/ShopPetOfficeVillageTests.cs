@@ -206,5 +206,39 @@ namespace Game.Tests
 			Assert.False(pet.canEvolve);
 			Assert.Equal(0, Count(MagicDoll.ScrollId));
 		}
+
+		[Fact]
+		public void HotTimeBoostsTheDropRatesUntilItEnds()
+		{
+			Character hero = D.selfCharacter;
+			Item scroll = ItemManager.instance.GetTemplate(new Guid(MagicDoll.ScrollId)) as Item;
+			Item gold = ItemManager.instance.GetTemplate(new Guid(Shop.GoldId)) as Item;
+			Assert.Equal(1f, SceneManager.instance.GetDropRateScale(hero, scroll));
+
+			// The first hot time of the day is free.
+			Play(60, "tap BtnHotTime", "tap Start", "wait 2");
+
+			Assert.True(hero.isPlayingHotTime);
+			Assert.Equal(1, hero.hotTime_Count);
+			Assert.Equal(2f, SceneManager.instance.GetDropRateScale(hero, scroll));
+			Assert.Equal(2f, SceneManager.instance.GetDropRateScale(hero, gold));
+
+			// The second costs 10 CC, which the new player has not got.
+			Play(60, "tap BtnHotTime", "tap Buy", "wait 2");
+			Assert.Equal(1, hero.hotTime_Count);
+
+			try
+			{
+				NorneFen.Clock.SetTickCountOffset(601000);
+				Play(5, "wait 2");
+
+				Assert.False(hero.isPlayingHotTime);
+				Assert.Equal(1f, SceneManager.instance.GetDropRateScale(hero, scroll));
+			}
+			finally
+			{
+				NorneFen.Clock.SetTickCountOffset(0);
+			}
+		}
 	}
 }
