@@ -240,5 +240,20 @@ namespace Game.Tests
 				NorneFen.Clock.SetTickCountOffset(0);
 			}
 		}
+
+		[Fact]
+		public void ACouponIsSentFromItsFourBoxesOfFour()
+		{
+			Play(60, "tap BtnCoupon", "wait 2", "type Code1 ABCDE", "type Code2 FGHI", "type Code3 JKLM", "type Code4 NOPQ");
+
+			// A fifth character in a box is refused.
+			DlgMultiInput input = Assert.IsType<DlgMultiInput>(DialogManager.instance.topDialog);
+			Assert.Equal("ABCD", input.inputFields[0].text);
+
+			Play(60, "tap Send", "wait 5");
+
+			DlgCommon result = Assert.IsAssignableFrom<DlgCommon>(DialogManager.instance.topDialog);
+			Assert.Equal("The coupon (DummyCoupon) is redeemed: see your mail.", result.textContent.text);
+		}
 	}
 }
