@@ -255,5 +255,21 @@ namespace Game.Tests
 			DlgCommon result = Assert.IsAssignableFrom<DlgCommon>(DialogManager.instance.topDialog);
 			Assert.Equal("The coupon (DummyCoupon) is redeemed: see your mail.", result.textContent.text);
 		}
+
+		[Fact]
+		public void AStorePurchaseFailsUnpaidAndGivesItsItemOnceApproved()
+		{
+			Play(120, "tap BtnCashShop", "tap CC (100)", "tap BtnBuy", "wait 10");
+
+			Assert.Equal(0, D.selfPlayer.cc);
+			DlgCommon error = Assert.IsAssignableFrom<DlgCommon>(DialogManager.instance.topDialog);
+			Assert.Equal("The purchase failed (PurchasingUnavailable)", error.textContent.text);
+
+			UnityEngine.Purchasing.StandardPurchasingModule.TestApprovePurchase(Shop.CCProductId);
+			Play(120, "tap Close", "tap CC (100)", "tap BtnBuy", "wait 10");
+
+			Assert.Equal(100, D.selfPlayer.cc);
+			Assert.IsType<UIDlgItemShop>(DialogManager.instance.topDialog);
+		}
 	}
 }
