@@ -99,6 +99,7 @@ namespace Play
 
 			AddTexts(root, sEnglish);
 			MagicDoll.AddManagers(root);
+			DungeonOffice.AddManagers(root);
 		}
 
 		/// <summary>English texts of this area, added to the localization manager's table.</summary>
@@ -121,6 +122,7 @@ namespace Play
 			Bind(Text(layout, "HotTimes"), TORRILIO.DataProxy.instance, "selfCharacter.hotTime_Count").GetComponent<DataDisplayer>().prefixes.Add("Hot times today ");
 			Button(layout, "BtnCoupon", CouponManager.instance, "OpenInputDialogSelfUser");
 			MagicDoll.AddTownButtons(layout);
+			DungeonOffice.AddTownButtons(layout);
 		}
 
 		/// <summary>The shop: its list of items, each with its name and price, a tap opening the buy dialog.</summary>

@@ -271,5 +271,51 @@ namespace Game.Tests
 			Assert.Equal(100, D.selfPlayer.cc);
 			Assert.IsType<UIDlgItemShop>(DialogManager.instance.topDialog);
 		}
+
+		[Fact]
+		public void TheOfficeUpgradesAFactorAtItsCostAndNotWhileItIsUnpaid()
+		{
+			Guid ruins = new Guid(global::Play.DungeonOffice.SinkRuinsId);
+			TORRILIO.DungeonOffice office = D.selfCharacter.dungeonOffice;
+
+			// 250 kills in the ruins are 2 monster points.
+			office.AddMonsterKillCount(ruins, 250);
+			Play(60, "tap BtnDungeonOffice", "wait 5", "tap SinkRuins", "tap DropEquipment", "tap BtnUpgrade", "wait 2");
+
+			Assert.Equal(1, office.GetUpgradeLevel(ruins, DungeonOfficeFactor.DropEquipment));
+			Assert.Equal(900ul, D.selfCharacter.gold);
+			Assert.Equal(0, office.GetMonsterPoint(ruins));
+
+			// Level 2 needs 4 monster points.
+			Play(10, "tap BtnUpgrade", "wait 2");
+
+			Assert.Equal(1, office.GetUpgradeLevel(ruins, DungeonOfficeFactor.DropEquipment));
+			Assert.Equal(900ul, D.selfCharacter.gold);
+		}
+
+		[Fact]
+		public void TheOfficeValueFollowsTheLevelUpToItsLast()
+		{
+			Guid ruins = new Guid(global::Play.DungeonOffice.SinkRuinsId);
+			DungeonOfficeManager manager = DungeonOfficeManager.instance;
+			TORRILIO.DungeonOffice office = D.selfCharacter.dungeonOffice;
+
+			Assert.Equal(0f, manager.GetUpgradeValue(DungeonOfficeFactor.DropEquipment, 0));
+			Assert.Equal(0.2f, manager.GetUpgradeValue(DungeonOfficeFactor.DropEquipment, 2));
+			Assert.Equal(0.3f, manager.GetUpgradeValue(DungeonOfficeFactor.DropEquipment, 5));
+			Assert.Equal(0f, manager.GetUpgradeValue(DungeonOfficeFactor.MimicTime, 1));
+
+			Assert.Equal(0f, office.GetUpgradeValue(ruins, DungeonOfficeFactor.DropEquipment));
+			office.SetUpgradeLevel(ruins, DungeonOfficeFactor.DropEquipment, 2);
+			Assert.Equal(0.2f, office.GetUpgradeValue(ruins, DungeonOfficeFactor.DropEquipment));
+
+			// The last level has no next one, whatever the points and gold.
+			office.SetUpgradeLevel(ruins, DungeonOfficeFactor.DropEquipment, 3);
+			office.AddMonsterKillCount(ruins, 10000);
+			Play(60, "tap BtnDungeonOffice", "wait 5", "tap SinkRuins", "tap DropEquipment", "tap BtnUpgrade", "wait 2");
+
+			Assert.Equal(3, office.GetUpgradeLevel(ruins, DungeonOfficeFactor.DropEquipment));
+			Assert.Equal(1000ul, D.selfCharacter.gold);
+		}
 	}
 }
