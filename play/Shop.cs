@@ -68,6 +68,7 @@ namespace Play
 			cc.ValidateItem();
 
 			MagicDoll.AddItems(items);
+			Village.AddItems(items);
 		}
 
 		/// <summary>Sold in the shop (the cash shop's list) at a price in gold.</summary>
@@ -100,6 +101,7 @@ namespace Play
 			AddTexts(root, sEnglish);
 			MagicDoll.AddManagers(root);
 			DungeonOffice.AddManagers(root);
+			Village.AddManagers(root);
 		}
 
 		/// <summary>English texts of this area, added to the localization manager's table.</summary>
@@ -123,6 +125,7 @@ namespace Play
 			Button(layout, "BtnCoupon", CouponManager.instance, "OpenInputDialogSelfUser");
 			MagicDoll.AddTownButtons(layout);
 			DungeonOffice.AddTownButtons(layout);
+			Village.AddTownButtons(layout);
 		}
 
 		/// <summary>The shop: its list of items, each with its name and price, a tap opening the buy dialog.</summary>

@@ -12,6 +12,7 @@ namespace TORRILIO
     /// </summary>
     public static Player villageOwner;
     [NonSerialized]
+    [DataObservable]
     public House house;
 
     public static new VillageLogic instance
@@ -45,6 +46,7 @@ namespace TORRILIO
         villageOwner.LoadHouse();
         while (villageOwner.isLoadingHouse)
           yield return null;
+        this.UpdateData("house", house = villageOwner.house);
       }
     }
   }

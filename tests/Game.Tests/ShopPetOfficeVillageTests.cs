@@ -317,5 +317,73 @@ namespace Game.Tests
 			Assert.Equal(3, office.GetUpgradeLevel(ruins, DungeonOfficeFactor.DropEquipment));
 			Assert.Equal(1000ul, D.selfCharacter.gold);
 		}
+
+		static VillageLogic EnterVillageWithHouse()
+		{
+			D.selfPlayer.houseIdPair = new NorneFen.GuidList(Guid.NewGuid(), new Guid(Village.HouseId));
+			Play(600, "tap BtnShop", "tap Helper", "tap BtnBuy", "wait 2", "tap DlgShop(Clone)/BtnClose", "tap BtnVillage", "wait 120");
+			return VillageLogic.instance;
+		}
+
+		[Fact]
+		public void TheVillageLoadsItsOwnersHouse()
+		{
+			VillageLogic village = EnterVillageWithHouse();
+
+			Assert.Equal(SceneLogicStatus.Play, village.status);
+			Assert.Equal(SceneGroup.Village, D.selfScene.sceneGroup);
+			Assert.Same(D.selfPlayer.house, village.house);
+			Assert.Same(D.selfPlayer, village.house.player);
+		}
+
+		[Fact]
+		public void TheHouseIsBuiltAndUpgradedOnItsTimers()
+		{
+			House house = EnterVillageWithHouse().house;
+			// A plot not built yet, as the server's data would have it.
+			house.upgradeLevel = 0;
+			Play(5, "wait 2");
+			Assert.True(house.isBuildable);
+
+			Play(10, "tap BtnBuild", "wait 2");
+			Assert.True(house.isBuilding);
+			Assert.False(house.isUpgradable);
+
+			Play(10, "tap BtnFinishHouse", "wait 2");
+			Assert.Equal(1, house.upgradeLevel);
+			Assert.False(house.isBuildable);
+
+			// An upgrade runs on its timer; cancelled, it leaves the level; finished, it raises it.
+			Play(10, "tap BtnUpgradeHouse", "wait 2");
+			Assert.True(house.isUpgrading);
+			Play(10, "tap BtnCancelHouse", "wait 2");
+			Assert.False(house.isUpgrading);
+			Assert.Equal(1, house.upgradeLevel);
+			Play(10, "tap BtnUpgradeHouse", "wait 2", "tap BtnFinishHouse", "wait 2");
+			Assert.Equal(2, house.upgradeLevel);
+			Assert.Equal("House Lv.2", house.displayName);
+		}
+
+		[Fact]
+		public void AnNPCTakesTheSlotAndItsUpgradeIsCancelledOrFinishedNow()
+		{
+			EnterVillageWithHouse();
+			Play(60, "tap BtnSelectNPC", "tap Helper", "tap BtnSelect", "wait 5");
+			NPCSlot slot = UnityEngine.Object.FindObjectOfType<NPCSlot>();
+			NPC npc = slot.npc;
+			Assert.Equal("Helper", npc.templateName);
+			Assert.Same(slot, npc.npcSlot);
+
+			Play(10, "tap BtnUpgradeNPC", "wait 2");
+			Assert.True(npc.isUpgrading);
+			Assert.False(npc.isUpgradable);
+			Play(10, "tap BtnCancelNPC", "wait 2");
+			Assert.False(npc.isUpgrading);
+			Assert.True(npc.isUpgradable);
+
+			Play(10, "tap BtnUpgradeNPC", "wait 2", "tap BtnFinishNPC", "wait 2");
+			Assert.False(npc.isUpgrading);
+			Assert.Null(npc.upgradeTimer);
+		}
 	}
 }

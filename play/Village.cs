@@ -1,0 +1,140 @@
+// The village: the Unity scene "Village" (its scene logic, camera, ground, NPC slot and layout)
+// and the game's village scene template, whose level is that Unity scene; the house (the
+// village's structure) and the helper NPC with the item that brings it, sold in the shop; the
+// NPC selection dialog; the town's portal to the village.
+using NorneFen;
+using NorneFen.UI;
+using TORRILIO;
+using UnityEngine;
+using UnityEngine.UI;
+using static Play.Content;
+
+namespace Play
+{
+	public static class Village
+	{
+		/// <summary>The Unity scene's name, as the build lists it.</summary>
+		public const string Name = "Village";
+
+		public const string VillageId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1420";
+		public const string NPCId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1421";
+		public const string HelperId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1422";
+		public const string HouseId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1423";
+
+		public const string SelectNPCDialog = "SelectNPC";
+
+		/// <summary>The helper's item, which brings the NPC; the NPC itself, who upgrades up to level 3.</summary>
+		public static void AddItems(TORRILIO.ItemManager items)
+		{
+			NPC npc = Templates.Template<NPC>("Helper", NPCId);
+			npc._templateName = "Helper";
+			npc.levelFactors.Add(new LevelFactor { MaxHP = 50f, MoveSpeed = 4f });
+			Set(npc, "_maxUpgradeLevel", 3);
+			Set(npc, "_upgradeTimes", new System.Collections.Generic.List<float> { 0f, 60f, 120f });
+			npc.gameObject.AddComponent<CharacterActor>()._actorResRef.resourcePath = Characters.ActorRes("Actors/Helper");
+			Add<LevelContainer>(npc.gameObject);
+			Add<FactorContainer>(npc.gameObject);
+			items.transform.parent.GetComponentInChildren<TORRILIO.CharacterManager>().templatePrefabs.Add(npc);
+
+			ItemNPC helper = Shop.ShopItem<ItemNPC>(items, "Helper", HelperId, 100);
+			helper.npcTemplate = npc;
+		}
+
+		public static void AddManagers(GameObject root)
+		{
+			root.GetComponentInChildren<TORRILIO.SceneManager>().templatePrefabs.Add(NewVillageTemplate());
+
+			// The house: built in 30 seconds, then upgraded to level 2 in 60 and to 3 in 120.
+			House house = Templates.Template<House>("House", HouseId);
+			house._templateName = "House";
+			Set(house, "_maxUpgradeLevel", 3);
+			Set(house, "_upgradeTimes", new System.Collections.Generic.List<float> { 30f, 60f, 120f });
+			root.GetComponentInChildren<NorneFen.GDK.StructureManager>().templatePrefabs.Add(house);
+
+			root.GetComponentInChildren<DialogManager>().dialogPrefabs.Add(NewSelectNPC());
+		}
+
+		/// <summary>The town's portal to the village: the village's scene, entered by the scene group's portal.</summary>
+		public static void AddTownButtons(GameObject layout)
+		{
+			UIScene village = Child(layout, "Village").AddComponent<UIScene>();
+			Set(village, "_scene", TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(VillageId)));
+			Button(village.gameObject, "BtnVillage", village, "PortalToSceneGroup");
+		}
+
+		/// <summary>The game's village scene: a town of its own, whose level is the Unity scene.</summary>
+		static TORRILIO.Scene NewVillageTemplate()
+		{
+			TORRILIO.Scene village = Templates.Template<TORRILIO.Scene>("Village", VillageId);
+			village._templateName = "Village";
+			village.sceneLevel = Name;
+			village.sceneGroup = SceneGroup.Village;
+			village.sceneOptions.isTown = true;
+			return village;
+		}
+
+		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
+		public static void Load()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.transform.position = new Vector3(0f, 15f, -15f);
+			camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+
+			TORRILIO.SceneRes res = new GameObject("SceneRes").AddComponent<TORRILIO.SceneRes>();
+			res.sceneBounds = new Bounds(Vector3.zero, new Vector3(40f, 10f, 40f));
+			res.accessPoint = Child(res.gameObject, "AccessPoint").transform;
+			GameObject ground = Child(res.gameObject, "Ground");
+			ground.isStatic = true;
+			ground.AddComponent<BoxCollider>().size = new Vector3(40f, 0.1f, 40f);
+			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
+
+			VillageLogic logic = New<VillageLogic>("VillageLogic", l =>
+			{
+				l.defaultCharacter = Templates.HeroId;
+				l.sceneToLoad = TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(VillageId)) as TORRILIO.Scene;
+			});
+			NPCSlot slot = New<NPCSlot>("NPCSlot");
+
+			New<Canvas>("VillageLayout", canvas =>
+			{
+				GameObject layout = canvas.gameObject;
+				layout.AddComponent<RectTransform>();
+				Bind(Text(layout, "House"), logic, "house.displayName");
+				Call(layout, "BtnBuild", logic, "house", "Build");
+				Call(layout, "BtnUpgradeHouse", logic, "house", "Upgrade");
+				Call(layout, "BtnCancelHouse", logic, "house", "Cancel");
+				Call(layout, "BtnFinishHouse", logic, "house", "FinishNow");
+
+				Bind(Text(layout, "NPC"), slot, "npc.templateName");
+				Bind(Text(layout, "NPCUpgrading"), slot, "npc.isUpgrading").GetComponent<DataDisplayer>().prefixes.Add("Upgrading ");
+				Button(layout, "BtnSelectNPC", slot, "SelectNPC");
+				Call(layout, "BtnUpgradeNPC", slot, "npc", "Upgrade");
+				Call(layout, "BtnCancelNPC", slot, "npc", "Cancel");
+				Call(layout, "BtnFinishNPC", slot, "npc", "FinishNow");
+
+				Button(layout, "BtnTown", D.selfController, "ReturnToTown");
+			});
+		}
+
+		/// <summary>A button that calls a data function of the container's value of that name, as BtnDataFunction is set in the inspector.</summary>
+		static void Call(GameObject parent, string name, DataContainer container, string dataName, string function)
+		{
+			BtnDataFunction button = Child(parent, name).AddComponent<BtnDataFunction>();
+			button.dataContainer = container;
+			button.dataName = dataName;
+			button.dataFunction = function;
+		}
+
+		/// <summary>The NPC selection: a row for each NPC the inventory's items bring, and the select button.</summary>
+		static NorneFen.GDK.UIDlgSelectCharacter NewSelectNPC()
+		{
+			NorneFen.GDK.UIDlgSelectCharacter dialog = Dialogs.NewCommon<NorneFen.GDK.UIDlgSelectCharacter>(SelectNPCDialog);
+			dialog.uiTemplate = Child(dialog.gameObject, "NPC").AddComponent<TORRILIO.UICharacter>();
+			Bind(Text(Button(dialog.uiTemplate.gameObject, "BtnNPC", dialog.uiTemplate, "OnClickTemplate").gameObject, "Name"), dialog.uiTemplate, "character.templateName");
+			Button(dialog.gameObject, "BtnSelect", dialog, "OnClickSelect");
+			return dialog;
+		}
+	}
+}
