@@ -46,7 +46,8 @@ namespace TORRILIO
         villageOwner.LoadHouse();
         while (villageOwner.isLoadingHouse)
           yield return null;
-        this.UpdateData("house", house = villageOwner.house);
+        house = villageOwner.house;
+        this.UpdateData("house", house);
       }
     }
   }
