@@ -28,6 +28,7 @@ namespace Play
 			UnityPlayer.AddScene(Name, Build);
 			UnityPlayer.AddScene(Town.Name, Town.Load);
 			Demo.AddScenes();
+			UnityPlayer.AddScene(Village.Name, Village.Load);
 			sManagerRoot = Managers.NewManagerRoot();
 			if (first == Demo.IntroName)
 				Demo.LoadIntro(sManagerRoot);

@@ -74,6 +74,7 @@ namespace Play
 
 			Templates.AddTemplateManagers(root);
 			SystemViews.Add(root);
+			Shop.AddManagers(root);
 			return managerRoot;
 		}
 
