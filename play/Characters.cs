@@ -35,11 +35,12 @@ namespace Play
 			Add<LevelContainer>(go);
 			Add<FactorContainer>(go);
 			Add<CombatHistory>(go);
+			Fighters.SetupHero(hero);
 			return hero;
 		}
 
 		/// <summary>The action set of a character, each action on the set's object.</summary>
-		static ObjectContainerBase_M Actions(GameObject character)
+		public static ObjectContainerBase_M Actions(GameObject character)
 		{
 			GameObject go = Child(character, "Actions");
 			ActionSet set = go.AddComponent<ActionSet>();

@@ -26,6 +26,7 @@ namespace Play
 			UnityPlayer.productName = "TORRILIO";
 			UnityPlayer.AddScene(Name, Build);
 			UnityPlayer.AddScene(Town.Name, Town.Load);
+			UnityPlayer.AddScene(Hunting.Name, Hunting.Load);
 			sManagerRoot = Managers.NewManagerRoot();
 			Build();
 		}

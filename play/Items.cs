@@ -26,7 +26,7 @@ namespace Play
 		}
 
 		/// <summary>An item template priced in gold, with a fixed id.</summary>
-		static T Item<T>(TORRILIO.ItemManager items, string name, string id, int gold) where T : TORRILIO.Item
+		public static T Item<T>(TORRILIO.ItemManager items, string name, string id, int gold) where T : TORRILIO.Item
 		{
 			T item = Templates.Template<T>(name, id);
 			item._templateName = name;

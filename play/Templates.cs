@@ -40,6 +40,7 @@ namespace Play
 			Add<ItemDropManager>(root);
 			Add<SkillManager>(root);
 			Add<StructureManager>(root);
+			Hunting.AddTemplates(root);
 		}
 
 		/// <summary>A template prefab, an asset of its own, with its fixed id.</summary>

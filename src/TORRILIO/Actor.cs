@@ -69,6 +69,12 @@ namespace TORRILIO
 		new public ActorUI uiObject { get { return base.uiObject as ActorUI; } }
 
 		/// <summary>
+		/// A root actor with a path mover hangs under it, so the mover's transform is the root that
+		/// moves and changes scenes.
+		/// </summary>
+		public override Transform rootTransform { get { return root == this && pathMover ? pathMover.transform : base.rootTransform; } }
+
+		/// <summary>
 		/// An item actor lying on the ground: falling from its dropper or waiting to be picked up.
 		/// </summary>
 		public bool isDropped

@@ -1,0 +1,133 @@
+// The hunting content: the game's hunting scene templates (the floors of the Dark Temple; the
+// spawns and entry requirements), the Unity scene "Hunting" that their level is (camera, ground,
+// GameLogic and the hunting layout), and the town's scene list that portals into them.
+using NorneFen.GDK;
+using NorneFen.UI;
+using TORRILIO;
+using UnityEngine;
+using static Play.Content;
+
+namespace Play
+{
+	public static class Hunting
+	{
+		/// <summary>The Unity scene's name, as the build lists it.</summary>
+		public const string Name = "Hunting";
+
+		public const string Floor1Id = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1200";
+		public const string Floor2Id = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1201";
+		public const string TicketId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1220";
+
+		/// <summary>
+		/// The hunting templates, added to the template managers of the root: the fighters, the
+		/// entrance ticket and the floors.
+		/// </summary>
+		public static void AddTemplates(GameObject root)
+		{
+			AddTexts(root.GetComponentInChildren<NorneFen.LocalizationManager>());
+			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
+			ItemTicket ticket = Items.Item<ItemTicket>(items, "EntranceTicket", TicketId, 10);
+			ticket.ticketType = TicketType.Entrance;
+
+			Fighters.AddTemplates(root);
+
+			root.GetComponentInChildren<DungeonOfficeManager>().availableSceneGroups.Add(SceneGroup.DarkTemple);
+			TORRILIO.SceneManager scenes = root.GetComponentInChildren<TORRILIO.SceneManager>();
+			TORRILIO.Scene floor1 = Floor(scenes, "DarkTemple 1F", Floor1Id, 1);
+			floor1.portalRequirements.requiredItemRefs.Add(new PortalItemReferer { templateId = TicketId, itemCount = 1, consumeItem = true });
+			TORRILIO.Scene floor2 = Floor(scenes, "DarkTemple 2F", Floor2Id, 2);
+			floor2.portalRequirements.minLevel = 5;
+			floor1.nextDifficultScene = floor2;
+			floor2.prevDifficultScene = floor1;
+			floor1.EditorSetupScene();
+			floor2.EditorSetupScene();
+		}
+
+		static readonly string[,] sTexts =
+		{
+			{ "Scene/DarkTemple", "Dark Temple" },
+			{ "Scene/Floor/1", "1F" },
+			{ "Scene/Floor/2", "2F" },
+		};
+
+		/// <summary>The English texts that the hunting jobs show, added to the localization table.</summary>
+		static void AddTexts(NorneFen.LocalizationManager manager)
+		{
+			for (int i = 0; i < sTexts.GetLength(0); i++)
+				manager.languages[0].texts.Add(new NorneFen.LocalizationManager.LocalizedString { key = sTexts[i, 0], text = sTexts[i, 1] });
+		}
+
+		/// <summary>A floor of the Dark Temple: its level is the Unity scene "Hunting", its spawns the fighters.</summary>
+		static TORRILIO.Scene Floor(TORRILIO.SceneManager scenes, string name, string id, int floor)
+		{
+			TORRILIO.Scene scene = Templates.Template<TORRILIO.Scene>(name, id);
+			scene._templateName = name;
+			scene.sceneLevel = Name;
+			scene.sceneGroup = SceneGroup.DarkTemple;
+			scene.floorNumber = floor;
+			scene.difficultyLevel = floor;
+			scene.sceneOptions.isNormalDungeon = true;
+			scene.spawnManager = Fighters.SpawnManager(scene.gameObject);
+			scenes.templatePrefabs.Add(scene);
+			return scene;
+		}
+
+		/// <summary>The town's scene list: a group's entry, which portals into the group's floors.</summary>
+		public static void AddSceneList(GameObject layout)
+		{
+			GameObject list = Child(layout, "Scenes");
+			UIScene darkTemple = Child(list, "DarkTemple").AddComponent<UIScene>();
+			Set(darkTemple, "_scene", TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(Floor1Id)));
+			Button(darkTemple.gameObject, "BtnDarkTemple", darkTemple, "PortalToSceneGroup");
+		}
+
+		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
+		public static void Load()
+		{
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.transform.position = new Vector3(0f, 20f, -20f);
+			camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+
+			TORRILIO.SceneRes res = new GameObject("SceneRes").AddComponent<TORRILIO.SceneRes>();
+			res.sceneBounds = new Bounds(Vector3.zero, new Vector3(30f, 10f, 30f));
+			res.accessPoint = Child(res.gameObject, "AccessPoint").transform;
+			res.terrainLayer = ~0;
+			res.pathFinder = Add<NorneFen.GDK.PathFinderNavMesh>(res.gameObject);
+			res.pathFinder.accessPoint = res.accessPoint;
+			GameObject ground = Child(res.gameObject, "Ground");
+			ground.isStatic = true;
+			ground.AddComponent<BoxCollider>().size = new Vector3(30f, 0.1f, 30f);
+			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
+
+			New<GameLogic>("GameLogic", logic => logic.defaultCharacter = Templates.HeroId);
+			NewLayout();
+		}
+
+		/// <summary>The hunting layout: the character's name and the buttons of the fights.</summary>
+		static void NewLayout()
+		{
+			New<UIMainLayout>("MainLayout", layout =>
+			{
+				layout.gameObject.AddComponent<RectTransform>();
+				layout.gameObject.AddComponent<Canvas>();
+				Bind(Text(layout.gameObject, "CharacterName"), TORRILIO.DataProxy.instance, "selfCharacter.characterName");
+				Bind(Text(layout.gameObject, "HP"), TORRILIO.DataProxy.instance, "selfCharacter.pointContainer.HP");
+				Call(layout.gameObject, "BtnAuto", "selfController", "ToggleAutoPlay");
+				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
+				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
+			});
+		}
+
+		/// <summary>A button that calls a function of the data proxy's value of that name, as BtnDataFunction is set in the inspector.</summary>
+		public static BtnDataFunction Call(GameObject parent, string name, string dataName, string function)
+		{
+			BtnDataFunction button = Child(parent, name).AddComponent<BtnDataFunction>();
+			button.dataContainer = TORRILIO.DataProxy.instance;
+			button.dataName = dataName;
+			button.dataFunction = function;
+			return button;
+		}
+	}
+}

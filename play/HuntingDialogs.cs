@@ -1,0 +1,34 @@
+// The dialogs of the hunting jobs, as the dialog manager's prefabs: the scene selection with its
+// scene list and the selected scene's information.
+using NorneFen;
+using NorneFen.UI;
+using TORRILIO;
+using UnityEngine;
+using static Play.Content;
+
+namespace Play
+{
+	public static class HuntingDialogs
+	{
+		public const string SelectScene = "SelectScene";
+
+		public static void Add(DialogManager manager)
+		{
+			manager.dialogPrefabs.Add(NewSelectScene());
+		}
+
+		/// <summary>
+		/// The scene selection: the floors of the groups asked for, each with its name and an
+		/// enter button, and the selected floor's information.
+		/// </summary>
+		static UIDlgSelectScene NewSelectScene()
+		{
+			UIDlgSelectScene dialog = Dialogs.NewCommon<UIDlgSelectScene>(SelectScene);
+			dialog.uiTemplateList = Child(dialog.gameObject, "SceneList").AddComponent<UITemplateList>();
+			UISceneListItem item = List<UISceneListItem>(dialog.uiTemplateList, "Scene");
+			Bind(Text(Button(item.gameObject, "BtnEnter", item, "OnClickEnter").gameObject, "Name"), item, "template.templateName");
+			dialog.sceneItems = Child(dialog.gameObject, "SceneInfo").AddComponent<UISceneInfoItems>();
+			return dialog;
+		}
+	}
+}
