@@ -22,6 +22,8 @@ namespace Play
 		public const string BossDropId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1231";
 
 		static AI sMonsterAi, sPlayerAi, sPlayerManualAi;
+		static TORRILIO.ActorUI sActorUi;
+		static UIDamage sDamage;
 		static TORRILIO.Character sSlime, sGoblin, sBoss;
 
 		/// <summary>The monsters, the boss and their drops; the path movers of the character manager.</summary>
@@ -33,10 +35,10 @@ namespace Play
 			ItemDrop bossDrop = Drop(drops, "BossDrop", BossDropId, items.templatePrefabs.Find(item => item.templateId == new System.Guid(Items.HelmetId)), 1f);
 
 			TORRILIO.CharacterManager characters = root.GetComponentInChildren<TORRILIO.CharacterManager>();
-			characters.playerPathMover = PathMover("PlayerPathMover");
-			characters.otherPathMover = PathMover("OtherPathMover");
-			sSlime = Monster(characters, "Slime", SlimeId, 40f, 4f, drop);
-			sGoblin = Monster(characters, "Goblin", GoblinId, 60f, 6f, drop);
+			characters.playerPathMover = PathMover("Mover");
+			characters.otherPathMover = PathMover("Mover");
+			sSlime = Monster(characters, "Slime", SlimeId, 40f, 2f, drop);
+			sGoblin = Monster(characters, "Goblin", GoblinId, 60f, 3f, drop);
 			sBoss = Monster(characters, "Boss", BossId, 300f, 9f, bossDrop);
 		}
 
@@ -64,6 +66,7 @@ namespace Play
 		{
 			TORRILIO.PathMoverNavMesh mover = UnityPlayer.NewPrefab(name).AddComponent<TORRILIO.PathMoverNavMesh>();
 			mover.agent = mover.gameObject.AddComponent<NavMeshAgent>();
+			mover.collider = mover.gameObject.AddComponent<CapsuleCollider>();
 			return mover;
 		}
 
@@ -72,10 +75,11 @@ namespace Play
 		{
 			TORRILIO.Character monster = Templates.Template<TORRILIO.Character>(name, id);
 			monster._templateName = name;
+			Set(monster, "_characterName", name);
 			GameObject go = monster.gameObject;
 			CharacterActor actor = go.AddComponent<CharacterActor>();
 			actor._actorResRef.resourcePath = Characters.ActorRes("Actors/" + name);
-			Animate(actor._actorResRef.resourcePath);
+			Model(actor);
 			actor.actionSet = Characters.Actions(go);
 			MonsterController controller = go.AddComponent<MonsterController>();
 			controller.dropItemSpawner = drop;
@@ -88,6 +92,7 @@ namespace Play
 			Set(factors, "_Accuracy", 8f);
 			Set(factors, "_HitRate", 1f);
 			Set(factors, "_MoveSpeed", 2f);
+			Set(factors, "_KillerEXP", 10f);
 			characters.templatePrefabs.Add(monster);
 			return monster;
 		}
@@ -95,7 +100,7 @@ namespace Play
 		/// <summary>What the hero needs to fight: its animations, ranges and the auto and manual AI.</summary>
 		public static void SetupHero(TORRILIO.Character hero)
 		{
-			Animate(hero.GetComponent<CharacterActor>()._actorResRef.resourcePath);
+			Model(hero.GetComponent<CharacterActor>());
 			Ranges(hero.GetComponentInChildren<FactorContainer>(), 10f, 20f);
 			TORRILIO.PlayerController controller = hero.GetComponent<TORRILIO.PlayerController>();
 			controller.aiInstance = Ai(hero.gameObject, "AI", PlayerAi(false));
@@ -111,12 +116,24 @@ namespace Play
 		}
 
 		/// <summary>
-		/// The model's animations: the clips of the actions, the attack's hit and the skill's cast
-		/// as events, and the names the actor's animator plays.
+		/// The actor's model: the animations (the clips of the actions, the attack's hit and the
+		/// skill's cast as events, and the names the actor's animator plays), the damage shown over
+		/// it, and the actor's UI.
 		/// </summary>
-		static void Animate(string resourcePath)
+		static void Model(CharacterActor actor)
 		{
-			GameObject model = (GameObject)Resources.Load(resourcePath);
+			if (!sActorUi)
+			{
+				sActorUi = Layer<TORRILIO.ActorUI>(null, "ActorUI");
+				Bind(Text(sActorUi.gameObject, "Name"), sActorUi, "character.characterName");
+				sDamage = UnityPlayer.NewPrefab("Damage").AddComponent<UIDamage>();
+				sDamage.text = sDamage.gameObject.AddComponent<UnityEngine.UI.Text>();
+				sDamage.duration = 1f;
+			}
+			actor.uiObjectPrefab = sActorUi;
+			GameObject model = (GameObject)Resources.Load(actor._actorResRef.resourcePath);
+			TORRILIO.ActorRes res = model.GetComponent<TORRILIO.ActorRes>();
+			res.damagedNormal = res.damagedCritical = res.damagedMiss = sDamage;
 			AnimationClip attack = new AnimationClip { name = "Attack", length = 0.8f };
 			attack.AddEvent(new AnimationEvent { functionName = "OnDamage", time = 0.3f });
 			AnimationClip skill = new AnimationClip { name = "Skill", length = 1f };

@@ -22,6 +22,7 @@ namespace Game.Tests
 			UnityPlayer.Reset();
 			UnityPlayer.persistentDataPath = mDataPath;
 			FirstScene.Load();
+			UnityEngine.Random.InitState(12);
 		}
 
 		public void Dispose()
@@ -34,6 +35,14 @@ namespace Game.Tests
 		{
 			UnityPlayer.input = new StringReader(string.Join("\n", lines));
 			UnityPlayer.Run(frames);
+		}
+
+		/// <summary>Frames pass until the condition holds, at most the count.</summary>
+		static bool PlayUntil(Func<bool> condition, int frames)
+		{
+			for (int played = 0; played < frames && !condition(); played += 10)
+				UnityPlayer.Run(10);
+			return condition();
 		}
 
 		/// <summary>Into the town with a named character.</summary>
@@ -83,6 +92,31 @@ namespace Game.Tests
 			Assert.NotNull(UIDlgSelectScene.instance);
 			Assert.Null(UIDlgSelectScene.instance.selectedScene);
 			Assert.Equal(5, D.selfCharacter.entranceTicketTimer.chargeCount);
+		}
+
+		[Fact]
+		public void ATappedMonsterIsAttackedToItsDeathAndDropsItsItemsAndAutoPlayFindsTheNext()
+		{
+			ToHunting();
+			Play(20, "tap BtnAuto", "wait 5");
+			Assert.False(D.selfController.isPlayingAuto);
+
+			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
+			CharacterActor slime = D.selfController.targetActor;
+			Assert.Equal(new Guid(Fighters.SlimeId), slime.character.templateId);
+			Assert.True(PlayUntil(() => slime.uiObject && Array.Exists(slime.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
+
+			Assert.True(PlayUntil(() => slime.character.status == CharacterStatus.Dead, 1800));
+			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) >= 1);
+			Assert.True(D.selfCharacter.dungeonOffice.GetUpgradeData(new Guid(Hunting.Floor1Id)).monsterKill >= 1);
+			Assert.True(D.selfCharacter.huntingBag.GetItemCount(new Guid(Items.PotionId), true) >= 1);
+			Assert.True(D.selfCharacter.levelContainer.EXP > 0f);
+
+			int kills = D.selfCharacter.killedMonsterCount;
+			Play(10, "tap BtnAuto");
+
+			Assert.True(D.selfController.isPlayingAuto);
+			Assert.True(PlayUntil(() => D.selfCharacter.killedMonsterCount > kills, 1800));
 		}
 	}
 }
