@@ -39,10 +39,13 @@ namespace Play
 			characters.otherPathMover = PathMover("Mover");
 			sSlime = Monster(characters, "Slime", SlimeId, 40f, 2f, drop);
 			sGoblin = Monster(characters, "Goblin", GoblinId, 60f, 3f, drop);
-			sBoss = Monster(characters, "Boss", BossId, 300f, 9f, bossDrop);
+			sBoss = Monster(characters, "Boss", BossId, 120f, 3f, bossDrop);
 		}
 
-		/// <summary>A scene's spawn manager, on its template: the two monsters, a few at a time, and the boss.</summary>
+		/// <summary>
+		/// A scene's spawn manager, on its template: the two monsters, a few at a time, and the boss,
+		/// spawned on the scene's load and ten minutes after its death.
+		/// </summary>
 		public static SceneSpawnManager SpawnManager(GameObject scene)
 		{
 			SceneSpawnManager spawner = Add<SceneSpawnManager>(scene);
@@ -51,6 +54,9 @@ namespace Play
 			spawner.spawnDataList.Add(new CharacterSpawnData { character = sSlime, spawnRate = 1f });
 			spawner.spawnDataList.Add(new CharacterSpawnData { character = sGoblin, spawnRate = 1f });
 			spawner.sceneBossPrefab = sBoss;
+			TimedSpawnData boss = new TimedSpawnData { isBoss = true, spawnCharacter = sBoss };
+			Set(boss, "_repeatMinutes", 10);
+			spawner.timedSpawnList.Add(boss);
 			return spawner;
 		}
 
@@ -75,7 +81,6 @@ namespace Play
 		{
 			TORRILIO.Character monster = Templates.Template<TORRILIO.Character>(name, id);
 			monster._templateName = name;
-			Set(monster, "_characterName", name);
 			GameObject go = monster.gameObject;
 			CharacterActor actor = go.AddComponent<CharacterActor>();
 			actor._actorResRef.resourcePath = Characters.ActorRes("Actors/" + name);
@@ -97,9 +102,14 @@ namespace Play
 			return monster;
 		}
 
-		/// <summary>What the hero needs to fight: its animations, ranges and the auto and manual AI.</summary>
+		/// <summary>
+		/// What the hero needs to fight: its animations, ranges, the auto and manual AI, and the
+		/// trash bag that takes what a death drops.
+		/// </summary>
 		public static void SetupHero(TORRILIO.Character hero)
 		{
+			foreach (TORRILIO.ItemBag bag in hero.GetComponentsInChildren<TORRILIO.ItemBag>())
+				bag.isTrashBag |= bag.bagName == ItemBagType.TrashBag.ToString();
 			Model(hero.GetComponent<CharacterActor>());
 			Ranges(hero.GetComponentInChildren<FactorContainer>(), 10f, 20f);
 			TORRILIO.PlayerController controller = hero.GetComponent<TORRILIO.PlayerController>();

@@ -34,6 +34,7 @@ namespace Play
 			root.GetComponentInChildren<DungeonOfficeManager>().availableSceneGroups.Add(SceneGroup.DarkTemple);
 			TORRILIO.SceneManager scenes = root.GetComponentInChildren<TORRILIO.SceneManager>();
 			TORRILIO.Scene floor1 = Floor(scenes, "DarkTemple 1F", Floor1Id, 1);
+			floor1.sceneOptions.autoTeleportOnClear = true;
 			floor1.portalRequirements.requiredItemRefs.Add(new PortalItemReferer { templateId = TicketId, itemCount = 1, consumeItem = true });
 			TORRILIO.Scene floor2 = Floor(scenes, "DarkTemple 2F", Floor2Id, 2);
 			floor2.portalRequirements.minLevel = 5;

@@ -11,10 +11,12 @@ namespace Play
 	public static class HuntingDialogs
 	{
 		public const string SelectScene = "SelectScene";
+		public const string AutoTeleport = "AutoTeleport";
 
 		public static void Add(DialogManager manager)
 		{
 			manager.dialogPrefabs.Add(NewSelectScene());
+			manager.dialogPrefabs.Add(NewAutoTeleport());
 		}
 
 		/// <summary>
@@ -28,6 +30,16 @@ namespace Play
 			UISceneListItem item = List<UISceneListItem>(dialog.uiTemplateList, "Scene");
 			Bind(Text(Button(item.gameObject, "BtnEnter", item, "OnClickEnter").gameObject, "Name"), item, "template.templateName");
 			dialog.sceneItems = Child(dialog.gameObject, "SceneInfo").AddComponent<UISceneInfoItems>();
+			return dialog;
+		}
+
+		/// <summary>After the boss: the next floor, and the way there or back to town.</summary>
+		static UIDlgAutoTeleport NewAutoTeleport()
+		{
+			UIDlgAutoTeleport dialog = Dialogs.NewCommon<UIDlgAutoTeleport>(AutoTeleport);
+			Bind(Text(dialog.gameObject, "NextScene"), dialog, "nextScene.templateName");
+			Button(dialog.gameObject, "BtnMoveToNext", dialog, "OnClickMoveToNext");
+			Button(dialog.gameObject, "BtnMoveToTown", dialog, "OnClickMoveToTown");
 			return dialog;
 		}
 	}

@@ -118,5 +118,36 @@ namespace Game.Tests
 			Assert.True(D.selfController.isPlayingAuto);
 			Assert.True(PlayUntil(() => D.selfCharacter.killedMonsterCount > kills, 1800));
 		}
+
+		[Fact]
+		public void AKilledCharacterRespawnsInTown()
+		{
+			ToHunting();
+			Play(10, "tap BtnAuto");
+			D.selfCharacter.pointContainer.HP = 1f;
+
+			Assert.True(PlayUntil(() => D.selfCharacter.status == CharacterStatus.Dead, 1800));
+
+			Assert.True(PlayUntil(() => D.selfScene && D.selfScene.sceneOptions.isTown && TownLogic.instance && TownLogic.instance.status == SceneLogicStatus.Play, 1200));
+			Assert.Equal(CharacterStatus.Normal, D.selfCharacter.status);
+			Assert.Equal(D.selfCharacter.pointContainer.MaxHP, D.selfCharacter.pointContainer.HP);
+		}
+
+		[Fact]
+		public void TheBossKilledClearsTheFloorAndOffersTheNextOne()
+		{
+			ToHunting();
+			MonsterController boss = D.selfScene.spawnManager.GetSpawnedTimedBossMonster();
+			Assert.NotNull(boss);
+
+			Assert.True(PlayUntil(() => DialogManager.instance.topDialog is UIDlgAutoTeleport, 3600));
+
+			Assert.True(D.selfCharacter.sceneData.IsCleared(D.selfScene.template as Scene));
+			Play(100, "tap BtnMoveToNext", "wait 60");
+			Assert.IsType<UIDlgAutoTeleport>(DialogManager.instance.topDialog);
+
+			Play(700, "tap BtnMoveToTown", "wait 600");
+			Assert.True(D.selfScene.sceneOptions.isTown);
+		}
 	}
 }
