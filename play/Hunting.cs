@@ -80,6 +80,7 @@ namespace Play
 			UIScene darkTemple = Child(list, "DarkTemple").AddComponent<UIScene>();
 			Set(darkTemple, "_scene", TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(Floor1Id)));
 			Button(darkTemple.gameObject, "BtnDarkTemple", darkTemple, "PortalToSceneGroup");
+			HuntingDialogs.Open(layout, "BtnCombatHistory", HuntingDialogs.CombatHistory);
 		}
 
 		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
@@ -118,6 +119,7 @@ namespace Play
 				Call(layout.gameObject, "BtnAuto", "selfController", "ToggleAutoPlay");
 				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
 				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
+				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
 			});
 		}
 

@@ -12,11 +12,13 @@ namespace Play
 	{
 		public const string SelectScene = "SelectScene";
 		public const string AutoTeleport = "AutoTeleport";
+		public const string CombatHistory = "CombatHistory";
 
 		public static void Add(DialogManager manager)
 		{
 			manager.dialogPrefabs.Add(NewSelectScene());
 			manager.dialogPrefabs.Add(NewAutoTeleport());
+			manager.dialogPrefabs.Add(NewCombatHistory());
 		}
 
 		/// <summary>
@@ -41,6 +43,28 @@ namespace Play
 			Button(dialog.gameObject, "BtnMoveToNext", dialog, "OnClickMoveToNext");
 			Button(dialog.gameObject, "BtnMoveToTown", dialog, "OnClickMoveToTown");
 			return dialog;
+		}
+
+		/// <summary>The combat history: each event's result, scene and opponent (a monster's kind, a player's name).</summary>
+		static UIDlgCombatHistory NewCombatHistory()
+		{
+			UIDlgCombatHistory dialog = Dialogs.NewCommon<UIDlgCombatHistory>(CombatHistory);
+			dialog.uiCombatHistory = Child(dialog.gameObject, "Events").AddComponent<UICombatHistory>();
+			UICombatHistoryItem item = List<UICombatHistoryItem>(dialog.uiCombatHistory, "Event");
+			item.uiItemType = string.Empty;
+			Bind(Text(item.gameObject, "Result"), item, "combatEvent.result");
+			Bind(Text(item.gameObject, "Scene"), item, "combatEvent.scene.templateName");
+			Bind(Text(item.gameObject, "Opponent"), item, "combatEvent.vsCharacter.templateName");
+			Bind(Text(item.gameObject, "OpponentName"), item, "combatEvent.vsCharacterName");
+			return dialog;
+		}
+
+		/// <summary>A button that opens a dialog of the dialog manager.</summary>
+		public static BtnOpenDialog Open(GameObject parent, string name, string dialogType)
+		{
+			BtnOpenDialog button = Child(parent, name).AddComponent<BtnOpenDialog>();
+			button.dialogType = dialogType;
+			return button;
 		}
 	}
 }

@@ -24,6 +24,7 @@ namespace TORRILIO
 		/// The events as RefreshCombatEvents last listed them, oldest first.
 		/// </summary>
 		[NonSerialized]
+		[DataObservable]
 		public List<CombatEvent> combatEventList = new List<CombatEvent>();
 
 		List<CombatEvent> mCombatEvents = new List<CombatEvent>();
@@ -35,6 +36,7 @@ namespace TORRILIO
 		/// <summary>
 		/// The event recorded last, committed or not.
 		/// </summary>
+		[DataObservable]
 		public CombatEvent lastCombatEvent
 		{
 			get { return mCombatEvents.Count > 0 ? mCombatEvents[mCombatEvents.Count - 1] : null; }

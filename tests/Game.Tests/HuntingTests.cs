@@ -149,5 +149,25 @@ namespace Game.Tests
 			Play(700, "tap BtnMoveToTown", "wait 600");
 			Assert.True(D.selfScene.sceneOptions.isTown);
 		}
+
+		[Fact]
+		public void TheCombatHistoryListsTheDeathWithItsSceneAndKiller()
+		{
+			ToHunting();
+			Play(10, "tap BtnAuto");
+			D.selfCharacter.pointContainer.HP = 1f;
+			Assert.True(PlayUntil(() => D.selfCharacter.status == CharacterStatus.Dead, 1800));
+			CombatEvent death = D.selfCharacter.combatHistory.lastCombatEvent;
+			Assert.Equal(CombatResult.Dead, death.result);
+
+			Play(20, "tap BtnCombatHistory", "wait 10");
+
+			UIDlgCombatHistory dialog = Assert.IsType<UIDlgCombatHistory>(DialogManager.instance.topDialog);
+			UICombatHistoryItem item = dialog.GetComponentInChildren<UICombatHistoryItem>();
+			Assert.Same(death, item.combatEvent);
+			Assert.Equal("Dead", item.transform.Find("Result").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal("Dark Temple 1F", item.transform.Find("Scene").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Contains(item.transform.Find("Opponent").GetComponent<UnityEngine.UI.Text>().text, new[] { "Slime", "Goblin", "Boss" });
+		}
 	}
 }
