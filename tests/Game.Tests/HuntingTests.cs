@@ -169,5 +169,94 @@ namespace Game.Tests
 			Assert.Equal("Dark Temple 1F", item.transform.Find("Scene").GetComponent<UnityEngine.UI.Text>().text);
 			Assert.Contains(item.transform.Find("Opponent").GetComponent<UnityEngine.UI.Text>().text, new[] { "Slime", "Goblin", "Boss" });
 		}
+
+		static FactorContainer2 Factors(float damage = 0f, float defense = 0f)
+		{
+			return new FactorContainer2 { PhysicalDamage = damage, PhysicalDefense = defense };
+		}
+
+		[Fact]
+		public void ASkillHitIsItsAttackLessDefenseScaledByTheTargetsSkillScaleAndDebuffDefense()
+		{
+			FactorContainer2 attacker = Factors(damage: 30f);
+			FactorContainer2 target = Factors(defense: 10f);
+			target.SkillScale = 0.5f;
+			target.DebuffDefense = 20f;
+
+			Assert.Equal(24f, CombatHelper.CalcResultDamage(attacker, target, false, false, 0f, true), 3);
+			// Between players the defense counts half: (30 - 5) * 1.5 * 0.8.
+			Assert.Equal(30f, CombatHelper.CalcResultDamage(attacker, target, true, true, 0f, true), 3);
+			// A hit time scales the attack by the attacks made in it: 2 s at speed 1.5, three hits.
+			Assert.Equal(72f, CombatHelper.CalcResultDamage(Set(attacker, a => a.AttackSpeed = 1.5f), target, false, false, 2f, true), 3);
+
+			Damage blocked = CombatHelper.CalcDamage(Factors(damage: 5f), Factors(defense: 10f), false, false, 0f, true);
+			Assert.True(blocked.isMissed);
+			Assert.Equal(0f, blocked.resultDamage);
+			blocked.Dispose();
+		}
+
+		[Fact]
+		public void ANormalHitMissesOnTheTargetsDodgeAndElseRollsItsRangeItsCriticalAndItsMinimum()
+		{
+			FactorContainer2 attacker = Factors(damage: 20f);
+			FactorContainer2 dodger = Factors();
+			dodger.Agility = 2f;
+			Damage missed = CombatHelper.CalcDamage(attacker, dodger, false, false, 0f, false);
+			Assert.True(missed.isMissed);
+			Assert.Equal(0f, missed.resultDamage);
+			missed.Dispose();
+
+			// Full accuracy narrows the range to its top, 1.1; a sure critical doubles (1 + CriticalHit).
+			attacker.Accuracy = 100f;
+			attacker.CriticalRate = 1f;
+			attacker.CriticalHit = 0.5f;
+			Damage critical = CombatHelper.CalcDamage(attacker, Factors(), false, false, 0f, false);
+			Assert.True(critical.isCriticalHit);
+			Assert.Equal(20f * 1.1f * 3f, critical.resultDamage, 3);
+			critical.Dispose();
+
+			// A landed hit deals at least the attacker's minimum damage.
+			FactorContainer2 weak = Factors(damage: 1f);
+			weak.MinDamage = 4f;
+			Assert.Equal(4f, CombatHelper.CalcResultDamage(weak, Factors(defense: 10f), false, false, 0f, false));
+		}
+
+		[Fact]
+		public void AReflectedSkillSendsItsDamageBackScaled()
+		{
+			FactorContainer2 target = Factors();
+			target.ReflectionRate = 1f;
+			target.ReflectionScale = 0.5f;
+
+			Damage damage = CombatHelper.CalcDamage(Factors(damage: 40f), target, false, false, 0f, true);
+
+			Assert.Equal(0f, damage.resultDamage);
+			Assert.Equal(20f, damage.reflectionDamage, 3);
+			damage.Dispose();
+		}
+
+		static T Set<T>(T target, Action<T> set)
+		{
+			set(target);
+			return target;
+		}
+
+		[Fact]
+		public void APlayersPkRateAddsItsItemBandsAndItsPotionsPickTheirRateAndPairScale()
+		{
+			PKManager pk = PKManager.instance;
+			pk.itemCounts.Clear();
+			pk.itemCounts.Add(new PKManager.ItemCount { itemCount = new Vector2(0, 5), pkRate = 0.1f });
+			pk.itemCounts.Add(new PKManager.ItemCount { itemCount = new Vector2(5, 10), pkRate = 0.2f });
+			Assert.Equal(0.9f, pk.GetItemCountRate(7), 3);
+			Assert.Equal(1.5f, pk.GetItemCountRate(12), 3);
+
+			pk.potionCounts.Clear();
+			pk.potionCounts.Add(new PKManager.PotionCount { potionRateType = PotionRate.Medium, potionRate = new Vector2(0.3f, 0.7f) });
+			Assert.Equal(PotionRate.Medium, pk.GetPotionRate(0.5f));
+			Assert.Equal(PotionRate.Low, pk.GetPotionRate(0.9f));
+
+			Assert.Equal(1f, pk.GetPkHpPotionRate(PotionRate.High, PotionRate.Low));
+		}
 	}
 }
