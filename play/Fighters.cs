@@ -5,6 +5,7 @@
 using NorneFen.FSM;
 using NorneFen.GDK;
 using NorneFen.GDK.AI;
+using NorneFen.UI;
 using TORRILIO;
 using UnityEngine;
 using UnityEngine.AI;
@@ -35,6 +36,7 @@ namespace Play
 			ItemDrop bossDrop = Drop(drops, "BossDrop", BossDropId, items.templatePrefabs.Find(item => item.templateId == new System.Guid(Items.HelmetId)), 1f);
 
 			TORRILIO.CharacterManager characters = root.GetComponentInChildren<TORRILIO.CharacterManager>();
+			HuntingDialogs.SetMonsterManager(characters, root.GetComponentInChildren<UIManager>());
 			characters.playerPathMover = PathMover("Mover");
 			characters.otherPathMover = PathMover("Mover");
 			sSlime = Monster(characters, "Slime", SlimeId, 40f, 2f, drop);
@@ -98,6 +100,7 @@ namespace Play
 			Set(factors, "_HitRate", 1f);
 			Set(factors, "_MoveSpeed", 2f);
 			Set(factors, "_KillerEXP", 10f);
+			monster.SetupComponents();
 			characters.templatePrefabs.Add(monster);
 			return monster;
 		}

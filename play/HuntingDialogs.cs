@@ -13,12 +13,29 @@ namespace Play
 		public const string SelectScene = "SelectScene";
 		public const string AutoTeleport = "AutoTeleport";
 		public const string CombatHistory = "CombatHistory";
+		public const string MonsterInfo = "MonsterInfo";
+
+		static UIDlgMonsterInfo sMonsterInfo;
+
+		/// <summary>
+		/// The monster guide lists the character manager's templates, and each drop of the chosen
+		/// monster as a UI template of the UI manager: the item's name.
+		/// </summary>
+		public static void SetMonsterManager(NorneFen.Manager characters, UIManager ui)
+		{
+			sMonsterInfo.uiMonsterList.templateManager = characters;
+			TORRILIO.UIItem drop = UnityPlayer.NewPrefab("Drop").AddComponent<TORRILIO.UIItem>();
+			drop.uiTemplateType = sMonsterInfo.uiItemType = "Item.Drop";
+			Bind(Text(drop.gameObject, "Name"), drop, "item.templateName");
+			ui.uiTemplatePrefabs.Add(drop);
+		}
 
 		public static void Add(DialogManager manager)
 		{
 			manager.dialogPrefabs.Add(NewSelectScene());
 			manager.dialogPrefabs.Add(NewAutoTeleport());
 			manager.dialogPrefabs.Add(NewCombatHistory());
+			manager.dialogPrefabs.Add(NewMonsterInfo());
 		}
 
 		/// <summary>
@@ -32,6 +49,7 @@ namespace Play
 			UISceneListItem item = List<UISceneListItem>(dialog.uiTemplateList, "Scene");
 			Bind(Text(Button(item.gameObject, "BtnEnter", item, "OnClickEnter").gameObject, "Name"), item, "template.templateName");
 			dialog.sceneItems = Child(dialog.gameObject, "SceneInfo").AddComponent<UISceneInfoItems>();
+			Button(dialog.gameObject, "BtnMonsterInfo", dialog, "OnClickMonsterInfo");
 			return dialog;
 		}
 
@@ -56,6 +74,23 @@ namespace Play
 			Bind(Text(item.gameObject, "Scene"), item, "combatEvent.scene.templateName");
 			Bind(Text(item.gameObject, "Opponent"), item, "combatEvent.vsCharacter.templateName");
 			Bind(Text(item.gameObject, "OpponentName"), item, "combatEvent.vsCharacterName");
+			return dialog;
+		}
+
+		/// <summary>The monster guide: the monsters of the chosen floor, and the one tapped with its kills.</summary>
+		static UIDlgMonsterInfo NewMonsterInfo()
+		{
+			UIDlgMonsterInfo dialog = sMonsterInfo = Dialogs.NewCommon<UIDlgMonsterInfo>(MonsterInfo);
+			dialog.sceneSelector = Child(dialog.gameObject, "Area").AddComponent<UnityEngine.UI.Dropdown>();
+			dialog.sceneSelector.onValueChanged.AddPersistentListener(dialog, "OnChangeSceneGroup");
+			dialog.floorSelector = Child(dialog.gameObject, "Floor").AddComponent<UnityEngine.UI.Dropdown>();
+			dialog.itemListParent = Child(dialog.gameObject, "Drops").transform;
+			dialog.uiMonsterList = Child(dialog.gameObject, "Monsters").AddComponent<UITemplateList>();
+			dialog.uiMonsterList.initListOnStart = false;
+			UICharacterListItem item = List<UICharacterListItem>(dialog.uiMonsterList, "Monster");
+			Bind(Text(Button(item.gameObject, "BtnMonster", item, "OnClickItem").gameObject, "Name"), item, "template.templateName");
+			Bind(Text(dialog.gameObject, "Selected"), dialog, "monster.templateName");
+			Bind(Text(dialog.gameObject, "KillCount"), dialog, "killCount");
 			return dialog;
 		}
 

@@ -170,6 +170,22 @@ namespace Game.Tests
 			Assert.Contains(item.transform.Find("Opponent").GetComponent<UnityEngine.UI.Text>().text, new[] { "Slime", "Goblin", "Boss" });
 		}
 
+		[Fact]
+		public void TheMonsterInfoOfTheSceneSelectionShowsAMonstersDropsAndKills()
+		{
+			ToHunting();
+			Assert.True(PlayUntil(() => D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.GoblinId)) > 0, 3600));
+			int kills = D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.GoblinId));
+			Play(600, "tap BtnTown", "wait 500");
+
+			Play(100, "tap BtnDarkTemple", "wait 20", "tap BtnMonsterInfo", "wait 20", "tap Goblin", "wait 10");
+
+			UIDlgMonsterInfo info = Assert.IsType<UIDlgMonsterInfo>(DialogManager.instance.topDialog);
+			Assert.Equal(new Guid(Fighters.GoblinId), info.monster.templateId);
+			Assert.Equal(kills.ToString(), info.transform.Find("KillCount").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal("Potion", info.transform.Find("Drops").GetComponentInChildren<UnityEngine.UI.Text>().text);
+		}
+
 		static FactorContainer2 Factors(float damage = 0f, float defense = 0f)
 		{
 			return new FactorContainer2 { PhysicalDamage = damage, PhysicalDefense = defense };
