@@ -29,6 +29,7 @@ namespace Play
 			UnityPlayer.AddScene(Town.Name, Town.Load);
 			Demo.AddScenes();
 			UnityPlayer.AddScene(Village.Name, Village.Load);
+			UnityPlayer.AddScene(Hunting.Name, Hunting.Load);
 			sManagerRoot = Managers.NewManagerRoot();
 			if (first == Demo.IntroName)
 				Demo.LoadIntro(sManagerRoot);

@@ -57,6 +57,7 @@ namespace Play
 				Button(layout.gameObject, "BtnRename", CharacterManager.instance, "ChangeCharacterName");
 				SystemViews.AddToLayout(layout.gameObject);
 				Shop.AddTownButtons(layout.gameObject);
+				Hunting.AddSceneList(layout.gameObject);
 			});
 		}
 	}

@@ -1,0 +1,278 @@
+using System;
+using System.IO;
+using NorneFen.UI;
+using Play;
+using TORRILIO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The hunting jobs, played with the player's input from the town: the scene list and its
+	/// portals, the fights, skills and potions, death, PK, auto-play and the combat history.
+	/// </summary>
+	[Collection("Player")]
+	public class HuntingTests : IDisposable
+	{
+		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-hunting-" + Guid.NewGuid());
+
+		public HuntingTests()
+		{
+			UnityPlayer.Reset();
+			UnityPlayer.persistentDataPath = mDataPath;
+			FirstScene.Load();
+			UnityEngine.Random.InitState(12);
+		}
+
+		public void Dispose()
+		{
+			UnityPlayer.Reset();
+			Directory.Delete(mDataPath, true);
+		}
+
+		static void Play(int frames, params string[] lines)
+		{
+			UnityPlayer.input = new StringReader(string.Join("\n", lines));
+			UnityPlayer.Run(frames);
+		}
+
+		/// <summary>Frames pass until the condition holds, at most the count.</summary>
+		static bool PlayUntil(Func<bool> condition, int frames)
+		{
+			for (int played = 0; played < frames && !condition(); played += 10)
+				UnityPlayer.Run(10);
+			return condition();
+		}
+
+		/// <summary>Into the town with a named character.</summary>
+		static void ToTown()
+		{
+			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
+			Assert.Equal(SceneLogicStatus.Play, TownLogic.instance.status);
+		}
+
+		/// <summary>From the town's scene list into the first floor.</summary>
+		static void ToHunting()
+		{
+			ToTown();
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
+			Assert.Equal(SceneLogicStatus.Play, GameLogic.instance.status);
+		}
+
+		[Fact]
+		public void TheSceneListPortalsIntoTheHuntingSceneAndThePortalLeadsBackToTown()
+		{
+			ToTown();
+			int tickets = D.selfCharacter.entranceTicketTimer.chargeCount;
+
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
+
+			Assert.Equal(new Guid(Hunting.Floor1Id), D.selfScene.templateId);
+			Assert.Equal(SceneLogicStatus.Play, GameLogic.instance.status);
+			Assert.NotEmpty(D.selfScene.spawnManager.spawnedCharacters);
+			Assert.Equal(tickets - 1, D.selfCharacter.entranceTicketTimer.chargeCount);
+
+			Play(600, "tap BtnTown", "wait 500");
+
+			Assert.True(D.selfScene.sceneOptions.isTown);
+			Assert.Equal(SceneLogicStatus.Play, TownLogic.instance.status);
+			Assert.Equal("Heroine", D.selfCharacter.characterName);
+		}
+
+		[Fact]
+		public void AFloorWhoseRequirementIsUnmetIsRefusedAndTheSelectionStaysOpen()
+		{
+			ToTown();
+
+			Play(100, "tap BtnDarkTemple", "tap Dark Temple 2F", "wait 30");
+
+			Assert.False(((Scene)SceneManager.instance.GetTemplate(new Guid(Hunting.Floor2Id))).portalRequirements.isSatisfiedLevel);
+			Assert.True(D.selfScene.sceneOptions.isTown);
+			Assert.NotNull(UIDlgSelectScene.instance);
+			Assert.Null(UIDlgSelectScene.instance.selectedScene);
+			Assert.Equal(5, D.selfCharacter.entranceTicketTimer.chargeCount);
+		}
+
+		[Fact]
+		public void ATappedMonsterIsAttackedToItsDeathAndDropsItsItemsAndAutoPlayFindsTheNext()
+		{
+			ToHunting();
+			Play(20, "tap BtnAuto", "wait 5");
+			Assert.False(D.selfController.isPlayingAuto);
+
+			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
+			CharacterActor slime = D.selfController.targetActor;
+			Assert.Equal(new Guid(Fighters.SlimeId), slime.character.templateId);
+			Assert.True(PlayUntil(() => slime.uiObject && Array.Exists(slime.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
+
+			Assert.True(PlayUntil(() => slime.character.status == CharacterStatus.Dead, 1800));
+			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) >= 1);
+			Assert.True(D.selfCharacter.dungeonOffice.GetUpgradeData(new Guid(Hunting.Floor1Id)).monsterKill >= 1);
+			Assert.True(D.selfCharacter.huntingBag.GetItemCount(new Guid(Items.PotionId), true) >= 1);
+			Assert.True(D.selfCharacter.levelContainer.EXP > 0f);
+
+			int kills = D.selfCharacter.killedMonsterCount;
+			Play(10, "tap BtnAuto");
+
+			Assert.True(D.selfController.isPlayingAuto);
+			Assert.True(PlayUntil(() => D.selfCharacter.killedMonsterCount > kills, 1800));
+		}
+
+		[Fact]
+		public void AKilledCharacterRespawnsInTown()
+		{
+			ToHunting();
+			Play(10, "tap BtnAuto");
+			D.selfCharacter.pointContainer.HP = 1f;
+
+			Assert.True(PlayUntil(() => D.selfCharacter.status == CharacterStatus.Dead, 1800));
+
+			Assert.True(PlayUntil(() => D.selfScene && D.selfScene.sceneOptions.isTown && TownLogic.instance && TownLogic.instance.status == SceneLogicStatus.Play, 1200));
+			Assert.Equal(CharacterStatus.Normal, D.selfCharacter.status);
+			Assert.Equal(D.selfCharacter.pointContainer.MaxHP, D.selfCharacter.pointContainer.HP);
+		}
+
+		[Fact]
+		public void TheBossKilledClearsTheFloorAndOffersTheNextOne()
+		{
+			ToHunting();
+			MonsterController boss = D.selfScene.spawnManager.GetSpawnedTimedBossMonster();
+			Assert.NotNull(boss);
+
+			Assert.True(PlayUntil(() => DialogManager.instance.topDialog is UIDlgAutoTeleport, 3600));
+
+			Assert.True(D.selfCharacter.sceneData.IsCleared(D.selfScene.template as Scene));
+			Play(100, "tap BtnMoveToNext", "wait 60");
+			Assert.IsType<UIDlgAutoTeleport>(DialogManager.instance.topDialog);
+
+			Play(700, "tap BtnMoveToTown", "wait 600");
+			Assert.True(D.selfScene.sceneOptions.isTown);
+		}
+
+		[Fact]
+		public void TheCombatHistoryListsTheDeathWithItsSceneAndKiller()
+		{
+			ToHunting();
+			Play(10, "tap BtnAuto");
+			D.selfCharacter.pointContainer.HP = 1f;
+			Assert.True(PlayUntil(() => D.selfCharacter.status == CharacterStatus.Dead, 1800));
+			CombatEvent death = D.selfCharacter.combatHistory.lastCombatEvent;
+			Assert.Equal(CombatResult.Dead, death.result);
+
+			Play(20, "tap BtnCombatHistory", "wait 10");
+
+			UIDlgCombatHistory dialog = Assert.IsType<UIDlgCombatHistory>(DialogManager.instance.topDialog);
+			UICombatHistoryItem item = dialog.GetComponentInChildren<UICombatHistoryItem>();
+			Assert.Same(death, item.combatEvent);
+			Assert.Equal("Dead", item.transform.Find("Result").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal("Dark Temple 1F", item.transform.Find("Scene").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Contains(item.transform.Find("Opponent").GetComponent<UnityEngine.UI.Text>().text, new[] { "Slime", "Goblin", "Boss" });
+		}
+
+		[Fact]
+		public void TheMonsterInfoOfTheSceneSelectionShowsAMonstersDropsAndKills()
+		{
+			ToHunting();
+			Assert.True(PlayUntil(() => D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.GoblinId)) > 0, 3600));
+			int kills = D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.GoblinId));
+			Play(600, "tap BtnTown", "wait 500");
+
+			Play(100, "tap BtnDarkTemple", "wait 20", "tap BtnMonsterInfo", "wait 20", "tap Goblin", "wait 10");
+
+			UIDlgMonsterInfo info = Assert.IsType<UIDlgMonsterInfo>(DialogManager.instance.topDialog);
+			Assert.Equal(new Guid(Fighters.GoblinId), info.monster.templateId);
+			Assert.Equal(kills.ToString(), info.transform.Find("KillCount").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Equal("Potion", info.transform.Find("Drops").GetComponentInChildren<UnityEngine.UI.Text>().text);
+		}
+
+		static FactorContainer2 Factors(float damage = 0f, float defense = 0f)
+		{
+			return new FactorContainer2 { PhysicalDamage = damage, PhysicalDefense = defense };
+		}
+
+		[Fact]
+		public void ASkillHitIsItsAttackLessDefenseScaledByTheTargetsSkillScaleAndDebuffDefense()
+		{
+			FactorContainer2 attacker = Factors(damage: 30f);
+			FactorContainer2 target = Factors(defense: 10f);
+			target.SkillScale = 0.5f;
+			target.DebuffDefense = 20f;
+
+			Assert.Equal(24f, CombatHelper.CalcResultDamage(attacker, target, false, false, 0f, true), 3);
+			// Between players the defense counts half: (30 - 5) * 1.5 * 0.8.
+			Assert.Equal(30f, CombatHelper.CalcResultDamage(attacker, target, true, true, 0f, true), 3);
+			// A hit time scales the attack by the attacks made in it: 2 s at speed 1.5, three hits.
+			Assert.Equal(72f, CombatHelper.CalcResultDamage(Set(attacker, a => a.AttackSpeed = 1.5f), target, false, false, 2f, true), 3);
+
+			Damage blocked = CombatHelper.CalcDamage(Factors(damage: 5f), Factors(defense: 10f), false, false, 0f, true);
+			Assert.True(blocked.isMissed);
+			Assert.Equal(0f, blocked.resultDamage);
+			blocked.Dispose();
+		}
+
+		[Fact]
+		public void ANormalHitMissesOnTheTargetsDodgeAndElseRollsItsRangeItsCriticalAndItsMinimum()
+		{
+			FactorContainer2 attacker = Factors(damage: 20f);
+			FactorContainer2 dodger = Factors();
+			dodger.Agility = 2f;
+			Damage missed = CombatHelper.CalcDamage(attacker, dodger, false, false, 0f, false);
+			Assert.True(missed.isMissed);
+			Assert.Equal(0f, missed.resultDamage);
+			missed.Dispose();
+
+			// Full accuracy narrows the range to its top, 1.1; a sure critical doubles (1 + CriticalHit).
+			attacker.Accuracy = 100f;
+			attacker.CriticalRate = 1f;
+			attacker.CriticalHit = 0.5f;
+			Damage critical = CombatHelper.CalcDamage(attacker, Factors(), false, false, 0f, false);
+			Assert.True(critical.isCriticalHit);
+			Assert.Equal(20f * 1.1f * 3f, critical.resultDamage, 3);
+			critical.Dispose();
+
+			// A landed hit deals at least the attacker's minimum damage.
+			FactorContainer2 weak = Factors(damage: 1f);
+			weak.MinDamage = 4f;
+			Assert.Equal(4f, CombatHelper.CalcResultDamage(weak, Factors(defense: 10f), false, false, 0f, false));
+		}
+
+		[Fact]
+		public void AReflectedSkillSendsItsDamageBackScaled()
+		{
+			FactorContainer2 target = Factors();
+			target.ReflectionRate = 1f;
+			target.ReflectionScale = 0.5f;
+
+			Damage damage = CombatHelper.CalcDamage(Factors(damage: 40f), target, false, false, 0f, true);
+
+			Assert.Equal(0f, damage.resultDamage);
+			Assert.Equal(20f, damage.reflectionDamage, 3);
+			damage.Dispose();
+		}
+
+		static T Set<T>(T target, Action<T> set)
+		{
+			set(target);
+			return target;
+		}
+
+		[Fact]
+		public void APlayersPkRateAddsItsItemBandsAndItsPotionsPickTheirRateAndPairScale()
+		{
+			PKManager pk = PKManager.instance;
+			pk.itemCounts.Clear();
+			pk.itemCounts.Add(new PKManager.ItemCount { itemCount = new Vector2(0, 5), pkRate = 0.1f });
+			pk.itemCounts.Add(new PKManager.ItemCount { itemCount = new Vector2(5, 10), pkRate = 0.2f });
+			Assert.Equal(0.9f, pk.GetItemCountRate(7), 3);
+			Assert.Equal(1.5f, pk.GetItemCountRate(12), 3);
+
+			pk.potionCounts.Clear();
+			pk.potionCounts.Add(new PKManager.PotionCount { potionRateType = PotionRate.Medium, potionRate = new Vector2(0.3f, 0.7f) });
+			Assert.Equal(PotionRate.Medium, pk.GetPotionRate(0.5f));
+			Assert.Equal(PotionRate.Low, pk.GetPotionRate(0.9f));
+
+			Assert.Equal(1f, pk.GetPkHpPotionRate(PotionRate.High, PotionRate.Low));
+		}
+	}
+}
