@@ -35,6 +35,7 @@ namespace Play
 			Add<LevelContainer>(go);
 			Add<FactorContainer>(go);
 			Add<CombatHistory>(go);
+			ItemCatalogue.SetupHero(hero);
 			return hero;
 		}
 

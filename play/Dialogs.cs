@@ -31,6 +31,7 @@ namespace Play
 			manager.dialogPrefabs.Add(NewText<DialogBase>(Quitting, "Quitting..."));
 			manager.dialogPrefabs.Add(NewInput());
 			manager.dialogPrefabs.Add(NewSelectServer());
+			ItemDialogs.AddDialogs(manager);
 			return manager;
 		}
 

@@ -23,10 +23,12 @@ namespace Play
 			ItemUsable potion = Item<ItemUsable>(items, "Potion", PotionId, 10);
 			potion.usableType = UsableItemType.HPPotion;
 			potion.usableInInventory = true;
+
+			ItemCatalogue.AddTemplates(items);
 		}
 
 		/// <summary>An item template priced in gold, with a fixed id.</summary>
-		static T Item<T>(TORRILIO.ItemManager items, string name, string id, int gold) where T : TORRILIO.Item
+		public static T Item<T>(TORRILIO.ItemManager items, string name, string id, int gold) where T : TORRILIO.Item
 		{
 			T item = Templates.Template<T>(name, id);
 			item._templateName = name;

@@ -27,7 +27,7 @@ namespace Play
 			Add<TimerManager>(root);
 			Localization.Add(root);
 			Add<ObjectCacheManager>(root);
-			Add<UIManager>(root);
+			ItemDialogs.AddTemplates(Add<UIManager>(root));
 			Dialogs.AddDialogManager(root);
 			Add<Navigation>(root);
 			Add<TORRILIO.DataProxy>(root);
@@ -58,7 +58,7 @@ namespace Play
 			Add<TORRILIO.FactorManager>(root);
 			Add<TORRILIO.CombatHelper>(root);
 			Add<TORRILIO.CurrencyManager>(root);
-			Add<TORRILIO.ItemOptionManager>(root);
+			ItemCatalogue.SetupOptions(Add<TORRILIO.ItemOptionManager>(root));
 			Add<TORRILIO.AutoManager>(root);
 			TORRILIO.GoldRankManager goldRank = Add<TORRILIO.GoldRankManager>(root);
 			goldRank.goldRankHunting = GoldRank(goldRank, TORRILIO.GoldRankType.Hunting);

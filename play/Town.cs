@@ -19,6 +19,7 @@ namespace Play
 			town.sceneLevel = Name;
 			town.sceneOptions.isTown = true;
 			town.sceneOptions.respawnScene = true;
+			town.sceneOptions.itemIdentifiable = true;
 			return town;
 		}
 
@@ -55,6 +56,7 @@ namespace Play
 				layout.gameObject.AddComponent<Canvas>();
 				Bind(Text(layout.gameObject, "CharacterName"), DataProxy.instance, "selfCharacter.characterName");
 				Button(layout.gameObject, "BtnRename", CharacterManager.instance, "ChangeCharacterName");
+				ItemDialogs.AddButtons(layout.gameObject);
 			});
 		}
 	}

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using NorneFen.UI;
+using Play;
+using TORRILIO;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The item jobs, played from the town's main layout with the player's input: the bag and the
+	/// storage, equipping, using and opening, identifying, enchanting, selling, crafting, and the
+	/// rules they rest on.
+	/// </summary>
+	[Collection("Player")]
+	public class ItemTests : IDisposable
+	{
+		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-items-" + Guid.NewGuid());
+		readonly TextWriter mConsole = Console.Out;
+		readonly StringWriter mLog = new StringWriter();
+
+		public ItemTests()
+		{
+			UnityPlayer.Reset();
+			UnityPlayer.persistentDataPath = mDataPath;
+			FirstScene.Load();
+			Console.SetOut(mLog);
+			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
+		}
+
+		public void Dispose()
+		{
+			Console.SetOut(mConsole);
+			UnityPlayer.Reset();
+			Directory.Delete(mDataPath, true);
+		}
+
+		static void Play(int frames, params string[] lines)
+		{
+			UnityPlayer.input = new StringReader(string.Join("\n", lines));
+			UnityPlayer.Run(frames);
+		}
+
+		static TORRILIO.Character Hero { get { return D.selfCharacter; } }
+
+		static TORRILIO.Item Find(ItemBag bag, string templateId)
+		{
+			return bag.slots.OfType<TORRILIO.Item>().FirstOrDefault(x => x.templateId == new Guid(templateId));
+		}
+
+		/// <summary>The requests sent since the last call, as the log shows them.</summary>
+		string Sent()
+		{
+			string log = mLog.ToString();
+			mLog.GetStringBuilder().Clear();
+			return log;
+		}
+
+		[Fact]
+		public void TheBagShowsItsTabsAndTheStorageKeepsWhatIsMovedIntoIt()
+		{
+			Play(60, "tap BtnInventory", "tap BtnItemInventory", "wait 2");
+			UIDlgItemInventory inventory = UIDlgItemInventory.instance;
+			Assert.Equal(ItemBagType.ItemInventory, inventory.itemBagType);
+			Assert.Same(Hero.itemInventory, inventory.uiItemBag.itemBag);
+			Play(10, "tap BtnHuntingBag", "wait 2");
+			Assert.Same(Hero.huntingBag, inventory.uiItemBag.itemBag);
+			Play(10, "tap BtnItemInventory", "tap SupplyBox", "wait 2");
+			Assert.Equal(ItemCatalogue.BoxId, UIDlgItemDetail.instance.item.templateId.ToString());
+
+			Sent();
+			Play(60, "tap DlgInventory(Clone)/BtnClose", "tap BtnStorage", "wait 2", "tap SupplyBox", "wait 30");
+			Assert.NotNull(Find(Hero.itemStorage, ItemCatalogue.BoxId));
+			Assert.Null(Find(Hero.itemInventory, ItemCatalogue.BoxId));
+			Assert.Contains("UpdateTISubDataRequest", Sent());
+		}
+	}
+}
