@@ -131,6 +131,7 @@ namespace Play
 			Bind(Text(dialog.gameObject, "Gold"), dialog, "character.gold");
 			foreach (string tab in new[] { "ItemInventory", "HuntingBag", "TrashBag", "TransferItems", "OpenSell" })
 				Content.Button(dialog.gameObject, "Btn" + tab, dialog, "OnClick" + tab);
+			Content.Button(dialog.gameObject, "BtnEquipSelected", dialog, "OnClickEquip");
 
 			GameObject slots = Child(dialog.gameObject, "Equipments");
 			EquipSlot[] equipSlots = { EquipSlot.RightHand, EquipSlot.Body, EquipSlot.Head };

@@ -76,5 +76,30 @@ namespace Game.Tests
 			Assert.Null(Find(Hero.itemInventory, ItemCatalogue.BoxId));
 			Assert.Contains("UpdateTISubDataRequest", Sent());
 		}
+	
+		[Fact]
+		public void EquippingTheIdentifiedArmourAddsItsFactorsAndUnequippingTakesThemAway()
+		{
+			float defense = Hero.factorContainer.PhysicalDefense;
+			Play(200, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 70", "tap LeatherArmor", "tap BtnIdentify", "wait 2");
+			ItemEquipment armor = (ItemEquipment)Find(Hero.itemInventory, ItemCatalogue.ArmorId);
+			float armorDefense = armor.itemFactorContainer.PhysicalDefense + armor.itemOptions.GetValue(Factor.PhysicalDefense);
+			Assert.Equal(3f, armor.itemFactorContainer.PhysicalDefense);
+
+			Play(10, "tap BtnEquip", "wait 2");
+			Assert.Same(armor, Hero.itemEquipments.GetItem(EquipSlot.Body));
+			Assert.Null(armor.itemBag);
+			Assert.Equal(defense + armorDefense, Hero.factorContainer.PhysicalDefense);
+
+			Play(10, "tap LeatherArmor", "tap BtnUnequip", "wait 2");
+			Assert.Null(Hero.itemEquipments.GetItem(EquipSlot.Body));
+			Assert.Same(Hero.itemInventory, armor.itemBag);
+			Assert.Equal(defense, Hero.factorContainer.PhysicalDefense);
+
+			// The inventory equips the item picked in its bag.
+			Play(10, "tap LeatherArmor", "tap BtnEquipSelected", "wait 2");
+			Assert.Same(armor, Hero.itemEquipments.GetItem(EquipSlot.Body));
+			Assert.Null(UIDlgItemDetail.instance);
+		}
 	}
 }
