@@ -46,6 +46,8 @@ namespace Play
 			for (int level = 0; level <= sword.maxEnchantLevel; level++)
 				sword.enchantFactors.Add(new ItemEnchantFactor { valueOp = ValueOperator.Add, PhysicalDamage = 2f * level });
 
+			Factors(items.templatePrefabs.Find(t => t.templateId == new Guid(Items.PotionId)) as TORRILIO.Item, f => f.HP = 30f);
+
 			ItemEquipment steelSword = Items.Item<ItemEquipment>(items, "SteelSword", SteelSwordId, 300);
 			steelSword.equipSlot = EquipSlot.RightHand;
 			Factors(steelSword, f => f.PhysicalDamage = 12f);

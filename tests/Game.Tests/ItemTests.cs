@@ -101,5 +101,23 @@ namespace Game.Tests
 			Assert.Same(armor, Hero.itemEquipments.GetItem(EquipSlot.Body));
 			Assert.Null(UIDlgItemDetail.instance);
 		}
+	
+		[Fact]
+		public void APotionIsUsedAndTheBoxGivesWhatItHolds()
+		{
+			Hero.pointContainer.HP = 50f;
+			Play(60, "tap BtnInventory", "tap BtnItemInventory", "tap Potion", "wait 2");
+			TORRILIO.Item potion = UIDlgItemDetail.instance.item;
+			int potions = potion.itemCount;
+			Play(10, "tap BtnUse", "wait 2");
+			Assert.Equal(potions - 1, potion.itemCount);
+			Assert.Equal(80f, Hero.pointContainer.HP);
+
+			Play(10, "tap BtnClose", "tap SupplyBox", "tap BtnOpen", "wait 2");
+			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
+			Assert.Null(Find(Hero.itemInventory, ItemCatalogue.BoxId));
+			Assert.True(Find(Hero.itemInventory, ItemCatalogue.ArmorId).isUnknown);
+			Assert.Equal(3, Find(Hero.itemInventory, ItemCatalogue.OreId).itemCount);
+		}
 	}
 }
