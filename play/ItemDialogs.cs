@@ -190,7 +190,8 @@ namespace Play
 			dialog.uiItemList = Child(dialog.gameObject, "Picked").AddComponent<UITemplateInstanceList>();
 			dialog.uiItemList.initListOnStart = false;
 			UITemplateInstanceListItem picked = List<UITemplateInstanceListItem>(dialog.uiItemList, "Item");
-			Bind(Text(picked.gameObject, "Name"), picked, "instance.templateName");
+			picked.uiTemplateType = ItemCommon;
+			Show(picked.gameObject, picked, "instance");
 			Bind(Text(dialog.gameObject, "Price"), dialog, "identifyPrice.scaledCurrencyCount");
 			Content.Button(dialog.gameObject, "BtnIdentify", dialog, "OnClickIdentify");
 			Content.Button(dialog.gameObject, "BtnSelectAll", dialog, "OnClickSelectAll");

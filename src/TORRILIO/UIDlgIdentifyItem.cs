@@ -89,11 +89,9 @@ public class UIDlgIdentifyItem : UIDlgItemBag
 
 		bool addItem = false;
 		if(this.uiItemList.instances.Contains(item)) {
-			this.uiItemList.instances.Remove(item);
 			this.uiItemList.RemoveInstance(item);
 		} else {
 			addItem = true;
-			this.uiItemList.instances.Add(item);
 			this.uiItemList.AddInstance(item);
 		}
 
@@ -148,8 +146,7 @@ public class UIDlgIdentifyItem : UIDlgItemBag
 			if(!item)	continue;
 			
 			if(item.isUnknown && item.identifyPrice.isValid) {
-				// Unlike OnClickItemBag1, this does not also add to instances, which
-				// RefreshIdentifyPrices sums; an item already picked may be added again.
+				// An item already picked is added again.
 				this.uiItemList.AddInstance(item);
 				this.uiItemBag.AddSelectedItem(item);
 			}

@@ -119,5 +119,32 @@ namespace Game.Tests
 			Assert.True(Find(Hero.itemInventory, ItemCatalogue.ArmorId).isUnknown);
 			Assert.Equal(3, Find(Hero.itemInventory, ItemCatalogue.OreId).itemCount);
 		}
+	
+		[Fact]
+		public void AnUnknownItemIsIdentifiedForItsPriceAndRefusedWithoutIt()
+		{
+			Play(100, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 70", "tap DlgInventory(Clone)/BtnClose");
+			ItemEquipment armor = (ItemEquipment)Find(Hero.itemInventory, ItemCatalogue.ArmorId);
+			ulong gold = Hero.gold;
+
+			// Without the price the detail's identify asks for gold, and the dialog's does nothing.
+			Hero.gold = 19;
+			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap LeatherArmor", "tap BtnIdentify", "wait 2");
+			Assert.True(armor.isUnknown);
+			Assert.Equal("Dialog/NotEnoughCurrency/Title", ((UIDlgCommon)DialogManager.instance.topDialog).title);
+			Play(10, "tap Cancel", "tap DlgItemDetail(Clone)/BtnClose", "tap DlgInventory(Clone)/BtnClose", "tap BtnIdentifyItem", "tap LeatherArmor", "tap BtnIdentify", "wait 2");
+			Assert.True(armor.isUnknown);
+			Assert.Equal(19ul, Hero.gold);
+
+			Hero.gold = gold;
+			Play(10, "tap DlgIdentifyItem(Clone)/BtnClose", "tap BtnIdentifyItem", "tap LeatherArmor", "wait 2");
+			UIDlgIdentifyItem dialog = (UIDlgIdentifyItem)DialogManager.instance.topDialog;
+			Assert.Equal(20, dialog.identifyPrice.currencyCount);
+
+			Play(10, "tap BtnIdentify", "wait 2");
+			Assert.False(armor.isUnknown);
+			Assert.NotEmpty(armor.optionString);
+			Assert.Equal(gold - 20, Hero.gold);
+		}
 	}
 }
