@@ -89,7 +89,7 @@ namespace Play
 		{
 			hero.defaultItems.Add(Items.Referer(GoldId, 100));
 			hero.defaultItems.Add(Items.Referer(BoxId));
-			hero.defaultItems.Add(Items.Referer(ScrollId, 3));
+			hero.defaultItems.Add(Items.Referer(ScrollId, 5));
 
 			foreach (TORRILIO.ItemBag bag in hero.GetComponentsInChildren<TORRILIO.ItemBag>(true))
 			{

@@ -80,7 +80,7 @@ namespace Play
 			item.uiTemplateType = type;
 			go.AddComponent<Button>().onClick.AddPersistentListener(item, "OnClickTemplate");
 			Bind(Text(go, "Name"), item, "item.templateName");
-			Bind(Text(go, "Enchant"), item, "displayEnchant");
+			Bind(Text(go, "Enchant"), item, "item.displayEnchant");
 			Bind(Text(go, "Count"), item, type == ItemCount ? "countPerNeed" : type == ItemReward ? "itemCount" : "item.itemCount");
 			Bind(Text(go, "Custom"), item, "customText");
 			Show(Text(go, "Unknown", "(unknown)").gameObject, item, "item.isUnknown");

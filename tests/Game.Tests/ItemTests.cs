@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NorneFen.UI;
@@ -145,6 +146,76 @@ namespace Game.Tests
 			Assert.False(armor.isUnknown);
 			Assert.NotEmpty(armor.optionString);
 			Assert.Equal(gold - 20, Hero.gold);
+		}
+	
+		/// <summary>Seeds the random numbers so that the next draw is at most the rate, or above it.</summary>
+		static void NextDraw(float rate, bool within)
+		{
+			for (int seed = 0; ; seed++)
+			{
+				UnityEngine.Random.InitState(seed);
+				if ((UnityEngine.Random.Range(0f, 1f) <= rate) == within)
+				{
+					UnityEngine.Random.InitState(seed);
+					return;
+				}
+			}
+		}
+
+		[Fact]
+		public void TheSwordIsEnchantedWithAScrollFromItsDetail()
+		{
+			TORRILIO.Item sword = (TORRILIO.Item)Hero.itemEquipments.GetItem(EquipSlot.RightHand);
+			float damage = Hero.factorContainer.PhysicalDamage;
+			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap Sword", "tap DlgItemDetail(Clone)/BtnEnchant", "wait 3");
+			UIEnchantItem enchant = ((UIDlgEnchantItem)DialogManager.instance.topDialog).uiEnchantItem;
+			Assert.Same(sword, enchant.sourceItem);
+			Assert.Equal(ItemCatalogue.ScrollId, enchant.scrollItem.templateId.ToString());
+			Assert.Equal(1f, enchant.totalSuccessRate);
+
+			Play(60, "tap Enchant/BtnEnchant", "wait 50");
+			Assert.Equal(1, sword.enchantLevel);
+			Assert.Equal(4, Find(Hero.itemInventory, ItemCatalogue.ScrollId).itemCount);
+			Assert.Equal(damage + 2f, Hero.factorContainer.PhysicalDamage);
+			Assert.Equal(ItemCatalogue.EnchantRates[1], enchant.totalSuccessRate);
+		}
+
+		[Fact]
+		public void TheEnchantRateDecidesSuccessFailureAndDestruction()
+		{
+			TORRILIO.Item sword = (TORRILIO.Item)Hero.itemEquipments.GetItem(EquipSlot.RightHand);
+			TORRILIO.Item scroll = Find(Hero.itemInventory, ItemCatalogue.ScrollId).template;
+			float baseRate, rate;
+			bool success;
+			for (int level = 0; level < 2; level++)
+			{
+				Assert.True(sword.GetEnchantRate(new List<TORRILIO.Item> { scroll }, out baseRate, out rate));
+				Assert.Equal(ItemCatalogue.EnchantRates[level], rate);
+				NextDraw(rate, true);
+				Assert.True(sword.EnchantItem(scroll, null, out success));
+				Assert.True(success);
+				Assert.Equal(level + 1, sword.enchantLevel);
+				if (level == 0)
+				{
+					// A failure below the fixing step keeps the item and its level.
+					NextDraw(ItemCatalogue.EnchantRates[1], false);
+					Assert.True(sword.EnchantItem(scroll, null, out success));
+					Assert.False(success);
+					Assert.Equal(1, sword.enchantLevel);
+					Assert.Equal(1, sword.enchantFailureCount);
+					Assert.Equal(ItemStatus.Normal, sword.itemStatus);
+				}
+			}
+
+			// From the destructive step on, a failure destroys the item into the trash.
+			NextDraw(ItemCatalogue.EnchantRates[2], false);
+			Assert.True(sword.EnchantItem(scroll, null, out success));
+			Assert.False(success);
+			Assert.Equal(ItemStatus.EnchantFailed, sword.itemStatus);
+			Assert.Same(Hero.trashBag, sword.itemBag);
+			Assert.Null(Hero.itemEquipments.GetItem(EquipSlot.RightHand));
+			Assert.Equal(1, Find(Hero.itemInventory, ItemCatalogue.ScrollId).itemCount);
+			Assert.False(sword.EnchantItem(scroll, null, out success));
 		}
 	}
 }
