@@ -98,7 +98,7 @@ namespace Play
 				bag.filterList.Add(bag.gameObject.AddComponent<ItemBagFilterTrash>());
 				bag.isTrashBag = bag.bagName == ItemBagType.TrashBag.ToString();
 				if (bag.isTrashBag)
-					Set(bag, "_slotCount", 5);
+					Set(bag, "_slotCount", 4);
 			}
 
 			ItemEquipments equipments = hero.GetComponentInChildren<ItemEquipments>(true);

@@ -217,5 +217,44 @@ namespace Game.Tests
 			Assert.Equal(1, Find(Hero.itemInventory, ItemCatalogue.ScrollId).itemCount);
 			Assert.False(sword.EnchantItem(scroll, null, out success));
 		}
+	
+		[Fact]
+		public void ItemsAreSoldForTheirPriceIntoTheTrashWhichDeletesTheOldestWhenFull()
+		{
+			TORRILIO.Item potion = Find(Hero.itemInventory, Items.PotionId);
+			int potions = potion.itemCount;
+			ulong gold = Hero.gold;
+			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap Potion", "tap DlgItemDetail(Clone)/BtnSell", "tap BtnMin", "wait 2");
+			UIDlgSellItem sell = UIDlgSellItem.instance;
+			Assert.Equal(1, sell.itemCount);
+			Assert.Equal(potion.sellPrice.currencyCount, sell.itemSellPrice.currencyCount);
+			Play(10, "tap DlgSellItem(Clone)/BtnSell", "wait 2");
+			Assert.Equal(potions - 1, potion.itemCount);
+			Assert.Equal(gold + (ulong)potion.sellPrice.currencyCount, Hero.gold);
+
+			// The sell window sells what is picked in the bag, at the sum of their prices.
+			Play(100, "tap SupplyBox", "tap BtnOpen", "wait 70", "tap Sword", "tap BtnUnequip", "wait 2");
+			string[] names = { "Potion", "WeaponScroll", "IronOre", "LeatherArmor", "Sword" };
+			var picked = names.Select(name => Hero.itemInventory.slots.OfType<TORRILIO.Item>().First(x => x.templateName == name)).ToList();
+			Play(10, new[] { "tap BtnOpenSell" }.Concat(names.Select(name => "tap " + name)).Concat(new[] { "wait 2" }).ToArray());
+			UIDlgItemInventory inventory = UIDlgItemInventory.instance;
+			Assert.Equal(picked, inventory.itemsToSell);
+			int price = picked.Sum(x => x.sellPrice.currencyCount * x.itemCount);
+			Assert.Equal(price, inventory.sellPricesGold.currencyCount);
+
+			gold = Hero.gold;
+			int trashed = Hero.trashBag.occupiedSlots;
+			Sent();
+			Play(10, "tap SellWindow/BtnSell", "wait 2");
+			Assert.Equal(gold + (ulong)price, Hero.gold);
+			Assert.Equal("Dialog/SellItems/Title", ((UIDlgCommon)DialogManager.instance.topDialog).title);
+
+			// The trash keeps the last four: the first one sold is deleted.
+			Assert.Equal(4, Hero.trashBag.occupiedSlots);
+			Assert.Equal(4, picked.Count(x => x.itemBag == Hero.trashBag && x.itemStatus == ItemStatus.Sold));
+			Assert.Contains("DeleteTInstanceRequest", Sent());
+			Play(10, "tap OK", "tap BtnTrashBag", "wait 2");
+			Assert.Same(Hero.trashBag, inventory.uiItemBag.itemBag);
+		}
 	}
 }
