@@ -245,7 +245,7 @@ namespace Play
 
 		/// <summary>
 		/// Crafting: the recipes, the chosen recipe's target, ingredients and price, and the
-		/// crafting slots, where a tap on a crafted item takes it.
+		/// crafting slots, where a craft can be finished at once and a tap on a crafted item takes it.
 		/// </summary>
 		static UIDlgCraftItem NewCraftItem()
 		{
@@ -266,6 +266,7 @@ namespace Play
 			slot.uiItemParent = Show(Child(slot.gameObject, "Item"), slot, "isOccupied").transform;
 			Show(Text(slot.gameObject, "Progress", "Crafting...").gameObject, slot, "isProgress");
 			Show(Text(slot.gameObject, "Done", "Done").gameObject, slot, "isDone");
+			Button(slot.gameObject, "BtnFinishNow", slot, "OnClickFinishNow", slot, "isProgress");
 			return dialog;
 		}
 

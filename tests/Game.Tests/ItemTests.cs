@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using NorneFen;
 using NorneFen.UI;
 using Play;
 using TORRILIO;
@@ -255,6 +256,49 @@ namespace Game.Tests
 			Assert.Contains("DeleteTInstanceRequest", Sent());
 			Play(10, "tap OK", "tap BtnTrashBag", "wait 2");
 			Assert.Same(Hero.trashBag, inventory.uiItemBag.itemBag);
+		}
+	
+		[Fact]
+		public void AScrollIsCraftedFromOreAndTheSwordUpgradedOnceItIsInTheBag()
+		{
+			Play(100, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 70", "tap DlgInventory(Clone)/BtnClose");
+			TORRILIO.Item ore = Find(Hero.itemInventory, ItemCatalogue.OreId);
+			int scrolls = Find(Hero.itemInventory, ItemCatalogue.ScrollId).itemCount;
+			Play(10, "tap BtnCraftItem", "tap WeaponScroll", "tap BtnCraft", "wait 2");
+			TORRILIO.ItemExchangeSlot slot = Hero.enchantScrollSlots.slots[0];
+			Assert.Equal(ItemCatalogue.ScrollRecipeId, slot.exchangeId);
+			Assert.True(slot.timer.isActive);
+			Assert.Equal(1, ore.itemCount);
+
+			// Finished at once: the crafted scroll waits in its slot until it is taken.
+			Play(10, "tap BtnFinishNow", "tap OK", "wait 2");
+			Assert.True(slot.resultItem.isValid);
+			Play(10, "tap WeaponScroll", "wait 2");
+			Assert.Equal(scrolls + 1, Find(Hero.itemInventory, ItemCatalogue.ScrollId).itemCount);
+			Assert.False(slot.resultItem.isValid);
+
+			// The upgrade is refused while the sword is worn, not in the bag.
+			Play(10, "tap SteelSword", "tap BtnCraft", "wait 2");
+			Assert.True(string.IsNullOrEmpty(slot.exchangeId));
+			Assert.Equal(1, ore.itemCount);
+
+			// Once unequipped, it goes in with the ore, and comes out of the slot when the time is up.
+			Play(10, "tap DlgCraftItem(Clone)/BtnClose", "tap BtnInventory", "tap BtnItemInventory", "tap Sword", "tap BtnUnequip", "tap DlgInventory(Clone)/BtnClose", "tap BtnCraftItem", "tap SteelSword", "tap BtnCraft", "wait 2");
+			Assert.Equal(ItemCatalogue.SteelSwordRecipeId, slot.exchangeId);
+			Assert.Null(Find(Hero.itemInventory, Items.SwordId));
+			Assert.Equal(0, ore.itemCount);
+			Clock.SetTickCountOffset(3000);
+			try
+			{
+				Play(10, "wait 5");
+			}
+			finally
+			{
+				Clock.SetTickCountOffset(0);
+			}
+			Assert.True(slot.resultItem.isValid);
+			Play(10, "tap SteelSword", "wait 2");
+			Assert.NotNull(Find(Hero.itemInventory, ItemCatalogue.SteelSwordId));
 		}
 	}
 }
