@@ -1,6 +1,6 @@
 // The item catalogue of the item jobs, beside Items.cs: the gear's factors and enchant steps, the
-// enchant scroll, the box and what it holds, the crafting ingredient and the recipes, and the
-// option tables that identifying an item rolls. The hero gets them as the code gives items: its
+// enchant scroll, the box and what it holds, the crafting ingredient and the recipes, the smith
+// who crafts them and his contract, and the option tables that identifying an item rolls. The hero gets them as the code gives items: its
 // template's default items, and what its box holds.
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,8 @@ namespace Play
 		public const string OreId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1304";
 		public const string SteelSwordId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1305";
 		public const string GoldId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1306";
+		public const string SmithContractId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1307";
+		public const string SmithId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1308";
 		public const string BoxDropId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1310";
 		public const string ScrollRecipeId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1320";
 		public const string SteelSwordRecipeId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1321";
@@ -70,6 +72,8 @@ namespace Play
 			ore.dropAsUnknown = false;
 			Set(ore, "_maxStackCount", 99);
 
+			Items.Item<ItemNPC>(items, "SmithContract", SmithContractId, 100).npcTemplate = sSmith;
+
 			ItemDropBox box = Items.Item<ItemDropBox>(items, "SupplyBox", BoxId, 40);
 			box.dropAsUnknown = false;
 			ItemDrop drop = Templates.Template<ItemDrop>("SupplyBoxDrop", BoxDropId);
@@ -79,8 +83,23 @@ namespace Play
 			box.itemDrops.Add(drop);
 		}
 
+		static NPC sSmith;
+
 		/// <summary>
-		/// What the hero carries of the item jobs: its starting gold, box and scrolls, bags that
+		/// The smith: an NPC whose crafting slots make the recipes. The player holds it by its
+		/// contract item, from which the village puts it in a slot.
+		/// </summary>
+		public static NPC NewSmith()
+		{
+			sSmith = Templates.Template<NPC>("Smith", SmithId);
+			sSmith.craftItemSlots = Add<TORRILIO.ItemExchangeSlots>(sSmith.gameObject);
+			sSmith.craftItemSlots.slotsName = "SmithSlots";
+			((ItemExchangeSlotsBase)sSmith.craftItemSlots).itemExchange = Recipes(Child(sSmith.craftItemSlots.gameObject, "Recipes"));
+			return sSmith;
+		}
+
+		/// <summary>
+		/// What the hero carries of the item jobs: its starting gold, box, scrolls and smith, bags that
 		/// turn gold into the hero's gold, a trash bag that
 		/// takes what is sold or destroyed, the equipment's factors that add to its own, and the
 		/// crafting slots with the recipes.
@@ -90,6 +109,7 @@ namespace Play
 			hero.defaultItems.Add(Items.Referer(GoldId, 100));
 			hero.defaultItems.Add(Items.Referer(BoxId));
 			hero.defaultItems.Add(Items.Referer(ScrollId, 5));
+			hero.defaultItems.Add(Items.Referer(SmithContractId));
 
 			foreach (TORRILIO.ItemBag bag in hero.GetComponentsInChildren<TORRILIO.ItemBag>(true))
 			{

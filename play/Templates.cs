@@ -31,6 +31,7 @@ namespace Play
 			characters.characterNameDialogContent = "Dialog/CharacterName/Content";
 			characters.characterNameDialogCancel = "Button/Cancel";
 			characters.templatePrefabs.Add(Characters.NewHero());
+			characters.templatePrefabs.Add(ItemCatalogue.NewSmith());
 
 			TORRILIO.SceneManager scenes = Add<TORRILIO.SceneManager>(root);
 			scenes.defaultScene = TownId;

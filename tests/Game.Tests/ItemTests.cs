@@ -300,5 +300,22 @@ namespace Game.Tests
 			Play(10, "tap SteelSword", "wait 2");
 			Assert.NotNull(Find(Hero.itemInventory, ItemCatalogue.SteelSwordId));
 		}
+	
+		[Fact]
+		public void TheSmithHeldByHisContractCraftsInHisOwnSlots()
+		{
+			Play(100, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 70", "tap DlgInventory(Clone)/BtnClose");
+			ItemNPC contract = (ItemNPC)Find(Hero.itemInventory, ItemCatalogue.SmithContractId);
+			contract.MakeNPCInstance();
+			NPC smith = contract.npcInstance;
+			Assert.True(smith.canCraftItem);
+			smith.CraftItem();
+			Play(10, "wait 2", "tap WeaponScroll", "tap BtnCraft", "wait 2");
+			TORRILIO.ItemExchangeSlot slot = smith.craftItemSlots.slots[0];
+			Assert.Equal(ItemCatalogue.ScrollRecipeId, slot.exchangeId);
+			Assert.Equal(1, Find(Hero.itemInventory, ItemCatalogue.OreId).itemCount);
+			Play(10, "tap BtnFinishNow", "tap OK", "wait 2");
+			Assert.True(slot.resultItem.isValid);
+		}
 	}
 }
