@@ -317,5 +317,64 @@ namespace Game.Tests
 			Play(10, "tap BtnFinishNow", "tap OK", "wait 2");
 			Assert.True(slot.resultItem.isValid);
 		}
+	
+		[Fact]
+		public void DicedOptionsComeFromTheGradesTables()
+		{
+			Play(100, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 70");
+			ItemEquipment armor = (ItemEquipment)Find(Hero.itemInventory, ItemCatalogue.ArmorId);
+			var counts = new HashSet<int>();
+			for (int seed = 0; seed < 20; seed++)
+			{
+				UnityEngine.Random.InitState(seed);
+				ItemOptionManager.instance.DiceOptions(armor);
+				float hp = armor.itemOptions.GetValue(Factor.MaxHP), defense = armor.itemOptions.GetValue(Factor.PhysicalDefense);
+				Assert.Contains(hp, new[] { 0f, 10f, 20f });
+				Assert.Contains(defense, new[] { 0f, 1f, 2f });
+				counts.Add((hp > 0f ? 1 : 0) + (defense > 0f ? 1 : 0));
+			}
+			Assert.Equal(new HashSet<int> { 1, 2 }, counts);
+
+			// A grade without tables gets no options, and loses those it had.
+			armor.itemGrade = ItemGrade.A;
+			ItemOptionManager.instance.DiceOptions(armor);
+			Assert.Equal(0f, armor.itemOptions.GetValue(Factor.MaxHP));
+			Assert.Equal(0f, armor.itemOptions.GetValue(Factor.PhysicalDefense));
+		}
+
+		[Fact]
+		public void ASaleTakesAValidCountAndPaysItsPrice()
+		{
+			TORRILIO.Item potion = Find(Hero.itemInventory, Items.PotionId);
+			int potions = potion.itemCount, price = potion.sellPrice.currencyCount;
+			ulong gold = Hero.gold;
+			Assert.False(potion.SellItem(potions + 1));
+			Assert.False(potion.SellItem(-1));
+			Assert.Equal(gold, Hero.gold);
+
+			Assert.True(potion.SellItem(2));
+			Assert.Equal(potions - 2, potion.itemCount);
+			Assert.Equal(ItemStatus.Normal, potion.itemStatus);
+			Assert.Equal(gold + (ulong)(2 * price), Hero.gold);
+
+			// No count sells the whole stack.
+			Assert.True(potion.SellItem());
+			Assert.Equal(ItemStatus.Sold, potion.itemStatus);
+			Assert.Same(Hero.trashBag, potion.itemBag);
+			Assert.Equal(gold + (ulong)(potions * price), Hero.gold);
+		}
+
+		[Fact]
+		public void AFullBagRefusesTheBoxAndTheUnequippedSword()
+		{
+			while (Hero.itemInventory.emptySlots > 0)
+				Hero.itemInventory.AddItem(ItemManager.instance.CreateInstance(new Guid(ItemCatalogue.ArmorId), Guid.NewGuid()));
+			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 2");
+			Assert.NotNull(Find(Hero.itemInventory, ItemCatalogue.BoxId));
+			Assert.Equal("Popup/Message/Inventory/ErrorNoSlot", UnityEngine.Object.FindObjectOfType<PopupMessage>().message);
+
+			Play(10, "tap DlgItemDetail(Clone)/BtnClose", "tap Sword", "tap BtnUnequip", "wait 2");
+			Assert.NotNull(Hero.itemEquipments.GetItem(EquipSlot.RightHand));
+		}
 	}
 }
