@@ -13,6 +13,17 @@ namespace Play
 			{ "Button/Cancel", "Cancel" },
 			{ "Dialog/CharacterName/Title", "Name" },
 			{ "Dialog/CharacterName/Content", "Enter your character's name" },
+			{ "Button/Yes", "Yes" },
+			{ "Button/No", "No" },
+			{ "Button/Buy", "Buy" },
+			{ "Dialog/NotEnoughCurrency/Title", "Not enough {0}" },
+			{ "Dialog/NotEnoughCurrency/Content", "You need more {0}." },
+			{ "Dialog/SellItems/Title", "Sold" },
+			{ "Dialog/SellItems/Result", "The items sold for {0} gold." },
+			{ "Dialog/EnchantItem/Message/ConfirmDestroy", "A failure destroys the item. Enchant?" },
+			{ "Dialog/CraftItem/Message/ConfirmFinish", "Finish the craft now?" },
+			{ "Popup/Message/CraftItem/CompleteCraft", "Crafted" },
+			{ "Popup/Message/Inventory/ErrorNoSlot", "The bag is full" },
 		};
 
 		public static LocalizationManager Add(GameObject root)

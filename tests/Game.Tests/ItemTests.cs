@@ -133,7 +133,7 @@ namespace Game.Tests
 			Hero.gold = 19;
 			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap LeatherArmor", "tap BtnIdentify", "wait 2");
 			Assert.True(armor.isUnknown);
-			Assert.Equal("Dialog/NotEnoughCurrency/Title", ((UIDlgCommon)DialogManager.instance.topDialog).title);
+			Assert.StartsWith("Not enough", ((UIDlgCommon)DialogManager.instance.topDialog).title);
 			Play(10, "tap Cancel", "tap DlgItemDetail(Clone)/BtnClose", "tap DlgInventory(Clone)/BtnClose", "tap BtnIdentifyItem", "tap LeatherArmor", "tap BtnIdentify", "wait 2");
 			Assert.True(armor.isUnknown);
 			Assert.Equal(19ul, Hero.gold);
@@ -248,7 +248,7 @@ namespace Game.Tests
 			Sent();
 			Play(10, "tap SellWindow/BtnSell", "wait 2");
 			Assert.Equal(gold + (ulong)price, Hero.gold);
-			Assert.Equal("Dialog/SellItems/Title", ((UIDlgCommon)DialogManager.instance.topDialog).title);
+			Assert.Equal("The items sold for " + price + " gold.", ((UIDlgCommon)DialogManager.instance.topDialog).text);
 
 			// The trash keeps the last four: the first one sold is deleted.
 			Assert.Equal(4, Hero.trashBag.occupiedSlots);
@@ -371,7 +371,7 @@ namespace Game.Tests
 				Hero.itemInventory.AddItem(ItemManager.instance.CreateInstance(new Guid(ItemCatalogue.ArmorId), Guid.NewGuid()));
 			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 2");
 			Assert.NotNull(Find(Hero.itemInventory, ItemCatalogue.BoxId));
-			Assert.Equal("Popup/Message/Inventory/ErrorNoSlot", UnityEngine.Object.FindObjectOfType<PopupMessage>().message);
+			Assert.Equal("The bag is full", UnityEngine.Object.FindObjectOfType<PopupMessage>().message);
 
 			Play(10, "tap DlgItemDetail(Clone)/BtnClose", "tap Sword", "tap BtnUnequip", "wait 2");
 			Assert.NotNull(Hero.itemEquipments.GetItem(EquipSlot.RightHand));
