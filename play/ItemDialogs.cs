@@ -146,6 +146,7 @@ namespace Play
 
 			((DlgItemBag)dialog).uiItemBag = Bag(dialog.gameObject, "Bag");
 			dialog.sellWindow = Child(dialog.gameObject, "SellWindow");
+			Text(dialog.sellWindow, "SellTitle", "To sell:");
 			dialog.uiItemBag2 = Bag(dialog.sellWindow, "ToSell");
 			Bind(Text(dialog.sellWindow, "SellPrice"), dialog, "sellPricesGold.scaledCurrencyCount");
 			foreach (string action in new[] { "Unknowns", "Sell", "CloseSell" })
@@ -178,6 +179,7 @@ namespace Play
 			foreach (string tab in new[] { "ItemInventory", "HuntingBag" })
 				Content.Button(dialog.gameObject, "Btn" + tab, dialog, "OnClick" + tab);
 			((DlgItemBag)dialog).uiItemBag = Bag(dialog.gameObject, "Bag");
+			Text(dialog.gameObject, "StorageTitle", "Storage:");
 			dialog.uiItemBag2 = Bag(dialog.gameObject, "Stored");
 			return dialog;
 		}
