@@ -31,14 +31,13 @@ namespace Play
 
 			foreach (ItemBagType type in new[] { ItemBagType.ItemInventory, ItemBagType.HuntingBag, ItemBagType.Storage, ItemBagType.TrashBag })
 				Add<TORRILIO.ItemBag>(go).bagName = type.ToString();
-			TORRILIO.ItemBag inventory = go.GetComponentInChildren<TORRILIO.ItemBag>(true);
-			inventory.filterList.Add(inventory.gameObject.AddComponent<ItemBagFilterCurrency>());
 			Add<ItemEquipments>(go)._equipName = "ItemEquipments";
 			Add<SkillEquipments>(go)._equipName = "SkillEquipments";
 			Add<LevelContainer>(go);
 			Add<FactorContainer>(go);
 			Add<CombatHistory>(go);
 			Fighters.SetupHero(hero);
+			ItemCatalogue.SetupHero(hero);
 			return hero;
 		}
 

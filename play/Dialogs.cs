@@ -32,6 +32,7 @@ namespace Play
 			manager.dialogPrefabs.Add(NewInput());
 			manager.dialogPrefabs.Add(NewSelectServer());
 			HuntingDialogs.Add(manager);
+			ItemDialogs.AddDialogs(manager);
 			return manager;
 		}
 

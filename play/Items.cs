@@ -25,6 +25,7 @@ namespace Play
 			potion.usableInInventory = true;
 
 			Shop.AddItems(items);
+			ItemCatalogue.AddTemplates(items);
 		}
 
 		/// <summary>An item template priced in gold, with a fixed id.</summary>

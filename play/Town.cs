@@ -19,6 +19,7 @@ namespace Play
 			town.sceneLevel = Name;
 			town.sceneOptions.isTown = true;
 			town.sceneOptions.respawnScene = true;
+			town.sceneOptions.itemIdentifiable = true;
 			return town;
 		}
 
@@ -58,6 +59,7 @@ namespace Play
 				SystemViews.AddToLayout(layout.gameObject);
 				Shop.AddTownButtons(layout.gameObject);
 				Hunting.AddSceneList(layout.gameObject);
+				ItemDialogs.AddButtons(layout.gameObject);
 			});
 		}
 	}
