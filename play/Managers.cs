@@ -73,6 +73,7 @@ namespace Play
 			Add<MailManager>(root).mailBoxPrefab = UnityPlayer.NewPrefab("MailBox").AddComponent<MailBox>();
 
 			Templates.AddTemplateManagers(root);
+			Social.Add(root);
 			return managerRoot;
 		}
 

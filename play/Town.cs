@@ -55,6 +55,7 @@ namespace Play
 				layout.gameObject.AddComponent<Canvas>();
 				Bind(Text(layout.gameObject, "CharacterName"), DataProxy.instance, "selfCharacter.characterName");
 				Button(layout.gameObject, "BtnRename", CharacterManager.instance, "ChangeCharacterName");
+				Social.AddTownButtons(layout.gameObject);
 			});
 		}
 	}

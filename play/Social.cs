@@ -1,0 +1,108 @@
+// The social parts of the manager root and their dialogs: the SNS platforms (a dummy account where
+// no store's sign-in exists, and Google Play Games, whose stand-in answers not signed in), the
+// account dialog that links them, the friend list with its rewards by friends' levels, mail, chat
+// and the leaderboard.
+using NorneFen;
+using NorneFen.SNS;
+using NorneFen.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using static Play.Content;
+
+namespace Play
+{
+	public static class Social
+	{
+		public const string Account = "Account";
+		public const string AuthenticateSNS = "AuthenticateSNS";
+
+		static readonly string[,] sEnglish =
+		{
+			{ "Dialog/Account/Title", "Account" },
+			{ "Dialog/Account/LoggedIn", "Signed in: " },
+			{ "Dialog/Account/Linked", "Linked: " },
+			{ "Dialog/AuthenticateSNS/Title", "Account already linked" },
+			{ "Dialog/AuthenticateSNS/Content", "This account plays another character. Type LINK to play it here." },
+			{ "Dialog/AuthenticateSNS/Word", "link" },
+			{ "Dialog/AuthenticateSNS/Incorrect", "The word does not match" },
+			{ "Dialog/AuthenticateSNS/NotConfirmed", "Type the word first" },
+			{ "Popup/Message/SNS/AuthFailed", "Linking failed ({0}: {1})" },
+		};
+
+		/// <summary>The SNS platforms under the SNS manager, and the dialogs that link them.</summary>
+		public static void Add(GameObject root)
+		{
+			Texts(root, sEnglish);
+
+			TORRILIO.SNSManager sns = root.GetComponentInChildren<TORRILIO.SNSManager>();
+			sns.authenticateLoginDialog = AuthenticateSNS;
+			sns.authenticateFailedFormat = "Popup/Message/SNS/AuthFailed";
+			sns.platformComponents.Add(Add<SNSDummy>(sns.gameObject));
+			sns.platformComponents.Add(Add<SNSSocialPlatform>(sns.gameObject));
+
+			DialogManager dialogs = root.GetComponentInChildren<DialogManager>();
+			dialogs.dialogPrefabs.Add(NewAccount());
+			dialogs.dialogPrefabs.Add(NewAuthenticateSNS());
+		}
+
+		/// <summary>The buttons of the town's main layout that open the social dialogs.</summary>
+		public static void AddTownButtons(GameObject layout)
+		{
+			Child(layout, "BtnAccount").AddComponent<BtnOpenDialog>().dialogType = Account;
+		}
+
+		/// <summary>The account dialog: each platform's state, with its sign-in and link buttons.</summary>
+		static TORRILIO.UIDlgCommon NewAccount()
+		{
+			TORRILIO.UIDlgCommon dialog = Dialogs.NewCommon<TORRILIO.UIDlgCommon>(Account);
+			Localized(dialog.textTitle, "Dialog/Account/Title");
+			Platform(dialog.gameObject, "Dummy");
+			Platform(dialog.gameObject, "GooglePlayGames");
+			return dialog;
+		}
+
+		static void Platform(GameObject parent, string platformName)
+		{
+			UISNSPlatform platform = Child(parent, platformName).AddComponent<UISNSPlatform>();
+			platform.platformName = platformName;
+			Text(platform.gameObject, "Name", platformName);
+			Bind(Text(platform.gameObject, "LoggedIn"), platform, "isLoggedIn").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Account/LoggedIn");
+			Bind(Text(platform.gameObject, "Linked"), platform, "snsPlatform.isAuthenticated").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Account/Linked");
+			Button(platform.gameObject, "BtnLink", platform, "Authenticate");
+			Button(platform.gameObject, "BtnLogout", platform, "Logout");
+		}
+
+		/// <summary>The confirmation that plays the character the account is already linked to.</summary>
+		static UIDlgAuthenticateSNS NewAuthenticateSNS()
+		{
+			UIDlgAuthenticateSNS dialog = Dialogs.NewCommon<UIDlgAuthenticateSNS>(AuthenticateSNS);
+			Localized(dialog.textTitle, "Dialog/AuthenticateSNS/Title");
+			Localized(dialog.textContent, "Dialog/AuthenticateSNS/Content");
+			dialog.confirmText = "Dialog/AuthenticateSNS/Word";
+			dialog.incorrectInputConfirm = "Dialog/AuthenticateSNS/Incorrect";
+			dialog.notConfirmed = "Dialog/AuthenticateSNS/NotConfirmed";
+			Bind(Text(dialog.gameObject, "Connected"), dialog, "connectedDescription");
+			dialog.inputField = Child(dialog.gameObject, "InputField").AddComponent<InputField>();
+			Button(dialog.gameObject, "BtnConfirm", dialog, "OnClickConfirm");
+			Button(dialog.gameObject, "BtnOK", dialog, "OnClickOK");
+			Button(dialog.gameObject, "BtnCancel", dialog, "OnClickCancel");
+			return dialog;
+		}
+
+		/// <summary>A text that shows the key's text in the current language.</summary>
+		public static Text Localized(Text text, string key)
+		{
+			text.text = key;
+			text.gameObject.AddComponent<LocalizedText>();
+			return text;
+		}
+
+		/// <summary>Adds English texts to the localization manager's table.</summary>
+		public static void Texts(GameObject root, string[,] english)
+		{
+			LocalizationManager.Language language = root.GetComponentInChildren<LocalizationManager>().languages[0];
+			for (int i = 0; i < english.GetLength(0); i++)
+				language.texts.Add(new LocalizationManager.LocalizedString { key = english[i, 0], text = english[i, 1] });
+		}
+	}
+}

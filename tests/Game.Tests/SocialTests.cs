@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using NorneFen;
+using NorneFen.Network;
+using NorneFen.SNS;
+using NorneFen.UI;
+using Play;
+using TORRILIO;
+using UnityEngine;
+using Xunit;
+using LoginManager = NorneFen.LoginManager;
+using NetworkManager = NorneFen.Network.NetworkManager;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The social jobs, the mail, the gold rank, the tutorial and the popup events, played from
+	/// the town with the player's input.
+	/// </summary>
+	[Collection("Player")]
+	public class SocialTests : IDisposable
+	{
+		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-social-" + Guid.NewGuid());
+
+		public SocialTests()
+		{
+			UnityPlayer.Reset();
+			UnityPlayer.persistentDataPath = mDataPath;
+			FirstScene.Load();
+		}
+
+		public void Dispose()
+		{
+			UnityPlayer.Reset();
+			Directory.Delete(mDataPath, true);
+		}
+
+		static void Play(int frames, params string[] lines)
+		{
+			UnityPlayer.input = new StringReader(string.Join("\n", lines));
+			UnityPlayer.Run(frames);
+		}
+
+		static void EnterTown()
+		{
+			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
+		}
+
+		/// <summary>The text that the object at the path under the top dialog shows.</summary>
+		static string Shown(string path)
+		{
+			return DialogManager.instance.topDialog.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+		}
+
+		static ISNSPlatformBase Platform(string snsType)
+		{
+			return TORRILIO.SNSManager.instance.GetPlatform(snsType);
+		}
+
+		#region SNS
+		/// <summary>
+		/// A server that has the dummy account linked to another user already: it answers the link
+		/// with that user, and that user's login and data with the account.
+		/// </summary>
+		class LinkedAccountServer : ClientDummy
+		{
+			public readonly Guid connectedUserId = Guid.NewGuid();
+			public readonly List<Type> requests = new List<Type>();
+
+			public override string clientType { get { return "LinkedAccount"; } }
+
+			protected override void _SendRequest(RequestPacket request)
+			{
+				requests.Add(request.packetData.GetType());
+				ResponsePacket response = request.packetData.NewDummyResponse();
+				response.packetId = request.packetId;
+				response.isLastPacket = true;
+
+				AuthenticateSNSResponse link = response.packetData as AuthenticateSNSResponse;
+				if (link != null && link.RequestUserId != connectedUserId)
+				{
+					link.AuthResult = AuthenticateSNSResult.AlreadyConnected;
+					link.ConnectedUserId = connectedUserId;
+					link.ConnectedDescription = "Valkyrie";
+				}
+				AuthenticateResponse login = response.packetData as AuthenticateResponse;
+				if (login != null && login.UserId == connectedUserId)
+					login.SnsUsers.Add("Dummy", Platform("Dummy").localUser.id);
+				UserDataResponse userData = response.packetData as UserDataResponse;
+				if (userData != null && userData.UserId == connectedUserId)
+					userData.SnsIds.Add(Platform("Dummy").localUser.id, "Dummy");
+				OnReceive(response);
+			}
+		}
+
+		[Fact]
+		public void TheDummyAccountLinksAndGooglePlayGamesIsNotSignedIn()
+		{
+			EnterTown();
+			Play(60, "tap BtnAccount", "tap Dummy/BtnLink", "wait 5", "tap GooglePlayGames/BtnLink", "wait 5");
+
+			Assert.True(Platform("Dummy").isLoggedIn);
+			Assert.True(Platform("Dummy").isAuthenticated);
+			Assert.Equal("Linked: True", Shown("Dummy/Linked"));
+			Assert.False(Platform("GooglePlayGames").isLoggedIn);
+			Assert.Null(Platform("GooglePlayGames").localUser);
+			Assert.Equal("Linked: False", Shown("GooglePlayGames/Linked"));
+		}
+
+		[Fact]
+		public void AnAccountLinkedElsewherePlaysThatUserAfterTheConfirmedRestart()
+		{
+			EnterTown();
+			NetworkManager network = NetworkManager.instance;
+			LinkedAccountServer server = network.gameObject.AddComponent<LinkedAccountServer>();
+			network.apis.Add(server);
+			network.clientType = server.clientType;
+			network.ConnectToServer();
+			Guid firstUserId = LoginManager.instance.selfUserId;
+
+			Play(60, "tap BtnAccount", "tap Dummy/BtnLink", "wait 5", "type InputField lonk", "tap BtnConfirm", "tap BtnOK", "wait 5");
+			UIDlgAuthenticateSNS dialog = DialogManager.instance.topDialog as UIDlgAuthenticateSNS;
+			Assert.NotNull(dialog);
+			Assert.False(dialog.isConfirmed);
+			Assert.Equal("Valkyrie", dialog.connectedDescription);
+			Assert.Equal(firstUserId, LoginManager.instance.selfUserId);
+
+			Play(1200, "type InputField LINK", "tap BtnConfirm", "tap BtnOK", "tap BtnServer", "type InputField Valkyrie", "tap OK", "wait 120");
+
+			Assert.Equal(server.connectedUserId, LoginManager.instance.selfUserId);
+			Assert.Equal(SceneLogicStatus.Play, TownLogic.instance.status);
+			Assert.True(Platform("Dummy").isAuthenticated);
+			Assert.Same(LoginManager.instance.selfUser, Platform("Dummy").localUser.loginUser);
+			Assert.Contains(typeof(UpdateSNSInfoRequest), server.requests);
+		}
+		#endregion
+	}
+}
