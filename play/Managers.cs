@@ -74,6 +74,7 @@ namespace Play
 
 			Templates.AddTemplateManagers(root);
 			Social.Add(root);
+			Events.Add(root);
 			return managerRoot;
 		}
 

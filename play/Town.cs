@@ -56,6 +56,7 @@ namespace Play
 				Bind(Text(layout.gameObject, "CharacterName"), DataProxy.instance, "selfCharacter.characterName");
 				Button(layout.gameObject, "BtnRename", CharacterManager.instance, "ChangeCharacterName");
 				Social.AddTownButtons(layout.gameObject);
+				Events.AddTownButtons(layout.gameObject);
 			});
 		}
 	}

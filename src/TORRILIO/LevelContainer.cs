@@ -165,6 +165,10 @@ namespace TORRILIO
                     }
                     
                     mExpEndTime = Time.time + delay;
+
+                    // A level earned in play is shown to the player as the level-up popup event.
+                    if (Level > prevLevel && character == D.selfCharacter)
+                        EventManager.instance.ThrowPopupEvent<PopupEventLevelUp>("LevelUp", character);
                 }
                 else if (update)
                 {

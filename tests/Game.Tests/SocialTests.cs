@@ -135,5 +135,28 @@ namespace Game.Tests
 			Assert.Contains(typeof(UpdateSNSInfoRequest), server.requests);
 		}
 		#endregion
+
+		#region Popup events
+		[Fact]
+		public void HelpOpensOnItsPageAndALevelEarnedShowsTheLevelUp()
+		{
+			EnterTown();
+			UIDlgHelp help = DialogManager.instance.topDialog as UIDlgHelp;
+			Assert.NotNull(help);
+			Assert.Equal("Hunt monsters in the ruins: they drop gold and items.", Shown("PageHunting"));
+
+			Play(10, "tap TabGoldRank", "wait 2");
+			Assert.Equal(1, help.toggleTabs.activeTabIndex);
+			Assert.False(help.transform.Find("PageHunting").gameObject.activeSelf);
+
+			D.selfCharacter.levelContainer.EXP += 100f;
+			UIDlgEventLevelUp levelUp = DialogManager.instance.topDialog as UIDlgEventLevelUp;
+			Assert.NotNull(levelUp);
+			Assert.Equal(2, levelUp.level);
+			Assert.Equal("Max HP\nMax MP\nAccuracy\nDamage\nDefense", levelUp.levelUpFactors);
+			Play(200, "wait 200");
+			Assert.False(levelUp);
+		}
+		#endregion
 	}
 }

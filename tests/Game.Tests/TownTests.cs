@@ -45,7 +45,7 @@ namespace Game.Tests
 			Assert.Equal("Heroine", D.selfCharacter.characterName);
 			Assert.True(D.selfCharacter.isValidName);
 			Assert.Equal("Heroine", GameObject.Find("MainLayout/CharacterName").GetComponent<UnityEngine.UI.Text>().text);
-			Assert.Null(DialogManager.instance.topDialog);
+			Assert.IsNotType<DlgInput>(DialogManager.instance.topDialog);
 		}
 
 		[Fact]
@@ -67,7 +67,7 @@ namespace Game.Tests
 			Play(120, "type InputField Valkyrie", "tap OK", "wait 60");
 
 			Assert.Equal("Valkyrie", D.selfCharacter.characterName);
-			Assert.Null(DialogManager.instance.topDialog);
+			Assert.IsNotType<DlgInput>(DialogManager.instance.topDialog);
 		}
 	}
 }
