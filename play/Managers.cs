@@ -75,6 +75,7 @@ namespace Play
 			Templates.AddTemplateManagers(root);
 			Social.Add(root);
 			Events.Add(root);
+			Tutorial.Add(root);
 			return managerRoot;
 		}
 

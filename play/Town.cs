@@ -17,6 +17,7 @@ namespace Play
 			TORRILIO.Scene town = Templates.Template<TORRILIO.Scene>("Town", Templates.TownId);
 			town._templateName = "Town";
 			town.sceneLevel = Name;
+			town.sceneGroup = SceneGroup.Town;
 			town.sceneOptions.isTown = true;
 			town.sceneOptions.respawnScene = true;
 			return town;

@@ -29,7 +29,7 @@ namespace NorneFen
 
 		public bool isValid
 		{
-			get { return dataValue != null; }
+			get { return dataValue != null && dataValue.Type != JTokenType.Null; }
 		}
 
 		/// <summary>

@@ -11,6 +11,7 @@ using UnityEngine;
 using Xunit;
 using LoginManager = NorneFen.LoginManager;
 using NetworkManager = NorneFen.Network.NetworkManager;
+using EquipSlot = TORRILIO.EquipSlot;
 
 namespace Game.Tests
 {
@@ -141,6 +142,7 @@ namespace Game.Tests
 		public void HelpOpensOnItsPageAndALevelEarnedShowsTheLevelUp()
 		{
 			EnterTown();
+			Play(30, "tap BtnSkip", "wait 5");
 			UIDlgHelp help = DialogManager.instance.topDialog as UIDlgHelp;
 			Assert.NotNull(help);
 			Assert.Equal("Hunt monsters in the ruins: they drop gold and items.", Shown("PageHunting"));
@@ -156,6 +158,60 @@ namespace Game.Tests
 			Assert.Equal("Max HP\nMax MP\nAccuracy\nDamage\nDefense", levelUp.levelUpFactors);
 			Play(200, "wait 200");
 			Assert.False(levelUp);
+		}
+		#endregion
+
+		#region Tutorial
+		static string[] NextLines(int count)
+		{
+			string[] lines = new string[count * 2];
+			for (int i = 0; i < count; i++)
+			{
+				lines[i * 2] = "tap BtnNext";
+				lines[i * 2 + 1] = "wait 30";
+			}
+			return lines;
+		}
+
+		[Fact]
+		public void TheTownStepPlaysToItsEndAndASecondRunGoesOnFromIt()
+		{
+			EnterTown();
+			TutorialManager tutorial = TutorialManager.instance;
+			Assert.Same(tutorial.stepChastel, tutorial.currentStep);
+			Assert.Equal("Tyler", UIDlgTutorial.instance.speaker);
+			Assert.Null(D.selfCharacter.itemEquipments.GetItem(EquipSlot.RightHand));
+
+			Play(3000, NextLines(6));
+
+			Assert.True(tutorial.stepChastel.isComplete);
+			Assert.False(tutorial.isPlayingTutorial);
+			Assert.NotNull(D.selfCharacter.itemEquipments.GetItem(EquipSlot.RightHand));
+			Assert.IsType<UIDlgHelp>(DialogManager.instance.topDialog);
+			UnityPlayer.Close();
+
+			UnityPlayer.Reset();
+			UnityPlayer.persistentDataPath = mDataPath;
+			FirstScene.Load();
+			EnterTown();
+
+			Assert.True(TutorialManager.instance.stepChastel.isComplete);
+			Assert.False(TutorialManager.instance.isPlayingTutorial);
+			Assert.Null(UIDlgTutorial.instance);
+		}
+
+		[Fact]
+		public void ASkippedStepIsCompleteAndGivesTheWeaponBack()
+		{
+			EnterTown();
+			Play(120, "tap BtnNext", "wait 30", "tap BtnNext", "wait 30", "tap BtnSkip", "wait 10");
+
+			TutorialStep_Chastel step = TutorialManager.instance.stepChastel;
+			Assert.True(step.isSkip);
+			Assert.True(step.isComplete);
+			Assert.False(TutorialManager.instance.isPlayingTutorial);
+			Assert.NotNull(D.selfCharacter.itemEquipments.GetItem(EquipSlot.RightHand));
+			Assert.Null(UIDlgTutorial.instance);
 		}
 		#endregion
 	}
