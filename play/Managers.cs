@@ -76,6 +76,7 @@ namespace Play
 			Social.Add(root);
 			Events.Add(root);
 			Tutorial.Add(root);
+			Mail.Add(root);
 			return managerRoot;
 		}
 

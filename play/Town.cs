@@ -58,6 +58,7 @@ namespace Play
 				Button(layout.gameObject, "BtnRename", CharacterManager.instance, "ChangeCharacterName");
 				Social.AddTownButtons(layout.gameObject);
 				Events.AddTownButtons(layout.gameObject);
+				Mail.AddTownButtons(layout.gameObject);
 			});
 		}
 	}

@@ -214,5 +214,27 @@ namespace Game.Tests
 			Assert.Null(UIDlgTutorial.instance);
 		}
 		#endregion
+
+		#region Mail
+		[Fact]
+		public void TheParcelInTheMailBoxIsReadAndReceivedIntoTheBag()
+		{
+			EnterTown();
+			Play(10, "tap BtnSkip", "wait 5");
+			int swords = D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.SwordId));
+			Play(30, "tap BtnMail", "wait 5", "tap BtnRead", "wait 5");
+			TORRILIO.UIDlgMail read = DialogManager.instance.topDialog as TORRILIO.UIDlgMail;
+			Assert.NotNull(read);
+			Assert.Equal("Something to start your journey with.", read.textContent.text);
+			Assert.Equal("Sword", Shown("Parcel/RewardItemView(Clone)/Name"));
+
+			Play(10, "tap Receive", "wait 5");
+
+			Assert.Equal(swords + 1, D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.SwordId)));
+			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
+			Assert.Equal(0, D.selfMailBox.mailCount);
+			Assert.False(read);
+		}
+		#endregion
 	}
 }

@@ -57,7 +57,9 @@ namespace NorneFen.Network
 		}
 
         /// <summary>
-        /// The placeholder reply echoes the owner keys and carries no mail.
+        /// The placeholder reply echoes the owner keys. The dummy keeps no mail: the box holds the
+        /// owner's parcel, a system mail with the first of the owner template's default items,
+        /// which comes back until it is received.
         /// </summary>
         public override ResponsePacket NewDummyResponse()
         {
@@ -67,6 +69,15 @@ namespace NorneFen.Network
 			pd.TemplateType = this.TemplateType;
 			pd.InstanceId = this.InstanceId;
 			pd.MailDatas = null;
+			var owner = TemplateGlobalManager.GetInstance(TemplateType, InstanceId) as NorneFen.GDK.Character;
+			if (owner && owner.defaultItems.Count > 0 && owner.defaultItems[0].isValid)
+			{
+				var parcel = owner.defaultItems[0];
+				pd.MailDatas = new System.Collections.Generic.Dictionary<string, object> { { InstanceId.ToString(), new System.Collections.Generic.Dictionary<string, string> {
+					{ "MailId", InstanceId.ToString() }, { "Title", "Mail/Parcel/Title" }, { "Message", "Mail/Parcel/Message" }, { "SenderType", "System" },
+					{ "SendTime", Clock.UtcNow.ToString("o") }, { "ExpireTime", DateTime.MaxValue.ToString("o") }, { "ContentTemplateType", parcel.item.GetNetworkBranchName() },
+					{ "ContentTemplateId", parcel.templateGuid.ToString() }, { "ContentCount", parcel.itemCount.ToString() } } } };
+			}
             return pk;
         }
     }
