@@ -77,6 +77,7 @@ namespace Play
 			Events.Add(root);
 			Tutorial.Add(root);
 			Mail.Add(root);
+			Chat.Add(root);
 			return managerRoot;
 		}
 

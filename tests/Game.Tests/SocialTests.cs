@@ -236,5 +236,17 @@ namespace Game.Tests
 			Assert.False(read);
 		}
 		#endregion
+
+		#region Chat
+		[Fact]
+		public void AChatMessageSentIsListedInTheTownsChat()
+		{
+			EnterTown();
+			Play(30, "type ChatText Hello town", "tap BtnSend", "wait 5");
+
+			Assert.Equal(new[] { "Hello town" }, NorneFen.GDK.ChatManager.instance.GetChannel(0).messageList);
+			Assert.Equal("Hello town", GameObject.Find("MainLayout/ChatConsole/Message(Clone)").GetComponent<UnityEngine.UI.Text>().text);
+		}
+		#endregion
 	}
 }
