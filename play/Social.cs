@@ -15,6 +15,7 @@ namespace Play
 	{
 		public const string Account = "Account";
 		public const string AuthenticateSNS = "AuthenticateSNS";
+		public const string Friends = "SNSFriends";
 
 		static readonly string[,] sEnglish =
 		{
@@ -27,6 +28,11 @@ namespace Play
 			{ "Dialog/AuthenticateSNS/Incorrect", "The word does not match" },
 			{ "Dialog/AuthenticateSNS/NotConfirmed", "Type the word first" },
 			{ "Popup/Message/SNS/AuthFailed", "Linking failed ({0}: {1})" },
+			{ "Dialog/Friends/Title", "Friends" },
+			{ "Dialog/Friends/Level", "Level" },
+			{ "Dialog/Friends/Connected", "Account linked: " },
+			{ "Dialog/Friends/FriendsLevel", "Friends' levels: " },
+			{ "Dialog/Friends/Rewards", "Rewards to receive: " },
 		};
 
 		/// <summary>The SNS platforms under the SNS manager, and the dialogs that link them.</summary>
@@ -39,16 +45,28 @@ namespace Play
 			sns.authenticateFailedFormat = "Popup/Message/SNS/AuthFailed";
 			sns.platformComponents.Add(Add<SNSDummy>(sns.gameObject));
 			sns.platformComponents.Add(Add<SNSSocialPlatform>(sns.gameObject));
+			sns.friendsRewards.Add(FriendsReward(10, Items.PotionId, 3));
+			sns.friendsRewards.Add(FriendsReward(20, Items.HelmetId, 1));
 
 			DialogManager dialogs = root.GetComponentInChildren<DialogManager>();
 			dialogs.dialogPrefabs.Add(NewAccount());
 			dialogs.dialogPrefabs.Add(NewAuthenticateSNS());
+			dialogs.dialogPrefabs.Add(NewFriends(root.GetComponentInChildren<TORRILIO.DataProxy>()));
+		}
+
+		/// <summary>The reward for a sum of the friends' levels.</summary>
+		static TORRILIO.SNSManager.FriendsReward FriendsReward(int level, string itemId, int count)
+		{
+			TORRILIO.SNSManager.FriendsReward reward = new TORRILIO.SNSManager.FriendsReward { level = level };
+			reward.rewards.itemList.Add(Items.Referer(itemId, count));
+			return reward;
 		}
 
 		/// <summary>The buttons of the town's main layout that open the social dialogs.</summary>
 		public static void AddTownButtons(GameObject layout)
 		{
 			Child(layout, "BtnAccount").AddComponent<BtnOpenDialog>().dialogType = Account;
+			Child(layout, "BtnFriends").AddComponent<BtnOpenDialog>().dialogType = Friends;
 		}
 
 		/// <summary>The account dialog: each platform's state, with its sign-in and link buttons.</summary>
@@ -86,6 +104,28 @@ namespace Play
 			Button(dialog.gameObject, "BtnConfirm", dialog, "OnClickConfirm");
 			Button(dialog.gameObject, "BtnOK", dialog, "OnClickOK");
 			Button(dialog.gameObject, "BtnCancel", dialog, "OnClickCancel");
+			return dialog;
+		}
+
+		/// <summary>
+		/// The friend list of the self user, sorted by the friends' levels, with the sum of their
+		/// levels and the count of the rewards it reached.
+		/// </summary>
+		static UIDlgSNSFriendList NewFriends(TORRILIO.DataProxy proxy)
+		{
+			UIDlgSNSFriendList dialog = Dialogs.NewCommon<UIDlgSNSFriendList>(Friends);
+			Localized(dialog.textTitle, "Dialog/Friends/Title");
+			dialog.sortDescend = true;
+			dialog.customDataList.Add(new UIDlgSNSFriendList.CustomData { customDataName = "Level", labelName = "Dialog/Friends/Level" });
+			dialog.tabButtonTemplate = Child(dialog.gameObject, "Tab").AddComponent<ButtonBase>();
+			Bind(Text(dialog.tabButtonTemplate.gameObject, "Label"), dialog.tabButtonTemplate, "buttonName").GetComponent<DataDisplayer>().displayType = DataDisplayer.DisplayType.Localized;
+			Bind(Text(dialog.gameObject, "Connected"), dialog, "isSNSConnected").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Friends/Connected");
+			Bind(Text(dialog.gameObject, "FriendsLevel"), proxy, "selfPlayer.friendsLevel").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Friends/FriendsLevel");
+			Bind(Text(dialog.gameObject, "Rewards"), proxy, "selfPlayer.friendsRewardCount").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Friends/Rewards");
+			dialog.uiFriendList = Child(dialog.gameObject, "FriendList").AddComponent<UISNSFriendList>();
+			UISNSFriendListItem friend = List<UISNSFriendListItem>(dialog.uiFriendList, "Friend");
+			Bind(Text(friend.gameObject, "Name"), friend, "snsFriend.userName");
+			Bind(Text(friend.gameObject, "Level"), friend, "customDataValue");
 			return dialog;
 		}
 

@@ -248,5 +248,56 @@ namespace Game.Tests
 			Assert.Equal("Hello town", GameObject.Find("MainLayout/ChatConsole/Message(Clone)").GetComponent<UnityEngine.UI.Text>().text);
 		}
 		#endregion
+
+		#region Friends
+		/// <summary>Friends the server knows for the self user, with their characters' levels.</summary>
+		static void AddFriends(params int[] levels)
+		{
+			LoginUser self = LoginManager.instance.selfUser;
+			for (int i = 0; i < levels.Length; i++)
+			{
+				LoginUser friend = LoginManager.instance.GetUser(Guid.NewGuid(), true);
+				friend.userName = "Friend" + levels[i];
+				friend.SetSnsCustomData("Level", levels[i].ToString());
+				self.AddFriend(friend);
+			}
+		}
+
+		[Fact]
+		public void TheFriendListShowsTheFriendsByLevelAndTheRewardsReached()
+		{
+			EnterTown();
+			Play(30, "tap BtnSkip", "wait 5", "tap BtnAccount", "tap Dummy/BtnLink", "wait 5", "tap BtnClose", "wait 5");
+			LoginManager.instance.selfUser.AddSnsUser(Platform("Dummy").localUser);
+			AddFriends(8, 60);
+
+			Play(30, "tap BtnFriends", "wait 10");
+
+			UIDlgSNSFriendList dialog = DialogManager.instance.topDialog as UIDlgSNSFriendList;
+			Assert.True(dialog.isSNSConnected);
+			Assert.Equal(new[] { "Friend60", "Friend8" }, dialog.uiFriendList.snsFriends.FindAll(u => u.userName != "vm").ConvertAll(u => u.userName));
+			Assert.Equal("Friends' levels: 58", Shown("FriendsLevel"));
+			Assert.Equal("Rewards to receive: 2", Shown("Rewards"));
+		}
+
+		[Fact]
+		public void AFriendsRewardIsReceivedOnceAndOnlyWhenTheLevelsReachIt()
+		{
+			EnterTown();
+			Play(10, "tap BtnSkip", "wait 5");
+			AddFriends(4, 7);
+			D.selfPlayer.RefreshFriendsLevel();
+			Assert.Equal(11, D.selfPlayer.friendsLevel);
+			int potions = D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.PotionId));
+
+			Assert.False(D.selfCharacter.ReceiveRewardFriendsList(20));
+			Assert.True(D.selfCharacter.ReceiveRewardFriendsList(10));
+			Assert.False(D.selfCharacter.ReceiveRewardFriendsList(10));
+
+			Assert.Equal(potions + 3, D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.PotionId)));
+			Assert.True(D.selfPlayer.IsReceivedFriendsLevelReward(10));
+			Assert.Equal(0, D.selfPlayer.friendsRewardCount);
+		}
+		#endregion
 	}
 }

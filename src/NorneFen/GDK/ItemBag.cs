@@ -1375,8 +1375,8 @@ namespace NorneFen.GDK
             if (!itemRef.isValid)
                 return 0;
             // Each referer needs count/maxStackCount slots, rounded up. Example: 45 items with a
-            // maximum of 20 per stack need 3 slots.
-            return Mathf.CeilToInt((float)itemRef.itemCount / itemRef.item.maxStackCount);
+            // maximum of 20 per stack need 3 slots; with no stack limit (0), one slot.
+            return itemRef.item.maxStackCount == 0 ? 1 : Mathf.CeilToInt((float)itemRef.itemCount / itemRef.item.maxStackCount);
         }
         #endregion
     }
