@@ -78,6 +78,7 @@ namespace Play
 			Tutorial.Add(root);
 			Mail.Add(root);
 			Chat.Add(root);
+			GoldRanks.Add(root);
 			return managerRoot;
 		}
 

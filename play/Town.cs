@@ -59,6 +59,7 @@ namespace Play
 				Social.AddTownButtons(layout.gameObject);
 				Events.AddTownButtons(layout.gameObject);
 				Mail.AddTownButtons(layout.gameObject);
+				GoldRanks.AddTownButtons(layout.gameObject);
 				Chat.AddTownChat(layout.gameObject);
 			});
 		}

@@ -299,5 +299,72 @@ namespace Game.Tests
 			Assert.Equal(0, D.selfPlayer.friendsRewardCount);
 		}
 		#endregion
+
+		#region Gold rank
+		[Fact]
+		public void TheHuntingTournamentWaitsForTheCharactersTournamentScene()
+		{
+			EnterTown();
+			Play(60, "tap BtnSkip", "wait 5", "tap BtnGoldRank", "wait 5", "tap BtnHunting", "wait 40", "tap BtnStart", "wait 5");
+
+			UIDlgGoldRank detail = DialogManager.instance.topDialog as UIDlgGoldRank;
+			Assert.True(detail.isDetailDialog);
+			Assert.Equal(GoldRankType.Hunting, detail.selectedGoldRankType);
+			Assert.Equal("Can join: False", Shown("CanJoin"));
+			Assert.False(GoldRankManager.instance.canStartGoldRank);
+			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
+		}
+
+		/// <summary>A tournament played in the town and over, as the server reports one.</summary>
+		static TORRILIO.Scene PlayedTournament()
+		{
+			TORRILIO.Scene scene = TORRILIO.SceneManager.instance.GetTemplate(new Guid(Templates.TownId)) as TORRILIO.Scene;
+			GoldRankManager.instance.rewardsList[0].sceneList.Add(scene);
+			D.selfCharacter.goldRankSceneId = scene.templateId;
+			D.selfCharacter.goldRankId = Guid.NewGuid();
+			D.selfCharacter.goldRankType = GoldRankType.Hunting;
+			D.selfCharacter.goldRankStartTime = Clock.UtcNow.AddDays(-1);
+			return scene;
+		}
+
+		[Fact]
+		public void TheRewardOfARankIsTheFirstTierThatReachesItTimesTheScale()
+		{
+			EnterTown();
+			Guid scene = PlayedTournament().templateId;
+			GoldRankManager ranks = GoldRankManager.instance;
+
+			Assert.Equal(Items.HelmetId, ranks.GetReward(scene, 1, 1).itemList[0].templateId);
+			Assert.Equal(5, ranks.GetReward(scene, 2, 1).itemList[0].itemCount);
+			Assert.Equal(5, ranks.GetReward(scene, 3, 1).itemList[0].itemCount);
+			Assert.Equal(1, ranks.GetReward(scene, 10, 1).itemList[0].itemCount);
+			Assert.Equal(10, ranks.GetReward(scene, 2, 2).itemList[0].itemCount);
+			Assert.Null(ranks.GetReward(scene, 11, 1));
+			Assert.Null(ranks.GetReward(scene, 0, 1));
+			Assert.Null(ranks.GetReward(Guid.NewGuid(), 1, 1));
+		}
+
+		[Fact]
+		public void TheFirstRankReceivesItsRewardOnceTheTournamentIsOver()
+		{
+			EnterTown();
+			Play(10, "tap BtnSkip", "wait 5");
+			PlayedTournament();
+			GoldRankManager.instance.RefreshCompetitors(new Dictionary<string, object>
+			{
+				{ Guid.NewGuid().ToString(), new Dictionary<string, string> { { "name", "Rival" }, { "gold", "50" } } },
+				{ D.selfCharacter.instanceId.ToString(), new Dictionary<string, string> { { "name", "Heroine" }, { "gold", "120" } } },
+			});
+			Assert.Equal(1, GoldRankManager.instance.myRank);
+
+			Assert.True(GoldRankManager.instance.ReceiveReward());
+
+			Assert.Equal(1, D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.HelmetId), true));
+			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
+			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
+			Assert.Equal(0, GoldRankManager.instance.myRank);
+			Assert.False(GoldRankManager.instance.ReceiveReward());
+		}
+		#endregion
 	}
 }
