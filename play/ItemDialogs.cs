@@ -57,7 +57,6 @@ namespace Play
 			manager.dialogPrefabs.Add(NewSellItem());
 			manager.dialogPrefabs.Add(NewCraftItem());
 			manager.dialogPrefabs.Add(NewItemUpgrade());
-			manager.dialogPrefabs.Add(NewRewardItem());
 		}
 
 		/// <summary>The main layout's buttons of the item jobs.</summary>
@@ -278,17 +277,6 @@ namespace Play
 			NorneFen.GDK.UIDlgItemExchange dialog = Dialogs.NewCommon<NorneFen.GDK.UIDlgItemExchange>(ItemUpgrade);
 			dialog.uiItemExchange = Child(dialog.gameObject, "Upgrades").AddComponent<UIItemExchange>();
 			List<UIItemExchangeItem>(dialog.uiItemExchange, "Upgrade").uiItemType = ItemCommon;
-			return dialog;
-		}
-
-		/// <summary>The items received, shown a moment.</summary>
-		static UIDlgRewardItem NewRewardItem()
-		{
-			UIDlgRewardItem dialog = Dialogs.NewCommon<UIDlgRewardItem>(RewardItem);
-			dialog.itemParent = Child(dialog.gameObject, "Items").transform;
-			dialog.uiItemType = ItemReward;
-			dialog.tweenItems = false;
-			dialog.closeDelay = 1f;
 			return dialog;
 		}
 

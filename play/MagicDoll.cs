@@ -20,7 +20,7 @@ namespace Play
 		public const string ScrollId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1406";
 
 		public const string Dialog = "MagicDoll";
-		public const string UIItemType = "Item.Common";
+		public const string UIItemType = ItemDialogs.ItemCommon;
 
 		static readonly string[,] sEnglish =
 		{
@@ -95,7 +95,6 @@ namespace Play
 			characters.incubatorSlotPrices.currencyList.Add(new Currency(CurrencyType.Gold, 100));
 			characters.incubatorSlotPrices.currencyList.Add(new Currency(CurrencyType.Gold, 200));
 
-			root.GetComponentInChildren<UIManager>().uiTemplatePrefabs.Add(NewUIItem());
 			root.GetComponentInChildren<DialogManager>().dialogPrefabs.Add(NewDialog());
 			Shop.AddTexts(root, sEnglish);
 		}
@@ -105,15 +104,6 @@ namespace Play
 			Child(layout, "BtnMagicDoll").AddComponent<BtnOpenDialog>().dialogType = Dialog;
 		}
 
-		/// <summary>An item as the UI shows it in a slot: its name and count.</summary>
-		static TORRILIO.UIItem NewUIItem()
-		{
-			TORRILIO.UIItem item = UnityPlayer.NewPrefab("UIItem").AddComponent<TORRILIO.UIItem>();
-			item.gameObject.AddComponent<RectTransform>();
-			item.uiTemplateType = UIItemType;
-			Bind(Text(item.gameObject, "Name"), item, "item.templateName");
-			return item;
-		}
 
 		/// <summary>
 		/// The magic doll dialog: the pet shown (name, experience, message), the bag of dolls and

@@ -75,6 +75,12 @@ namespace Play
 			Templates.AddTemplateManagers(root);
 			SystemViews.Add(root);
 			Shop.AddManagers(root);
+			Social.Add(root);
+			Events.Add(root);
+			Tutorial.Add(root);
+			Mail.Add(root);
+			Chat.Add(root);
+			GoldRanks.Add(root);
 			return managerRoot;
 		}
 

@@ -17,6 +17,7 @@ namespace Play
 			TORRILIO.Scene town = Templates.Template<TORRILIO.Scene>("Town", Templates.TownId);
 			town._templateName = "Town";
 			town.sceneLevel = Name;
+			town.sceneGroup = SceneGroup.Town;
 			town.sceneOptions.isTown = true;
 			town.sceneOptions.respawnScene = true;
 			town.sceneOptions.itemIdentifiable = true;
@@ -60,6 +61,11 @@ namespace Play
 				Shop.AddTownButtons(layout.gameObject);
 				Hunting.AddSceneList(layout.gameObject);
 				ItemDialogs.AddButtons(layout.gameObject);
+				Social.AddTownButtons(layout.gameObject);
+				Events.AddTownButtons(layout.gameObject);
+				Mail.AddTownButtons(layout.gameObject);
+				GoldRanks.AddTownButtons(layout.gameObject);
+				Chat.AddTownChat(layout.gameObject);
 			});
 		}
 	}

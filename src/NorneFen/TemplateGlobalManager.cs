@@ -126,6 +126,14 @@ namespace NorneFen
                 // instance managers that had no branch.
                 mNetworkInstanceManagerList.Remove(manager.instanceManager);
             }
+            // The manager's templates leave the id lookup with it; an id that another manager's
+            // template holds stays.
+            foreach (var template in manager.templateList)
+            {
+                ITemplateBase registered;
+                if (template != null && mTemplateDict.TryGetValue(template.templateId, out registered) && registered == template)
+                    mTemplateDict.Remove(template.templateId);
+            }
         }
 
         //===================================

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using NorneFen.UI;
 using Play;
 using TORRILIO;
@@ -45,10 +46,10 @@ namespace Game.Tests
 			return condition();
 		}
 
-		/// <summary>Into the town with a named character.</summary>
+		/// <summary>Into the town with a named character, its tutorial skipped and the help closed.</summary>
 		static void ToTown()
 		{
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
+			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 60");
 			Assert.Equal(SceneLogicStatus.Play, TownLogic.instance.status);
 		}
 
@@ -102,15 +103,18 @@ namespace Game.Tests
 			Assert.False(D.selfController.isPlayingAuto);
 
 			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
-			CharacterActor slime = D.selfController.targetActor;
-			Assert.Equal(new Guid(Fighters.SlimeId), slime.character.templateId);
-			Assert.True(PlayUntil(() => slime.uiObject && Array.Exists(slime.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
+			// The monster the tap picks: the slime, or one that stands before it on the ray.
+			CharacterActor target = D.selfController.targetActor;
+			Assert.True(((TORRILIO.Character)target.character).isMonster);
+			Assert.True(PlayUntil(() => target.uiObject && Array.Exists(target.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
 
-			Assert.True(PlayUntil(() => slime.character.status == CharacterStatus.Dead, 1800));
-			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) >= 1);
+			int carried = D.selfCharacter.huntingBag.slots.Where(item => item).Sum(item => item.itemCount);
+			Assert.True(PlayUntil(() => target.character.status == CharacterStatus.Dead, 1800));
+			Assert.True(D.selfCharacter.huntingStats.GetKillCount(target.character.templateId) >= 1);
 			Assert.True(D.selfCharacter.dungeonOffice.GetUpgradeData(new Guid(Hunting.Floor1Id)).monsterKill >= 1);
-			Assert.True(D.selfCharacter.huntingBag.GetItemCount(new Guid(Items.PotionId), true) >= 1);
-			Assert.True(D.selfCharacter.levelContainer.EXP > 0f);
+			Assert.True(D.selfCharacter.levelContainer.EXP > 0f || D.selfCharacter.levelContainer.Level > 1);
+			// Its drop is picked up into the hunting bag once it has fallen.
+			Assert.True(PlayUntil(() => D.selfCharacter.huntingBag.slots.Where(item => item).Sum(item => item.itemCount) > carried, 1200));
 
 			int kills = D.selfCharacter.killedMonsterCount;
 			Play(10, "tap BtnAuto");

@@ -29,7 +29,9 @@ namespace Game.Tests
 			UnityPlayer.persistentDataPath = mDataPath;
 			FirstScene.Load();
 			Console.SetOut(mLog);
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
+			// The new character's tutorial is skipped, which puts the weapon in hand and buys the
+			// lesson's potions and helmet; its help page is closed.
+			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 60");
 		}
 
 		public void Dispose()
