@@ -1596,8 +1596,7 @@ namespace TORRILIO
 		}
 
 		/// <summary>
-		/// Timers set up with the character as their setter (an NPC's upgrade) are kept by whoever
-		/// made them, so there is nothing to bind here.
+		/// A character sets up no timer of its own; an NPC sets up its upgrade timer (NPC.SetTimer).
 		/// </summary>
 		public override void SetTimer(Timer timer)
 		{

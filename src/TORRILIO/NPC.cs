@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using System.Collections.Generic;
 using System;
 using NorneFen;
@@ -71,6 +72,38 @@ namespace TORRILIO
             }
 
             return _upgradeTimes[level];
+        }
+
+        /// <summary>
+        /// The new level takes effect after upgradeDuration; a later level change stops this and
+        /// starts its own.
+        /// </summary>
+        protected virtual IEnumerator       ProcessUpgrade(int level)
+        {
+            yield return new WaitForSeconds(upgradeDuration);
+
+            mUpgradeLevel = level;
+            this.UpdateData("upgradeLevel", upgradeLevel);
+            this.UpdateData("isUpgradable", isUpgradable);
+        }
+
+        /// <summary>
+        /// The upgrade timer counts 1 down to 0 over the current level's upgrade time, as a
+        /// structure's does; its completion raises the level.
+        /// </summary>
+        public override void                SetTimer(Timer timer)
+        {
+            float time = upgradeTime;
+            timer.endValue = 0;
+            timer.startValue = time == 0f ? 0 : 1;
+            timer.valuePerSecond = time == 0f ? 1 : -1f / time;
+            timer.onComplete.Add(OnCompleteUpgrade);
+        }
+
+        void                                OnCompleteUpgrade(Timer timer)
+        {
+            if (timer == upgradeTimer)
+                upgradeLevel++;
         }
 
         [DataFunction]

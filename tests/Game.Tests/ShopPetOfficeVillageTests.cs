@@ -384,6 +384,7 @@ namespace Game.Tests
 			Play(10, "tap BtnUpgradeNPC", "wait 2", "tap BtnFinishNPC", "wait 2");
 			Assert.False(npc.isUpgrading);
 			Assert.Null(npc.upgradeTimer);
+			Assert.Equal(2, npc.upgradeLevel);
 		}
 	}
 }
