@@ -118,6 +118,7 @@ namespace Play
 			TORRILIO.PlayerController controller = hero.GetComponent<TORRILIO.PlayerController>();
 			controller.aiInstance = Ai(hero.gameObject, "AI", PlayerAi(false));
 			controller.aiInstanceManual = Ai(hero.gameObject, "AIManual", PlayerAi(true));
+			Skills.SetupHero(hero);
 		}
 
 		static void Ranges(FactorContainer factors, float sight, float chase)

@@ -1,6 +1,7 @@
-// The hunting content: the game's hunting scene templates (the floors of the Dark Temple; the
-// spawns and entry requirements), the Unity scene "Hunting" that their level is (camera, ground,
-// GameLogic and the hunting layout), and the town's scene list that portals into them.
+// The hunting content: the game's hunting scene templates (the floors of the Dark Temple and the
+// King's Castle behind a download; the spawns and entry requirements), the Unity scene "Hunting"
+// that their level is (camera, ground, GameLogic and the hunting layout), and the town's scene
+// list that portals into them.
 using NorneFen.GDK;
 using NorneFen.UI;
 using TORRILIO;
@@ -17,6 +18,7 @@ namespace Play
 		public const string Floor1Id = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1200";
 		public const string Floor2Id = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1201";
 		public const string TicketId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1220";
+		public const string CastleId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1242";
 
 		/// <summary>
 		/// The hunting templates, added to the template managers of the root: the fighters, the
@@ -30,8 +32,9 @@ namespace Play
 			ticket.ticketType = TicketType.Entrance;
 
 			Fighters.AddTemplates(root);
+			Skills.AddTemplates(root);
 
-			root.GetComponentInChildren<DungeonOfficeManager>().availableSceneGroups.Add(SceneGroup.DarkTemple);
+			root.GetComponentInChildren<DungeonOfficeManager>().availableSceneGroups.AddRange(new[] { SceneGroup.DarkTemple, SceneGroup.KingsCastle });
 			TORRILIO.SceneManager scenes = root.GetComponentInChildren<TORRILIO.SceneManager>();
 			TORRILIO.Scene floor1 = Floor(scenes, "DarkTemple 1F", Floor1Id, 1);
 			floor1.sceneOptions.autoTeleportOnClear = true;
@@ -42,6 +45,14 @@ namespace Play
 			floor2.prevDifficultScene = floor1;
 			floor1.EditorSetupScene();
 			floor2.EditorSetupScene();
+
+			// The King's Castle's level comes from its bundle; its download is rewarded with gold.
+			TORRILIO.Scene castle = Floor(scenes, "KingsCastle 1F", CastleId, 1);
+			castle.sceneGroup = SceneGroup.KingsCastle;
+			castle.difficultyLevel = 3;
+			castle.sceneLevelBundle = Downloads.LevelBundle;
+			castle.downloadReward = new Currency { currencyType = CurrencyType.Gold, currencyCount = 100 };
+			castle.EditorSetupScene();
 		}
 
 		static readonly string[,] sTexts =
@@ -80,7 +91,9 @@ namespace Play
 			UIScene darkTemple = Child(list, "DarkTemple").AddComponent<UIScene>();
 			Set(darkTemple, "_scene", TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(Floor1Id)));
 			Button(darkTemple.gameObject, "BtnDarkTemple", darkTemple, "PortalToSceneGroup");
+			Downloads.AddSceneList(list);
 			HuntingDialogs.Open(layout, "BtnCombatHistory", HuntingDialogs.CombatHistory);
+			HuntingDialogs.Open(layout, "BtnSkill", Skills.Dialog);
 		}
 
 		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
@@ -120,6 +133,8 @@ namespace Play
 				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
 				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
 				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
+				HuntingDialogs.Open(layout.gameObject, "BtnInventory", ItemDialogs.Inventory);
+				Skills.AddToLayout(layout.gameObject);
 			});
 		}
 

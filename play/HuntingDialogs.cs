@@ -36,6 +36,7 @@ namespace Play
 			manager.dialogPrefabs.Add(NewAutoTeleport());
 			manager.dialogPrefabs.Add(NewCombatHistory());
 			manager.dialogPrefabs.Add(NewMonsterInfo());
+			manager.dialogPrefabs.Add(Skills.NewDialog());
 		}
 
 		/// <summary>

@@ -87,7 +87,7 @@ namespace Play
 		}
 
 		/// <summary>A bag's list: a cell for each slot, whose item view shows while the slot holds an item.</summary>
-		static TORRILIO.UIItemBag Bag(GameObject parent, string name)
+		public static TORRILIO.UIItemBag Bag(GameObject parent, string name)
 		{
 			TORRILIO.UIItemBag bag = Child(parent, name).AddComponent<TORRILIO.UIItemBag>();
 			TORRILIO.UIItemBagItem cell = List<TORRILIO.UIItemBagItem>(bag, "Slot");
@@ -131,6 +131,7 @@ namespace Play
 			foreach (string tab in new[] { "ItemInventory", "HuntingBag", "TrashBag", "TransferItems", "OpenSell" })
 				Content.Button(dialog.gameObject, "Btn" + tab, dialog, "OnClick" + tab);
 			Content.Button(dialog.gameObject, "BtnEquipSelected", dialog, "OnClickEquip");
+			dialog.shortcutSlotHP = Skills.ShortcutBar(dialog.gameObject);
 
 			GameObject slots = Child(dialog.gameObject, "Equipments");
 			EquipSlot[] equipSlots = { EquipSlot.RightHand, EquipSlot.Body, EquipSlot.Head };

@@ -81,6 +81,7 @@ namespace Play
 			Mail.Add(root);
 			Chat.Add(root);
 			GoldRanks.Add(root);
+			Downloads.Add(root);
 			return managerRoot;
 		}
 

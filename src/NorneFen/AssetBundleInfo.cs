@@ -185,7 +185,13 @@ namespace NorneFen
 			}
 
 			if (isPlatformAssetBundle)
+			{
 				assetBundleManifest = assetBundle.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
+				// The manager knows each bundle that the manifest lists before it is downloaded.
+				string[] bundles = assetBundleManifest ? assetBundleManifest.GetAllAssetBundles() : new string[0];
+				for (int i = 0; i < bundles.Length; i++)
+					manager.GetAssetBundle(bundles[i], true);
+			}
 
 			EndLoading(null);
 		}

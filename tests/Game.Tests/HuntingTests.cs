@@ -96,6 +96,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASceneBehindADownloadIsDownloadedFromTheLocalBundlesRewardedOnceAndEntered()
+		{
+			ToTown();
+			Assert.True(PlayUntil(() => NorneFen.AssetBundleManager.instance.isInitialized, 100));
+			ulong gold = D.selfCharacter.gold;
+
+			Play(3, "tap BtnKingsCastle", "wait 1");
+			UIDlgCommon ask = Assert.IsType<UIDlgCommon>(DialogManager.instance.topDialog);
+			Assert.Equal("This place needs a download of 26 B.", ask.textContent.text);
+
+			// The manager loads one bundle at a time: the second is still on its way.
+			Play(2, "tap OK", "tap BtnKingsCastle");
+			Assert.IsType<UIDlgLoadingScene>(DialogManager.instance.topDialog);
+			Play(5, "wait 5");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UIDlgLoadingScene>());
+
+			Play(5, "tap BtnKingsCastle", "wait 1");
+			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
+			Assert.Equal(gold + 100, D.selfCharacter.gold);
+			Scene castle = (Scene)SceneManager.instance.GetTemplate(new Guid(Hunting.CastleId));
+			Assert.True(D.selfCharacter.sceneData.IsDownloaded(castle));
+
+			Play(400, "wait 100", "tap BtnKingsCastle", "wait 200");
+			Assert.Equal(castle.templateId, D.selfScene.templateId);
+			Assert.Equal(SceneLogicStatus.Play, GameLogic.instance.status);
+			Assert.Equal(gold + 100, D.selfCharacter.gold);
+		}
+
+		[Fact]
 		public void ATappedMonsterIsAttackedToItsDeathAndDropsItsItemsAndAutoPlayFindsTheNext()
 		{
 			ToHunting();
@@ -188,6 +217,41 @@ namespace Game.Tests
 			Assert.Equal(new Guid(Fighters.GoblinId), info.monster.templateId);
 			Assert.Equal(kills.ToString(), info.transform.Find("KillCount").GetComponent<UnityEngine.UI.Text>().text);
 			Assert.Equal("Potion", info.transform.Find("Drops").GetComponentInChildren<UnityEngine.UI.Text>().text);
+		}
+
+		static int Potions()
+		{
+			return D.selfCharacter.itemInventory.GetItemCount<TORRILIO.Item>(new Guid(Items.PotionId));
+		}
+
+		[Fact]
+		public void TheSkillEquippedInItsSlotIsCastAtTheTargetAndThePotionsRestoreHPFromTheShortcutAndTheAutoSlot()
+		{
+			ToTown();
+			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
+			ItemSkill strike = Assert.IsType<ItemSkill>(D.selfCharacter.skillEquipments.GetItem(0));
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200", "tap BtnAuto");
+
+			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
+			CharacterActor target = D.selfController.targetActor;
+			Assert.True(PlayUntil(() => target.uiObject && Array.Exists(target.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
+			float mp = D.selfCharacter.pointContainer.MP;
+			Play(60, "tap SkillSlot", "wait 50");
+
+			Assert.Equal(mp - 10f, D.selfCharacter.pointContainer.MP, 3);
+			Assert.True(strike.skill.coolTimer.isActive);
+
+			// The bag's HP shortcut uses a potion: 30 HP.
+			D.selfCharacter.pointContainer.HP = 20f;
+			int potions = Potions();
+			Play(20, "tap BtnInventory", "wait 5", "tap BtnPotion", "wait 1", "tap BtnClose");
+			Assert.Equal(potions - 1, Potions());
+			Assert.InRange(D.selfCharacter.pointContainer.HP, 40f, 50f);
+
+			// On auto-play, the auto slot uses one at a third of the HP.
+			D.selfCharacter.pointContainer.HP = 20f;
+			Play(10, "tap BtnAuto", "wait 5");
+			Assert.Equal(potions - 2, Potions());
 		}
 
 		static FactorContainer2 Factors(float damage = 0f, float defense = 0f)

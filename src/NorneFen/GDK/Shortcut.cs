@@ -470,6 +470,9 @@ namespace NorneFen.GDK
 		public virtual void OnClickSlot(int index)
 		{
             onClickSlot.Invoke(GetSlot(index));
+            // The shortcut placed in the slot is used.
+            if (GetItem(index) != null)
+                GetItem(index).OnClick(GetSlot(index));
 		}
 
 		private void AddedItem(ShortcutInfo shortcutInfo)

@@ -1,21 +1,24 @@
 // Stand-in for Unity's UnityEngine.AssetBundle: a bundle loaded from downloaded bytes. The
-// stand-in reads no bundle format, so every bundle it loads is empty: it names no assets and
-// loads none.
+// stand-in reads no bundle format and loads no assets; its plainest form is text, one name a
+// line: the platform bundle's lines are the bundles its manifest (the asset of that type) lists.
 using System;
+using System.Text;
 
 namespace UnityEngine
 {
 	public class AssetBundle : Object
 	{
+		string[] mLines;
+
 		/// <summary>
-		/// An empty bundle for any bytes; null for no bytes, as for data that is not a bundle.
+		/// The bundle of any bytes; null for no bytes, as for data that is not a bundle.
 		/// </summary>
 		public static AssetBundle LoadFromMemory(byte[] binary)
 		{
 			if (binary == null || binary.Length == 0)
 				return null;
 
-			return new AssetBundle();
+			return new AssetBundle { mLines = Encoding.UTF8.GetString(binary).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries) };
 		}
 
 		public string[] GetAllAssetNames()
@@ -24,16 +27,17 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Null: the bundle holds no asset.
+		/// The manifest that the bundle's lines make, for that type; else null: no other asset is
+		/// loaded.
 		/// </summary>
 		public Object LoadAsset(string name, Type type)
 		{
-			return null;
+			return type == typeof(AssetBundleManifest) ? new AssetBundleManifest(mLines) : null;
 		}
 
 		public T LoadAsset<T>(string name) where T : Object
 		{
-			return null;
+			return LoadAsset(name, typeof(T)) as T;
 		}
 
 		/// <summary>

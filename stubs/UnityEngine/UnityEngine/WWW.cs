@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.WWW: real HTTP through HttpClient, run in the background from
 // the constructor (a GET, or a POST of a WWWForm). A coroutine that yields it waits until isDone.
+// A file:// address (a file of this machine) is read at once, and done from the next frame on.
 // Only addresses on this machine are reached (localhost, loopback, this machine's name and
 // addresses); any other host fails at once, as a refused connection does. A failed request
 // (malformed URL, refused connection, HTTP error status) ends with isDone true and error set; for
@@ -28,6 +29,7 @@ namespace UnityEngine
 		string mText;
 		volatile float mProgress;
 		volatile bool mIsDone;
+		int mDoneFrame;
 
 		public WWW(string url)
 		{
@@ -48,12 +50,12 @@ namespace UnityEngine
 
 		public override bool keepWaiting
 		{
-			get { return !mIsDone; }
+			get { return !isDone; }
 		}
 
 		public bool isDone
 		{
-			get { return mIsDone; }
+			get { return mIsDone && Time.frameCount >= mDoneFrame; }
 		}
 
 		/// <summary>
@@ -62,7 +64,7 @@ namespace UnityEngine
 		/// </summary>
 		public float progress
 		{
-			get { return mIsDone ? 1f : mProgress; }
+			get { return isDone ? 1f : mProgress; }
 		}
 
 		/// <summary>
@@ -70,7 +72,7 @@ namespace UnityEngine
 		/// </summary>
 		public string error
 		{
-			get { return mIsDone ? mError : null; }
+			get { return isDone ? mError : null; }
 		}
 
 		/// <summary>
@@ -81,7 +83,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!mIsDone)
+				if (!isDone)
 				{
 					return string.Empty;
 				}
@@ -101,7 +103,7 @@ namespace UnityEngine
 		/// </summary>
 		public byte[] bytes
 		{
-			get { return mIsDone ? mBytes : new byte[0]; }
+			get { return isDone ? mBytes : new byte[0]; }
 		}
 
 		/// <summary>
@@ -142,6 +144,19 @@ namespace UnityEngine
 		void Start(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			Uri uri;
+			if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile)
+			{
+				mDoneFrame = Time.frameCount + 1;
+				try
+				{
+					Finish(File.ReadAllBytes(uri.LocalPath), null);
+				}
+				catch (Exception e)
+				{
+					Finish(null, e.Message);
+				}
+				return;
+			}
 			if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
 			{
 				Finish(null, "Malformed URL: " + url);
