@@ -81,6 +81,7 @@ namespace Play
 				demo.demoPresetList.Add(Preset("Demo/Knight", 2, 5000, 100, Equip(Items.SwordId, 3), Equip(Items.HelmetId, 1)));
 				demo.demoPresetList.Add(Preset("Demo/Rookie", 1, 100, 0));
 				demo.demoPresetList[1].useDefaultItems = true;
+				demo.demoPresetList.Add(AutoPlay.HunterPreset(Preset("Demo/Hunter", 2, 500, 0)));
 			});
 
 			New<RectTransform>("DemoLayout", layout =>

@@ -27,6 +27,7 @@ namespace Play
 		public static void AddTemplates(GameObject root)
 		{
 			AddTexts(root.GetComponentInChildren<NorneFen.LocalizationManager>());
+			AutoPlay.Add(root);
 			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
 			ItemTicket ticket = Items.Item<ItemTicket>(items, "EntranceTicket", TicketId, 10);
 			ticket.ticketType = TicketType.Entrance;
@@ -38,9 +39,13 @@ namespace Play
 			TORRILIO.SceneManager scenes = root.GetComponentInChildren<TORRILIO.SceneManager>();
 			TORRILIO.Scene floor1 = Floor(scenes, "DarkTemple 1F", Floor1Id, 1);
 			floor1.sceneOptions.autoTeleportOnClear = true;
+			floor1.alwaysAutoPlayable = true;
 			floor1.portalRequirements.requiredItemRefs.Add(new PortalItemReferer { templateId = TicketId, itemCount = 1, consumeItem = true });
 			TORRILIO.Scene floor2 = Floor(scenes, "DarkTemple 2F", Floor2Id, 2);
 			floor2.portalRequirements.minLevel = 5;
+			ItemDropManager drops = root.GetComponentInChildren<ItemDropManager>();
+			floor1.monsterTicketDrop = drops.templatePrefabs.Find(drop => drop.templateId == new System.Guid(Fighters.DropId)) as ItemDrop;
+			floor1.pkTicketDrop = drops.templatePrefabs.Find(drop => drop.templateId == new System.Guid(Fighters.BossDropId)) as ItemDrop;
 			floor1.nextDifficultScene = floor2;
 			floor2.prevDifficultScene = floor1;
 			floor1.EditorSetupScene();
@@ -120,7 +125,7 @@ namespace Play
 			NewLayout();
 		}
 
-		/// <summary>The hunting layout: the character's name and the buttons of the fights.</summary>
+		/// <summary>The hunting layout: the character's name, the buttons of the fights and the timed spawns.</summary>
 		static void NewLayout()
 		{
 			New<UIMainLayout>("MainLayout", layout =>
@@ -135,7 +140,17 @@ namespace Play
 				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
 				HuntingDialogs.Open(layout.gameObject, "BtnInventory", ItemDialogs.Inventory);
 				Skills.AddToLayout(layout.gameObject);
+				TimedSpawns(layout.gameObject);
 			});
+		}
+
+		/// <summary>The scene's timed spawns (the boss): each spawned, or the time to its next spawn.</summary>
+		static void TimedSpawns(GameObject layout)
+		{
+			UITimedSpawnList list = Child(layout, "TimedSpawns").AddComponent<UITimedSpawnList>();
+			list.spawnTemplate = Layer<UITimedSpawnMonster>(list.gameObject, "TimedSpawn");
+			Bind(Text(list.spawnTemplate.gameObject, "Spawned"), list.spawnTemplate, "isSpawned").GetComponent<DataDisplayer>().prefixes.Add("Spawned: ");
+			Bind(Text(list.spawnTemplate.gameObject, "Next"), list.spawnTemplate, "spawnInfo").GetComponent<DataDisplayer>().prefixes.Add("Next in ");
 		}
 
 		/// <summary>A button that calls a function of the data proxy's value of that name, as BtnDataFunction is set in the inspector.</summary>

@@ -1,5 +1,5 @@
 // The dialogs of the hunting jobs, as the dialog manager's prefabs: the scene selection with its
-// scene list and the selected scene's information.
+// scene list and the selected scene's information and tickets.
 using NorneFen;
 using NorneFen.UI;
 using TORRILIO;
@@ -41,7 +41,8 @@ namespace Play
 
 		/// <summary>
 		/// The scene selection: the floors of the groups asked for, each with its name and an
-		/// enter button, and the selected floor's information.
+		/// enter button, and the selected floor's information and tickets, with the buttons that
+		/// trade the tickets for the floor's rewards.
 		/// </summary>
 		static UIDlgSelectScene NewSelectScene()
 		{
@@ -51,6 +52,10 @@ namespace Play
 			Bind(Text(Button(item.gameObject, "BtnEnter", item, "OnClickEnter").gameObject, "Name"), item, "template.templateName");
 			dialog.sceneItems = Child(dialog.gameObject, "SceneInfo").AddComponent<UISceneInfoItems>();
 			Button(dialog.gameObject, "BtnMonsterInfo", dialog, "OnClickMonsterInfo");
+			Bind(Text(dialog.gameObject, "MonsterTickets"), dialog, "displayMonsterTicket").GetComponent<DataDisplayer>().prefixes.Add("Monster tickets ");
+			Button(dialog.gameObject, "BtnRewardMonsterTicket", dialog, "OnClickRewardMonsterTicket");
+			Bind(Text(dialog.gameObject, "PkTickets"), dialog, "displayPkTicket").GetComponent<DataDisplayer>().prefixes.Add("PK tickets ");
+			Button(dialog.gameObject, "BtnRewardPkTicket", dialog, "OnClickRewardPkTicket");
 			return dialog;
 		}
 

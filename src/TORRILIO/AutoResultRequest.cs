@@ -51,11 +51,13 @@ namespace TORRILIO
 				responseData.IsAutoPlayed = false;
 				responseData.SceneId = character.huntingSceneId;
 				// In demo builds, a character with a hunting scene pretends it registered three
-				// minutes ago; otherwise MinValue means not registered.
+				// minutes ago, and is simulated for them; otherwise MinValue means not registered.
 				if(character.huntingSceneId != Guid.Empty)
 				{
 					responseData.RegisterTime = Clock.UtcNow.AddMinutes(-3);
 					responseData.LastUpdatedTime = responseData.RegisterTime;
+					// The three minutes since then are the time to simulate.
+					responseData.SimulatedTime = (float)(Clock.UtcNow - responseData.RegisterTime).TotalSeconds;
 				}
 				else
 				{

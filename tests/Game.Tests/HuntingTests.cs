@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using NorneFen.UI;
 using Play;
 using TORRILIO;
@@ -32,10 +35,22 @@ namespace Game.Tests
 			Directory.Delete(mDataPath, true);
 		}
 
-		static void Play(int frames, params string[] lines)
+		/// <summary>Plays the lines and returns what the player printed meanwhile.</summary>
+		static string Play(int frames, params string[] lines)
 		{
-			UnityPlayer.input = new StringReader(string.Join("\n", lines));
-			UnityPlayer.Run(frames);
+			TextWriter console = Console.Out;
+			StringWriter printed = new StringWriter();
+			Console.SetOut(printed);
+			try
+			{
+				UnityPlayer.input = new StringReader(string.Join("\n", lines));
+				UnityPlayer.Run(frames);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return printed.ToString();
 		}
 
 		/// <summary>Frames pass until the condition holds, at most the count.</summary>
@@ -172,8 +187,14 @@ namespace Game.Tests
 			ToHunting();
 			MonsterController boss = D.selfScene.spawnManager.GetSpawnedTimedBossMonster();
 			Assert.NotNull(boss);
+			Assert.True(UITimedSpawnList.instance.GetBossMonster().isSpawned);
 
 			Assert.True(PlayUntil(() => DialogManager.instance.topDialog is UIDlgAutoTeleport, 3600));
+			// The timed spawn list counts down to the boss's next spawn.
+			Play(70, "wait 70");
+			UITimedSpawnMonster next = UITimedSpawnList.instance.GetBossMonster();
+			Assert.False(next.isSpawned);
+			Assert.StartsWith("Next in 09:", next.transform.Find("Next").GetComponent<UnityEngine.UI.Text>().text);
 
 			Assert.True(D.selfCharacter.sceneData.IsCleared(D.selfScene.template as Scene));
 			Play(100, "tap BtnMoveToNext", "wait 60");
@@ -252,6 +273,126 @@ namespace Game.Tests
 			D.selfCharacter.pointContainer.HP = 20f;
 			Play(10, "tap BtnAuto", "wait 5");
 			Assert.Equal(potions - 2, Potions());
+		}
+
+		[Fact]
+		public void TheSceneSelectionTradesFiveTicketsOfTheFloorForThreeOfItsRewardsAndRefusesFewer()
+		{
+			ToTown();
+			Scene floor = (Scene)SceneManager.instance.GetTemplate(new Guid(Hunting.Floor1Id));
+			D.selfCharacter.sceneData.AddMonsterTicket(floor, 4);
+			D.selfCharacter.sceneData.AddPkTicket(floor, 5);
+			int potions = Potions();
+			Play(20, "tap BtnDarkTemple", "wait 5");
+			Assert.Equal("Monster tickets 4/5", UIDlgSelectScene.instance.transform.Find("MonsterTickets").GetComponent<UnityEngine.UI.Text>().text);
+
+			Play(5, "tap BtnRewardMonsterTicket", "wait 1");
+			Assert.Equal(4, D.selfCharacter.sceneData.GetMonsterTicket(floor));
+			Assert.Equal(potions, Potions());
+
+			D.selfCharacter.sceneData.AddMonsterTicket(floor, 1);
+			Play(5, "tap BtnRewardMonsterTicket", "wait 1");
+			Assert.Equal(0, D.selfCharacter.sceneData.GetMonsterTicket(floor));
+			Assert.Equal(potions + 3, Potions());
+			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
+
+			Play(5, "tap BtnRewardPkTicket", "wait 1");
+			Assert.Equal(0, D.selfCharacter.sceneData.GetPkTicket(floor));
+			Assert.Equal(3, D.selfCharacter.itemInventory.GetItemCount<TORRILIO.Item>(new Guid(Items.HelmetId)));
+		}
+
+		[Fact]
+		public void QuittingInTownSendsTheAutoPlayOfTheFloorChosenForTheTimeItsSimulationLastsAndQuits()
+		{
+			ToTown();
+			int tickets = D.selfCharacter.entranceTicketTimer.chargeCount;
+			Play(5, "key Escape", "wait 2");
+			UIDlgCommon quit = TORRILIO.AppManager.instance.quitDialog;
+			Assert.Equal("Quit the game?\nOr let your character hunt on its own while you are away.", quit.textContent.text);
+
+			string printed = Play(1200, "tap Auto-play", "wait 30", "tap Dark Temple 1F", "wait 60");
+
+			Assert.Equal("Your character hunts on its own until you come back.", quit.textContent.text);
+			Assert.Equal(tickets - 1, D.selfCharacter.entranceTicketTimer.chargeCount);
+			Match sent = Regex.Match(printed, "\"SceneId\": \"" + Hunting.Floor1Id + "\",\\s*\"PKTimerEnd\": \"[^\"]*\",\\s*\"SimulationSeed\": -?\\d+,\\s*\"SimulationTime\": ([\\d.]+)");
+			Assert.True(sent.Success);
+			Assert.True(float.Parse(sent.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) > 0f);
+			Assert.True(TORRILIO.AppManager.isQuitting);
+		}
+
+		[Fact]
+		public void TheDemosFirstLoginSimulatesTheHuntRegisteredForItAndShowsWhatItEarned()
+		{
+			UnityPlayer.Reset();
+			UnityPlayer.persistentDataPath = mDataPath;
+			FirstScene.Load(Demo.IntroName);
+			// A new process's first scene load asks for the auto-play's result; the tests before
+			// this one have spent the flag that says so.
+			typeof(SceneLogic).GetField("mFirstLoading", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+
+			Play(900, "wait 60", "tap BtnStart", "wait 60", "tap Preset2", "tap BtnConfirm", "type InputField Hunter", "tap OK", "wait 60");
+
+			UIDlgRewardItem reward = Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
+			Assert.True(reward.isAutoPlayResult);
+			NorneFen.GDK.ItemReferer potions = reward.rewardItemList.Single(item => item.templateId == Items.PotionId);
+			Assert.Equal(D.selfCharacter.huntingBag.GetItemCount<TORRILIO.Item>(new Guid(Items.PotionId)), potions.itemCount);
+			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) + D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.GoblinId)) > 0);
+		}
+
+		[Fact]
+		public void ASimulationForItsTimeKeepsItsKillsAndDropsAndATimeOnlyOneRollsThemBackAndRunsToTheDeath()
+		{
+			ToTown();
+			TORRILIO.Character hero = D.selfCharacter;
+			Scene floor = (Scene)SceneManager.instance.GetTemplate(new Guid(Hunting.Floor1Id));
+			int slimes = hero.huntingStats.GetKillCount(new Guid(Fighters.SlimeId));
+			int potions = Potions();
+			float hp = hero.pointContainer.HP;
+
+			SimulationResult[] result = { new SimulationResult() };
+			IEnumerator run = AutoManager.instance.ProcessSimulate(hero, floor, NorneFen.Clock.UtcNow, 0f, 7, 0f, true, result);
+			while (run.MoveNext()) { }
+
+			Assert.Equal("Dead", result[0].endReason);
+			Assert.True(result[0].monsterCount > 0 && result[0].hpPotionDelta < 0);
+			Assert.Equal(slimes, hero.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)));
+			Assert.Equal(potions, Potions());
+			Assert.Equal(hp, hero.pointContainer.HP);
+			Assert.Equal(0, hero.huntingBag.occupiedSlots);
+
+			long elapsed = 0;
+			float time = AutoManager.instance.Simulate(hero, floor, NorneFen.Clock.UtcNow.AddMinutes(-1), 60f, 7, ref elapsed);
+			Assert.InRange(time, 60f, 68f);
+			Assert.True(hero.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) + hero.huntingStats.GetKillCount(new Guid(Fighters.GoblinId)) > 0);
+			Assert.True(hero.huntingBag.occupiedSlots > 0);
+		}
+
+		static int Hunted(TORRILIO.Character character)
+		{
+			return character.huntingBag.slots.Where(item => item).Sum(item => item.itemCount);
+		}
+
+		[Fact]
+		public void ASimulatedPkWinTakesWhatTheLoserDropsOfItsHuntAndALossGivesWhatTheHeroDropsToTheWinner()
+		{
+			ToTown();
+			TORRILIO.Character hero = D.selfCharacter;
+			Scene floor = (Scene)SceneManager.instance.GetTemplate(new Guid(Hunting.Floor1Id));
+			TORRILIO.Character rival = (TORRILIO.Character)CharacterManager.instance.CreateInstance(new Guid(Templates.HeroId), Guid.NewGuid());
+			DateTime start = NorneFen.Clock.UtcNow.AddMinutes(-10);
+
+			// The rival hunts five monsters (a potion each), then drops what it rolls to the hero.
+			UnityEngine.Random.InitState(3);
+			AutoManager.instance.SimulateCombat(hero, CombatResult.PK_Win, rival, 5, floor, start, 600f);
+			int taken = Hunted(hero);
+			Assert.InRange(taken, 1, 5);
+			Assert.Equal(5 - taken, Hunted(rival));
+
+			UnityEngine.Random.InitState(4);
+			AutoManager.instance.SimulateCombat(hero, CombatResult.PK_Lose, rival, 0, floor, start, 600f);
+			int lost = taken - Hunted(hero);
+			Assert.InRange(lost, 1, taken);
+			Assert.Equal(5 - taken + lost, Hunted(rival));
 		}
 
 		static FactorContainer2 Factors(float damage = 0f, float defense = 0f)
