@@ -1,6 +1,7 @@
-// The hunting content: the game's hunting scene templates (the floors of the Dark Temple; the
-// spawns and entry requirements), the Unity scene "Hunting" that their level is (camera, ground,
-// GameLogic and the hunting layout), and the town's scene list that portals into them.
+// The hunting content: the game's hunting scene templates (the floors of the Dark Temple and the
+// King's Castle behind a download; the spawns and entry requirements), the Unity scene "Hunting"
+// that their level is (camera, ground, GameLogic and the hunting layout), and the town's scene
+// list that portals into them.
 using NorneFen.GDK;
 using NorneFen.UI;
 using TORRILIO;
@@ -17,6 +18,7 @@ namespace Play
 		public const string Floor1Id = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1200";
 		public const string Floor2Id = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1201";
 		public const string TicketId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1220";
+		public const string CastleId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1242";
 
 		/// <summary>
 		/// The hunting templates, added to the template managers of the root: the fighters, the
@@ -25,23 +27,37 @@ namespace Play
 		public static void AddTemplates(GameObject root)
 		{
 			AddTexts(root.GetComponentInChildren<NorneFen.LocalizationManager>());
+			AutoPlay.Add(root);
 			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
 			ItemTicket ticket = Items.Item<ItemTicket>(items, "EntranceTicket", TicketId, 10);
 			ticket.ticketType = TicketType.Entrance;
 
 			Fighters.AddTemplates(root);
+			Skills.AddTemplates(root);
 
-			root.GetComponentInChildren<DungeonOfficeManager>().availableSceneGroups.Add(SceneGroup.DarkTemple);
+			root.GetComponentInChildren<DungeonOfficeManager>().availableSceneGroups.AddRange(new[] { SceneGroup.DarkTemple, SceneGroup.KingsCastle });
 			TORRILIO.SceneManager scenes = root.GetComponentInChildren<TORRILIO.SceneManager>();
 			TORRILIO.Scene floor1 = Floor(scenes, "DarkTemple 1F", Floor1Id, 1);
 			floor1.sceneOptions.autoTeleportOnClear = true;
+			floor1.alwaysAutoPlayable = true;
 			floor1.portalRequirements.requiredItemRefs.Add(new PortalItemReferer { templateId = TicketId, itemCount = 1, consumeItem = true });
 			TORRILIO.Scene floor2 = Floor(scenes, "DarkTemple 2F", Floor2Id, 2);
 			floor2.portalRequirements.minLevel = 5;
+			ItemDropManager drops = root.GetComponentInChildren<ItemDropManager>();
+			floor1.monsterTicketDrop = drops.templatePrefabs.Find(drop => drop.templateId == new System.Guid(Fighters.DropId)) as ItemDrop;
+			floor1.pkTicketDrop = drops.templatePrefabs.Find(drop => drop.templateId == new System.Guid(Fighters.BossDropId)) as ItemDrop;
 			floor1.nextDifficultScene = floor2;
 			floor2.prevDifficultScene = floor1;
 			floor1.EditorSetupScene();
 			floor2.EditorSetupScene();
+
+			// The King's Castle's level comes from its bundle; its download is rewarded with gold.
+			TORRILIO.Scene castle = Floor(scenes, "KingsCastle 1F", CastleId, 1);
+			castle.sceneGroup = SceneGroup.KingsCastle;
+			castle.difficultyLevel = 3;
+			castle.sceneLevelBundle = Downloads.LevelBundle;
+			castle.downloadReward = new Currency { currencyType = CurrencyType.Gold, currencyCount = 100 };
+			castle.EditorSetupScene();
 		}
 
 		static readonly string[,] sTexts =
@@ -80,7 +96,9 @@ namespace Play
 			UIScene darkTemple = Child(list, "DarkTemple").AddComponent<UIScene>();
 			Set(darkTemple, "_scene", TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(Floor1Id)));
 			Button(darkTemple.gameObject, "BtnDarkTemple", darkTemple, "PortalToSceneGroup");
+			Downloads.AddSceneList(list);
 			HuntingDialogs.Open(layout, "BtnCombatHistory", HuntingDialogs.CombatHistory);
+			HuntingDialogs.Open(layout, "BtnSkill", Skills.Dialog);
 		}
 
 		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
@@ -107,7 +125,7 @@ namespace Play
 			NewLayout();
 		}
 
-		/// <summary>The hunting layout: the character's name and the buttons of the fights.</summary>
+		/// <summary>The hunting layout: the character's name, the buttons of the fights and the timed spawns.</summary>
 		static void NewLayout()
 		{
 			New<UIMainLayout>("MainLayout", layout =>
@@ -120,7 +138,19 @@ namespace Play
 				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
 				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
 				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
+				HuntingDialogs.Open(layout.gameObject, "BtnInventory", ItemDialogs.Inventory);
+				Skills.AddToLayout(layout.gameObject);
+				TimedSpawns(layout.gameObject);
 			});
+		}
+
+		/// <summary>The scene's timed spawns (the boss): each spawned, or the time to its next spawn.</summary>
+		static void TimedSpawns(GameObject layout)
+		{
+			UITimedSpawnList list = Child(layout, "TimedSpawns").AddComponent<UITimedSpawnList>();
+			list.spawnTemplate = Layer<UITimedSpawnMonster>(list.gameObject, "TimedSpawn");
+			Bind(Text(list.spawnTemplate.gameObject, "Spawned"), list.spawnTemplate, "isSpawned").GetComponent<DataDisplayer>().prefixes.Add("Spawned: ");
+			Bind(Text(list.spawnTemplate.gameObject, "Next"), list.spawnTemplate, "spawnInfo").GetComponent<DataDisplayer>().prefixes.Add("Next in ");
 		}
 
 		/// <summary>A button that calls a function of the data proxy's value of that name, as BtnDataFunction is set in the inspector.</summary>
