@@ -34,7 +34,7 @@ namespace Play
 			Add<ItemEquipments>(go)._equipName = "ItemEquipments";
 			Add<SkillEquipments>(go)._equipName = "SkillEquipments";
 			Add<LevelContainer>(go);
-			Add<FactorContainer>(go);
+			Set(Add<FactorContainer>(go), "_PotionCount", 20f);
 			Add<CombatHistory>(go);
 			Fighters.SetupHero(hero);
 			ItemCatalogue.SetupHero(hero);

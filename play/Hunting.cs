@@ -102,6 +102,7 @@ namespace Play
 			ground.isStatic = true;
 			ground.AddComponent<BoxCollider>().size = new Vector3(30f, 0.1f, 30f);
 			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
+			Tutorial.SetupSceneRes(res);
 
 			New<GameLogic>("GameLogic", logic => logic.defaultCharacter = Templates.HeroId);
 			NewLayout();
@@ -120,6 +121,7 @@ namespace Play
 				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
 				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
 				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
+				Tutorial.AddHuntingButtons(layout.gameObject);
 			});
 		}
 

@@ -23,6 +23,7 @@ namespace Play
 			ItemUsable potion = Item<ItemUsable>(items, "Potion", PotionId, 10);
 			potion.usableType = UsableItemType.HPPotion;
 			potion.usableInInventory = true;
+			potion.dropAsUnknown = false;
 
 			Shop.AddItems(items);
 			ItemCatalogue.AddTemplates(items);

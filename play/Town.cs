@@ -66,6 +66,7 @@ namespace Play
 				Mail.AddTownButtons(layout.gameObject);
 				GoldRanks.AddTownButtons(layout.gameObject);
 				Chat.AddTownChat(layout.gameObject);
+				Tutorial.AddTownButtons(layout.gameObject);
 			});
 		}
 	}

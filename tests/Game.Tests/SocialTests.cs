@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using NorneFen;
 using NorneFen.Network;
 using NorneFen.SNS;
@@ -12,6 +13,7 @@ using Xunit;
 using LoginManager = NorneFen.LoginManager;
 using NetworkManager = NorneFen.Network.NetworkManager;
 using EquipSlot = TORRILIO.EquipSlot;
+using DataProxy = TORRILIO.DataProxy;
 
 namespace Game.Tests
 {
@@ -29,6 +31,7 @@ namespace Game.Tests
 			UnityPlayer.Reset();
 			UnityPlayer.persistentDataPath = mDataPath;
 			FirstScene.Load();
+			UnityEngine.Random.InitState(15);
 		}
 
 		public void Dispose()
@@ -52,6 +55,14 @@ namespace Game.Tests
 		static string Shown(string path)
 		{
 			return DialogManager.instance.topDialog.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+		}
+
+		/// <summary>Frames pass until the condition holds, at most the count.</summary>
+		static bool PlayUntil(Func<bool> condition, int frames)
+		{
+			for (int played = 0; played < frames && !condition(); played += 10)
+				UnityPlayer.Run(10);
+			return condition();
 		}
 
 		static ISNSPlatformBase Platform(string snsType)
@@ -159,22 +170,53 @@ namespace Game.Tests
 			Play(200, "wait 200");
 			Assert.False(levelUp);
 		}
+
+		[Fact]
+		public void ALevelEarnedInTheRuinsFightsShowsTheLevelUp()
+		{
+			ToSinkRuins();
+			Play(20, "tap BtnSkip", "wait 5", "tap BtnAuto", "wait 5");
+			Assert.True(D.selfController.isPlayingAuto);
+
+			// Ten slimes of ten experience each make the hundred of the first level.
+			UIDlgEventLevelUp levelUp = null;
+			Assert.True(PlayUntil(() => levelUp = DialogManager.instance.topDialog as UIDlgEventLevelUp, 9000));
+			Assert.Equal(2, levelUp.level);
+			Assert.Equal(2, D.selfCharacter.levelContainer.Level);
+			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) >= 10);
+		}
 		#endregion
 
 		#region Tutorial
-		static string[] NextLines(int count)
+		/// <summary>
+		/// Taps each object once it shows, a few frames later, as a person reads before tapping:
+		/// the tutorial counts a tap only once its line waits for one.
+		/// </summary>
+		static void Tap(params string[] names)
 		{
-			string[] lines = new string[count * 2];
-			for (int i = 0; i < count; i++)
+			foreach (string name in names)
 			{
-				lines[i * 2] = "tap BtnNext";
-				lines[i * 2 + 1] = "wait 30";
+				Assert.True(PlayUntil(() => GameObject.Find(name), 1200), name);
+				Play(30, "wait 5", "tap " + name, "wait 24");
 			}
-			return lines;
+		}
+
+		static int Count(NorneFen.GDK.ItemBag bag, string id)
+		{
+			return bag.GetItemCount(new Guid(id));
+		}
+
+		/// <summary>The town step skipped and its help closed, then the town's portal into the Sink Ruins.</summary>
+		static void ToSinkRuins()
+		{
+			EnterTown();
+			Play(900, "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 10", "tap BtnSinkRuins", "wait 300");
+			Assert.Equal(new Guid(global::Play.DungeonOffice.SinkRuinsId), D.selfScene.templateId);
+			Assert.Same(TutorialManager.instance.stepHunting, TutorialManager.instance.currentStep);
 		}
 
 		[Fact]
-		public void TheTownStepPlaysToItsEndAndASecondRunGoesOnFromIt()
+		public void TheTownStepPlaysItsLessonsToTheSinkRuinsAndASecondRunGoesOnFromIt()
 		{
 			EnterTown();
 			TutorialManager tutorial = TutorialManager.instance;
@@ -182,12 +224,22 @@ namespace Game.Tests
 			Assert.Equal("Tyler", UIDlgTutorial.instance.speaker);
 			Assert.Null(D.selfCharacter.itemEquipments.GetItem(EquipSlot.RightHand));
 
-			Play(3000, NextLines(6));
+			// The bag: the sword, looked at and equipped.
+			Tap("BtnNext", "BtnNext", "BtnInventory(Clone)", "BtnNext", "UIItem(Clone)(Clone)", "BtnEquip(Clone)");
+			Assert.True(PlayUntil(() => D.selfCharacter.itemEquipments.GetItem(EquipSlot.RightHand), 600));
 
+			// The general store's potion and the armourer's helmet bought, then the portal into
+			// the Sink Ruins, where the hunting step begins.
+			Tap("GeneralStore(Clone)", "BtnNext", "BtnBuy(Clone)", "BtnClose(Clone)", "Armourer(Clone)", "BtnNext", "BtnBuy(Clone)", "BtnClose(Clone)", "BtnSinkRuins(Clone)");
+			Assert.True(PlayUntil(() => tutorial.currentStep == tutorial.stepHunting && UIDlgTutorial.instance, 900));
+			Assert.Equal(6, Count(D.selfCharacter.itemInventory, Items.PotionId));
+			Assert.Equal(940ul, D.selfCharacter.gold);
 			Assert.True(tutorial.stepChastel.isComplete);
-			Assert.False(tutorial.isPlayingTutorial);
-			Assert.NotNull(D.selfCharacter.itemEquipments.GetItem(EquipSlot.RightHand));
-			Assert.IsType<UIDlgHelp>(DialogManager.instance.topDialog);
+			Assert.False(tutorial.stepChastel.isSkip);
+			Assert.NotNull(D.selfCharacter.itemEquipments.GetItem(EquipSlot.Head));
+			Assert.Equal(new Guid(global::Play.DungeonOffice.SinkRuinsId), D.selfScene.templateId);
+			Assert.Same(tutorial.stepHunting, tutorial.currentStep);
+			Assert.Equal("Jacob", UIDlgTutorial.instance.speaker);
 			UnityPlayer.Close();
 
 			UnityPlayer.Reset();
@@ -198,6 +250,78 @@ namespace Game.Tests
 			Assert.True(TutorialManager.instance.stepChastel.isComplete);
 			Assert.False(TutorialManager.instance.isPlayingTutorial);
 			Assert.Null(UIDlgTutorial.instance);
+		}
+
+		[Fact]
+		public void TheHuntingStepFightsTheFirstSlimeAndTheReturnIdentifiesItsDrop()
+		{
+			ToSinkRuins();
+			TutorialManager tutorial = TutorialManager.instance;
+			TORRILIO.SceneRes res = ((TORRILIO.Scene)D.selfScene).sceneRes;
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(D.selfCharacter.actor.unTargettable);
+
+			// The walk to the mark, then auto-play against the first slime.
+			Play(600, "tap BtnNext", "wait 200", "tap Ground", "wait 300");
+			Assert.True(res.tutorialTargetZone.Contains(D.selfCharacter.position));
+			Tap("BtnAuto(Clone)");
+			Assert.True(D.selfController.isPlayingAuto);
+			Assert.Equal(new Guid(Fighters.SlimeId), D.selfController.targetActor.character.templateId);
+
+			// A potion drunk from the bag, then its lesson while time stands still.
+			int potions = Count(D.selfCharacter.itemInventory, Items.PotionId);
+			Tap("BtnInventory(Clone)");
+			Play(300, "tap Potion", "wait 10", "tap BtnUse", "wait 10");
+			Assert.Equal(potions - 1, Count(D.selfCharacter.itemInventory, Items.PotionId));
+			Assert.Equal("Tutorial/Hunting/Potion/01", tutorial.stepHunting.currentDescription);
+			Assert.Equal(0f, Time.timeScale);
+
+			// The slime's drop, the unknown armour, picked up; then its lesson.
+			Tap("BtnNext");
+			Assert.True(PlayUntil(() => tutorial.stepHunting.currentDescription == "Tutorial/Hunting/Item/01", 2400));
+			Tap("BtnNext");
+			Assert.True(PlayUntil(() => !tutorial.isPlayingTutorial, 600));
+			Assert.True(tutorial.stepHunting.isComplete);
+			Assert.True(tutorial.stepHunting.isRewarded);
+			TORRILIO.Item armor = D.selfCharacter.huntingBag.slots.OfType<TORRILIO.Item>().First(item => item.templateId == new Guid(ItemCatalogue.ArmorId));
+			Assert.True(armor.isUnknown);
+			Assert.False(D.selfCharacter.actor.unTargettable);
+
+			// Back in town, the return step identifies it for its price.
+			ulong gold = D.selfCharacter.gold;
+			Play(2000, "tap DlgItemDetail(Clone)/BtnClose", "wait 10", "tap DlgInventory(Clone)/BtnClose", "wait 10", "tap BtnTown", "wait 600");
+			Assert.Same(tutorial.stepReturn, tutorial.currentStep);
+			Tap("BtnInventory(Clone)", "UIItem(Clone)(Clone)", "BtnNext");
+			Assert.False(armor.isUnknown);
+			Assert.Equal(gold - 20, D.selfCharacter.gold);
+			Tap("BtnClose(Clone)");
+			Assert.True(PlayUntil(() => tutorial.stepReturn.isComplete, 600));
+			Assert.Null(UIDlgItemInventory.instance);
+		}
+
+		[Fact]
+		public void ASkippedHuntingStepGivesItsRewardAndOffersTheAutoSlotGuide()
+		{
+			ToSinkRuins();
+			TutorialManager tutorial = TutorialManager.instance;
+
+			Play(30, "tap BtnSkip", "wait 5");
+
+			Assert.True(tutorial.stepHunting.isSkip);
+			Assert.True(tutorial.stepHunting.isRewarded);
+			Assert.True(D.selfCharacter.huntingBag.slots.OfType<TORRILIO.Item>().Single(item => item.templateId == new Guid(ItemCatalogue.ArmorId)).isUnknown);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.False(D.selfCharacter.actor.unTargettable);
+			Assert.True(tutorial.tutorialAutoSlot.isPlaying);
+			Assert.True(DataProxy.instance.showBarEditor);
+
+			// The bar editor's close asks first: no keeps it open, yes ends the guide.
+			Play(30, "tap BtnCloseBarEditor", "wait 5", "tap No", "wait 5");
+			Assert.True(DataProxy.instance.showBarEditor);
+			Assert.False(tutorial.tutorialAutoSlot.isComplete);
+			Play(30, "tap BtnCloseBarEditor", "wait 5", "tap Yes", "wait 5");
+			Assert.False(DataProxy.instance.showBarEditor);
+			Assert.True(tutorial.tutorialAutoSlot.isComplete);
 		}
 
 		[Fact]
