@@ -120,6 +120,7 @@ namespace Play
 			ground.isStatic = true;
 			ground.AddComponent<BoxCollider>().size = new Vector3(30f, 0.1f, 30f);
 			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
+			Tutorial.SetupSceneRes(res);
 
 			New<GameLogic>("GameLogic", logic => logic.defaultCharacter = Templates.HeroId);
 			NewLayout();
@@ -141,6 +142,7 @@ namespace Play
 				HuntingDialogs.Open(layout.gameObject, "BtnInventory", ItemDialogs.Inventory);
 				Skills.AddToLayout(layout.gameObject);
 				TimedSpawns(layout.gameObject);
+				Tutorial.AddHuntingButtons(layout.gameObject);
 			});
 		}
 
