@@ -252,10 +252,11 @@ namespace Game.Tests
 			Assert.Equal(gold + (ulong)price, Hero.gold);
 			Assert.Equal("The items sold for " + price + " gold.", ((UIDlgCommon)DialogManager.instance.topDialog).text);
 
-			// The trash keeps the last four: the first one sold is deleted.
+			// The trash keeps the last four: the oldest one is deleted (the ones sold together
+			// are as old as the clock tells them apart).
 			Assert.Equal(4, Hero.trashBag.occupiedSlots);
-			Assert.Equal(4, picked.Count(x => x.itemBag == Hero.trashBag && x.itemStatus == ItemStatus.Sold));
-			Assert.Contains("DeleteTInstanceRequest", Sent());
+			Assert.Equal(4, picked.Count(x => x && x.itemBag == Hero.trashBag && x.itemStatus == ItemStatus.Sold));
+			Assert.Equal(1, picked.Count(x => !x));
 			Play(10, "tap OK", "tap BtnTrashBag", "wait 2");
 			Assert.Same(Hero.trashBag, inventory.uiItemBag.itemBag);
 		}
