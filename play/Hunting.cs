@@ -59,7 +59,7 @@ namespace Play
 		}
 
 		/// <summary>A floor of the Dark Temple: its level is the Unity scene "Hunting", its spawns the fighters.</summary>
-		static TORRILIO.Scene Floor(TORRILIO.SceneManager scenes, string name, string id, int floor)
+		public static TORRILIO.Scene Floor(TORRILIO.SceneManager scenes, string name, string id, int floor)
 		{
 			TORRILIO.Scene scene = Templates.Template<TORRILIO.Scene>(name, id);
 			scene._templateName = name;
@@ -120,6 +120,7 @@ namespace Play
 				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
 				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
 				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
+				PK.AddPlayerList(layout.gameObject);
 			});
 		}
 

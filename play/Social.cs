@@ -123,8 +123,9 @@ namespace Play
 			Bind(Text(dialog.gameObject, "FriendsLevel"), proxy, "selfPlayer.friendsLevel").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Friends/FriendsLevel");
 			Bind(Text(dialog.gameObject, "Rewards"), proxy, "selfPlayer.friendsRewardCount").GetComponent<DataDisplayer>().prefixes.Add("Dialog/Friends/Rewards");
 			dialog.uiFriendList = Child(dialog.gameObject, "FriendList").AddComponent<UISNSFriendList>();
-			UISNSFriendListItem friend = List<UISNSFriendListItem>(dialog.uiFriendList, "Friend");
+			UISNSFriendListItem friend = List<TORRILIO.UISNSFriendListItem>(dialog.uiFriendList, "Friend");
 			Bind(Text(friend.gameObject, "Name"), friend, "snsFriend.userName");
+			Button(friend.gameObject, "BtnDetail", friend, "OnClickDetail");
 			Bind(Text(friend.gameObject, "Level"), friend, "customDataValue");
 			return dialog;
 		}

@@ -42,6 +42,7 @@ namespace Play
 			Add<SkillManager>(root);
 			Add<StructureManager>(root);
 			Hunting.AddTemplates(root);
+			PK.AddTemplates(root);
 		}
 
 		/// <summary>A template prefab, an asset of its own, with its fixed id.</summary>

@@ -57,8 +57,8 @@ namespace TORRILIO
 		}
 
 		/// <summary>
-		/// Offline response: a new character is built from the player's template with a fresh id,
-		/// and gets a random name in the range AutoDummy_1000 to AutoDummy_9999.
+		/// Offline response: a new user's character is built from the player's template with fresh
+		/// ids, and gets a random name in the range AutoDummy_1000 to AutoDummy_9999.
 		/// </summary>
 		public override ResponsePacket NewDummyResponse()
 		{
@@ -66,11 +66,14 @@ namespace TORRILIO
 			var responseData = responsePacket.packetData as AutoResponse;
 			var character = CharacterManager.instance.CreateInstance(D.selfCharacter.templateId, Guid.NewGuid()) as Character;
 			character.sceneId = SceneId;
-			// An empty user id gets a fresh one, so the dummy never reports Guid.Empty.
-			responseData.UserId = UserId == Guid.Empty ? Guid.NewGuid() : UserId;
+			// Of a level that the scene's other players have, as the server picks them for the scene.
+			Vector2 levels = (SceneManager.instance.GetTemplate(SceneId) as Scene).spawnManager.otherPlayerLevels;
+			character.levelContainer.Level = Mathf.Round(UnityEngine.Random.Range(levels.x, levels.y));
+			// The other player is another user (UserId is the one who asks), named as its character.
+			responseData.UserId = Guid.NewGuid();
 			responseData.TemplateId = character.templateId;
 			responseData.CharacterId = character.instanceId;
-			responseData.InstanceName = "AutoDummy_" + UnityEngine.Random.Range(1000, 10000);
+			responseData.InstanceName = character.characterName = "AutoDummy_" + UnityEngine.Random.Range(1000, 10000);
 			responseData.IsDummy = true;
 			return responsePacket;
 		}

@@ -187,7 +187,8 @@ namespace TORRILIO
 
 		/// <summary>
 		/// Ends the PK fight with vsCharacter with its result and the items that changed hands; a
-		/// fight that was never opened is recorded as it ends.
+		/// fight that was never opened is recorded as it ends. The self player's opens the dialog
+		/// of the PK's end.
 		/// </summary>
 		public CombatEvent CommitPKEvent(Character vsCharacter, Scene scene, CombatResult result, List<Item> dropItems, DateTime utcTime)
 		{
@@ -202,6 +203,10 @@ namespace TORRILIO
 			AddDropItems(combatEvent, dropItems);
 
 			this.UpdateData("lastCombatEvent", lastCombatEvent);
+			// The self player is shown how a PK it played ended; a simulated one is shown with the
+			// auto-play's rewards.
+			if (D.selfCharacter && D.selfCharacter.combatHistory == this && !D.selfController.isSimulating)
+				UIDlgEventKill.Play(combatEvent);
 			return combatEvent;
 		}
 
