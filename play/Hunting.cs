@@ -75,7 +75,7 @@ namespace Play
 		}
 
 		/// <summary>A floor of the Dark Temple: its level is the Unity scene "Hunting", its spawns the fighters.</summary>
-		static TORRILIO.Scene Floor(TORRILIO.SceneManager scenes, string name, string id, int floor)
+		public static TORRILIO.Scene Floor(TORRILIO.SceneManager scenes, string name, string id, int floor)
 		{
 			TORRILIO.Scene scene = Templates.Template<TORRILIO.Scene>(name, id);
 			scene._templateName = name;
@@ -143,6 +143,7 @@ namespace Play
 				Skills.AddToLayout(layout.gameObject);
 				TimedSpawns(layout.gameObject);
 				Tutorial.AddHuntingButtons(layout.gameObject);
+				PK.AddPlayerList(layout.gameObject);
 			});
 		}
 
