@@ -62,16 +62,7 @@ namespace Play
 		/// <summary>The demo scene: ground, the demo logic with its presets, and the preset selection.</summary>
 		static void Load()
 		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-
-			SceneRes res = new GameObject("SceneRes").AddComponent<SceneRes>();
-			res.sceneBounds = new Bounds(Vector3.zero, new Vector3(20f, 10f, 20f));
-			res.accessPoint = Child(res.gameObject, "AccessPoint").transform;
-			GameObject ground = Child(res.gameObject, "Ground");
-			ground.isStatic = true;
-			ground.AddComponent<BoxCollider>().size = new Vector3(20f, 0.1f, 20f);
+			Ground(20f, 15f);
 
 			DemoLogic logic = New<DemoLogic>("DemoLogic", demo =>
 			{

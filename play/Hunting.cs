@@ -104,22 +104,10 @@ namespace Play
 		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
 		public static void Load()
 		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.transform.position = new Vector3(0f, 20f, -20f);
-			camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
-
-			TORRILIO.SceneRes res = new GameObject("SceneRes").AddComponent<TORRILIO.SceneRes>();
-			res.sceneBounds = new Bounds(Vector3.zero, new Vector3(30f, 10f, 30f));
-			res.accessPoint = Child(res.gameObject, "AccessPoint").transform;
+			TORRILIO.SceneRes res = Ground(30f, 20f);
 			res.terrainLayer = ~0;
 			res.pathFinder = Add<NorneFen.GDK.PathFinderNavMesh>(res.gameObject);
 			res.pathFinder.accessPoint = res.accessPoint;
-			GameObject ground = Child(res.gameObject, "Ground");
-			ground.isStatic = true;
-			ground.AddComponent<BoxCollider>().size = new Vector3(30f, 0.1f, 30f);
-			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
 			Tutorial.SetupSceneRes(res);
 
 			New<GameLogic>("GameLogic", logic => logic.defaultCharacter = Templates.HeroId);

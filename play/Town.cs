@@ -27,19 +27,7 @@ namespace Play
 		/// <summary>Makes the Unity scene's objects, as loading the scene file would.</summary>
 		public static void Load()
 		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.transform.position = new Vector3(0f, 15f, -15f);
-			camera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
-
-			TORRILIO.SceneRes res = new GameObject("SceneRes").AddComponent<TORRILIO.SceneRes>();
-			res.sceneBounds = new Bounds(Vector3.zero, new Vector3(40f, 10f, 40f));
-			res.accessPoint = Child(res.gameObject, "AccessPoint").transform;
-			GameObject ground = Child(res.gameObject, "Ground");
-			ground.isStatic = true;
-			ground.AddComponent<BoxCollider>().size = new Vector3(40f, 0.1f, 40f);
-			ground.transform.localPosition = new Vector3(0f, -0.05f, 0f);
+			Ground(40f, 15f);
 
 			New<TownLogic>("TownLogic", logic => logic.defaultCharacter = Templates.HeroId);
 			NewMainLayout();
