@@ -17,54 +17,17 @@ namespace Game.Tests
 	/// portals, the fights, skills and potions, death, PK, auto-play and the combat history.
 	/// </summary>
 	[Collection("Player")]
-	public class HuntingTests : IDisposable
+	public class HuntingTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-hunting-" + Guid.NewGuid());
-
 		public HuntingTests()
 		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
 			UnityEngine.Random.InitState(12);
-		}
-
-		public void Dispose()
-		{
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		/// <summary>Plays the lines and returns what the player printed meanwhile.</summary>
-		static string Play(int frames, params string[] lines)
-		{
-			TextWriter console = Console.Out;
-			StringWriter printed = new StringWriter();
-			Console.SetOut(printed);
-			try
-			{
-				UnityPlayer.input = new StringReader(string.Join("\n", lines));
-				UnityPlayer.Run(frames);
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return printed.ToString();
-		}
-
-		/// <summary>Frames pass until the condition holds, at most the count.</summary>
-		static bool PlayUntil(Func<bool> condition, int frames)
-		{
-			for (int played = 0; played < frames && !condition(); played += 10)
-				UnityPlayer.Run(10);
-			return condition();
 		}
 
 		/// <summary>Into the town with a named character, its tutorial skipped and the help closed.</summary>
 		static void ToTown()
 		{
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 60");
+			EnterTownPastTutorial();
 			Assert.Equal(SceneLogicStatus.Play, TownLogic.instance.status);
 		}
 
@@ -323,9 +286,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheDemosFirstLoginSimulatesTheHuntRegisteredForItAndShowsWhatItEarned()
 		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load(Demo.IntroName);
+			NewPlayer(Demo.IntroName);
 			// A new process's first scene load asks for the auto-play's result; the tests before
 			// this one have spent the flag that says so.
 			typeof(SceneLogic).GetField("mFirstLoading", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);

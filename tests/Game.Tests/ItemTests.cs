@@ -17,34 +17,21 @@ namespace Game.Tests
 	/// rules they rest on.
 	/// </summary>
 	[Collection("Player")]
-	public class ItemTests : IDisposable
+	public class ItemTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-items-" + Guid.NewGuid());
-		readonly TextWriter mConsole = Console.Out;
 		readonly StringWriter mLog = new StringWriter();
 
 		public ItemTests()
 		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
-			Console.SetOut(mLog);
 			// The new character's tutorial is skipped, which puts the weapon in hand and buys the
 			// lesson's potions and helmet; its help page is closed.
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 60");
+			mLog.Write(EnterTownPastTutorial());
 		}
 
-		public void Dispose()
+		/// <summary>Plays the lines, keeping what the player printed for Sent.</summary>
+		new void Play(int frames, params string[] lines)
 		{
-			Console.SetOut(mConsole);
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		static void Play(int frames, params string[] lines)
-		{
-			UnityPlayer.input = new StringReader(string.Join("\n", lines));
-			UnityPlayer.Run(frames);
+			mLog.Write(PlayerTest.Play(frames, lines));
 		}
 
 		static TORRILIO.Character Hero { get { return D.selfCharacter; } }

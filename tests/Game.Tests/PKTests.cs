@@ -19,44 +19,19 @@ namespace Game.Tests
 	/// rules that decide who turns on whom.
 	/// </summary>
 	[Collection("Player")]
-	public class PKTests : IDisposable
+	public class PKTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-pk-" + Guid.NewGuid());
-
 		public PKTests()
 		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
 			UnityEngine.Random.InitState(12);
 			// The demo's local other players stay on for the rest of a run: this one starts anew.
 			SceneSpawnManager.useLocalOtherPlayer = false;
 		}
 
-		public void Dispose()
-		{
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		static void Play(int frames, params string[] lines)
-		{
-			UnityPlayer.input = new StringReader(string.Join("\n", lines));
-			UnityPlayer.Run(frames);
-		}
-
-		/// <summary>Frames pass until the condition holds, at most the count.</summary>
-		static bool PlayUntil(Func<bool> condition, int frames)
-		{
-			for (int played = 0; played < frames && !condition(); played += 10)
-				UnityPlayer.Run(10);
-			return condition();
-		}
-
 		/// <summary>Into the town with a named character, its tutorial skipped and the help closed.</summary>
 		static void ToTown()
 		{
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 60");
+			EnterTownPastTutorial();
 			Assert.Equal(SceneLogicStatus.Play, TownLogic.instance.status);
 		}
 

@@ -14,28 +14,11 @@ namespace Game.Tests
 	/// hero's starting gold (1000).
 	/// </summary>
 	[Collection("Player")]
-	public class ShopPetOfficeVillageTests : IDisposable
+	public class ShopPetOfficeVillageTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-shop-" + Guid.NewGuid());
-
 		public ShopPetOfficeVillageTests()
 		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
-		}
-
-		public void Dispose()
-		{
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		static void Play(int frames, params string[] lines)
-		{
-			UnityPlayer.input = new StringReader(string.Join("\n", lines));
-			UnityPlayer.Run(frames);
+			EnterTown();
 		}
 
 		static int Count(string templateId)

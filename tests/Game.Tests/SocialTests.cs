@@ -22,47 +22,17 @@ namespace Game.Tests
 	/// the town with the player's input.
 	/// </summary>
 	[Collection("Player")]
-	public class SocialTests : IDisposable
+	public class SocialTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-social-" + Guid.NewGuid());
-
 		public SocialTests()
 		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
 			UnityEngine.Random.InitState(15);
-		}
-
-		public void Dispose()
-		{
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		static void Play(int frames, params string[] lines)
-		{
-			UnityPlayer.input = new StringReader(string.Join("\n", lines));
-			UnityPlayer.Run(frames);
-		}
-
-		static void EnterTown()
-		{
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
 		}
 
 		/// <summary>The text that the object at the path under the top dialog shows.</summary>
 		static string Shown(string path)
 		{
 			return DialogManager.instance.topDialog.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text;
-		}
-
-		/// <summary>Frames pass until the condition holds, at most the count.</summary>
-		static bool PlayUntil(Func<bool> condition, int frames)
-		{
-			for (int played = 0; played < frames && !condition(); played += 10)
-				UnityPlayer.Run(10);
-			return condition();
 		}
 
 		static ISNSPlatformBase Platform(string snsType)
@@ -242,9 +212,7 @@ namespace Game.Tests
 			Assert.Equal("Jacob", UIDlgTutorial.instance.speaker);
 			UnityPlayer.Close();
 
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
+			NewPlayer();
 			EnterTown();
 
 			Assert.True(TutorialManager.instance.stepChastel.isComplete);

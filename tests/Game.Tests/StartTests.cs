@@ -13,27 +13,12 @@ namespace Game.Tests
 	/// login, and a second run logs in with the login it saved.
 	/// </summary>
 	[Collection("Player")]
-	public class StartTests : IDisposable
+	public class StartTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-start-" + Guid.NewGuid());
-
-		public StartTests()
-		{
-			NewPlayer();
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			NetworkManager.testErrorRate = 0f;
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		void NewPlayer()
-		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
+			base.Dispose();
 		}
 
 		[Fact]

@@ -20,47 +20,8 @@ namespace Game.Tests
 	/// the demo, played with the player's input from the start.
 	/// </summary>
 	[Collection("Player")]
-	public class SystemTests : IDisposable
+	public class SystemTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-system-" + Guid.NewGuid());
-
-		public SystemTests()
-		{
-			NewRun();
-		}
-
-		public void Dispose()
-		{
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		/// <summary>A run of the player, with what the last runs kept on the device.</summary>
-		void NewRun(string firstScene = FirstScene.Name)
-		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load(firstScene);
-		}
-
-		/// <summary>Plays the lines and returns what the player printed meanwhile.</summary>
-		static string Play(int frames, params string[] lines)
-		{
-			TextWriter console = Console.Out;
-			StringWriter printed = new StringWriter();
-			Console.SetOut(printed);
-			try
-			{
-				UnityPlayer.input = new StringReader(string.Join("\n", lines));
-				UnityPlayer.Run(frames);
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return printed.ToString();
-		}
-
 		static string PlayInTown(int frames, params string[] lines)
 		{
 			return Play(frames, new[] { "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120" }.Concat(lines).ToArray());
@@ -87,7 +48,7 @@ namespace Game.Tests
 
 			UnityPlayer.Close();
 			QualitySettings.SetQualityLevel(5);
-			NewRun();
+			NewPlayer();
 			PlayInTown(600);
 
 			options = TORRILIO.OptionManager.instance;
@@ -250,7 +211,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheDemoPlaysThePresetCharacterChosen()
 		{
-			NewRun(Demo.IntroName);
+			NewPlayer(Demo.IntroName);
 			Play(900, "wait 60", "tap BtnStart", "wait 60", "tap Preset1", "tap Preset0", "tap BtnConfirm", "type InputField Paladin", "tap OK", "wait 120");
 
 			Assert.True(TORRILIO.AppManager.instance.isDemo);

@@ -13,29 +13,8 @@ namespace Game.Tests
 	/// character named, the town's buttons tapped.
 	/// </summary>
 	[Collection("Player")]
-	public class TownTests : IDisposable
+	public class TownTests : PlayerTest
 	{
-		readonly string mDataPath = Path.Combine(Path.GetTempPath(), "Game.Tests-town-" + Guid.NewGuid());
-
-		public TownTests()
-		{
-			UnityPlayer.Reset();
-			UnityPlayer.persistentDataPath = mDataPath;
-			FirstScene.Load();
-		}
-
-		public void Dispose()
-		{
-			UnityPlayer.Reset();
-			Directory.Delete(mDataPath, true);
-		}
-
-		static void Play(int frames, params string[] lines)
-		{
-			UnityPlayer.input = new StringReader(string.Join("\n", lines));
-			UnityPlayer.Run(frames);
-		}
-
 		[Fact]
 		public void TheStartReachesTheTownWithTheNamedCharacter()
 		{
