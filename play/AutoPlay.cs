@@ -24,7 +24,7 @@ namespace Play
 
 		public static void Add(GameObject root)
 		{
-			Shop.AddTexts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 		}
 
 		/// <summary>The demo's hunter has mastered the Dark Temple's first floor, where it hunts.</summary>

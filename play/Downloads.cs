@@ -51,7 +51,7 @@ namespace Play
 			UIDlgLoadingScene loading = Dialogs.NewCommon<UIDlgLoadingScene>(LoadingScene);
 			Bind(Text(loading.gameObject, "Progress"), loading, "assetObserver.loadingProgress");
 			root.GetComponentInChildren<DialogManager>(true).dialogPrefabs.Add(loading);
-			Shop.AddTexts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 		}
 
 		/// <summary>The scene list's entry of the King's Castle: the observer of its bundles, and the button that downloads or portals.</summary>

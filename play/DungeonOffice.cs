@@ -28,7 +28,7 @@ namespace Play
 
 			root.GetComponentInChildren<TORRILIO.SceneManager>().templatePrefabs.Add(NewSinkRuins());
 			root.GetComponentInChildren<DialogManager>().dialogPrefabs.Add(NewDialog());
-			Shop.AddTexts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 		}
 
 		public static void AddTownButtons(GameObject layout)

@@ -40,7 +40,7 @@ namespace Play
 
 		public static void Add(GameObject root)
 		{
-			Social.Texts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 
 			EventManager events = root.GetComponentInChildren<EventManager>();
 			for (int i = 0; i < sHelpPages.Length; i++)

@@ -27,7 +27,7 @@ namespace Play
 
 		public static void Add(GameObject root)
 		{
-			Social.Texts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 
 			GoldRankManager manager = root.GetComponentInChildren<GoldRankManager>();
 			GoldRankManager.Rewards rewards = new GoldRankManager.Rewards();

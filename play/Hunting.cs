@@ -26,7 +26,7 @@ namespace Play
 		/// </summary>
 		public static void AddTemplates(GameObject root)
 		{
-			AddTexts(root.GetComponentInChildren<NorneFen.LocalizationManager>());
+			Localization.AddTexts(root, sTexts);
 			AutoPlay.Add(root);
 			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
 			ItemTicket ticket = Items.Item<ItemTicket>(items, "EntranceTicket", TicketId, 10);
@@ -66,13 +66,6 @@ namespace Play
 			{ "Scene/Floor/1", "1F" },
 			{ "Scene/Floor/2", "2F" },
 		};
-
-		/// <summary>The English texts that the hunting jobs show, added to the localization table.</summary>
-		static void AddTexts(NorneFen.LocalizationManager manager)
-		{
-			for (int i = 0; i < sTexts.GetLength(0); i++)
-				manager.languages[0].texts.Add(new NorneFen.LocalizationManager.LocalizedString { key = sTexts[i, 0], text = sTexts[i, 1] });
-		}
 
 		/// <summary>A floor of the Dark Temple: its level is the Unity scene "Hunting", its spawns the fighters.</summary>
 		public static TORRILIO.Scene Floor(TORRILIO.SceneManager scenes, string name, string id, int floor)

@@ -29,11 +29,17 @@ namespace Play
 		public static LocalizationManager Add(GameObject root)
 		{
 			LocalizationManager manager = Add<LocalizationManager>(root);
-			LocalizationManager.Language english = new LocalizationManager.Language { language = SystemLanguage.English.ToString() };
-			for (int i = 0; i < sEnglish.GetLength(0); i++)
-				english.texts.Add(new LocalizationManager.LocalizedString { key = sEnglish[i, 0], text = sEnglish[i, 1] });
-			manager.languages.Add(english);
+			manager.languages.Add(new LocalizationManager.Language { language = SystemLanguage.English.ToString() });
+			AddTexts(root, sEnglish);
 			return manager;
+		}
+
+		/// <summary>English texts of an area, added to the localization manager's table.</summary>
+		public static void AddTexts(GameObject root, string[,] english)
+		{
+			LocalizationManager.Language language = root.GetComponentInChildren<LocalizationManager>(true).languages[0];
+			for (int i = 0; i < english.GetLength(0); i++)
+				language.texts.Add(new LocalizationManager.LocalizedString { key = english[i, 0], text = english[i, 1] });
 		}
 	}
 }

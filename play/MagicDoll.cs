@@ -96,7 +96,7 @@ namespace Play
 			characters.incubatorSlotPrices.currencyList.Add(new Currency(CurrencyType.Gold, 200));
 
 			root.GetComponentInChildren<DialogManager>().dialogPrefabs.Add(NewDialog());
-			Shop.AddTexts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 		}
 
 		public static void AddTownButtons(GameObject layout)

@@ -25,7 +25,7 @@ namespace Play
 
 		public static void Add(GameObject root)
 		{
-			Social.Texts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 
 			root.GetComponentInChildren<MailManager>().mailBoxPrefab.mailPrefab = UnityPlayer.NewPrefab("Mail").AddComponent<TORRILIO.Mail>();
 

@@ -28,7 +28,7 @@ namespace Play
 		/// <summary>The PK floor of the Dark Temple, the view of a listed player and the dialogs of a PK's end.</summary>
 		public static void AddTemplates(GameObject root)
 		{
-			Social.Texts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 			TORRILIO.Scene floor = Hunting.Floor(root.GetComponentInChildren<TORRILIO.SceneManager>(), "DarkTemple 3F", FloorId, 3);
 			floor.sceneOptions.isPKScene = true;
 			floor.spawnManager.otherPlayerCounts = new Vector2(2, 2);

@@ -98,18 +98,10 @@ namespace Play
 
 			Add<CouponManager>(root);
 
-			AddTexts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 			MagicDoll.AddManagers(root);
 			DungeonOffice.AddManagers(root);
 			Village.AddManagers(root);
-		}
-
-		/// <summary>English texts of this area, added to the localization manager's table.</summary>
-		public static void AddTexts(GameObject root, string[,] texts)
-		{
-			LocalizationManager.Language english = root.GetComponentInChildren<LocalizationManager>().languages[0];
-			for (int i = 0; i < texts.GetLength(0); i++)
-				english.texts.Add(new LocalizationManager.LocalizedString { key = texts[i, 0], text = texts[i, 1] });
 		}
 
 		/// <summary>The town's buttons and balances of this area, on the main layout.</summary>

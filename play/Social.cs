@@ -38,7 +38,7 @@ namespace Play
 		/// <summary>The SNS platforms under the SNS manager, and the dialogs that link them.</summary>
 		public static void Add(GameObject root)
 		{
-			Texts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 
 			TORRILIO.SNSManager sns = root.GetComponentInChildren<TORRILIO.SNSManager>();
 			sns.authenticateLoginDialog = AuthenticateSNS;
@@ -136,14 +136,6 @@ namespace Play
 			text.text = key;
 			text.gameObject.AddComponent<LocalizedText>();
 			return text;
-		}
-
-		/// <summary>Adds English texts to the localization manager's table.</summary>
-		public static void Texts(GameObject root, string[,] english)
-		{
-			LocalizationManager.Language language = root.GetComponentInChildren<LocalizationManager>().languages[0];
-			for (int i = 0; i < english.GetLength(0); i++)
-				language.texts.Add(new LocalizationManager.LocalizedString { key = english[i, 0], text = english[i, 1] });
 		}
 	}
 }

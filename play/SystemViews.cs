@@ -37,9 +37,7 @@ namespace Play
 			dialogs.dialogPrefabs.Add(Admin.NewDialog());
 			root.GetComponentInChildren<TORRILIO.SceneManager>(true).templatePrefabs.Add(Demo.NewSceneTemplate(root));
 
-			LocalizationManager.Language english = root.GetComponentInChildren<LocalizationManager>(true).languages[0];
-			for (int i = 0; i < sEnglish.GetLength(0); i++)
-				english.texts.Add(new LocalizationManager.LocalizedString { key = sEnglish[i, 0], text = sEnglish[i, 1] });
+			Localization.AddTexts(root, sEnglish);
 		}
 
 		/// <summary>The main layout's system buttons and the message log.</summary>

@@ -79,7 +79,7 @@ namespace Play
 
 		public static void Add(GameObject root)
 		{
-			Social.Texts(root, sEnglish);
+			Localization.AddTexts(root, sEnglish);
 
 			TutorialManager tutorial = root.GetComponentInChildren<TutorialManager>();
 			tutorial.stepChastel.tutorialName = "Chastel";
