@@ -116,9 +116,9 @@ namespace Play
 				layout.gameObject.AddComponent<Canvas>();
 				Bind(Text(layout.gameObject, "CharacterName"), TORRILIO.DataProxy.instance, "selfCharacter.characterName");
 				Bind(Text(layout.gameObject, "HP"), TORRILIO.DataProxy.instance, "selfCharacter.pointContainer.HP");
-				Call(layout.gameObject, "BtnAuto", "selfController", "ToggleAutoPlay");
-				Call(layout.gameObject, "BtnAttack", "selfController", "AttackClickedActor");
-				Call(layout.gameObject, "BtnTown", "selfController", "ReturnToTown");
+				Call(layout.gameObject, "BtnAuto", TORRILIO.DataProxy.instance, "selfController", "ToggleAutoPlay");
+				Call(layout.gameObject, "BtnAttack", TORRILIO.DataProxy.instance, "selfController", "AttackClickedActor");
+				Call(layout.gameObject, "BtnTown", TORRILIO.DataProxy.instance, "selfController", "ReturnToTown");
 				HuntingDialogs.Open(layout.gameObject, "BtnCombatHistory", HuntingDialogs.CombatHistory);
 				HuntingDialogs.Open(layout.gameObject, "BtnInventory", ItemDialogs.Inventory);
 				Skills.AddToLayout(layout.gameObject);
@@ -135,16 +135,6 @@ namespace Play
 			list.spawnTemplate = Layer<UITimedSpawnMonster>(list.gameObject, "TimedSpawn");
 			Bind(Text(list.spawnTemplate.gameObject, "Spawned"), list.spawnTemplate, "isSpawned").GetComponent<DataDisplayer>().prefixes.Add("Spawned: ");
 			Bind(Text(list.spawnTemplate.gameObject, "Next"), list.spawnTemplate, "spawnInfo").GetComponent<DataDisplayer>().prefixes.Add("Next in ");
-		}
-
-		/// <summary>A button that calls a function of the data proxy's value of that name, as BtnDataFunction is set in the inspector.</summary>
-		public static BtnDataFunction Call(GameObject parent, string name, string dataName, string function)
-		{
-			BtnDataFunction button = Child(parent, name).AddComponent<BtnDataFunction>();
-			button.dataContainer = TORRILIO.DataProxy.instance;
-			button.dataName = dataName;
-			button.dataFunction = function;
-			return button;
 		}
 	}
 }

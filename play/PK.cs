@@ -84,12 +84,8 @@ namespace Play
 
 			Bind(Text(list.gameObject, "Selected"), list, "selectedCharacter.characterName");
 			foreach (string function in new[] { "AttackPlayer", "InspectPlayer", "CloseDetail" })
-			{
-				BtnDataFunction button = Child(list.gameObject, "Btn" + function).AddComponent<BtnDataFunction>();
-				button.dataContainer = list;
-				button.dataFunction = function;
-			}
-			Hunting.Call(layout, "BtnPK", "selfController", "AttackPKTarget");
+				Call(list.gameObject, "Btn" + function, list, string.Empty, function);
+			Call(layout, "BtnPK", TORRILIO.DataProxy.instance, "selfController", "AttackPKTarget");
 		}
 	}
 }

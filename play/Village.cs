@@ -106,15 +106,6 @@ namespace Play
 			});
 		}
 
-		/// <summary>A button that calls a data function of the container's value of that name, as BtnDataFunction is set in the inspector.</summary>
-		static void Call(GameObject parent, string name, DataContainer container, string dataName, string function)
-		{
-			BtnDataFunction button = Child(parent, name).AddComponent<BtnDataFunction>();
-			button.dataContainer = container;
-			button.dataName = dataName;
-			button.dataFunction = function;
-		}
-
 		/// <summary>The NPC selection: a row for each NPC the inventory's items bring, and the select button.</summary>
 		static NorneFen.GDK.UIDlgSelectCharacter NewSelectNPC()
 		{
