@@ -1,6 +1,7 @@
-// The demo build: its first scene, the intro (the manager launcher, the sign-in and a button that
-// starts the demo), and the Unity scene "Demo" with the demo's scene logic, its preset characters
-// and the preset selection, and the game's demo scene template, whose level is that Unity scene.
+// The demo build: its first scene, the intro (the manager launcher, the sign-in, its login and a
+// button that starts the demo), and the Unity scene "Demo" with the demo's scene logic, its preset
+// characters and the preset selection, and the game's demo scene template, whose level is that
+// Unity scene.
 // The demo's asset address points at a local directory.
 using System.IO;
 using NorneFen;
@@ -51,6 +52,7 @@ namespace Play
 		static void LoadIntro()
 		{
 			New<AuthStarter>("AuthStarter");
+			FirstScene.NewLoginStarter(LoginStarter.LoginType.Saved, LoginStarter.LoginType.Device);
 			New<RectTransform>(IntroName, intro =>
 			{
 				intro.gameObject.AddComponent<Canvas>();

@@ -59,6 +59,15 @@ namespace Play
 			return dialog;
 		}
 
+		/// <summary>A toggle with its label, whose change calls the dialog's method, as a listener set in the inspector.</summary>
+		static Toggle Toggle(GameObject parent, string name, string label, DialogBase dialog, string method)
+		{
+			Toggle toggle = Child(parent, name).AddComponent<Toggle>();
+			Text(toggle.gameObject, "Label", label);
+			toggle.onValueChanged.AddPersistentListener(dialog, method);
+			return toggle;
+		}
+
 		static DlgInput NewInput()
 		{
 			DlgInput dialog = NewCommon<DlgInput>(Input);
@@ -75,6 +84,10 @@ namespace Play
 			UIServerListItem item = List<UIServerListItem>(dialog.uiServerList, "Server");
 			Button(item.gameObject, "BtnServer", item, "OnClickItem");
 			Bind(Text(item.gameObject, "Name"), item, "serverName");
+			dialog.toggleNewGame = Toggle(dialog.gameObject, "ToggleNewGame", "New game", dialog, "OnChangeNewGame");
+			dialog.inputCustomId = Child(dialog.gameObject, "InputCustomId").AddComponent<InputField>();
+			dialog.inputCustomId.onEndEdit.AddPersistentListener(dialog, "OnChangeCustomId");
+			dialog.toggleSaveCustomId = Toggle(dialog.gameObject, "ToggleSaveCustomId", "Save custom id", dialog, "OnChangeCustomId");
 			return dialog;
 		}
 	}

@@ -13,6 +13,9 @@ namespace Play
 	{
 		/// <summary>The scene's name, as the build lists it.</summary>
 		public const string Name = "Main";
+		/// <summary>The scenes that the server selection loads for a new game and for a custom user id.</summary>
+		public const string NewGame = "NewGame";
+		public const string Restart = "Restart";
 
 		static ManagerRoot sManagerRoot;
 
@@ -26,7 +29,13 @@ namespace Play
 			UnityPlayer.firstSceneName = first;
 			UnityPlayer.productName = "TORRILIO";
 			UnityPlayer.AddScene(Name, Build);
-			UnityPlayer.AddScene(Town.Name, Town.Load);
+			UnityPlayer.AddScene(Town.Name, () =>
+			{
+				Town.Load();
+				NewLoginStarter(LoginStarter.LoginType.Saved, LoginStarter.LoginType.Device);
+			});
+			UnityPlayer.AddScene(NewGame, () => NewEntry(LoginStarter.LoginType.NewUser));
+			UnityPlayer.AddScene(Restart, () => NewEntry(LoginStarter.LoginType.TemporaryUserId));
 			Demo.AddScenes();
 			UnityPlayer.AddScene(Village.Name, Village.Load);
 			UnityPlayer.AddScene(Hunting.Name, Hunting.Load);
@@ -35,6 +44,26 @@ namespace Play
 				Demo.LoadIntro(sManagerRoot);
 			else
 				Build();
+		}
+
+		/// <summary>
+		/// The login starter of a scene that the server selection loads (or the demo's intro):
+		/// the sign-in's login step starts its orders once the scene is there.
+		/// </summary>
+		public static void NewLoginStarter(params LoginStarter.LoginType[] orders)
+		{
+			New<LoginStarter>("LoginStarter", starter =>
+			{
+				starter.autoLogin = false;
+				starter.loginOrders = new System.Collections.Generic.List<LoginStarter.LoginType>(orders);
+			});
+		}
+
+		/// <summary>The new game's and the custom id's scene: its login, and the logic that enters the character's scene once logged in.</summary>
+		static void NewEntry(LoginStarter.LoginType order)
+		{
+			New<TORRILIO.SceneLogic>("SceneLogic", logic => logic.defaultCharacter = Templates.HeroId);
+			NewLoginStarter(order);
 		}
 
 		static void Build()

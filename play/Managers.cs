@@ -1,6 +1,5 @@
 // The manager root prefab, as the first scene's launcher holds it: each manager on a child of
 // its own, the game's own manager wherever the game derives one, each set as the code expects.
-using System.Collections.Generic;
 using NorneFen;
 using NorneFen.GDK;
 using NorneFen.Mail;
@@ -40,16 +39,15 @@ namespace Play
 			network.networkAddress = ScriptableObject.CreateInstance<NetworkAddress>();
 			network.networkAddress.addresses.Add(new NetworkAddress.Address { name = "Local", address = "127.0.0.1", port = 5055 });
 
+			// The sign-in: the server's system check, the service status (the status file of
+			// the language under ServiceStatus/ in the start's working directory), the asset
+			// bundles, the server, and the login of the scene that the server's choice loads.
 			AuthProcessManager auth = Add<AuthProcessManager>(root);
 			AddStep(auth, Add<AuthProcess_SystemCheck>(auth.gameObject));
-			AuthProcess_ServiceStatus serviceStatus = Add<AuthProcess_ServiceStatus>(auth.gameObject);
-			Set(serviceStatus, "_isEnabled", true);
-			AddStep(auth, serviceStatus);
-			AuthProcess_Login login = Add<AuthProcess_Login>(auth.gameObject);
-			login.autoLogin = false;
-			login.loginOrders = new List<LoginStarter.LoginType> { LoginStarter.LoginType.Saved, LoginStarter.LoginType.Device };
-			Set(login, "_isEnabled", true);
-			AddStep(auth, login);
+			AddStep(auth, Add<AuthProcess_ServiceStatus>(auth.gameObject)).serviceStatusURL = "file://" + System.IO.Path.Combine(System.Environment.CurrentDirectory, "ServiceStatus") + "/";
+			AddStep(auth, Add<AuthProcess_AssetBundle>(auth.gameObject));
+			AddStep(auth, Add<AuthProcess_SelectServer>(auth.gameObject));
+			AddStep(auth, Add<AuthProcess_LoginRef>(auth.gameObject));
 
 			Add<TemplateNetworkManager>(root);
 			Add<TORRILIO.OptionManager>(root);
@@ -98,9 +96,11 @@ namespace Play
 			return rank;
 		}
 
-		static void AddStep(AuthProcessManager auth, MonoBehaviour step)
+		static T AddStep<T>(AuthProcessManager auth, T step) where T : MonoBehaviour
 		{
+			Set(step, "_isEnabled", true);
 			auth.authProcessList.Add(new AuthProcessManager.Process { processComponent = step });
+			return step;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using NorneFen;
 using NorneFen.Network;
 using Play;
@@ -10,7 +11,7 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// The first scene as the start loads it: the sign-in steps run through ClientDummy, then the
-	/// login, and a second run logs in with the login it saved.
+	/// login of the server selection's choice, and a second run logs in with the login it saved.
 	/// </summary>
 	[Collection("Player")]
 	public class StartTests : PlayerTest
@@ -22,21 +23,57 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void SignInStepsSucceed()
+		public void SignInStepsRunInOrderAndTheLoginWaitsForTheServerChosen()
 		{
-			UnityPlayer.Run(60);
+			string printed = Play(60);
 
 			AuthProcessManager auth = AuthProcessManager.instance;
 			Assert.True(NetworkManager.instance.isConnected);
-			Assert.True(auth.isProcessed);
+			Assert.Contains("Message/ServiceStatus/OK", TORRILIO.DataProxy.instance.loadingLog);
+			Assert.True(auth.isProcessing);
+			Assert.Equal("Login", auth.currentProcess.authProcessName);
+			Assert.False(LoginManager.instance.isLoggedIn);
+
+			printed += Play(60, "tap BtnServer");
+
 			Assert.False(auth.isProcessing);
 			Assert.True(auth.isAllAuthSuccess);
+			Assert.True(LoginManager.instance.isLoggedIn);
+			int[] entered = Array.ConvertAll(new[] { "SystemCheck", "ServiceStatus", "AssetBundle", "SelectServer", "Login" }, step => printed.IndexOf("Enter - " + step));
+			Assert.DoesNotContain(-1, entered);
+			Assert.Equal(entered.OrderBy(index => index), entered);
+		}
+
+		[Fact]
+		public void TheServerChoiceLogsInAsANewUserOrAsTheCustomIdKeptOnlyWithItsToggle()
+		{
+			Guid device = LogIn("tap BtnServer");
+			Guid newUser = LogIn("tap ToggleNewGame", "tap BtnServer");
+			Assert.NotEqual(device, newUser);
+			Assert.True(PlayUntil(() => TORRILIO.TownLogic.instance, 600));
+
+			Guid custom = Guid.NewGuid();
+			Assert.Equal(custom, LogIn("type InputCustomId " + custom, "tap BtnServer"));
+			Assert.DoesNotContain(custom.ToString(), PlayerPrefs.GetString(LoginManager.KEY_LoginInfo));
+			Assert.Equal(newUser, LogIn("tap ToggleSaveCustomId", "type InputCustomId no-guid", "tap BtnServer"));
+			Assert.Equal(custom, LogIn("tap ToggleSaveCustomId", "type InputCustomId " + custom, "tap BtnServer"));
+			Assert.Contains(custom.ToString(), PlayerPrefs.GetString(LoginManager.KEY_LoginInfo));
+		}
+
+		/// <summary>A new run of the player, which plays the lines and returns the user it logs in.</summary>
+		Guid LogIn(params string[] lines)
+		{
+			UnityPlayer.Close();
+			NewPlayer();
+			Play(5, lines);
+			Assert.True(PlayUntil(() => LoginManager.instance.isLoggedIn, 300));
+			return LoginManager.instance.selfUserId;
 		}
 
 		[Fact]
 		public void DeviceLoginIsSavedAndASecondRunLogsInWithIt()
 		{
-			UnityPlayer.Run(60);
+			Play(60, "tap BtnServer");
 
 			LoginManager login = LoginManager.instance;
 			Assert.True(login.isLoggedIn);
@@ -46,7 +83,7 @@ namespace Game.Tests
 
 			NewPlayer();
 			Assert.True(LoginManager.instance.HasLastLoginInfo());
-			UnityPlayer.Run(60);
+			Play(60, "tap BtnServer");
 
 			Assert.True(LoginManager.instance.isLoggedIn);
 			Assert.Equal(userId, LoginManager.instance.selfUser.userId);
@@ -76,7 +113,7 @@ namespace Game.Tests
 			Assert.False(NetworkManager.instance.isConnected);
 			Assert.Null(answer);
 
-			UnityPlayer.Run(10);
+			Play(10, "tap BtnServer");
 
 			Assert.Equal(NetworkErrorCode.OK, answer);
 		}
