@@ -21,6 +21,7 @@ namespace Play
 		public const string BossId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1212";
 		public const string DropId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1230";
 		public const string BossDropId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1231";
+		public const string GoblinDropId = "6a1e0a2c-52a4-4a53-9d1e-1f0c6b2f1232";
 
 		static AI sMonsterAi, sPlayerAi, sPlayerManualAi;
 		static TORRILIO.ActorUI sActorUi;
@@ -33,6 +34,11 @@ namespace Play
 			ItemDropManager drops = root.GetComponentInChildren<ItemDropManager>();
 			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
 			ItemDrop drop = Drop(drops, "MonsterDrop", DropId, items.templatePrefabs.Find(item => item.templateId == new System.Guid(Items.PotionId)), 1f);
+			// The tutorial's first drop, which its hunting step adds to a slime's: never by chance.
+			drop.spawnDataList.Add(new ItemDropData { item = items.templatePrefabs.Find(item => item.templateId == new System.Guid(ItemCatalogue.ArmorId)), spawnRate = 0f, itemCount = Vector2.one });
+			// The goblin's drop holds gold too, which a hot time multiplies.
+			ItemDrop goblinDrop = Drop(drops, "GoblinDrop", GoblinDropId, drop.spawnDataList[0].item, 1f);
+			goblinDrop.spawnDataList.Add(new ItemDropData { item = items.templatePrefabs.Find(item => item.templateId == new System.Guid(Shop.GoldId)), spawnRate = 1f, itemCount = new Vector2(10f, 10f) });
 			ItemDrop bossDrop = Drop(drops, "BossDrop", BossDropId, items.templatePrefabs.Find(item => item.templateId == new System.Guid(Items.HelmetId)), 1f);
 
 			TORRILIO.CharacterManager characters = root.GetComponentInChildren<TORRILIO.CharacterManager>();
@@ -40,7 +46,7 @@ namespace Play
 			characters.playerPathMover = PathMover("Mover");
 			characters.otherPathMover = PathMover("Mover");
 			sSlime = Monster(characters, "Slime", SlimeId, 40f, 2f, drop);
-			sGoblin = Monster(characters, "Goblin", GoblinId, 60f, 3f, drop);
+			sGoblin = Monster(characters, "Goblin", GoblinId, 60f, 3f, goblinDrop);
 			sBoss = Monster(characters, "Boss", BossId, 120f, 3f, bossDrop);
 		}
 

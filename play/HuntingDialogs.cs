@@ -51,6 +51,7 @@ namespace Play
 			UISceneListItem item = List<UISceneListItem>(dialog.uiTemplateList, "Scene");
 			Bind(Text(Button(item.gameObject, "BtnEnter", item, "OnClickEnter").gameObject, "Name"), item, "template.templateName");
 			dialog.sceneItems = Child(dialog.gameObject, "SceneInfo").AddComponent<UISceneInfoItems>();
+			Bind(Text(dialog.gameObject, "Selected"), dialog, "selectedScene.templateName").GetComponent<DataDisplayer>().prefixes.Add("Selected: ");
 			Button(dialog.gameObject, "BtnMonsterInfo", dialog, "OnClickMonsterInfo");
 			Bind(Text(dialog.gameObject, "MonsterTickets"), dialog, "displayMonsterTicket").GetComponent<DataDisplayer>().prefixes.Add("Monster tickets ");
 			Button(dialog.gameObject, "BtnRewardMonsterTicket", dialog, "OnClickRewardMonsterTicket");

@@ -153,14 +153,14 @@ namespace Play
 			counts.spawnDataList.Add(new ItemOptionCount { optionCount = 2, spawnRate = 1f });
 			options.itemOptionCounts.Add(counts);
 
-			ItemOptionFactors factors = new ItemOptionFactors { itemGrades = { ItemGrade.C }, optionTypes = { Armor } };
+			ItemOptionFactors factors = new ItemOptionFactors { itemGrades = { ItemGrade.C }, optionTypes = { Armor, string.Empty } };
 			factors.spawnDataList.Add(new ItemOptionFactor { optionFactor = Factor.MaxHP, spawnRate = 1f });
 			factors.spawnDataList.Add(new ItemOptionFactor { optionFactor = Factor.PhysicalDefense, spawnRate = 1f });
 			options.itemOptionFactors.Add(factors);
 
 			foreach (Factor factor in new[] { Factor.MaxHP, Factor.PhysicalDefense })
 			{
-				ItemOptionValues values = new ItemOptionValues { itemGrades = { ItemGrade.C }, optionTypes = { Armor }, factors = { factor } };
+				ItemOptionValues values = new ItemOptionValues { itemGrades = { ItemGrade.C }, optionTypes = { Armor, string.Empty }, factors = { factor } };
 				values.spawnDataList.Add(new ItemOptionValue { optionValue = factor == Factor.MaxHP ? 10f : 1f, spawnRate = 1f });
 				values.spawnDataList.Add(new ItemOptionValue { optionValue = factor == Factor.MaxHP ? 20f : 2f, spawnRate = 1f });
 				options.itemOptionValues.Add(values);

@@ -18,6 +18,8 @@ namespace Play
 			{ "Button/Buy", "Buy" },
 			{ "Dialog/NotEnoughCurrency/Title", "Not enough {0}" },
 			{ "Dialog/NotEnoughCurrency/Content", "You need more {0}." },
+			{ "Dialog/NotEnoughItem/Title", "Not enough {0}" },
+			{ "Dialog/NotEnoughItem/Content", "You have no {0} left. Buy one?" },
 			{ "Dialog/SellItems/Title", "Sold" },
 			{ "Dialog/SellItems/Result", "The items sold for {0} gold." },
 			{ "Dialog/EnchantItem/Message/ConfirmDestroy", "A failure destroys the item. Enchant?" },

@@ -20,6 +20,8 @@ namespace Play
 			{ "Demo/Knight/Desc", "A seasoned knight with a sharp sword" },
 			{ "Demo/Rookie", "Rookie" },
 			{ "Demo/Rookie/Desc", "A new adventurer with the starting gear" },
+			{ "Demo/Hunter", "Hunter" },
+			{ "Demo/Hunter/Desc", "A hunter who has mastered the Dark Temple's first floor" },
 		};
 
 		/// <summary>Adds the system's managers, dialogs and texts to the manager root prefab, after the others.</summary>

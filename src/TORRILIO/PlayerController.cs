@@ -1607,7 +1607,7 @@ namespace TORRILIO
 				CharacterManager.AddPlayer(this);
 
 				// 사냥 중인 씬 기록
-				if (D.selfPlayer == this && !actor.scene.sceneOptions.isTown)
+				if (D.selfController == this && !actor.scene.sceneOptions.isTown)
 					character.huntingSceneId = actor.scene.templateId;
 
 				// PK 제한 레벨 계산

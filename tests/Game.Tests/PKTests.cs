@@ -68,6 +68,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AfterAHuntOnThePKFloorTheSceneListSelectsItWithItsPkTicketsAndFiveTradeForItsRewardsFewerAreRefused()
+		{
+			ToPKFloor();
+			Play(20, "tap PlayerView(Clone)", "wait 5", "tap BtnAttackPlayer", "wait 5");
+			TORRILIO.Character target = UIPlayerList.instance.selectedCharacter;
+			target.pointContainer.HP = 20f;
+			Assert.True(PlayUntil(() => target.status == CharacterStatus.Dead, 1800));
+
+			Play(600, "tap BtnTown", "wait 500", "tap BtnDarkTemple", "wait 5");
+			Scene floor = (Scene)TORRILIO.SceneManager.instance.GetTemplate(new Guid(PK.FloorId));
+			Assert.Same(floor, UIDlgSelectScene.instance.selectedScene);
+			Assert.Equal("PK tickets 1/5", UIDlgSelectScene.instance.transform.Find("PkTickets").GetComponent<UnityEngine.UI.Text>().text);
+			Func<int> helmets = () => D.selfCharacter.itemInventory.GetItemCount<TORRILIO.Item>(new Guid(Items.HelmetId));
+			int before = helmets();
+
+			// One kill's ticket is refused; with four more kills' they trade.
+			Play(5, "tap BtnRewardPkTicket", "wait 1");
+			Assert.Equal(before, helmets());
+			D.selfCharacter.sceneData.AddPkTicket(floor, 4);
+			Play(5, "tap BtnRewardPkTicket", "wait 1");
+			Assert.Equal(0, D.selfCharacter.sceneData.GetPkTicket(floor));
+			Assert.Equal(before + 3, helmets());
+		}
+
+		[Fact]
 		public void AListedPlayersBagIsInspectedFromThePlayerList()
 		{
 			SceneSpawnManager spawner = ToPKFloor();
