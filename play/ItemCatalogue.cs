@@ -90,6 +90,7 @@ namespace Play
 		public static NPC NewSmith()
 		{
 			sSmith = Templates.Template<NPC>("Smith", SmithId);
+			sSmith.gameObject.AddComponent<CharacterActor>()._actorResRef.resourcePath = Characters.ActorRes("Actors/Smith");
 			sSmith.craftItemSlots = Add<TORRILIO.ItemExchangeSlots>(sSmith.gameObject);
 			sSmith.craftItemSlots.slotsName = "SmithSlots";
 			((ItemExchangeSlotsBase)sSmith.craftItemSlots).itemExchange = Recipes(Child(sSmith.craftItemSlots.gameObject, "Recipes"));

@@ -1,7 +1,7 @@
-// The village: the Unity scene "Village" (its scene logic, camera, ground, NPC slot and layout)
-// and the game's village scene template, whose level is that Unity scene; the house (the
-// village's structure) and the helper NPC with the item that brings it, sold in the shop; the
-// NPC selection dialog; the town's portal to the village.
+// The village: the Unity scene "Village" (its scene logic, camera, ground and layout) and the
+// game's village scene template, whose level is that Unity scene; the house (the village's
+// structure, with its NPC slot) and the helper NPC with the item that brings it, sold in the
+// shop; the NPC selection dialog; the town's portal to the village.
 using NorneFen;
 using NorneFen.UI;
 using TORRILIO;
@@ -47,6 +47,7 @@ namespace Play
 			// The house: built in 30 seconds, then upgraded to level 2 in 60 and to 3 in 120.
 			House house = Templates.Template<House>("House", HouseId);
 			house._templateName = "House";
+			Add<NPCSlot>(house.gameObject);
 			Set(house, "_maxUpgradeLevel", 3);
 			Set(house, "_upgradeTimes", new System.Collections.Generic.List<float> { 30f, 60f, 120f });
 			root.GetComponentInChildren<NorneFen.GDK.StructureManager>().templatePrefabs.Add(house);
@@ -83,8 +84,6 @@ namespace Play
 				l.defaultCharacter = Templates.HeroId;
 				l.sceneToLoad = TORRILIO.SceneManager.instance.GetTemplate(new System.Guid(VillageId)) as TORRILIO.Scene;
 			});
-			NPCSlot slot = New<NPCSlot>("NPCSlot");
-
 			New<Canvas>("VillageLayout", canvas =>
 			{
 				GameObject layout = canvas.gameObject;
@@ -95,12 +94,15 @@ namespace Play
 				Call(layout, "BtnCancelHouse", logic, "house", "Cancel");
 				Call(layout, "BtnFinishHouse", logic, "house", "FinishNow");
 
-				Bind(Text(layout, "NPC"), slot, "npc.templateName");
-				Bind(Text(layout, "NPCUpgrading"), slot, "npc.isUpgrading").GetComponent<DataDisplayer>().prefixes.Add("Upgrading ");
-				Button(layout, "BtnSelectNPC", slot, "SelectNPC");
-				Call(layout, "BtnUpgradeNPC", slot, "npc", "Upgrade");
-				Call(layout, "BtnCancelNPC", slot, "npc", "Cancel");
-				Call(layout, "BtnFinishNPC", slot, "npc", "FinishNow");
+				// The house's NPC slot: its NPC's state and level, and what it does.
+				Bind(Text(layout, "NPC"), logic, "npcSlot.npc.templateName");
+				Bind(Text(layout, "NPCLevel"), logic, "npcSlot.npc.upgradeLevel").GetComponent<DataDisplayer>().prefixes.Add("Lv.");
+				Bind(Text(layout, "NPCUpgrading"), logic, "npcSlot.npc.isUpgrading").GetComponent<DataDisplayer>().prefixes.Add("Upgrading ");
+				Call(layout, "BtnSelectNPC", logic, "npcSlot", "SelectNPC");
+				Call(layout, "BtnUpgradeNPC", logic, "npcSlot.npc", "Upgrade");
+				Call(layout, "BtnCancelNPC", logic, "npcSlot.npc", "Cancel");
+				Call(layout, "BtnFinishNPC", logic, "npcSlot.npc", "FinishNow");
+				Call(layout, "BtnCraftNPC", logic, "npcSlot.npc", "CraftItem");
 
 				Button(layout, "BtnTown", D.selfController, "ReturnToTown");
 			});

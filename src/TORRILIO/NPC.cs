@@ -104,6 +104,7 @@ namespace TORRILIO
         {
             if (timer == upgradeTimer)
                 upgradeLevel++;
+            this.UpdateData("isUpgrading", isUpgrading);
         }
 
         [DataFunction]
@@ -119,6 +120,7 @@ namespace TORRILIO
             upgradeTimer = timer;
             timer.Setup(this);
             timer.isActive = true;
+            this.UpdateData("isUpgrading", isUpgrading);
 
             this.MakeDirty();
 
@@ -233,6 +235,7 @@ namespace TORRILIO
 
             // Cancelling just drops the timer, and Complete is not called.
             upgradeTimer = null;
+            this.UpdateData("isUpgrading", isUpgrading);
 
             this.MakeDirty();
         }
@@ -373,6 +376,11 @@ namespace TORRILIO
 
         protected virtual void              OnChangeNPC(NPC oldNPC)
         {
+            if (oldNPC)
+                D.selfPlayer.RemoveNPC(oldNPC);
+            if (npc)
+                D.selfPlayer.AddNPC(npc);
+
             if (structure)
             {
                 structure.MakeDirty();

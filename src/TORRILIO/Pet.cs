@@ -892,6 +892,8 @@ namespace TORRILIO
 				if (skillHeal && rareSkillValueContainer.Heal > 0.0f)
 					controller.CastSkill(controller.targetActor, skillHeal, true, false);
 			}
+			else if (incubator)
+				UpdateIncubator();
 		}
 
 		/// <summary>

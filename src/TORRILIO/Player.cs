@@ -224,6 +224,13 @@ namespace TORRILIO
 
 			if(response.errorCode == NetworkErrorCode.OK)
 			{
+				// The dummy server keeps no player data: it hands a new player the plot of a house, not built yet.
+				if(houseIdPair == GuidList.Empty && NetworkManager.instance.isDummy)
+				{
+					House plot = GDK.StructureManager.instance.CreateInstance(GDK.StructureManager.instance.GetTemplates<House>()[0].templateId, Guid.NewGuid()) as House;
+					plot.upgradeLevel = 0;
+					houseIdPair = plot.idPair;
+				}
 				DataProxy.instance.AddLoadingLog(LocalizationManager.instance.Get("Message/LoadingPlayer/OK"), false);
 			}
 			else

@@ -14,6 +14,10 @@ namespace TORRILIO
     [NonSerialized]
     [DataObservable]
     public House house;
+    /// <summary>The house's NPC slot, which stays with the house between visits.</summary>
+    [NonSerialized]
+    [DataObservable]
+    public NPCSlot npcSlot;
 
     public static new VillageLogic instance
     {
@@ -48,6 +52,8 @@ namespace TORRILIO
           yield return null;
         house = villageOwner.house;
         this.UpdateData("house", house);
+        npcSlot = house ? house.GetComponentInChildren<NPCSlot>() : null;
+        this.UpdateData("npcSlot", npcSlot);
       }
     }
   }

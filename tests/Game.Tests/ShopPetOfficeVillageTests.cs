@@ -128,6 +128,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheIncubatedDollGrowsOnItsFood()
+		{
+			ItemPet doll = BuyDoll("tap Incubator", "tap BtnBuy", "wait 2");
+			Pet pet = doll.petInstance;
+			Play(30, "tap BtnIngredients", "tap Incubator", "tap BtnIncubate", "wait 2");
+
+			// Left in the incubator an hour ago, as its data would say: hungry, it eats its one food and grows.
+			pet.incubatorUpdateTime = NorneFen.Clock.UtcNow.AddHours(-1);
+			Play(5, "wait 2");
+
+			Assert.Equal(2, pet.petLevel);
+			Assert.Equal(0, Count(MagicDoll.FoodId));
+			Assert.True(pet.canFeed);
+		}
+
+		[Fact]
 		public void AnIncubatorSlotIsBoughtAtItsPriceAndRefusedWithoutIt()
 		{
 			Play(60, "tap BtnMagicDoll", "wait 5", "tap BtnExpandSlot", "tap OK", "wait 2");
@@ -301,9 +317,8 @@ namespace Game.Tests
 			Assert.Equal(1000ul, D.selfCharacter.gold);
 		}
 
-		static VillageLogic EnterVillageWithHouse()
+		static VillageLogic EnterVillage()
 		{
-			D.selfPlayer.houseIdPair = new NorneFen.GuidList(Guid.NewGuid(), new Guid(Village.HouseId));
 			Play(600, "tap BtnShop", "tap Helper", "tap BtnBuy", "wait 2", "tap DlgShop(Clone)/BtnClose", "tap BtnVillage", "wait 120");
 			return VillageLogic.instance;
 		}
@@ -311,7 +326,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheVillageLoadsItsOwnersHouse()
 		{
-			VillageLogic village = EnterVillageWithHouse();
+			VillageLogic village = EnterVillage();
 
 			Assert.Equal(SceneLogicStatus.Play, village.status);
 			Assert.Equal(SceneGroup.Village, D.selfScene.sceneGroup);
@@ -322,10 +337,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheHouseIsBuiltAndUpgradedOnItsTimers()
 		{
-			House house = EnterVillageWithHouse().house;
-			// A plot not built yet, as the server's data would have it.
-			house.upgradeLevel = 0;
-			Play(5, "wait 2");
+			// A new player's house is a plot not built yet.
+			House house = EnterVillage().house;
 			Assert.True(house.isBuildable);
 
 			Play(10, "tap BtnBuild", "wait 2");
@@ -344,30 +357,49 @@ namespace Game.Tests
 			Assert.Equal(1, house.upgradeLevel);
 			Play(10, "tap BtnUpgradeHouse", "wait 2", "tap BtnFinishHouse", "wait 2");
 			Assert.Equal(2, house.upgradeLevel);
-			Assert.Equal("House Lv.2", house.displayName);
+			Assert.Contains("\"House Lv.2\"", Play(2, "screen"));
 		}
 
 		[Fact]
 		public void AnNPCTakesTheSlotAndItsUpgradeIsCancelledOrFinishedNow()
 		{
-			EnterVillageWithHouse();
+			NPCSlot slot = EnterVillage().npcSlot;
 			Play(60, "tap BtnSelectNPC", "tap Helper", "tap BtnSelect", "wait 5");
-			NPCSlot slot = UnityEngine.Object.FindObjectOfType<NPCSlot>();
 			NPC npc = slot.npc;
 			Assert.Equal("Helper", npc.templateName);
 			Assert.Same(slot, npc.npcSlot);
 
-			Play(10, "tap BtnUpgradeNPC", "wait 2");
-			Assert.True(npc.isUpgrading);
+			// The layout shows its state and level as they change.
+			Assert.Contains("\"Upgrading True\"", Play(10, "tap BtnUpgradeNPC", "wait 2", "screen"));
 			Assert.False(npc.isUpgradable);
-			Play(10, "tap BtnCancelNPC", "wait 2");
-			Assert.False(npc.isUpgrading);
+			Assert.Contains("\"Upgrading False\"", Play(10, "tap BtnCancelNPC", "wait 2", "screen"));
 			Assert.True(npc.isUpgradable);
 
-			Play(10, "tap BtnUpgradeNPC", "wait 2", "tap BtnFinishNPC", "wait 2");
-			Assert.False(npc.isUpgrading);
+			string screen = Play(10, "tap BtnUpgradeNPC", "wait 2", "tap BtnFinishNPC", "wait 2", "screen");
+			Assert.Contains("\"Upgrading False\"", screen);
+			Assert.Contains("\"Lv.2\"", screen);
 			Assert.Null(npc.upgradeTimer);
 			Assert.Equal(2, npc.upgradeLevel);
+		}
+
+		[Fact]
+		public void ThePlacedNPCComesBackAndTheSmithCraftsFromHisSlot()
+		{
+			NPCSlot slot = EnterVillage().npcSlot;
+			Play(60, "tap BtnSelectNPC", "tap Helper", "tap BtnSelect", "wait 5");
+			NPC helper = slot.npc;
+			Assert.Contains(helper, D.selfPlayer.npcs);
+
+			Play(600, "tap BtnTown", "wait 120", "tap BtnVillage", "wait 120");
+
+			Assert.Same(helper, VillageLogic.instance.npcSlot.npc);
+			Assert.Contains("\"Helper\"", Play(2, "screen"));
+
+			// The smith takes the slot, and crafts in his own slots.
+			Play(60, "tap BtnSelectNPC", "tap Smith", "tap BtnSelect", "wait 5", "tap BtnCraftNPC", "wait 2");
+			NPC smith = VillageLogic.instance.npcSlot.npc;
+			Assert.Equal(new[] { smith }, D.selfPlayer.npcs);
+			Assert.Same(smith.craftItemSlots, Assert.IsType<UIDlgCraftItem>(DialogManager.instance.topDialog).itemExchangeSlots);
 		}
 	}
 }

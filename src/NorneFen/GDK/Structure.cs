@@ -322,6 +322,7 @@ namespace NorneFen.GDK
             mUpgradeLevel = level;
             
             this.UpdateData("upgradeLevel", upgradeLevel);
+            this.UpdateData("displayName", displayName);
 
             this.UpdateData("isBuildable", isBuildable);
             this.UpdateData("isUpgradable", isUpgradable);
