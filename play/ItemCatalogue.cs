@@ -43,10 +43,12 @@ namespace Play
 			sword.maxEnchantLevel = 3;
 			sword.minFixedEnchantNumber = 2;
 			sword.minDestructiveEnchantNumber = 2;
+			// Each enchant step holds the sword's whole damage: Item.Awake resets the sword's factors to it.
 			for (int level = 0; level <= sword.maxEnchantLevel; level++)
-				sword.enchantFactors.Add(new ItemEnchantFactor { valueOp = ValueOperator.Add, PhysicalDamage = 2f * level });
+				sword.enchantFactors.Add(new ItemEnchantFactor { valueOp = ValueOperator.Add, PhysicalDamage = 5f + 2f * level });
 
 			Factors(items.templatePrefabs.Find(t => t.templateId == new Guid(Items.PotionId)) as TORRILIO.Item, f => f.HP = 30f);
+			Factors(items.templatePrefabs.Find(t => t.templateId == new Guid(Items.HelmetId)) as TORRILIO.Item, f => f.PhysicalDefense = 1f);
 
 			ItemEquipment steelSword = Items.Item<ItemEquipment>(items, "SteelSword", SteelSwordId, 300);
 			steelSword.equipSlot = EquipSlot.RightHand;

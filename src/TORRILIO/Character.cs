@@ -1439,6 +1439,10 @@ namespace TORRILIO
 				if (itemEquipments.itemFactorContainer)
 					((IValueContainerBase)itemEquipments.itemFactorContainer).AffectsTo(factorContainer);
 				itemEquipments.itemOptionContainer.AffectsTo(factorContainer);
+				// The options' max HP and MP add to the level's in the points.
+				if (levelContainer)
+					levelContainer.AffectsTo(mPointContainer);
+				itemEquipments.itemOptionContainer.AffectsTo(mPointContainer);
 			}
 			buffSkillContainer_Add.AffectsTo(factorContainer);
 			buffSkillContainer_AddMul.AffectsTo(factorContainer);
@@ -1458,6 +1462,9 @@ namespace TORRILIO
 				if (itemEquipments.itemFactorContainer)
 					((IValueContainerBase)itemEquipments.itemFactorContainer).UnAffectsTo(factorContainer);
 				itemEquipments.itemOptionContainer.UnAffectsTo(factorContainer);
+				if (levelContainer)
+					levelContainer.UnAffectsTo(mPointContainer);
+				itemEquipments.itemOptionContainer.UnAffectsTo(mPointContainer);
 			}
 			buffSkillContainer_Add.UnAffectsTo(factorContainer);
 			buffSkillContainer_AddMul.UnAffectsTo(factorContainer);

@@ -1055,7 +1055,7 @@ namespace TORRILIO
             if (factors == null || !itemFactorContainer)
                 return;
 
-            enchantFactor.ApplyValues(factors);
+            enchantFactor.ApplyValues(factors, true);
 
             itemFactorContainer.UpdateValues();
         }

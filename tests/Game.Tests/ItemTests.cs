@@ -71,7 +71,7 @@ namespace Game.Tests
 		[Fact]
 		public void EquippingTheIdentifiedArmourAddsItsFactorsAndUnequippingTakesThemAway()
 		{
-			float defense = Hero.factorContainer.PhysicalDefense;
+			float defense = Hero.factorContainer.PhysicalDefense, maxHP = Hero.pointContainer.MaxHP;
 			Play(200, "tap BtnInventory", "tap BtnItemInventory", "tap SupplyBox", "tap BtnOpen", "wait 70", "tap LeatherArmor", "tap BtnIdentify", "wait 2");
 			ItemEquipment armor = (ItemEquipment)Find(Hero.itemInventory, ItemCatalogue.ArmorId);
 			float armorDefense = armor.itemFactorContainer.PhysicalDefense + armor.itemOptions.GetValue(Factor.PhysicalDefense);
@@ -81,11 +81,13 @@ namespace Game.Tests
 			Assert.Same(armor, Hero.itemEquipments.GetItem(EquipSlot.Body));
 			Assert.Null(armor.itemBag);
 			Assert.Equal(defense + armorDefense, Hero.factorContainer.PhysicalDefense);
+			Assert.Equal(maxHP + armor.itemOptions.GetValue(Factor.MaxHP), Hero.pointContainer.MaxHP);
 
 			Play(10, "tap LeatherArmor", "tap BtnUnequip", "wait 2");
 			Assert.Null(Hero.itemEquipments.GetItem(EquipSlot.Body));
 			Assert.Same(Hero.itemInventory, armor.itemBag);
 			Assert.Equal(defense, Hero.factorContainer.PhysicalDefense);
+			Assert.Equal(maxHP, Hero.pointContainer.MaxHP);
 
 			// The inventory equips the item picked in its bag.
 			Play(10, "tap LeatherArmor", "tap BtnEquipSelected", "wait 2");
@@ -93,6 +95,17 @@ namespace Game.Tests
 			Assert.Null(UIDlgItemDetail.instance);
 		}
 	
+		[Fact]
+		public void TheEquippedSwordsDamageHitsTheSlimeAndUnequippedNoLonger()
+		{
+			TORRILIO.Character slime = (TORRILIO.Character)CharacterManager.instance.CreateInstance(new Guid(Fighters.SlimeId), Guid.NewGuid());
+			Play(10, "wait 2");
+			// A skill hit: the attacker's damage less the target's defense of 1, with no dice.
+			Assert.Equal(10f + 5f - 1f, CombatHelper.CalcResultDamage(Hero, slime, 0f, true));
+			Play(10, "tap BtnInventory", "tap BtnItemInventory", "tap Sword", "tap BtnUnequip", "wait 2");
+			Assert.Equal(10f - 1f, CombatHelper.CalcResultDamage(Hero, slime, 0f, true));
+		}
+
 		[Fact]
 		public void APotionIsUsedAndTheBoxGivesWhatItHolds()
 		{
