@@ -104,7 +104,7 @@ namespace NorneFen
 				}
 
 				// Any non-string reference value counts as present and always shows the element.
-				if (dataType.IsClass && dataType != typeof(string))
+				if (!dataType.IsValueType && dataType != typeof(string))
 				{
 					Toggle(true);
 					return;
