@@ -76,8 +76,6 @@ namespace UnityEngine
 		/// <summary>Perceived brightness.</summary>
 		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
 
-		public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
-
 		/// <summary>This sRGB colour in linear space.</summary>
 		public Color linear { get { return new Color(ToLinear(r), ToLinear(g), ToLinear(b), a); } }
 
@@ -157,40 +155,6 @@ namespace UnityEngine
 				result.b = Mathf.Clamp01(result.b);
 			}
 			return result;
-		}
-
-		/// <summary>Hue, saturation and value of a colour, each from 0 to 1.</summary>
-		public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-		{
-			float max = rgbColor.maxColorComponent;
-			float min = Math.Min(Math.Min(rgbColor.r, rgbColor.g), rgbColor.b);
-			float delta = max - min;
-			V = max;
-			S = max > 0f ? delta / max : 0f;
-			if (delta <= 0f)
-			{
-				H = 0f;
-				return;
-			}
-			float h;
-			if (max == rgbColor.r)
-			{
-				h = (rgbColor.g - rgbColor.b) / delta;
-			}
-			else if (max == rgbColor.g)
-			{
-				h = 2f + (rgbColor.b - rgbColor.r) / delta;
-			}
-			else
-			{
-				h = 4f + (rgbColor.r - rgbColor.g) / delta;
-			}
-			h /= 6f;
-			if (h < 0f)
-			{
-				h += 1f;
-			}
-			H = h;
 		}
 
 		#endregion

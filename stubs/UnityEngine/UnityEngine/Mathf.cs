@@ -169,12 +169,6 @@ namespace UnityEngine
 
 		public static float LerpUnclamped(float a, float b, float t) { return a + (b - a) * t; }
 
-		/// <summary>Lerp between angles in degrees, taking the shorter way round.</summary>
-		public static float LerpAngle(float a, float b, float t)
-		{
-			return a + DeltaAngle(a, b) * Clamp01(t);
-		}
-
 		/// <summary>Where value lies between a and b, clamped to [0, 1]; 0 when a equals b.</summary>
 		public static float InverseLerp(float a, float b, float value)
 		{
@@ -192,24 +186,6 @@ namespace UnityEngine
 				return target;
 			}
 			return current + Sign(target - current) * maxDelta;
-		}
-
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta)
-			{
-				return target;
-			}
-			return MoveTowards(current, current + delta, maxDelta);
-		}
-
-		/// <summary>Hermite interpolation from 'from' to 'to', t clamped to [0, 1].</summary>
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = t * t * (3f - 2f * t);
-			return from + (to - from) * t;
 		}
 
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
@@ -271,13 +247,6 @@ namespace UnityEngine
 			return Clamp(t - Floor(t / length) * length, 0f, length);
 		}
 
-		/// <summary>t bounced back and forth between 0 and length.</summary>
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
-		}
-
 		/// <summary>The shortest signed difference in degrees from current to target, in (-180, 180].</summary>
 		public static float DeltaAngle(float current, float target)
 		{
@@ -291,48 +260,12 @@ namespace UnityEngine
 
 		#endregion
 
-		#region Comparison and powers of two
+		#region Comparison
 
 		/// <summary>True when a and b differ by less than a relative millionth (or a few smallest floats near zero).</summary>
 		public static bool Approximately(float a, float b)
 		{
 			return Math.Abs(b - a) < Max(1e-6f * Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-		}
-
-		public static bool IsPowerOfTwo(int value)
-		{
-			return value > 0 && (value & (value - 1)) == 0;
-		}
-
-		public static int NextPowerOfTwo(int value)
-		{
-			if (value <= 0)
-			{
-				return 0;
-			}
-			value--;
-			value |= value >> 1;
-			value |= value >> 2;
-			value |= value >> 4;
-			value |= value >> 8;
-			value |= value >> 16;
-			return value + 1;
-		}
-
-		public static int ClosestPowerOfTwo(int value)
-		{
-			if (value <= 0)
-			{
-				return 0;
-			}
-			int next = NextPowerOfTwo(value);
-			int previous = next >> 1;
-			if (next < 0)
-			{
-				// Above 2^30: the next power of two overflows.
-				return 1 << 30;
-			}
-			return (value - previous) < (next - value) ? previous : next;
 		}
 
 		#endregion

@@ -182,12 +182,6 @@ namespace UnityEngine
 		{
 			SetSiblingIndex(int.MaxValue);
 		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in mChildren.ToArray())
-				child.SetParent(null, true);
-		}
 		#endregion
 
 		#region Local and world values
@@ -369,13 +363,6 @@ namespace UnityEngine
 				localRotation = mLocalRotation * q;
 			else
 				rotation = q * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 
 		public void LookAt(Transform target)
