@@ -76,7 +76,11 @@ namespace Game.Tests
 			target.pointContainer.HP = 20f;
 			Assert.True(PlayUntil(() => target.status == CharacterStatus.Dead, 1800));
 
-			Play(600, "tap BtnTown", "wait 500", "tap BtnDarkTemple", "wait 5");
+			// Back in town with an unknown item picked up, the tutorial's return step comes first: skipped.
+			Play(600, "tap BtnTown", "wait 500");
+			if (TutorialManager.instance.isPlayingTutorial)
+				Play(60, "tap BtnSkip", "wait 30");
+			Play(10, "tap BtnDarkTemple", "wait 5");
 			Scene floor = (Scene)TORRILIO.SceneManager.instance.GetTemplate(new Guid(PK.FloorId));
 			Assert.Same(floor, UIDlgSelectScene.instance.selectedScene);
 			Assert.Equal("PK tickets 1/5", UIDlgSelectScene.instance.transform.Find("PkTickets").GetComponent<UnityEngine.UI.Text>().text);
