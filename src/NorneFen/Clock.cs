@@ -4,8 +4,8 @@ using NorneFen.Network;
 namespace NorneFen
 {
 	/// <summary>
-	/// The game's clock: the server's UTC time as of the last sync, advanced by the system tick
-	/// count since then (or, with useDateTime, the system's UTC time plus the offset found at the
+	/// The game's clock: the server's UTC time as of the last sync, advanced by the tick count
+	/// (the real time since start-up) since then (or, with useDateTime, the system's UTC time plus the offset found at the
 	/// sync). It never runs backwards between two syncs.
 	/// </summary>
 	public static class Clock
@@ -30,11 +30,11 @@ namespace NorneFen
 
 		#region Properties
 		/// <summary>
-		/// Milliseconds of the system tick count, moved by the offset SetTickCountOffset gives.
+		/// Milliseconds of the real time since start-up, moved by the offset SetTickCountOffset gives.
 		/// </summary>
 		public static long TickCount
 		{
-			get { return Environment.TickCount64 + mTickCountOffset; }
+			get { return (long)(UnityEngine.Time.realtimeSinceStartup * 1000.0) + mTickCountOffset; }
 		}
 
 		/// <summary>

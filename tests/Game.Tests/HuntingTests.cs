@@ -239,6 +239,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASkillCastsAgainOnceItsCooldownHasPassedInFramesAndASpentTicketComesBackAfterItsRefillTime()
+		{
+			ToTown();
+			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
+			int tickets = D.selfCharacter.entranceTicketTimer.chargeCount;
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
+			Assert.Equal(tickets - 1, D.selfCharacter.entranceTicketTimer.chargeCount);
+
+			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
+			Play(60, "tap SkillSlot", "wait 50");
+			ItemSkill strike = (ItemSkill)D.selfCharacter.skillEquipments.GetItem(0);
+			float mp = D.selfCharacter.pointContainer.MP;
+			// The 5 s cooldown: a cast 4 s later is refused, one once it has passed is cast.
+			Play(240, "wait 180", "tap SkillSlot", "wait 50");
+			Assert.Equal(mp, D.selfCharacter.pointContainer.MP, 3);
+			Assert.True(PlayUntil(() => !strike.skill.coolTimer.isActive, 120));
+			Play(60, "tap SkillSlot", "wait 50");
+			Assert.Equal(mp - 10f, D.selfCharacter.pointContainer.MP, 3);
+
+			// A ticket refills in 60 s.
+			Assert.Equal(tickets - 1, D.selfCharacter.entranceTicketTimer.chargeCount);
+			Assert.True(PlayUntil(() => D.selfCharacter.entranceTicketTimer.chargeCount == tickets, 3000));
+		}
+
+		[Fact]
 		public void TheSceneSelectionTradesFiveTicketsOfTheFloorForThreeOfItsRewardsAndRefusesFewer()
 		{
 			ToTown();

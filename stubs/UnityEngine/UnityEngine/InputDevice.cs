@@ -136,7 +136,7 @@ namespace UnityEngine
 					if (double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) && seconds >= 0)
 					{
 						UnityPlayer.Pause(true);
-						System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+						Time.sRealtime += seconds;
 						UnityPlayer.Pause(false);
 						return true;
 					}

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Time: the frame clock. The player's clock is simulated: each
 // frame lasts UnityPlayer.frameDuration seconds of unscaled time (1/60 s unless set), scaled by
-// timeScale for the game time, so that runs and tests take the same steps on any machine.
+// timeScale for the game time, so that runs and tests take the same steps on any machine. The
+// real time since start-up goes on with the frames and with the app's pauses in the background.
 namespace UnityEngine
 {
 	public static class Time
@@ -9,6 +10,7 @@ namespace UnityEngine
 		internal static float sDeltaTime;
 		internal static float sUnscaledTime;
 		internal static float sUnscaledDeltaTime;
+		internal static double sRealtime;
 		internal static int sFrameCount;
 		internal static float sLevelLoadTime;
 		static float sTimeScale = 1f;
@@ -23,7 +25,7 @@ namespace UnityEngine
 
 		public static float unscaledDeltaTime { get { return sUnscaledDeltaTime; } }
 
-		public static float realtimeSinceStartup { get { return sUnscaledTime; } }
+		public static float realtimeSinceStartup { get { return (float)sRealtime; } }
 
 		public static float timeSinceLevelLoad { get { return sTime - sLevelLoadTime; } }
 

@@ -106,6 +106,7 @@ namespace UnityEngine
 			Time.sFrameCount++;
 			Time.sUnscaledDeltaTime = frameDuration;
 			Time.sUnscaledTime += frameDuration;
+			Time.sRealtime += frameDuration;
 			Time.sDeltaTime = frameDuration * Time.timeScale;
 			Time.sTime += Time.sDeltaTime;
 
