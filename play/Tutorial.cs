@@ -93,6 +93,7 @@ namespace Play
 
 			DialogManager dialogs = root.GetComponentInChildren<DialogManager>();
 			dialogs.dialogPrefabs.Add(NewDialog(tutorial));
+			dialogs.keptDialogTypes.Add(DialogType);
 			// The buttons of the dialogs that the lessons highlight.
 			Input(Dialog(dialogs, ItemDialogs.Inventory), "BtnClose", "Tutorial_Inv_Close");
 			Input(Dialog(dialogs, ItemDialogs.ItemDetail), "BtnEquip", "Tutorial_Equip");

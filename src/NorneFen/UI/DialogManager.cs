@@ -13,9 +13,16 @@ namespace NorneFen.UI
 		/// <summary>
 		/// Opened dialogs go under this transform; when not set, at the root of the active scene,
 		/// so that a scene change ends them. The waiting, loading-scene and quitting indicators
-		/// go under the manager itself, as they outlive scene changes.
+		/// go under the manager itself, as they outlive scene changes, and so do the dialogs of
+		/// keptDialogTypes.
 		/// </summary>
 		public Transform dialogParent;
+
+		/// <summary>
+		/// Dialog types that a manager holds across scene changes (the tutorial's overlay, which
+		/// its steps keep using while the next scene loads).
+		/// </summary>
+		public List<string> keptDialogTypes = new List<string>();
 
 		public List<DialogBase> dialogPrefabs = new List<DialogBase>();
 
@@ -232,8 +239,8 @@ namespace NorneFen.UI
 			if (debug)
 				LogMon.Log("DialogManager._OpenDialog() : " + dialogType);
 
-			bool indicator = dialogType == waitingDialogType || dialogType == loadingSceneDialogType || dialogType == quittingDialogType;
-			DialogBase dialog = indicator ? Instantiate(prefab, transform) : dialogParent ? Instantiate(prefab, dialogParent) : Instantiate(prefab);
+			bool kept = dialogType == waitingDialogType || dialogType == loadingSceneDialogType || dialogType == quittingDialogType || keptDialogTypes.Contains(dialogType);
+			DialogBase dialog = kept ? Instantiate(prefab, transform) : dialogParent ? Instantiate(prefab, dialogParent) : Instantiate(prefab);
 			dialog.dialogType = dialogType;
 			if (!dialog.gameObject.activeSelf)
 				dialog.gameObject.SetActive(true);

@@ -255,7 +255,7 @@ namespace UnityEngine
 		/// Ends every object, coroutine and scene, as unloading all scenes does (the scripts get
 		/// OnDisable and OnDestroy, prefabs end without messages), and starts the clock, the
 		/// input device and the first scene again, so that each test begins in a new player.
-		/// Settings stay; the input is cleared.
+		/// Settings and the real time since start-up stay; the input is cleared.
 		/// </summary>
 		public static void Reset()
 		{
