@@ -18,8 +18,8 @@ namespace Play
 		public const string RewardItem = "RewardItem";
 		public const string RewardItemView = ItemDialogs.ItemReward;
 
-		/// <summary>The help pages, in the order of the help dialog's tabs.</summary>
-		static readonly string[] sHelpPages = { "Hunting", "GoldRank", "Auto", "PvP" };
+		/// <summary>The help pages, in the order of the help dialog's tabs (the tab indices the throwers give).</summary>
+		static readonly string[] sHelpPages = { "Hunting", "Auto", "PvP", "GoldRank" };
 
 		static readonly string[,] sEnglish =
 		{
@@ -44,7 +44,11 @@ namespace Play
 
 			EventManager events = root.GetComponentInChildren<EventManager>();
 			for (int i = 0; i < sHelpPages.Length; i++)
-				Child(events.gameObject, "Help." + sHelpPages[i]).AddComponent<PopupEventHelp>().dialogThrow = Help;
+			{
+				PopupEventHelp help = Child(events.gameObject, "Help." + sHelpPages[i]).AddComponent<PopupEventHelp>();
+				help.dialogThrow = Help;
+				help.tabIndex = i;
+			}
 			Child(events.gameObject, "LevelUp").AddComponent<PopupEventLevelUp>().dialogThrow = EventLevelUp;
 			PopupEventCommon loginSNS = Child(events.gameObject, "LoginSNS").AddComponent<PopupEventCommon>();
 			loginSNS.eventType = PopupEventCommon.EventType.LoginSNS;

@@ -22,6 +22,8 @@ namespace Play
 			{ "Dialog/GoldRank/CanStart", "Can start: " },
 			{ "Dialog/GoldRank/StartsIn", "Starts in: " },
 			{ "Dialog/GoldRank/Scale", "Rewards x" },
+			{ "Dialog/GoldRank/LeftTime", "Time left: " },
+			{ "Dialog/GoldRank/HasReward", "Reward to receive: " },
 			{ "Popup/Message/GoldRank/HotTime", "No tournament during a hot time" },
 		};
 
@@ -31,6 +33,10 @@ namespace Play
 
 			GoldRankManager manager = root.GetComponentInChildren<GoldRankManager>();
 			GoldRankManager.Rewards rewards = new GoldRankManager.Rewards();
+			// The tournament's scene: the Dark Temple's 2F, which drops currency.
+			TORRILIO.Scene scene = root.GetComponentInChildren<TORRILIO.SceneManager>().templatePrefabs.Find(s => s.templateId == new System.Guid(Hunting.Floor2Id)) as TORRILIO.Scene;
+			scene.sceneOptions.dropCurrency = true;
+			rewards.sceneList.Add(scene);
 			rewards.rewardList.Add(Reward(1, Items.HelmetId, 1));
 			rewards.rewardList.Add(Reward(3, Items.PotionId, 5));
 			rewards.rewardList.Add(Reward(10, Items.PotionId, 1));
@@ -77,6 +83,8 @@ namespace Play
 			UIGoldRankListItem item = List<UIGoldRankListItem>(dialog.uiGoldRankList, "Rank");
 			Bind(Text(item.gameObject, "Name"), item, "rankItem.characterName");
 			Bind(Text(item.gameObject, "Gold"), item, "rankItem.goldString");
+			Bind(Text(dialog.gameObject, "LeftTime"), dialog, "selectedGoldRank.displayLeftTime").GetComponent<DataDisplayer>().prefixes.Add("Dialog/GoldRank/LeftTime");
+			Bind(Text(dialog.gameObject, "HasReward"), manager, "hasReward").GetComponent<DataDisplayer>().prefixes.Add("Dialog/GoldRank/HasReward");
 			Button(dialog.gameObject, "BtnRefresh", dialog.uiGoldRankList, "OnClickRefreshRank");
 			Button(dialog.gameObject, "BtnReceive", manager, "ReceiveReward");
 			return dialog;

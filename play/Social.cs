@@ -16,6 +16,7 @@ namespace Play
 		public const string Account = "Account";
 		public const string AuthenticateSNS = "AuthenticateSNS";
 		public const string Friends = "SNSFriends";
+		public const string FriendsRewards = "SNSFriendsRewards";
 
 		static readonly string[,] sEnglish =
 		{
@@ -33,6 +34,10 @@ namespace Play
 			{ "Dialog/Friends/Connected", "Account linked: " },
 			{ "Dialog/Friends/FriendsLevel", "Friends' levels: " },
 			{ "Dialog/Friends/Rewards", "Rewards to receive: " },
+			{ "Dialog/FriendsRewards/Title", "Rewards of the friends' levels" },
+			{ "Dialog/FriendsRewards/Level", "Friends' levels needed: " },
+			{ "Dialog/FriendsRewards/Receivable", "Can receive: " },
+			{ "Dialog/FriendsRewards/Received", "Received: " },
 		};
 
 		/// <summary>The SNS platforms under the SNS manager, and the dialogs that link them.</summary>
@@ -52,6 +57,7 @@ namespace Play
 			dialogs.dialogPrefabs.Add(NewAccount());
 			dialogs.dialogPrefabs.Add(NewAuthenticateSNS());
 			dialogs.dialogPrefabs.Add(NewFriends(root.GetComponentInChildren<TORRILIO.DataProxy>()));
+			dialogs.dialogPrefabs.Add(NewFriendsRewards());
 		}
 
 		/// <summary>The reward for a sum of the friends' levels.</summary>
@@ -127,6 +133,25 @@ namespace Play
 			Bind(Text(friend.gameObject, "Name"), friend, "snsFriend.userName");
 			Button(friend.gameObject, "BtnDetail", friend, "OnClickDetail");
 			Bind(Text(friend.gameObject, "Level"), friend, "customDataValue");
+			Child(dialog.gameObject, "BtnRewards").AddComponent<BtnOpenDialog>().dialogType = FriendsRewards;
+			return dialog;
+		}
+
+		/// <summary>The rewards of the friends' levels: a row for each, with the level it needs, its items and its receive.</summary>
+		static TORRILIO.UIDlgSNSFriendsRewards NewFriendsRewards()
+		{
+			TORRILIO.UIDlgSNSFriendsRewards dialog = Layer<TORRILIO.UIDlgSNSFriendsRewards>(null, "Dlg" + FriendsRewards);
+			dialog.dialogType = FriendsRewards;
+			Localized(Text(dialog.gameObject, "Title"), "Dialog/FriendsRewards/Title");
+			Button(dialog.gameObject, "BtnClose", dialog, "CloseDialog");
+			TORRILIO.UISNSFriendsReward row = Child(dialog.gameObject, "Reward").AddComponent<TORRILIO.UISNSFriendsReward>();
+			Bind(Text(row.gameObject, "Level"), row, "reward.level").GetComponent<DataDisplayer>().prefixes.Add("Dialog/FriendsRewards/Level");
+			Bind(Text(row.gameObject, "Receivable"), row, "isReceivableReward").GetComponent<DataDisplayer>().prefixes.Add("Dialog/FriendsRewards/Receivable");
+			Bind(Text(row.gameObject, "Received"), row, "isReceivedReward").GetComponent<DataDisplayer>().prefixes.Add("Dialog/FriendsRewards/Received");
+			row.itemParent = Child(row.gameObject, "Items").transform;
+			row.uiItemName = Events.RewardItemView;
+			Button(row.gameObject, "BtnReceive", row, "OnClickReceive");
+			dialog.friendsReward = row;
 			return dialog;
 		}
 

@@ -68,9 +68,13 @@ namespace NorneFen
 
 		public abstract DateTime GetEndTimeUtc(DateTime timeUtc);
 
+		/// <summary>
+		/// Whether timeUtc falls in the current window: the one running now, else the coming one.
+		/// </summary>
 		public bool IsInPeriod(DateTime timeUtc)
 		{
-			return GetStartTimeUtc(timeUtc)<= timeUtc && timeUtc< GetEndTimeUtc(timeUtc);
+			var nowUtc= Clock.UtcNow;
+			return GetStartTimeUtc(nowUtc)<= timeUtc && timeUtc< GetEndTimeUtc(nowUtc);
 		}
 
 		/// <summary>

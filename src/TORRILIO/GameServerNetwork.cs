@@ -132,12 +132,21 @@ namespace TORRILIO
         }
 
         /// <summary>
-        /// Offline reply: always reports success with a fresh run id and an empty competitor table.
+        /// Offline reply: always reports success with a fresh run id, the request's scene or else
+        /// the first tournament scene of the rewards that suits its type, and the character alone
+        /// in the competitor table.
         /// </summary>
         public override ResponsePacket NewDummyResponse()
         {
             var response = base.NewDummyResponse();
             var body = response.packetData as GoldRankStartResponse;
+            var includePK = GoldRankManager.instance.GetGoldRank(GoldRankType).includePK;
+            foreach (var rewards in GoldRankManager.instance.rewardsList)
+            {
+                var scene = rewards.sceneList.Find(s => s && s.sceneOptions.canStartGoldRank && (s.sceneOptions.isPKScene || !includePK));
+                if (SceneId == Guid.Empty && scene)
+                    SceneId = scene.templateId;
+            }
             // Creates a character instance from the local character's template; this needs
             // D.selfCharacter to be set.
             var character = CharacterManager.instance.CreateInstance(D.selfCharacter.templateId, Guid.NewGuid()) as Character;
@@ -147,10 +156,16 @@ namespace TORRILIO
             body.SceneId = SceneId;
             body.Result = true;
             body.GoldRankId = Guid.NewGuid();
-            body.CompetitorInfo = new Dictionary<string, object>();
+            body.CompetitorInfo = Competitors(CharacterId, CharacterName, CharacterLevel, 0);
             body.GoldRankType = GoldRankType;
 
             return response;
+        }
+
+        /// <summary>The competitor table that holds the character alone, as RefreshCompetitors reads it.</summary>
+        public static Dictionary<string, object> Competitors(Guid characterId, string name, uint level, ulong gold)
+        {
+            return new Dictionary<string, object> { { characterId.ToString(), new Dictionary<string, string> { { "name", name }, { "level", level.ToString() }, { "gold", gold.ToString() } } } };
         }
     }
 
@@ -260,21 +275,22 @@ namespace TORRILIO
         }
 
         /// <summary>
-        /// Offline reply: an empty run id is replaced with a new one, and the start time falls 0 to
-        /// 24 hours ahead of now.
+        /// Offline reply: an empty run id is replaced with a new one; the scene, start time and
+        /// type are those of the character's tournament, whose table holds the character alone.
         /// </summary>
         public override ResponsePacket NewDummyResponse()
         {
             var response = base.NewDummyResponse();
             var body = response.packetData as GoldRankResultResponse;
+            var character = D.selfCharacter;
             body.UserId = UserId;
             body.CharacterId = CharacterId;
-            body.SceneId = SceneId;
+            body.SceneId = character.goldRankSceneId;
             body.GoldRankId = GoldRankId == Guid.Empty ? Guid.NewGuid() : GoldRankId;
-            body.StartTime = Clock.UtcNow.AddHours(UnityEngine.Random.Range(0, 24.0f));
+            body.StartTime = character.goldRankStartTime;
             body.Gold = 0;
-            body.CompetitorInfo = new Dictionary<string, object>();
-            body.GoldRankType = GoldRankType.None;
+            body.CompetitorInfo = GoldRankStartRequest.Competitors(CharacterId, character.characterName, (uint)character.levelContainer.Level, body.Gold);
+            body.GoldRankType = character.goldRankType;
             return response;
         }
     }

@@ -118,10 +118,11 @@ namespace TORRILIO
 			// GoldRank 시작 가능 지역에서만 길드전 시작 가능
 			var scene = SceneManager.instance.GetTemplate(D.selfCharacter.goldRankSceneId) as Scene;
 			// canJoin is only ever set to true here, never reset, so once true it stays true.
-			if(scene)
+			// A tournament without PK needs no scene of the character's: the server gives it at start.
+			if(scene || !includePK)
 			{
 				// PK가 가능한 타입이 아니면 canJoin 값에 상관없이 무조건 가능!
-				if(scene.sceneOptions.isPKScene || !includePK)
+				if(!includePK || scene.sceneOptions.isPKScene)
 					this.canJoin = true;
 			}
 

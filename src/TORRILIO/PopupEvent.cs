@@ -21,7 +21,7 @@ namespace TORRILIO
 			owner = D.selfCharacter;
 
 			if (!string.IsNullOrEmpty (dialogThrow))
-				mThrownDialog = DlgEvent.PlayEvent (dialogThrow) as UIDlgEventLevelUp;
+				mThrownDialog = DlgEvent.PlayEvent (dialogThrow);
 		}
 
 		protected override void OnOpenEvent ()

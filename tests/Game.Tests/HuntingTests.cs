@@ -291,7 +291,7 @@ namespace Game.Tests
 			// this one have spent the flag that says so.
 			typeof(SceneLogic).GetField("mFirstLoading", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
 
-			Play(900, "wait 60", "tap BtnStart", "wait 60", "tap Preset2", "tap BtnConfirm", "type InputField Hunter", "tap OK", "wait 60");
+			Play(900, "wait 60", "tap BtnStart", "wait 60", "tap Preset2", "tap BtnConfirm", "type InputField Hunter", "tap OK", "wait 60", "tap DlgHelp(Clone)/BtnClose", "wait 5");
 
 			UIDlgRewardItem reward = Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
 			Assert.True(reward.isAutoPlayResult);

@@ -64,10 +64,13 @@ namespace Game.Tests
 			return Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120");
 		}
 
-		/// <summary>Into the town with a new character named, its tutorial skipped and the help it opens closed.</summary>
+		/// <summary>
+		/// Into the town with a new character named, its tutorial skipped and the help it opens
+		/// closed, then the gold tournament's help, which the town opens once it can start.
+		/// </summary>
 		protected static string EnterTownPastTutorial()
 		{
-			return Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 60");
+			return Play(900, "tap BtnServer", "type InputField Heroine", "tap OK", "tap BtnSkip", "tap DlgHelp(Clone)/BtnClose", "wait 10", "tap DlgHelp(Clone)/BtnClose", "wait 60");
 		}
 	}
 }

@@ -128,7 +128,7 @@ namespace Game.Tests
 			Assert.NotNull(help);
 			Assert.Equal("Hunt monsters in the ruins: they drop gold and items.", Shown("PageHunting"));
 
-			Play(10, "tap TabGoldRank", "wait 2");
+			Play(10, "tap TabAuto", "wait 2");
 			Assert.Equal(1, help.toggleTabs.activeTabIndex);
 			Assert.False(help.transform.Find("PageHunting").gameObject.activeSelf);
 
@@ -309,7 +309,7 @@ namespace Game.Tests
 
 		#region Mail
 		[Fact]
-		public void TheParcelInTheMailBoxIsReadAndReceivedIntoTheBag()
+		public void TheParcelInTheMailBoxIsReadAndReceivedIntoTheBagOnce()
 		{
 			EnterTown();
 			Play(10, "tap BtnSkip", "wait 5");
@@ -326,6 +326,10 @@ namespace Game.Tests
 			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
 			Assert.Equal(0, D.selfMailBox.mailCount);
 			Assert.False(read);
+
+			NorneFen.Mail.MailManager.instance.RefreshMailBox(D.selfCharacter);
+			Play(10, "wait 10");
+			Assert.Equal(0, D.selfMailBox.mailCount);
 		}
 		#endregion
 
@@ -393,37 +397,54 @@ namespace Game.Tests
 		#endregion
 
 		#region Gold rank
-		[Fact]
-		public void TheHuntingTournamentWaitsForTheCharactersTournamentScene()
+		/// <summary>The hunting tournament's detail, where the thrown help shows its page, then its start.</summary>
+		static void StartTheHuntingTournament(string beforeStart)
 		{
 			EnterTown();
-			Play(60, "tap BtnSkip", "wait 5", "tap BtnGoldRank", "wait 5", "tap BtnHunting", "wait 40", "tap BtnStart", "wait 5");
-
-			UIDlgGoldRank detail = DialogManager.instance.topDialog as UIDlgGoldRank;
-			Assert.True(detail.isDetailDialog);
-			Assert.Equal(GoldRankType.Hunting, detail.selectedGoldRankType);
-			Assert.Equal("Can join: False", Shown("CanJoin"));
-			Assert.False(GoldRankManager.instance.canStartGoldRank);
-			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
+			Play(120, "tap BtnSkip", "wait 5", "tap DlgHelp(Clone)/BtnClose", "wait 5", beforeStart, "wait 5", "tap BtnGoldRank", "wait 5", "tap BtnHunting", "wait 40");
+			Assert.True(GameObject.Find("DlgHelp(Clone)/PageGoldRank"));
+			Assert.Equal("Can start: True", Shown("CanStart"));
+			Play(60, "tap DlgHelp(Clone)/BtnClose", "wait 5", "tap BtnStart", "wait 40");
 		}
 
-		/// <summary>A tournament played in the town and over, as the server reports one.</summary>
-		static TORRILIO.Scene PlayedTournament()
+		[Fact]
+		public void TheHuntingTournamentStartsRanksAndGivesTheRewardOnceAtItsEnd()
 		{
-			TORRILIO.Scene scene = TORRILIO.SceneManager.instance.GetTemplate(new Guid(Templates.TownId)) as TORRILIO.Scene;
-			GoldRankManager.instance.rewardsList[0].sceneList.Add(scene);
-			D.selfCharacter.goldRankSceneId = scene.templateId;
-			D.selfCharacter.goldRankId = Guid.NewGuid();
-			D.selfCharacter.goldRankType = GoldRankType.Hunting;
-			D.selfCharacter.goldRankStartTime = Clock.UtcNow.AddDays(-1);
-			return scene;
+			StartTheHuntingTournament("wait 1");
+			Assert.True(D.selfCharacter.isPlayingGoldRank);
+			Assert.Equal(GoldRankType.Hunting, D.selfCharacter.goldRankType);
+			Assert.Equal(new Guid(Hunting.Floor2Id), D.selfCharacter.goldRankSceneId);
+			Assert.Equal(1, GoldRankManager.instance.myRank);
+			Assert.StartsWith("Time left: 01:59", Shown("LeftTime"));
+			Assert.Equal("Reward to receive: False", Shown("HasReward"));
+
+			// The admin's switch ends the tournament as the rank list is refreshed.
+			GoldRankManager.instance.CompleteRank();
+			Assert.True(PlayUntil(() => GoldRankManager.instance.hasReward, 1200));
+			Assert.False(D.selfCharacter.isPlayingGoldRank);
+			Assert.Equal(1, GoldRankManager.instance.myRank);
+			Assert.Equal("Reward to receive: True", Shown("HasReward"));
+
+			Play(30, "tap BtnReceive", "wait 5", "tap DlgGoldRank(Clone)/BtnReceive", "wait 5");
+			Assert.Equal(1, D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.HelmetId), true));
+			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
+			Assert.False(GoldRankManager.instance.canStartGoldRank);
+		}
+
+		[Fact]
+		public void TheTournamentDoesNotStartDuringAHotTime()
+		{
+			StartTheHuntingTournament("tap BtnHotTime\ntap Start");
+			Assert.True(D.selfCharacter.isPlayingHotTime);
+			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
+			Assert.Equal("No tournament during a hot time", UnityEngine.Object.FindObjectOfType<PopupMessage>().message);
 		}
 
 		[Fact]
 		public void TheRewardOfARankIsTheFirstTierThatReachesItTimesTheScale()
 		{
 			EnterTown();
-			Guid scene = PlayedTournament().templateId;
+			Guid scene = new Guid(Hunting.Floor2Id);
 			GoldRankManager ranks = GoldRankManager.instance;
 
 			Assert.Equal(Items.HelmetId, ranks.GetReward(scene, 1, 1).itemList[0].templateId);
@@ -434,28 +455,6 @@ namespace Game.Tests
 			Assert.Null(ranks.GetReward(scene, 11, 1));
 			Assert.Null(ranks.GetReward(scene, 0, 1));
 			Assert.Null(ranks.GetReward(Guid.NewGuid(), 1, 1));
-		}
-
-		[Fact]
-		public void TheFirstRankReceivesItsRewardOnceTheTournamentIsOver()
-		{
-			EnterTown();
-			Play(10, "tap BtnSkip", "wait 5");
-			PlayedTournament();
-			GoldRankManager.instance.RefreshCompetitors(new Dictionary<string, object>
-			{
-				{ Guid.NewGuid().ToString(), new Dictionary<string, string> { { "name", "Rival" }, { "gold", "50" } } },
-				{ D.selfCharacter.instanceId.ToString(), new Dictionary<string, string> { { "name", "Heroine" }, { "gold", "120" } } },
-			});
-			Assert.Equal(1, GoldRankManager.instance.myRank);
-
-			Assert.True(GoldRankManager.instance.ReceiveReward());
-
-			Assert.Equal(1, D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.HelmetId), true));
-			Assert.IsType<UIDlgRewardItem>(DialogManager.instance.topDialog);
-			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
-			Assert.Equal(0, GoldRankManager.instance.myRank);
-			Assert.False(GoldRankManager.instance.ReceiveReward());
 		}
 		#endregion
 	}

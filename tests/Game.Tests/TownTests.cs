@@ -40,7 +40,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheRenameButtonOpensTheNameInputAndTheNewNameIsSaved()
 		{
-			Play(600, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120", "tap BtnRename", "wait 5");
+			Play(900, "tap BtnServer", "type InputField Heroine", "tap OK", "wait 120", "tap DlgHelp(Clone)/BtnClose", "tap BtnRename", "wait 5");
 			Assert.IsType<DlgInput>(DialogManager.instance.topDialog);
 
 			Play(120, "type InputField Valkyrie", "tap OK", "wait 60");

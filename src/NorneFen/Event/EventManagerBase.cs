@@ -36,7 +36,8 @@ namespace NorneFen.Event
 
 		/// <summary>
 		/// Throws a copy of the popup event template named eventName for owner and returns it, or
-		/// null when there is no such template of type T.
+		/// null when there is no such template of type T. An event that shows once, thrown before for
+		/// owner, is not thrown again: that copy is returned.
 		/// </summary>
 		public T ThrowPopupEvent<T>(string eventName, Character owner) where T : PopupEvent
 		{
@@ -47,8 +48,12 @@ namespace NorneFen.Event
 				return null;
 			}
 
-			T popupEvent = Instantiate(template, transform, false);
 			mThrownPopupEvents.RemoveAll(thrown => !thrown);
+			T shown = mThrownPopupEvents.Find(thrown => thrown.showsOnce && thrown.owner == owner && thrown.name == eventName + "(Clone)") as T;
+			if (shown)
+				return shown;
+
+			T popupEvent = Instantiate(template, transform, false);
 			mThrownPopupEvents.Add(popupEvent);
 
 			popupEvent.Throw(owner);

@@ -14,6 +14,11 @@ namespace NorneFen.Event
 		public Character owner;
 
 		/// <summary>
+		/// Whether the event shows once for its owner, however often it is thrown.
+		/// </summary>
+		public virtual bool showsOnce => false;
+
+		/// <summary>
 		/// Resets the event's data, its owner included.
 		/// </summary>
 		public virtual void Clear()

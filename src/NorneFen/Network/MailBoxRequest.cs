@@ -59,7 +59,7 @@ namespace NorneFen.Network
         /// <summary>
         /// The placeholder reply echoes the owner keys. The dummy keeps no mail: the box holds the
         /// owner's parcel, a system mail with the first of the owner template's default items,
-        /// which comes back until it is received.
+        /// which comes back until it is received or deleted.
         /// </summary>
         public override ResponsePacket NewDummyResponse()
         {
@@ -70,7 +70,7 @@ namespace NorneFen.Network
 			pd.InstanceId = this.InstanceId;
 			pd.MailDatas = null;
 			var owner = TemplateGlobalManager.GetInstance(TemplateType, InstanceId) as NorneFen.GDK.Character;
-			if (owner && owner.defaultItems.Count > 0 && owner.defaultItems[0].isValid)
+			if (owner && owner.defaultItems.Count > 0 && owner.defaultItems[0].isValid && !MailDeleteRequest.dummyDeletedMailIds.Contains(InstanceId))
 			{
 				var parcel = owner.defaultItems[0];
 				pd.MailDatas = new System.Collections.Generic.Dictionary<string, object> { { InstanceId.ToString(), new System.Collections.Generic.Dictionary<string, string> {

@@ -151,9 +151,15 @@ namespace NorneFen.Network {
 		}
 
 		/// <summary>
+		/// The mails the dummy server has deleted, which its mail box answers no more.
+		/// </summary>
+		public static readonly HashSet<Guid> dummyDeletedMailIds = new HashSet<Guid>();
+
+		/// <summary>
 		/// The offline reply echoes the request's identifiers and always reports success.
 		/// </summary>
 		public override ResponsePacket NewDummyResponse() {
+			dummyDeletedMailIds.Add(MailId);
 			var responsePacket = base.NewDummyResponse();
 			var packetData = responsePacket.packetData as MailDeleteResponse;
 			packetData.UserId = UserId;
