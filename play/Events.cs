@@ -36,6 +36,7 @@ namespace Play
 			{ "Stats/PhysicalDamage", "Damage" },
 			{ "Stats/PhysicalDefense", "Defense" },
 			{ "Stats/Accuracy", "Accuracy" },
+			{ "Stats/Luck", "Luck" },
 		};
 
 		public static void Add(GameObject root)
