@@ -140,12 +140,18 @@ namespace TORRILIO
         {
             var response = base.NewDummyResponse();
             var body = response.packetData as GoldRankStartResponse;
-            var includePK = GoldRankManager.instance.GetGoldRank(GoldRankType).includePK;
-            foreach (var rewards in GoldRankManager.instance.rewardsList)
+            if (SceneId == Guid.Empty)
             {
-                var scene = rewards.sceneList.Find(s => s && s.sceneOptions.canStartGoldRank && (s.sceneOptions.isPKScene || !includePK));
-                if (SceneId == Guid.Empty && scene)
-                    SceneId = scene.templateId;
+                var includePK = GoldRankManager.instance.GetGoldRank(GoldRankType).includePK;
+                foreach (var rewards in GoldRankManager.instance.rewardsList)
+                {
+                    var scene = rewards.sceneList.Find(s => s && s.sceneOptions.canStartGoldRank && (s.sceneOptions.isPKScene || !includePK));
+                    if (scene)
+                    {
+                        SceneId = scene.templateId;
+                        break;
+                    }
+                }
             }
             // Creates a character instance from the local character's template; this needs
             // D.selfCharacter to be set.
