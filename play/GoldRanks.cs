@@ -25,6 +25,7 @@ namespace Play
 			{ "Dialog/GoldRank/LeftTime", "Time left: " },
 			{ "Dialog/GoldRank/HasReward", "Reward to receive: " },
 			{ "Popup/Message/GoldRank/HotTime", "No tournament during a hot time" },
+			{ "Popup/Message/HotTime/GoldRank", "No hot time during a tournament" },
 		};
 
 		public static void Add(GameObject root)

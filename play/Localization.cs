@@ -26,6 +26,10 @@ namespace Play
 			{ "Dialog/CraftItem/Message/ConfirmFinish", "Finish the craft now?" },
 			{ "Popup/Message/CraftItem/CompleteCraft", "Crafted" },
 			{ "Popup/Message/Inventory/ErrorNoSlot", "The bag is full" },
+			{ "Time/Days", "{0}d {2:00}:{4:00}" },
+			{ "Time/Hours", "{0:00}:{2:00}:{4:00}" },
+			{ "Time/Minutes", "{0:00}:{2:00}" },
+			{ "Time/Seconds", "00:{0:00}" },
 		};
 
 		public static LocalizationManager Add(GameObject root)

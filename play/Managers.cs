@@ -23,7 +23,8 @@ namespace Play
 			Add<DataManager>(root);
 			Add<DataStorageManager>(root);
 			Add<PlatformManager>(root);
-			Add<TimerManager>(root);
+			// The countdowns' one format: whole units, its texts in the localization table.
+			Add<TimerManager>(root).timeDisplayFormats.Add(new TimeDisplayFormat { formatName = "Default", timeFormat_Days = "Time/Days", timeFormat_Hours = "Time/Hours", timeFormat_Minutes = "Time/Minutes", timeFormat_Seconds = "Time/Seconds" });
 			Localization.Add(root);
 			Add<ObjectCacheManager>(root);
 			ItemDialogs.AddTemplates(Add<UIManager>(root));

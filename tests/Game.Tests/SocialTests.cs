@@ -415,7 +415,7 @@ namespace Game.Tests
 			Assert.Equal(GoldRankType.Hunting, D.selfCharacter.goldRankType);
 			Assert.Equal(new Guid(Hunting.Floor2Id), D.selfCharacter.goldRankSceneId);
 			Assert.Equal(1, GoldRankManager.instance.myRank);
-			Assert.StartsWith("Time left: 01:59", Shown("LeftTime"));
+			Assert.Matches(@"^Time left: 01:59:\d\d$", Shown("LeftTime"));
 			Assert.Equal("Reward to receive: False", Shown("HasReward"));
 
 			// The admin's switch ends the tournament as the rank list is refreshed.
