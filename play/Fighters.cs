@@ -33,13 +33,13 @@ namespace Play
 		{
 			ItemDropManager drops = root.GetComponentInChildren<ItemDropManager>();
 			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
-			ItemDrop drop = Drop(drops, "MonsterDrop", DropId, items.templatePrefabs.Find(item => item.templateId == new System.Guid(Items.PotionId)), 1f);
+			ItemDrop drop = Drop(drops, "MonsterDrop", DropId, Template(items, Items.PotionId), 1f);
 			// The tutorial's first drop, which its hunting step adds to a slime's: never by chance.
-			drop.spawnDataList.Add(new ItemDropData { item = items.templatePrefabs.Find(item => item.templateId == new System.Guid(ItemCatalogue.ArmorId)), spawnRate = 0f, itemCount = Vector2.one });
+			drop.spawnDataList.Add(new ItemDropData { item = Template(items, ItemCatalogue.ArmorId), spawnRate = 0f, itemCount = Vector2.one });
 			// The goblin's drop holds gold too, which a hot time multiplies.
 			ItemDrop goblinDrop = Drop(drops, "GoblinDrop", GoblinDropId, drop.spawnDataList[0].item, 1f);
-			goblinDrop.spawnDataList.Add(new ItemDropData { item = items.templatePrefabs.Find(item => item.templateId == new System.Guid(Shop.GoldId)), spawnRate = 1f, itemCount = new Vector2(10f, 10f) });
-			ItemDrop bossDrop = Drop(drops, "BossDrop", BossDropId, items.templatePrefabs.Find(item => item.templateId == new System.Guid(Items.HelmetId)), 1f);
+			goblinDrop.spawnDataList.Add(new ItemDropData { item = Template(items, Shop.GoldId), spawnRate = 1f, itemCount = new Vector2(10f, 10f) });
+			ItemDrop bossDrop = Drop(drops, "BossDrop", BossDropId, Template(items, Items.HelmetId), 1f);
 
 			TORRILIO.CharacterManager characters = root.GetComponentInChildren<TORRILIO.CharacterManager>();
 			HuntingDialogs.SetMonsterManager(characters, root.GetComponentInChildren<UIManager>());

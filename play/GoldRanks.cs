@@ -35,7 +35,7 @@ namespace Play
 			GoldRankManager manager = root.GetComponentInChildren<GoldRankManager>();
 			GoldRankManager.Rewards rewards = new GoldRankManager.Rewards();
 			// The tournament's scene: the Dark Temple's 2F, which drops currency.
-			TORRILIO.Scene scene = root.GetComponentInChildren<TORRILIO.SceneManager>().templatePrefabs.Find(s => s.templateId == new System.Guid(Hunting.Floor2Id)) as TORRILIO.Scene;
+			TORRILIO.Scene scene = Template(root.GetComponentInChildren<TORRILIO.SceneManager>(), Hunting.Floor2Id) as TORRILIO.Scene;
 			scene.sceneOptions.dropCurrency = true;
 			rewards.sceneList.Add(scene);
 			rewards.rewardList.Add(Reward(1, Items.HelmetId, 1));

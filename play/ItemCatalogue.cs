@@ -37,7 +37,7 @@ namespace Play
 		{
 			items.useItemContainerAsSubData = true;
 
-			ItemEquipment sword = (ItemEquipment)items.templatePrefabs.Find(t => t.templateId == new Guid(Items.SwordId));
+			ItemEquipment sword = (ItemEquipment)Template(items, Items.SwordId);
 			Factors(sword, f => f.PhysicalDamage = 5f);
 			sword.enchantType = Weapon;
 			sword.maxEnchantLevel = 3;
@@ -47,8 +47,8 @@ namespace Play
 			for (int level = 0; level <= sword.maxEnchantLevel; level++)
 				sword.enchantFactors.Add(new ItemEnchantFactor { valueOp = ValueOperator.Add, PhysicalDamage = 5f + 2f * level });
 
-			Factors(items.templatePrefabs.Find(t => t.templateId == new Guid(Items.PotionId)) as TORRILIO.Item, f => f.HP = 30f);
-			Factors(items.templatePrefabs.Find(t => t.templateId == new Guid(Items.HelmetId)) as TORRILIO.Item, f => f.PhysicalDefense = 1f);
+			Factors(Template(items, Items.PotionId) as TORRILIO.Item, f => f.HP = 30f);
+			Factors(Template(items, Items.HelmetId) as TORRILIO.Item, f => f.PhysicalDefense = 1f);
 
 			ItemEquipment steelSword = Items.Item<ItemEquipment>(items, "SteelSword", SteelSwordId, 300);
 			steelSword.equipSlot = EquipSlot.RightHand;

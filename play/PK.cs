@@ -34,7 +34,7 @@ namespace Play
 			floor.sceneOptions.isPKScene = true;
 			floor.spawnManager.otherPlayerCounts = new Vector2(2, 2);
 			floor.spawnManager.otherPlayerLevels = Vector2.one;
-			floor.pkTicketDrop = ((TORRILIO.Scene)scenes.templatePrefabs.Find(scene => scene.templateId == new System.Guid(Hunting.Floor1Id))).pkTicketDrop;
+			floor.pkTicketDrop = ((TORRILIO.Scene)Template(scenes, Hunting.Floor1Id)).pkTicketDrop;
 			// Where the server's other players start: the middle of the ground.
 			floor.defaultTeleportTarget = Child(floor.gameObject, "StartPoint").AddComponent<NorneFen.GDK.SOTeleportTarget>();
 			floor.defaultTeleportTarget.targetBounds = new Bounds(Vector3.zero, new Vector3(10f, 0f, 10f));

@@ -88,7 +88,7 @@ namespace Play
 			tutorial.stepBoss.tutorialName = "Boss";
 			tutorial.stepPKZone.tutorialName = "PKZone";
 			TORRILIO.CharacterManager characters = root.GetComponentInChildren<TORRILIO.CharacterManager>();
-			tutorial.stepHunting.firstHuntingMonster = (TORRILIO.Character)characters.templatePrefabs.Find(c => c.templateId == new System.Guid(Fighters.SlimeId));
+			tutorial.stepHunting.firstHuntingMonster = (TORRILIO.Character)Template(characters, Fighters.SlimeId);
 			tutorial.stepHunting.firstDropItem = Items.Referer(ItemCatalogue.ArmorId);
 
 			DialogManager dialogs = root.GetComponentInChildren<DialogManager>();
@@ -105,10 +105,10 @@ namespace Play
 			// shop (the potion among them), the armourer the helmet; the editor's validation
 			// points each price at its item, as the shops list them.
 			TORRILIO.ItemManager items = root.GetComponentInChildren<TORRILIO.ItemManager>();
-			((TORRILIO.Item)items.templatePrefabs.Find(t => t.templateId == new System.Guid(Items.HelmetId))).shopType = ItemShop.Equipment;
+			((TORRILIO.Item)Template(items, Items.HelmetId)).shopType = ItemShop.Equipment;
 			items.CheckValidation();
 
-			NewSinkRuins((TORRILIO.Scene)root.GetComponentInChildren<TORRILIO.SceneManager>().templatePrefabs.Find(s => s.templateId == new System.Guid(DungeonOffice.SinkRuinsId)), characters);
+			NewSinkRuins((TORRILIO.Scene)Template(root.GetComponentInChildren<TORRILIO.SceneManager>(), DungeonOffice.SinkRuinsId), characters);
 
 			// The user's data (the tutorial's progress) is kept in the player prefs and sent to
 			// the server.
@@ -174,7 +174,7 @@ namespace Play
 			SceneSpawnManager spawner = Add<SceneSpawnManager>(scene.gameObject);
 			spawner.maxMonsters = 3;
 			spawner.otherPlayerCounts = Vector2.zero;
-			spawner.spawnDataList.Add(new NorneFen.GDK.CharacterSpawnData { character = characters.templatePrefabs.Find(c => c.templateId == new System.Guid(Fighters.SlimeId)), spawnRate = 1f });
+			spawner.spawnDataList.Add(new NorneFen.GDK.CharacterSpawnData { character = Template(characters, Fighters.SlimeId), spawnRate = 1f });
 			scene.spawnManager = spawner;
 			NorneFen.GDK.SOTeleportTarget start = Child(scene.gameObject, "Start").AddComponent<NorneFen.GDK.SOTeleportTarget>();
 			start._objectName = "Start";
