@@ -106,6 +106,23 @@ namespace NorneFen
             }
         }
 
+        protected virtual void OnDestroy()
+        {
+            for (var i = 0; i < assetBundleRefList.Count; i++)
+            {
+                var bundleRef = assetBundleRefList[i];
+                if (bundleRef == null) { continue; }
+
+                bundleRef.onSetAssetBundle.Remove(OnSetAssetBundle);
+
+                if (bundleRef.assetBundle)
+                {
+                    bundleRef.assetBundle.onChangeProgress.Remove(OnChangeLoadingProgress);
+                    bundleRef.assetBundle.onChangeStatus.Remove(OnChangeAssetBundleStatus);
+                }
+            }
+        }
+
         private bool mIsSetup = false;
         protected virtual void SetupAssetBundles()
         {
