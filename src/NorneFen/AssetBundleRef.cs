@@ -43,17 +43,24 @@ namespace NorneFen
             }
         }
         public EventDelegates2<AssetBundleRef, AssetBundleInfo> onSetAssetBundle = new EventDelegates2<AssetBundleRef, AssetBundleInfo>();
+        private readonly Action<AssetBundleInfo> mOnAddAssetBundleHandler;
          
         public AssetBundleRef()
         {
             // Registers on the static event so the reference updates once its bundle is created;
             // the finalizer removes the registration.
-            AssetBundleManager.onAddAssetBundle.Add(OnAddAssetBundle);
+            var weakSelf = new WeakReference(this);
+            mOnAddAssetBundleHandler = info =>
+            {
+                var self = weakSelf.Target as AssetBundleRef;
+                if (self != null) { self.OnAddAssetBundle(info); }
+            };
+            AssetBundleManager.onAddAssetBundle.Add(mOnAddAssetBundleHandler.Invoke);
         }
 
         ~AssetBundleRef()
         {
-            AssetBundleManager.onAddAssetBundle.Remove(OnAddAssetBundle);
+            AssetBundleManager.onAddAssetBundle.Remove(mOnAddAssetBundleHandler.Invoke);
         }
 
         protected virtual void OnAddAssetBundle(AssetBundleInfo addedAssetBundle)
