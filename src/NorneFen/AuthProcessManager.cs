@@ -31,10 +31,10 @@ namespace NorneFen
 		{
 			get {
 
-				// An empty list, or a step whose component does not implement IAuthProcess, is not
-				// handled: a null process throws here.
+				// A step whose component does not implement IAuthProcess is skipped, as in the run loop.
 				for( var ixProcess = 0; ixProcess < authProcessList.Count; ++ixProcess ) {
-					if ( !authProcessList[ixProcess].process.authSuccess ) {
+					var tProcess = authProcessList[ixProcess].process;
+					if ( tProcess != null && !tProcess.authSuccess ) {
 						return false;
 					}
 				}
@@ -132,11 +132,14 @@ namespace NorneFen
 		}
 
 		/// <summary>
-		/// Stops the running sequence before a restart; currentProcess is not reset here.
+		/// Stops the running sequence before a restart and clears currentProcess.
 		/// </summary>
 		public override IEnumerator _ProcessRestart_PrepareSerialization()
 		{
 			StopAllCoroutines();
+			currentProcess = null;
+			DataContainerExtension.UpdateData( this, "currentProcess", currentProcess );
+			DataContainerExtension.UpdateData( this, "isProcessing", isProcessing );
 			yield break;
 		}
 
