@@ -104,6 +104,7 @@ namespace NorneFen
 				// check json
 				if ( string.IsNullOrEmpty( json ) ) {
                     LogMon.LogError("AuthProcess_ServiceStatus.ProcessAuthProcess() error : empty json url (" + url + ") !!!!!!" );
+					if ( (retryCount > 0) && (tryCount >= retryCount) ) { authSuccess = true; yield break; }
 					continue;
 				}
 
@@ -116,11 +117,13 @@ namespace NorneFen
 					LogMon.LogException( ex );
 
 					LogMon.LogError( "AuthProcess_ServiceStatus.ProcessAuthProcess() error : invalid json (" + json + "), url (" + url + ") !!!!!!" );
+					if ( (retryCount > 0) && (tryCount >= retryCount) ) { authSuccess = true; yield break; }
 					continue;
 				}
 
 				if ( statusInfo == null ) {
 					LogMon.LogError( "AuthProcess_ServiceStatus.ProcessAuthProcess() error : invalid json (" + json + "), url (" + url + ") !!!!!!" );
+					if ( (retryCount > 0) && (tryCount >= retryCount) ) { authSuccess = true; yield break; }
 					continue;
 				}
 

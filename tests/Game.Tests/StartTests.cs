@@ -45,6 +45,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnEmptyServiceStatusAnswerPastItsRetriesLetsTheSignInGoOn()
+		{
+			string folder = Path.Combine(Application.persistentDataPath, "ServiceStatus");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "English"), string.Empty);
+			foreach (AuthProcess_ServiceStatus step in Resources.FindObjectsOfTypeAll<AuthProcess_ServiceStatus>())
+				step.serviceStatusURL = "file://" + folder + "/";
+
+			Play(60);
+
+			Assert.Equal("Login", AuthProcessManager.instance.currentProcess.authProcessName);
+		}
+
+		[Fact]
 		public void TheServerChoiceLogsInAsANewUserOrAsTheCustomIdKeptOnlyWithItsToggle()
 		{
 			Guid device = LogIn("tap BtnServer");
