@@ -94,7 +94,7 @@ namespace NorneFen
 
         public void ApplyCamera()
         {
-            if (!viewCamera)
+            if (!viewCamera || !mCameraParent)
             {
                 FindCamera();
             }
@@ -109,10 +109,10 @@ namespace NorneFen
 
         public void FindCamera()
         {
-            // Falls back to Camera.main. With a tag, the first tagged camera in Camera.allCameras
-            // wins.
-            var cam = Camera.main;
-            if (!string.IsNullOrEmpty(cameraTag))
+            // Keeps an assigned camera, else falls back to Camera.main. With a tag, the first
+            // tagged camera in Camera.allCameras wins.
+            var cam = viewCamera ? viewCamera : Camera.main;
+            if (!viewCamera && !string.IsNullOrEmpty(cameraTag))
             {
                 foreach (var c in Camera.allCameras)
                 {
