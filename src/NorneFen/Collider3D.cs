@@ -19,7 +19,9 @@ namespace NorneFen
         public static EventDelegates1<List<Collider3D>> onClickedCollider = new EventDelegates1<List<Collider3D>>();
 
         public new Collider     collider { get; private set; }
-        List<Collider3D>        mColliderList       = new List<Collider3D>();
+        static List<Collider3D> mColliderList       = new List<Collider3D>();
+        static int              sListFrameCount     = -1;
+        static int              sLateFrameCount     = -1;
         public float            distance { get; private set; }
 
         protected virtual void  Awake()
@@ -59,21 +61,22 @@ namespace NorneFen
             distance = raycastHit.distance;
 
             // The first hit collider in a frame clears the list, so each click starts a fresh set.
-            if (updateFrameCount != Time.frameCount)
+            if (sListFrameCount != Time.frameCount)
             {
-                updateFrameCount = Time.frameCount;
+                sListFrameCount = Time.frameCount;
                 mColliderList.Clear();
             }
-            // The list field is per instance, so each hit collider builds a list holding only
-            // itself.
+            updateFrameCount = Time.frameCount;
+            // The list field is shared, so every collider hit this frame joins one list.
             mColliderList.Add(this);
         }
 
         protected virtual void LateUpdate()
         {
             // Runs once per frame and only for a collider that was hit in that frame's Update.
-            if (updateFrameCount != Time.frameCount || lateUpdateFrameCount == Time.frameCount)
+            if (updateFrameCount != Time.frameCount || sLateFrameCount == Time.frameCount)
                 return;
+            sLateFrameCount = Time.frameCount;
             lateUpdateFrameCount = Time.frameCount;
 
             mColliderList.Sort(CompareCollider);
