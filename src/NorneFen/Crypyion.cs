@@ -202,13 +202,13 @@ namespace NorneFen
 
 
         /// <summary>
-        /// Byte counts match the type size: 1 for char, 2 for 16-bit, 4 for 32-bit and float, 8 for
+        /// Byte counts match the type size: 2 for char and 16-bit, 4 for 32-bit and float, 8 for
         /// 64-bit and double. The result is read back as 8 bytes because the cryptor zeroes the
         /// rest of its buffer.
         /// </summary>
         public static ulong  Encrypt(this INumberCryptor cryptor, char value)
         {
-            return System.BitConverter.ToUInt64(cryptor.Encrypt(GetBytes(value), 4, 1), 0);
+            return System.BitConverter.ToUInt64(cryptor.Encrypt(GetBytes((System.UInt16)value), 4, 2), 0);
         }
         /// <summary>
         /// Decryption always runs over all 8 bytes of the stored ulong and reads the type's width
