@@ -755,9 +755,11 @@ namespace NorneFen
 			DataClass													mDataClass;
 			bool														mObservable;
 
-			Queue<System.Collections.IEnumerator>						mStack = new Queue<System.Collections.IEnumerator>();
-			Queue<Type>													mExceptionStack = new Queue<Type>();
+			Stack<System.Collections.IEnumerator>						mStack = new Stack<System.Collections.IEnumerator>();
+			Stack<Type>													mExceptionStack = new Stack<Type>();
 			HashSet<Type>												mExceptions = new HashSet<Type>();
+			// The sub-class just returned, entered by the next MoveNext.
+			SubClass													mSubClass;
 
 			public DataItemEnumerator(DataClass dataClass, bool observable)
 			{
@@ -765,7 +767,7 @@ namespace NorneFen
 				mObservable = observable;
 
 				mStack.Clear();
-				mStack.Enqueue((mObservable) ? mDataClass.pureObservableItems.GetEnumerator() : mDataClass.pureDataItems.GetEnumerator());
+				mStack.Push((mObservable) ? mDataClass.pureObservableItems.GetEnumerator() : mDataClass.pureDataItems.GetEnumerator());
 			}
 
 			public string																fullName
@@ -777,8 +779,9 @@ namespace NorneFen
 					{
 						// An empty string is returned before the first MoveNext on any level.
 						if(enumerator.Current == null) return (string.Empty);
-						if(!string.IsNullOrEmpty(fullName)) fullName += ".";
-						fullName += (((DictionaryEntry)enumerator.Current).Value as DataItem).dataName;
+						// The innermost level comes first, so each name goes in front.
+						if(!string.IsNullOrEmpty(fullName)) fullName = "." + fullName;
+						fullName = (((KeyValuePair<string, DataItem>)enumerator.Current).Value as DataItem).dataName + fullName;
 					}
 					return (fullName);
 				}
@@ -791,8 +794,9 @@ namespace NorneFen
 					foreach(IEnumerator enumerator in mStack)
 					{
 						if(enumerator.Current == null) return (string.Empty);
-						if(!string.IsNullOrEmpty(fullPath)) fullPath += "/";
-						fullPath += (((DictionaryEntry)enumerator.Current).Value as DataItem).dataName;
+						// The innermost level comes first, so each name goes in front.
+						if(!string.IsNullOrEmpty(fullPath)) fullPath = "/" + fullPath;
+						fullPath = (((KeyValuePair<string, DataItem>)enumerator.Current).Value as DataItem).dataName + fullPath;
 					}
 					return (fullPath);
 				}
@@ -809,7 +813,7 @@ namespace NorneFen
 			{
 				get
 				{
-					return (((DictionaryEntry)this.Current).Value as DataItem);
+					return (((KeyValuePair<string, DataItem>)this.Current).Value as DataItem);
 				}
 			}
 			
@@ -817,24 +821,26 @@ namespace NorneFen
 			{
 				if(mStack.Count == 0) return false;
 
+				SubClass subClass = mSubClass;
+				mSubClass = null;
+				// Ignore for same type to avoid duplicated type
+				if(subClass != null && !mExceptions.Contains(subClass.dataClass.dataType))
+				{
+					mStack.Push((mObservable) ? subClass.dataClass.pureObservableItems.GetEnumerator() : subClass.dataClass.pureDataItems.GetEnumerator());
+					mExceptionStack.Push(subClass.dataClass.dataType);
+					mExceptions.Add(subClass.dataClass.dataType);
+				}
+
 				IEnumerator enumerator = mStack.Peek();
 				if(enumerator.MoveNext())
 				{
-					SubClass subClass = enumerator.Current as SubClass;
-
-					// Ignore for same type to avoid duplicated type
-					if(subClass != null && !mExceptions.Contains(subClass.dataClass.dataType))
-					{
-						mStack.Enqueue((mObservable) ? subClass.dataClass.pureObservableItems.GetEnumerator() : subClass.dataClass.pureDataItems.GetEnumerator());
-						mExceptionStack.Enqueue(subClass.dataClass.dataType);
-						mExceptions.Add(subClass.dataClass.dataType);
-					}
+					mSubClass = ((KeyValuePair<string, DataItem>)enumerator.Current).Value as SubClass;
 					return true;
 				}
 				else if(mStack.Count == 1) return false;
 
-				mStack.Dequeue();
-				Type dataType = mExceptionStack.Dequeue();
+				mStack.Pop();
+				Type dataType = mExceptionStack.Pop();
 				mExceptions.Remove(dataType);
 				return MoveNext();
 			}
@@ -898,7 +904,12 @@ namespace NorneFen
 			{
 				this.dataContainer = dataContainer;
 				this.dataName = dataName;
+				this.hasValue = false;
+				this.dataValue = null;
 			}
+
+			public bool																	hasValue;
+			public object																dataValue;
 
 			public IDataContainer														dataContainer;
 			public string																dataName;
@@ -1137,6 +1148,7 @@ namespace NorneFen
 					// A null dataName means the whole container was queued, so every observable
 					// item of it is refreshed.
 					if(mPendingDataList[i].dataName == null) UpdateData(mPendingDataList[i].dataContainer, true);
+					else if(mPendingDataList[i].hasValue) UpdateData(mPendingDataList[i].dataContainer.DataClass(), mPendingDataList[i].dataContainer, mPendingDataList[i].dataName, mPendingDataList[i].dataValue, true);
 					else UpdateData(mPendingDataList[i].dataContainer.DataClass(), mPendingDataList[i].dataContainer, mPendingDataList[i].dataName, true);
 				}
 				mPendingDataList.Clear();
@@ -1487,7 +1499,7 @@ namespace NorneFen
 
 			if(pauseUpdateData || !immediate)
 			{
-				AddPendingUpdateData(container, dataName);
+				AddPendingUpdateData(container, dataName, dataValue);
 				return;
 			}
 
@@ -1511,7 +1523,7 @@ namespace NorneFen
 			DataObserving dataObserving = CheckDataObserving(dataClass, dataName);
 			if(dataObserving == null) return;
 
-			_UpdateData(dataClass, container, dataObserving, dataValue);
+			_UpdateData(dataClass, pureContainer, dataObserving, dataValue);
 		}
 
 		/// <summary>
@@ -1725,9 +1737,31 @@ namespace NorneFen
 				// whole-container request does not absorb an existing named one. In the second
 				// case a new null entry is added alongside it.
 				if(mPendingDataList[i].dataName != null) if(!mPendingDataList[i].dataName.Equals(dataName, StringComparison.Ordinal)) continue;
+				// A value queued before for the same name gives way, so the stored value is read.
+				PendingData pending = mPendingDataList[i];
+				pending.hasValue = false;
+				mPendingDataList[i] = pending;
 				return;
 			}
 			mPendingDataList.Add(new PendingData(dataContainer, dataName));
+		}
+
+		private void																	AddPendingUpdateData(IDataContainer dataContainer, string dataName, object dataValue)
+		{
+			// Keeps the latest value for a container/name pair so it is delivered as is.
+			for(int i = 0; i < mPendingDataList.Count; ++i)
+			{
+				PendingData pending = mPendingDataList[i];
+				if(pending.dataContainer != dataContainer || pending.dataName == null || !pending.dataName.Equals(dataName, StringComparison.Ordinal)) continue;
+				pending.hasValue = true;
+				pending.dataValue = dataValue;
+				mPendingDataList[i] = pending;
+				return;
+			}
+			PendingData newPending = new PendingData(dataContainer, dataName);
+			newPending.hasValue = true;
+			newPending.dataValue = dataValue;
+			mPendingDataList.Add(newPending);
 		}
 		
 		// ======================================== 
