@@ -38,9 +38,8 @@ namespace NorneFen
 				
 				this._updateTime = value;
 				// A negative time disables polling; zero or more restarts the polling loop.
-				if (this.updateTime < 0)
-					this.StopCoroutine("ProcessUpdateTime");
-				else
+				this.StopCoroutine("ProcessUpdateTime");
+				if (this.updateTime >= 0)
 					this.StartCoroutine("ProcessUpdateTime");
 			}
 		}
