@@ -178,7 +178,7 @@ namespace NorneFen
                     continue;
                 }
                 if (NorneFen.Util.Converter.Convert(item.GetValue(iter), typeof(string), ref keyValue) && keyValue != null)
-                    writer.Write("\"" + keyValue.ToString() + "\"");
+                    writer.Write("\"" + keyValue.ToString().Replace("\"", "\"\"") + "\"");
                 else
                 {
                     LogMon.LogError("DataSheet.ExportCSV() error : key value is null !!!");
@@ -204,7 +204,7 @@ namespace NorneFen
 
                     object value = item.GetValue(iter);
                     if (NorneFen.Util.Converter.Convert(value, typeof(string), ref keyValue) && keyValue != null)
-                        writer.Write("\"" + keyValue.ToString() + "\"");
+                        writer.Write("\"" + keyValue.ToString().Replace("\"", "\"\"") + "\"");
                     else
                     {
                         writer.Write("\"\"");
@@ -218,9 +218,9 @@ namespace NorneFen
         }
 
         /// <summary>
-        /// GameObject and Component fields take the reference stored on the sheet value; every
-        /// other type is parsed from the string through Convert.ChangeType, which throws on text it
-        /// can't convert to that type.
+        /// GameObject and Component fields take the reference stored on the sheet value; enums are
+        /// parsed by name, and every other type from the string through Convert.ChangeType, which
+        /// throws on text it can't convert to that type. A null string leaves a value-type field as it is.
         /// </summary>
         protected virtual void ApplySheetValue(IDataContainer container, DataSheetValue sheetValue)
         {
@@ -241,7 +241,11 @@ namespace NorneFen
             {
                 item.SetValue(iter, sheetValue.component);
             }
-            else
+            else if (item.dataType.IsEnum && sheetValue.stringValue != null)
+            {
+                item.SetValue(iter, System.Enum.Parse(item.dataType, sheetValue.stringValue));
+            }
+            else if (sheetValue.stringValue != null || !item.dataType.IsValueType)
             {
                 item.SetValue(iter, System.Convert.ChangeType(sheetValue.stringValue, item.dataType));
             }
