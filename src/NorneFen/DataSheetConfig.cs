@@ -55,6 +55,11 @@ namespace NorneFen
 			{
 				if (mDataType == null && !string.IsNullOrEmpty(dataTypeName))
 					mDataType = Type.GetType(dataTypeName, false);
+				// A type of another assembly is found by its full name among the loaded ones.
+				if (mDataType == null && !string.IsNullOrEmpty(dataTypeName))
+					foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+						if ((mDataType = assembly.GetType(dataTypeName, false)) != null)
+							break;
 
 				return mDataType;
 			}
