@@ -301,7 +301,11 @@ namespace NorneFen
 
 					// 이미 동일할 경우 처리하지 않는다
 					if (request.storageValue.dataString == loadedValue.dataString)
+					{
+						if (--request.storageCount == 0)
+							this.mRequests.RemoveAt(i);
 						break;
+					}
 
 					object oldValue = request.storageValue.dataValue;
 
