@@ -74,7 +74,8 @@ namespace NorneFen
 					loginUser.SetStorageData(key, storageValue);
 			}
 			
-			this.SendString(loginUser, key, value, accessLevel);
+			if (loginUser != null)
+				this.SendString(loginUser, key, value, accessLevel);
 		}
 
         public override string LoadString(LoginUser loginUser, string key)
