@@ -342,9 +342,8 @@ namespace NorneFen.FX
 				Material material = this.mOriginMaterials[i];
 				if (material)
 				{
-					// The replace hook, not the restore hook, is what runs on each original
-					// material here.
-					this.OnReplaceShader(material);
+					// The restore hook is what runs on each original material here.
+					this.OnRestoreShader(material);
 				}
 			}
 			this.mStatus = ShaderReplacer.Status.None;
