@@ -89,6 +89,7 @@ namespace NorneFen.FX
 					return;
 				}
 				this.mIsEnabled = value;
+				SoundListener.RefreshListener();
 			}
 		}
 
