@@ -263,7 +263,7 @@ namespace NorneFen.FX
 				for(int i=0;i<playingSoundList.Count;i++)
 				{
 					PlayingSound	playingSound = playingSoundList[i];
-					if(playingSound.source.clip == audioClip)
+					if(playingSound.source && playingSound.source.clip == audioClip)
 					{
 						if(layer < 0 || playingSound.layer == layer)
 							return(playingSound);
@@ -294,7 +294,8 @@ namespace NorneFen.FX
 					PlayingSound	playingSound = playingSoundList[i];
 					if(layer < 0 || playingSound.layer == layer)
 					{
-						playingSound.source.Stop();
+						if(playingSound.source)
+							playingSound.source.Stop();
 						playingSound.status = SoundStatus.Stopped;
 					}
 				}
@@ -382,6 +383,7 @@ namespace NorneFen.FX
 
 				sound.sourceVolume = audioSource.volume;
 				sound.volume = volume;
+				sound.pitch = audioSource.pitch * pitch;
 				sound.loop = loop;
 
 				sound.status = SoundStatus.Playing;
@@ -543,7 +545,7 @@ namespace NorneFen.FX
 			if(SoundManager.instance == null)
 				return;
 
-			if(mAudioSource)
+			if(mAudioSource && !this.destroyOnEnd)
 			{
 				SoundManager.instance.FadeSound(mAudioSource, 1f, true);
 			}
