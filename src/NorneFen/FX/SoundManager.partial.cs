@@ -363,6 +363,9 @@ namespace NorneFen.FX
 				soundType.fadeScale = Mathf.Lerp(1f, scale, elapsed / duration) ;
 				soundType.RefreshVolume();
 			}
+
+			soundType.fadeScale = scale;
+			soundType.RefreshVolume();
 		}
 
 		public void ChangeSound(AudioClip audioClip, string soundType, float duration = 2f, float volume = 1f, float pitch = 1f, bool loop = true, int layer = 0, Transform target = null, SoundAttachType attachType = SoundAttachType.TargetAttach)
@@ -479,7 +482,7 @@ namespace NorneFen.FX
 			for(int i=0;i<soundTypeList.Count;i++)
 			{
 				SoundType	sourceSoundType = soundTypeList[i];
-				SoundType	targetSoundType = GetSoundType(sourceSoundType.parentName);
+				SoundType	targetSoundType = GetSoundType(sourceSoundType.parentName) ?? GetSoundType(string.Empty);
 				// A type whose parentName resolves to itself is skipped so it never becomes its
 				// own parent, which would make resultVolumeScale and isMuteRecursive recurse
 				// forever.
