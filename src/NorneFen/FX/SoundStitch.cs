@@ -239,10 +239,10 @@ namespace NorneFen.FX
                     finalEndTime = Mathf.Max(finalEndTime, eventSound.endTime);
             }
 
-            // While a looping event clip plays, the base loop is not scheduled. Otherwise it
-            // resumes one fade length before the last clip ends, e.g. an end time of 10 s at time
-            // 6 s with a 1 s fade gives a 3 s delay.
-            if (finalEndTime != float.MaxValue)
+            // While a looping event clip plays, or base sounds are still tracked, the base loop is
+            // not scheduled. Otherwise it resumes one fade length before the last clip ends, e.g.
+            // an end time of 10 s at time 6 s with a 1 s fade gives a 3 s delay.
+            if (finalEndTime != float.MaxValue && mPlayingSources.Count == 0)
                 PlayLoopSound(finalEndTime - Time.unscaledTime - fadeEventDuration);
         }
 
