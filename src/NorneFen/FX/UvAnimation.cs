@@ -148,8 +148,13 @@ namespace NorneFen.FX
                 {
                     mActivated = false;
                 }
-                else
+                else if (loopDelay > 0f)
                     mDelayLeftTime = loopDelay;
+                else
+                {
+                    newOffset.x = scrollSpeedX >= 0f ? scrollRangeX.x : scrollRangeX.y;
+                    newOffset.y = scrollSpeedY >= 0f ? scrollRangeY.x : scrollRangeY.y;
+                }
             }
 
             mMaterial.mainTextureOffset = newOffset;
