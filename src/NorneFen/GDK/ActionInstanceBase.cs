@@ -121,16 +121,17 @@ namespace NorneFen.GDK
             if (source && source.debug)
                 LogMon.Log(string.Format("ActionInstanceBase.DisposeActionInstance() : {0})", debugInfo), source);
 
-            // Reset clears action, so the check below always sees null and the instance goes
-            // straight to ObjectPoolManager.
+            // Reset clears action, so it is kept beforehand to pick the pool the instance
+            // returns to.
+            ActionBase ownerAction = action;
             Reset();
 
             // Set after Reset so the caller's tag survives; Setup clears it again when the
             // instance is reused.
             this.disposedFrom = disposedFrom;
 
-            if (action != null) 
-                action.ReturnActionInstance(this);
+            if (ownerAction != null) 
+                ownerAction.ReturnActionInstance(this);
             else
                 ObjectPoolManager.Return(this);
         }
