@@ -76,6 +76,9 @@ namespace NorneFen.GDK
 
             if (!Application.isPlaying) return;
 
+            if (actorRes != null)
+                actorRes.onChangeActor.Remove(OnChangeActor);
+
             if (actor != null)
                 actor.onExecuteAction.Remove(OnExecuteAction);
         }
