@@ -282,7 +282,7 @@ namespace NorneFen.GDK
 		/// Child actors share their root actor's transform, so moving or rotating a child through
 		/// this property acts on the whole hierarchy.
 		/// </summary>
-		public virtual Transform rootTransform { get { return root == this ? transform : root.rootTransform; } }
+		public virtual Transform rootTransform { get { return root == this ? (pathMover ? pathMover.transform : transform) : root.rootTransform; } }
 
 		public virtual Vector3 position
 		{
