@@ -135,6 +135,9 @@ namespace NorneFen.GDK
 
             mUpdatedTime = Time.time;
 
+            if (!animator)
+                return;
+
             var animatorStateInfo = animator.GetCurrentAnimatorStateInfo(0);
             if (mCurrentAnimStateHash != animatorStateInfo.fullPathHash)
             {
@@ -173,7 +176,7 @@ namespace NorneFen.GDK
             if (!isActiveAndEnabled)
             {
                 mCurrentActionName = actionName;
-                animator.speed = speed;
+                if (animator) animator.speed = speed;
 
                 return;
             }
@@ -181,7 +184,7 @@ namespace NorneFen.GDK
             if (mEnabledFrame == Time.frameCount)
             {
                 mCurrentActionName = actionName;
-                animator.speed = speed;
+                if (animator) animator.speed = speed;
 
                 return;
             }
