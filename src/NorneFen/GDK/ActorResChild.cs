@@ -85,14 +85,20 @@ namespace NorneFen.GDK
         /// </summary>
         protected virtual IEnumerator ProcessSetup()
         {
+            bool hidden = false;
             while (!actorRes)
             {
                 if (transform.localScale != Vector3.zero)
                 {
                     transform.localScale = Vector3.zero;
                 }
+                hidden = true;
                 yield return new WaitForEndOfFrame();
                 actorRes = transform.parent.FindInParents<ActorResBase>();
+            }
+            if (hidden && !useScale)
+            {
+                transform.localScale = mOriginScale;
             }
         }
         /// <summary>
