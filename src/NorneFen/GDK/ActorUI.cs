@@ -27,7 +27,7 @@ namespace NorneFen.GDK
                     {
                         // Moves the UI to the actor's scaled height plus the offset, keeping the
                         // current x and z.
-                        transform.localPosition += Vector3.up * (actor.scaledHeight - transform.localPosition.y) + actor.uiObjectOffset;
+                        transform.localPosition += Vector3.up * (actor.scaledHeight + actor.uiObjectOffset.y - transform.localPosition.y);
                     }
                     OnChangeActor(oldActor);
                     RefreshUI();
