@@ -343,6 +343,19 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Hello town" }, NorneFen.GDK.ChatManager.instance.GetChannel(0).messageList);
 			Assert.Equal("Hello town", GameObject.Find("MainLayout/ChatConsole/Message(Clone)").GetComponent<UnityEngine.UI.Text>().text);
 		}
+
+		[Fact]
+		public void AChatMessageSentOnACreatedChannelIsListedInThatChannelOnly()
+		{
+			EnterTown();
+			NorneFen.GDK.ChatManager chat = NorneFen.GDK.ChatManager.instance;
+			chat.CreateChannel("World", 7, "Guild");
+			chat.OnInputChatMessage(7, D.selfPlayer.userId, "Heroine", "Hello guild");
+			Play(5, "wait 5");
+
+			Assert.Equal(new[] { "Hello guild" }, chat.GetChannel(7).messageList);
+			Assert.Empty(chat.GetChannel(0).messageList);
+		}
 		#endregion
 
 		#region Friends

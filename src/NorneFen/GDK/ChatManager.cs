@@ -49,11 +49,12 @@ namespace NorneFen.GDK
 				return null;
 			}
 
-			// The clone is not added to channelList, so GetChannel cannot find it through this
+			// The clone is added to channelList, so GetChannel can find it through this
 			// method.
 			newChannel = Generic.Instantiate(newChannel, transform);
 			newChannel.channelId = channelId;
 			newChannel.channelName = channelName;
+			channelList.Add(newChannel);
 
 			return newChannel;
 		}
