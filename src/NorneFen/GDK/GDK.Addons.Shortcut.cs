@@ -803,9 +803,11 @@ namespace NorneFen.GDK
 
             uiSignal.AddSignal(signal);
 
-            // A stacked icon is appended again, so signalList can hold the same UISignal more than
-            // once.
-            signalList.Add(uiSignal);
+            // A stacked icon is already listed, so signalList holds each UISignal only once.
+            if (!signalList.Contains(uiSignal))
+            {
+                signalList.Add(uiSignal);
+            }
             return uiSignal;
         }
     }
