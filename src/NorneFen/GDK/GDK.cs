@@ -277,12 +277,13 @@ namespace NorneFen.GDK
 		}
 
 		/// <summary>
-		/// The dummy echoes the sender and text but leaves ChannelId at zero.
+		/// The dummy echoes the channel, sender and text.
 		/// </summary>
 		public override NorneFen.Network.ResponsePacket NewDummyResponse()
 		{
 			NorneFen.Network.ResponsePacket response = base.NewDummyResponse();
 			ChatMessageResponse responseData = response.packetData as ChatMessageResponse;
+			responseData.ChannelId = ChannelId;
 			responseData.UserId = UserId;
 			responseData.UserName = UserName;
 			responseData.Message = Message;
