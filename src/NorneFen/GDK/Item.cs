@@ -567,8 +567,8 @@ namespace NorneFen.GDK
 			if (serverContainer == itemContainer)
 			{
 				// 같은 컨테이너내에서 이동.
-				if (itemContainer != null && serverItemContainerIndex != itemContainerIndex)
-					itemContainer.SetItem(this, serverItemContainerIndex, out oldItem);
+				if (itemContainer != null && mServerItemContainerIndex != itemContainerIndex)
+					itemContainer.SetItem(this, mServerItemContainerIndex, out oldItem);
 			}
 			else
 			{
