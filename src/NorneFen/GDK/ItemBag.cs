@@ -258,13 +258,13 @@ namespace NorneFen.GDK
             if (itemManager == null)
                 return;
 
-            // The loop stops at the first empty slot, so items after a gap are neither detached
-            // nor removed from ItemManager.
+            // Empty slots are skipped, so items after a gap are still detached and removed from
+            // ItemManager.
             for (int i = 0; i < slots.Count; i++)
             {
                 Item item = slots[i];
                 if (item == null)
-                    return;
+                    continue;
 
                 // The slot is cleared before the item is reset, so the bag no longer holds an item
                 // that has left its container.
@@ -551,10 +551,10 @@ namespace NorneFen.GDK
                         return true;
                     }
 
-                    // The check is made against the item's whole count, not against leftCount. So
-                    // the item is accepted as soon as one stack could take all of it. Otherwise
-                    // leftCount shrinks, but the result still falls back to needing a free slot.
-                    if (itemInstance.itemCount > leftStackableCount)
+                    // The check is made against leftCount, so the item is accepted as soon as the
+                    // stacks seen so far could take all of it. Otherwise leftCount shrinks, and the
+                    // result falls back to needing a free slot.
+                    if (leftCount > leftStackableCount)
                         leftCount -= leftStackableCount;
                     else
                     {
@@ -1060,7 +1060,7 @@ namespace NorneFen.GDK
 
         protected virtual void OnAddedItem(Item itemInstance)
         {
-            if (owner.actor && owner.actor.debug)
+            if (owner && owner.actor && owner.actor.debug)
                 LogMon.Log("ItemBag.OnAddedItem() : Item (" + itemInstance.templateName + ")");
 
             // The item's transform is moved under itemParent, with its local transform reset so it
