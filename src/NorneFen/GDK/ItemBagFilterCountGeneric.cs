@@ -31,6 +31,8 @@ namespace NorneFen.GDK
 					for (int j = 0; j < entry.itemList.Count; j++)
 					{
 						Item entryItem = entry.itemList[j];
+						if (entryItem == null)
+							continue;
 						this.mEntryDict.Add(entryItem.templateId, entry);
 					}
 				}
