@@ -81,7 +81,7 @@ namespace NorneFen.GDK
 		private void OnChangeEquipment(string equipSlot, Item oldItem, Item newItem)
 		{
 			var binderObj = this.GetObjectByIndex(this.enumNameIndexes[equipSlot]) as ItemEquipBinderData;
-			if (newItem)
+			if (newItem && newItem.actor)
 			{
 				newItem.actor.Load();
 			}
@@ -138,7 +138,7 @@ namespace NorneFen.GDK
 				{
 					string equipSlot = this.enumValues.GetValue(i).ToString();
 					var item = ((IItemContainer)itemEquips).GetItem(i);
-					if (item )
+					if (item && this.GetObjectByIndex(i) != null)
 					{
 						this.OnChangeEquipment(equipSlot, null, item);
 					}
