@@ -247,7 +247,7 @@ namespace NorneFen.GDK
                     // and forced into the owner's inventory so it is not left unreachable.
                     if (oldItem && oldItem.owner != null && owner.itemInventory)
                     {
-                        LogMon.LogError("ItemEquipmentsEnum.set_itemList() error : OldItem has owner, Item (" + newItem.debugInfo + "), OldItem (" + oldItem.debugInfo + "), SlotIndex (" + idx + ") in equipments (" + equipName + "," + debugInfo + ") !!!");
+                        LogMon.LogError("ItemEquipmentsEnum.set_itemList() error : OldItem has owner, Item (" + (newItem ? newItem.debugInfo : string.Empty) + "), OldItem (" + oldItem.debugInfo + "), SlotIndex (" + idx + ") in equipments (" + equipName + "," + debugInfo + ") !!!");
                         owner.itemInventory.AddItemForce(oldItem, true, null, "Equipments.FromServer.OldItem", true);
                     }
                 }
