@@ -52,14 +52,12 @@ namespace NorneFen.GDK
 		{
             for (int i = 0; i < itemBags.Length; i++)
             {
-                var itemBag = itemBags[i];
-
                 mTempItemList.Clear();
                 mExtractedItemList.Clear();
 
                 // A consumed upgrade item is removed like a consume item, while a kept one is
                 // extracted so it travels with the sources and comes back on cancel.
-                if (upgradeItem.isValid)
+                if (i == 0 && upgradeItem.isValid)
                 {
                     if (consumeUpgradeItem)
                     {
@@ -69,25 +67,25 @@ namespace NorneFen.GDK
                     }
                     else
                     {
-                        itemBag.FindItems(upgradeItem.templateGuid, mTempItemList);
+                        FindItemsInBags(upgradeItem.templateGuid, itemBags, mTempItemList);
                         ExtractItem(mTempItemList, upgradeItem.itemCount, mExtractedItemList);
                         items.AddRange(mExtractedItemList);
                     }
                 }
 
-                for (int j = 0; j < sourceItems.Count; j++)
+                for (int j = 0; i == 0 && j < sourceItems.Count; j++)
 				{
                     var source = sourceItems[j];
 
                     mTempItemList.Clear();
                     mExtractedItemList.Clear();
-                    itemBag.FindItems(source.templateGuid, mTempItemList);
+                    FindItemsInBags(source.templateGuid, itemBags, mTempItemList);
 
                     ExtractItem(mTempItemList, source.itemCount, mExtractedItemList);
                     items.AddRange(mExtractedItemList);
 				}
 
-                for (int j = 0; j < consumeItems.Count; j++)
+                for (int j = 0; i == 0 && j < consumeItems.Count; j++)
                 {
                     var consume = consumeItems[j];
 
@@ -99,6 +97,17 @@ namespace NorneFen.GDK
                 }
             }
 		}
+
+        private void FindItemsInBags(Guid templateId, ItemBag[] itemBags, List<Item> resultItems)
+        {
+            var bagItems = new List<Item>();
+            for (int i = 0; i < itemBags.Length; i++)
+            {
+                bagItems.Clear();
+                itemBags[i].FindItems(templateId, bagItems);
+                resultItems.AddRange(bagItems);
+            }
+        }
 
         /// <summary>
         /// Collects up to itemCount from the given stacks into resultItems in list order. If the
@@ -206,7 +215,7 @@ namespace NorneFen.GDK
 
             if (upgradeItem.isValid)
             {
-                var result = RemoveItemsInBags("ExchangeItem.Upgrade", upgradeItem.templateGuid, 1, itemBags);
+                var result = RemoveItemsInBags("ExchangeItem.Upgrade", upgradeItem.templateGuid, upgradeItem.itemCount, itemBags);
                 if (result != 0)
                     return null;
             }
