@@ -93,7 +93,7 @@ namespace NorneFen.GDK
             // changes.
             if (mItem) mItem.onChangeEquipments.Remove(OnChangeEquipped);
 
-            mItem = (actorRes.actor ? actorRes.actor.item : null);
+            mItem = (actorRes && actorRes.actor ? actorRes.actor.item : null);
 
             if (mItem) mItem.onChangeEquipments.Add(OnChangeEquipped);
 
