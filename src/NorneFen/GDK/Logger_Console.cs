@@ -79,11 +79,12 @@ namespace NorneFen.GDK
 		}
 
 		/// <summary>
-		/// Exceptions skip both the logLevel filter and the instance check that the other overload
-		/// makes.
+		/// Exceptions skip the logLevel filter that the other overload makes.
 		/// </summary>
 		public void _Log(System.Exception exception, Object context)
 		{
+			if (!ConsoleManager.instance) return;
+
 			for (int i = 0; i < consoleTypes.Count; ++i)
 			{
 				var consoleName = consoleTypes[i].consoleName;
