@@ -85,6 +85,8 @@ namespace NorneFen.GDK
             mOriginRect = rectTransform.rect;
             // The rect is centred on its parent so MoveTo can scroll it by setting its local
             // position.
+            rectTransform.anchorMin = Vector2.one / 2;
+            rectTransform.anchorMax = Vector2.one / 2;
             rectTransform.anchoredPosition = Vector2.one / 2;
             rectTransform.sizeDelta = mOriginRect.size;
             rectTransform.localPosition = Vector3.zero;
@@ -522,8 +524,11 @@ namespace NorneFen.GDK
                 }
                 else
                 {
-                    // Info whose map is already gone is removed here by hand, but stays in
-                    // mapInfoList.
+                    // Info whose map is already gone is removed here by hand, from both
+                    // mapInfoList and mapInfoDict.
+                    mapObject.mapInfoDict.Remove(mapInfo.map);
+                    mapObject.mapInfoList.RemoveAt(i);
+                    i--;
                     if (mapInfo.mapIcon) UIManager.Destroy(mapInfo.mapIcon.gameObject);
                     ObjectPoolManager.Return(mapInfo);
                 }
