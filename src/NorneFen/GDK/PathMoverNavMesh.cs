@@ -139,9 +139,12 @@ namespace NorneFen.GDK
             
             if(this.hasStartPosition)
             {
-                // Warp does nothing while the agent is disabled, but the flag is still cleared, so
-                // the start position is lost.
-                this.Warp(this.startPosition);
+                // Warp does nothing while the agent is disabled, so the transform is then set
+                // directly.
+                if(!this.Warp(this.startPosition))
+                {
+                    this.SetStartPosition();
+                }
 
                 this.hasStartPosition = false;
             }
@@ -158,7 +161,10 @@ namespace NorneFen.GDK
 
             if(this.hasStartPosition)
             {
-                this.Warp(this.startPosition);
+                if(!this.Warp(this.startPosition))
+                {
+                    this.SetStartPosition();
+                }
 
                 this.hasStartPosition = false;
             }
