@@ -92,7 +92,7 @@ namespace NorneFen.GDK
                         continue;
                     }
 
-                    idList.Add(new GuidList(this.characterList[i].instanceId));
+                    idList.Add(new GuidList(this.characterList[i].instanceId, this.characterList[i].templateId));
                 }
                 
                 return idList.ToArray();
