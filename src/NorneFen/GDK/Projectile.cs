@@ -284,7 +284,7 @@ namespace NorneFen.GDK
                     targetPos = target.slots.transform.position + targetOffset;
             }
             else
-                targetPos += targetOffset;
+                targetPos = target.position + targetOffset;
 
             transform.LookAt(targetPos);
 
@@ -364,6 +364,7 @@ namespace NorneFen.GDK
                 mTailPosition += dir * tailMinDistance;
                 distance -= tailMinDistance;
 
+                mTailParticles.transform.position = mTailPosition;
                 mTailParticles.Emit(tailEmitCount);
             }
         }
