@@ -371,14 +371,15 @@ namespace NorneFen.GDK
                 UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(additiveSceneLevel);
             }
 
-            // SceneRes is kept after this, so isLoaded stays true and a later LoadSceneAsync
-            // returns at once.
+            // SceneRes is released after the unload notifications, so isLoaded becomes false and a
+            // later LoadSceneAsync loads again.
             Unloaded();
 
             // Scene.onUnloaded
             onUnloaded.Invoke(this);
 
             sceneResRef.UnloadResource();
+            mSceneRes = null;
             loadingProgress = 0;
         }
 
@@ -654,10 +655,10 @@ namespace NorneFen.GDK
         {
             BuildGrid();
 
-            // The span used is radius/2 to each side. For example, radius 10 covers 5 units out
-            // from position, so nearby cells come from half the radius.
-            var min = GetIndex(new Vector3(position.x - radius / 2, position.y, position.z - radius / 2));
-            var max = GetIndex(new Vector3(position.x + radius / 2, position.y, position.z + radius / 2));
+            // The span used is radius to each side. For example, radius 10 covers 10 units out
+            // from position, so nearby cells come from the full radius.
+            var min = GetIndex(new Vector3(position.x - radius, position.y, position.z - radius));
+            var max = GetIndex(new Vector3(position.x + radius, position.y, position.z + radius));
             for (int x = min.x; x <= max.x; ++x)
             {
                 for (int z = min.z; z <= max.z; ++z)
