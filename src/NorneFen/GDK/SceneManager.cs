@@ -150,7 +150,7 @@ namespace NorneFen.GDK
             // A later overlapping load may have replaced loadingScene; in that case it is left for
             // that load to clear.
             if (loadingScene != sceneInstance)
-                LogMon.LogWarning(string.Format("SceneManager.ProcessLoadSceneAsync() warning : loadinScene({0}) is not same as sceneInstance({1}) !!!", loadingScene.templateName, sceneInstance.templateName));
+                LogMon.LogWarning(string.Format("SceneManager.ProcessLoadSceneAsync() warning : loadinScene({0}) is not same as sceneInstance({1}) !!!", loadingScene ? loadingScene.templateName : "NULL", sceneInstance.templateName));
             else
                 loadingScene = null;
 
@@ -230,6 +230,17 @@ namespace NorneFen.GDK
                 mObjectDict.Add(item.objectName, item);
 
             base.Add(item);
+        }
+
+        public new bool Remove(ISceneObject item)
+        {
+            if (!base.Remove(item))
+                return false;
+
+            ISceneObject named;
+            if (!string.IsNullOrEmpty(item.objectName) && mObjectDict.TryGetValue(item.objectName, out named) && named == item)
+                mObjectDict.Remove(item.objectName);
+            return true;
         }
 
         public ISceneObject GetByName(string objectName)
@@ -780,16 +791,17 @@ namespace NorneFen.GDK
                 if (!IsWalkable(position))
                     continue;
 
-                // A height hit returns at once with the position still in local space, so the
-                // TransformPoint and IsAccessible steps below run only for picks whose height
-                // lookup failed.
-                if (CheckHeight(ref position))
-                    return position;
+                // A pick needs a height hit; it is then moved to world space and checked for
+                // accessibility before it is returned.
+                if (!CheckHeight(ref position))
+                    continue;
 
                 position = transform.TransformPoint(position);
 
                 if (pathFinder && !pathFinder.IsAccessible(position))
                     continue;
+
+                return position;
             }
 
             // After 50 failed tries the caller gets 'from' back unchanged, with no height
