@@ -123,6 +123,21 @@ namespace Game.Tests
 			Assert.True(Find(Hero.itemInventory, ItemCatalogue.ArmorId).isUnknown);
 			Assert.Equal(3, Find(Hero.itemInventory, ItemCatalogue.OreId).itemCount);
 		}
+
+		[Fact]
+		public void APotionShortcutTakenOutOfItsCellCanBePlacedBackAndUsed()
+		{
+			NorneFen.GDK.ShortcutSlots bar = Hero.shortcutSlotsHP;
+			NorneFen.GDK.IShortcutItem potion = bar.GetItem(0);
+			NorneFen.GDK.IShortcutItem old;
+			Assert.True(bar.SetItem(null, 0, true, out old));
+
+			Assert.True(bar.SetItem(potion, 0, true, out old));
+			Hero.pointContainer.HP = 20f;
+			int potions = Hero.itemInventory.GetItemCount(new Guid(Items.PotionId));
+			Play(20, "tap BtnInventory", "wait 5", "tap BtnPotion", "wait 1", "tap BtnClose");
+			Assert.Equal(potions - 1, Hero.itemInventory.GetItemCount(new Guid(Items.PotionId)));
+		}
 	
 		[Fact]
 		public void AnUnknownItemIsIdentifiedForItsPriceAndRefusedWithoutIt()

@@ -365,7 +365,15 @@ namespace NorneFen.GDK
             for (int row = 0; row < rows; row++)
             {
                 for (int column = 0; column < columns; column++)
-                    RemovedItem(mSlots[row, column]);
+                {
+                    var slot = mSlots[row, column];
+                    if (slot.shortcutItem == null)
+                        continue;
+
+                    RemovedItem(slot);
+                    slot.shortcutItem._RemoveShortcut(slot);
+                    mSlots[row, column].shortcutItem = null;
+                }
             }
         }
 		#endregion
@@ -451,10 +459,10 @@ namespace NorneFen.GDK
 
             if (oldItem != null)
             {
-                oldItem._RemoveShortcut(mSlots[row, column]);
                 // RemovedItem must run after the item field is read, as it uses the old item still
                 // held in the slot.
                 RemovedItem(mSlots[row, column]);
+                oldItem._RemoveShortcut(mSlots[row, column]);
             }
 
             mSlots[row, column].shortcutItem = item;
