@@ -361,6 +361,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnUpgradeFinishedWhileTheLastLevelIsStoredIsNotLost()
+		{
+			House house = EnterVillage().house;
+			Play(10, "tap BtnBuild", "wait 2", "tap BtnFinishHouse", "wait 2");
+			Assert.Equal(1, house.upgradeLevel);
+
+			// The new level is stored a second after an upgrade ends; a second upgrade ends before that.
+			house.upgradeDuration = 1f;
+			Play(120, "tap BtnUpgradeHouse", "wait 2", "tap BtnFinishHouse", "tap BtnUpgradeHouse", "wait 2", "tap BtnFinishHouse", "wait 90");
+			Assert.Equal(3, house.upgradeLevel);
+		}
+
+		[Fact]
 		public void AnNPCTakesTheSlotAndItsUpgradeIsCancelledOrFinishedNow()
 		{
 			NPCSlot slot = EnterVillage().npcSlot;

@@ -26,6 +26,8 @@ namespace NorneFen.GDK
         /// is set to 0.
         /// </summary>
         private int mUpgradeLevel = 1;
+        // Level waiting in ProcessUpgrade to be stored, or -1 when none is pending.
+        private int mPendingUpgradeLevel = -1;
         [SerializeField] private int _maxUpgradeLevel = 1;
         /// <summary>
         /// Indexed by level: entry 0 is the build time, entry n the time to go from level n to n+1.
@@ -98,6 +100,7 @@ namespace NorneFen.GDK
                 // The setter never stores the value itself; ProcessUpgrade does after a delay, so
                 // reading upgradeLevel right after assignment still returns the old level.
                 StopCoroutine("ProcessUpgrade");
+                mPendingUpgradeLevel = value;
                 StartCoroutine("ProcessUpgrade", value);
 
                 this.MakeDirty();
@@ -256,12 +259,12 @@ namespace NorneFen.GDK
                 isBuilding = false;
                 // Build completion moves level 0 to 1 through the setter, which starts the delayed
                 // model reload.
-                upgradeLevel++;
+                upgradeLevel = (mPendingUpgradeLevel >= 0 ? mPendingUpgradeLevel : mUpgradeLevel) + 1;
             }
             else if (timer.timerName == "Upgrade")
             {
                 isUpgrading = false;
-                upgradeLevel++;
+                upgradeLevel = (mPendingUpgradeLevel >= 0 ? mPendingUpgradeLevel : mUpgradeLevel) + 1;
             }
         }
 
@@ -320,6 +323,7 @@ namespace NorneFen.GDK
             // Written to the field directly to avoid re-entering the setter and restarting this
             // coroutine.
             mUpgradeLevel = level;
+            mPendingUpgradeLevel = -1;
             
             this.UpdateData("upgradeLevel", upgradeLevel);
             this.UpdateData("displayName", displayName);
