@@ -64,13 +64,12 @@ namespace NorneFen.GDK
     }
     
     /// <summary>
-    /// Built without a type, so reflection looks at object and finds no Move or Attack member; the
-    /// fields here are not reached through it.
+    /// Fields are matched to TestActionDefault values by name through reflection on TestActionDefaultSet.
     /// </summary>
     public class TestActionDefaultSet : ActionSetEnum<TestActionDefault>
     {
         public static EnumDelegates<object, ActionBase, TestActionDefault> _delegates =
-            new EnumDelegates<object, ActionBase, TestActionDefault>();
+            new EnumDelegates<object, ActionBase, TestActionDefault>(typeof(TestActionDefaultSet));
         
         public override EnumDelegates<object, ActionBase, TestActionDefault> delegates { get { return _delegates; } }
         
