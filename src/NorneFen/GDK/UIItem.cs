@@ -64,9 +64,11 @@ namespace NorneFen.GDK
 
             itemShortcut.onChangeItemCount.Remove(OnChangeItemShortCount);
 
-            // Plain field reset skips OnChangeItemBag, so the shortcut still points to the old
+            // Clearing the bag through OnChangeItemBag also detaches the shortcut from the old
             // bag.
+            ItemBag oldItemBag      = mItemBag;
             mItemBag                = null;
+            OnChangeItemBag(oldItemBag);
             mItemCount              = -1;
             mItemDeltaCountInBag    = 0;
             mNeedCount              = 0;
