@@ -72,6 +72,7 @@ namespace NorneFen.GDK
             {
                 mUiItem.item = (exchangeData == null || exchangeData.targetItem == null) ? null : exchangeData.targetItem.item;
             }
+            RefreshSelected();
         }
 
         /// <summary>
