@@ -70,6 +70,7 @@ namespace NorneFen.GDK
             if (mUiItem) 
             {
                 mUiItem.onClickTemplate.Remove(OnClickUIItem);
+                UIManager.Destroy(mUiItem.gameObject);
                 mUiItem = null;
             }
         }
@@ -96,7 +97,7 @@ namespace NorneFen.GDK
                 if (mUiItem) mUiItem.onClickTemplate.Add(OnClickUIItem);
             }
 
-            // The template is only released here, not destroyed, since its parent may not be this
+            // The template is destroyed when the cell is released, since its parent may not be this
             // cell.
             if (mUiItem)
             {
