@@ -78,6 +78,11 @@ namespace NorneFen.GDK
 
         protected override void OnDestroy()
         {
+            if (mItemExchangeSlots)
+            {
+                mItemExchangeSlots.onChangeSlot.Remove(OnChangeSlot);
+                mItemExchangeSlots.onChangeSlots.Remove(OnChangeSlots);
+            }
             base.OnDestroy();
         }
 
