@@ -125,13 +125,18 @@ namespace NorneFen.GDK
 		}
 
 		/// <summary>
-		/// Any pending duration timer for this affectee is dropped from the map along with the
-		/// link. The timer is not stopped here.
+		/// Any pending duration timer for this affectee is stopped and dropped from the map along
+		/// with the link.
 		/// </summary>
 		public static void _RemoveAffectee(this IValueContainerBase container, IValueContainerBase affectee)
 		{
 			if (container.debug)
 				container.DebugRemoveAffectee();
+
+			ValueTimer oldTimer = null;
+			container.timers.TryGetValue(affectee, out oldTimer);
+			if (oldTimer != null && TimerManager.instance)
+				TimerManager.instance.RemoveTimer(oldTimer);
 
 			container.timers.Remove(affectee);
 			container.affectees.Remove(affectee);
@@ -306,11 +311,17 @@ namespace NorneFen.GDK
 			{
 				// Once the last affector is removed, an affectee reverts to its reset state. A
 				// container that was never affected keeps its values.
+				bool reverted = container.isAffectee && (container.dirty || force);
 				if (container.isAffectee)
 					container.Reset();
 
 				container.dirty = false;
 				container.updating = false;
+				if (reverted)
+				{
+					container.SetDirtyAffectees();
+					container.UpdateData();
+				}
 				return;
 			}
 
