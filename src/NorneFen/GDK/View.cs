@@ -36,8 +36,8 @@ namespace NorneFen.GDK
 		}
 
 		/// <summary>
-		/// Setting this moves the view between controllers. The old controller's RemoveView(this)
-		/// uses destroy = true, so the instance is also removed through ViewManager.
+		/// Setting this moves the view between controllers. When cleared to null, the old controller's
+		/// RemoveView uses destroy = true, so the instance is also removed through ViewManager.
 		/// </summary>
 		public ViewController controller
 		{
@@ -56,7 +56,7 @@ namespace NorneFen.GDK
 				mController = value;
 
 				if (old)
-					old.RemoveView(this);
+					old.RemoveView(this, !mController);
 
 				if (mController)
 					mController.AddView(this);
