@@ -406,12 +406,12 @@ namespace NorneFen.Grid {
           LogMon.LogError("Grid.set_currentPage error : row/column are both pageable !!!", this);
           return;
         }
-        // The +0.5 aims the camera at the middle of the page's span rather than at its first row
-        // or column.
+        // The -0.5 on the 1-based page aims the camera at the middle of the page's span rather
+        // than at its first row or column.
         if (mRowPageable)
-          MoveToItem(mRowsInPage * (currentPage + 0.5F), 0.0F, true);
+          MoveToItem(mRowsInPage * (currentPage - 0.5F), 0.0F, true);
         else
-          MoveToItem(0.0F, mColumnsInPage * (currentPage + 0.5F), true);
+          MoveToItem(0.0F, mColumnsInPage * (currentPage - 0.5F), true);
       }
     }
 
@@ -1069,7 +1069,7 @@ namespace NorneFen.Grid {
     public void MoveToWorldPosition(Vector3 position, bool immediate, bool freeMove, float duration) {
       if (!gridCamera)
         return;
-      MoveToPosition(mCameraTransform.parent.InverseTransformPoint(position), immediate, freeMove, duration);
+      MoveToPosition(mTemplateTransform.parent.InverseTransformPoint(position), immediate, freeMove, duration);
     }
     public void MoveToPosition(Vector3 position, bool immediate, float duration = -1) {
       MoveToPosition(position, immediate, false, duration);
@@ -1282,7 +1282,7 @@ namespace NorneFen.Grid {
     public void OnMovePad(Vector2 dragDelta, Vector2 dragSum) {
       // Pad deltas are scaled by 1.5 times the scroll range.
       Vector3 delta = new Vector3(-dragDelta.x * mScrollWorldBounds.size.x * 1.5F, -dragDelta.y * mScrollWorldBounds.size.y * 1.5F, 0.0F);
-      MoveToPosition(mCameraTransform.localPosition + delta, true, 0.0F);
+      MoveToPosition(mTemplateTransform.parent.InverseTransformPoint(mCameraTransform.position + delta), true, 0.0F);
     }
 
     public virtual void OnDragMover(GridItem mover, Vector2 delta) {
@@ -1374,9 +1374,13 @@ namespace NorneFen.Grid {
       return spawn;
     }
     /// <summary>
-    /// The mover stays in mMoverDict under its cell after removal.
+    /// The mover is also removed from mMoverDict under its cell.
     /// </summary>
     public void RemoveMover(GridItem mover) {
+      List<GridItem> cellMovers;
+      if (mMoverDict.TryGetValue(MakeULong(mover.row, mover.column), out cellMovers)) {
+        cellMovers.Remove(mover);
+      }
       mover.itemData._ReleaseItem();
       mover._ReleaseItem();
       mMovers.Remove(mover);
