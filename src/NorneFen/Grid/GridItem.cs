@@ -179,9 +179,10 @@ namespace NorneFen.Grid
 
         protected virtual void Awake()
         {
+            bool childrenCollected = mSetup;
             Setup();
 
-            for (int i = 0; i < transform.childCount; ++i)
+            for (int i = 0; !childrenCollected && i < transform.childCount; ++i)
             {
                 Transform t = transform.GetChild(i);
                 mOriginChildren.Add(t);
@@ -196,7 +197,12 @@ namespace NorneFen.Grid
         /// </summary>
         public void _InitItem(Grid list, GridItemData itemData)
         {
-            if (!mSetup) Setup();
+            if (!mSetup)
+            {
+                Setup();
+                for (int i = 0; i < transform.childCount; ++i)
+                    mOriginChildren.Add(transform.GetChild(i));
+            }
 
             mGrid = list;
             mItemData = itemData;
@@ -468,8 +474,9 @@ namespace NorneFen.Grid
                 float dMin = Mathf.Min(0.0f, d);
                 float dMax = Mathf.Max(0.0f, d);
 
-                mDraggingBuffer.x = mDraggingBuffer.x > 0.0f ? dMax : dMin;
-                mDraggingOffset.x = -(mDraggingBuffer.x > 0.0f ? dMin : dMax);
+                bool positive = mDraggingBuffer.x > 0.0f;
+                mDraggingBuffer.x = positive ? dMax : dMin;
+                mDraggingOffset.x = -(positive ? dMin : dMax);
             }
 
             if (mDraggingBuffer.y * mDraggingOffset.y < 0.0f)
@@ -483,8 +490,9 @@ namespace NorneFen.Grid
                 float dMin = Mathf.Min(0.0f, d);
                 float dMax = Mathf.Max(0.0f, d);
 
-                mDraggingBuffer.y = mDraggingBuffer.y > 0.0f ? dMax : dMin;
-                mDraggingOffset.y = -(mDraggingBuffer.y > 0.0f ? dMin : dMax);
+                bool positive = mDraggingBuffer.y > 0.0f;
+                mDraggingBuffer.y = positive ? dMax : dMin;
+                mDraggingOffset.y = -(positive ? dMin : dMax);
             }
         }
 
