@@ -47,8 +47,8 @@ namespace NorneFen.Grid
 
         public void RequestSyncList(int index)
         {
-            // With requestCount 20, index 45 gives 5.
-            index = index % requestCount;
+            // With requestCount 20, index 45 gives 40.
+            index = index - index % requestCount;
 
             if (IsRequestingList(index))
                 return;
