@@ -232,6 +232,7 @@ namespace NorneFen.IAP //@
 					continue;
 				mProductDict.Add(productList[i].productId, productList[i]);
 			}
+			SetupCurrencyDict();
 		}
 
 		protected virtual void Start()
