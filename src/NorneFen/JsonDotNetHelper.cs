@@ -162,6 +162,7 @@ namespace NorneFen
                 LogMon.LogWarning("DotNetJsonHelper.AddJsonConverter() warning : already added JsonConverter (" + jsonConverter.GetType().Name + ") !!!");
             }
             mJsonConverterList.Add(jsonConverter);
+            mSerializer_Default.Reset();
             mSerializer_Network.Reset();
             mSerializer_Observable.Reset();
         }
