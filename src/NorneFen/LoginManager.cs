@@ -429,9 +429,9 @@ namespace NorneFen
                 return false;
 
             // No more than maxLoginUser saved users are restored, and users already logged in or
-            // logging in are skipped. When maxLoginUser is 0 or less, the `i < maxLoginUser` test
-            // means none are tried.
-            for (int i = 0; i < lastLoginUserList.Count && i < maxLoginUser; ++i)
+            // logging in are skipped. When maxLoginUser is 0 or less, there is no limit and all
+            // saved users are tried.
+            for (int i = 0; i < lastLoginUserList.Count && (maxLoginUser <= 0 || i < maxLoginUser); ++i)
             {
                 LoginUser user = lastLoginUserList[i];
                 if (user.loginStatus != LoginStatus.LoggedIn && user.loginStatus != LoginStatus.LoggingIn)
