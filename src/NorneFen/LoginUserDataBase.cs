@@ -115,8 +115,15 @@ namespace NorneFen
 			if (string.IsNullOrEmpty(KEY) || loginUser == null)	return false;
 
 			BeginLoading();
-			bool	result = LoadData(KEY, DataStorageManager.instance.LoadString(loginUser, KEY));
-			EndLoading();
+			bool	result;
+			try
+			{
+				result = LoadData(KEY, DataStorageManager.instance.LoadString(loginUser, KEY));
+			}
+			finally
+			{
+				EndLoading();
+			}
 
 			return result;
 		}
@@ -130,13 +137,19 @@ namespace NorneFen
 			if (!storageValue.isValid)	return true;
 
 			BeginLoading();
-			if (debugLog)
+			try
 			{
-				LogMon.Log("LoginUserDataBase.LoadData() : \n" + storageValue.dataString);
-			}
+				if (debugLog)
+				{
+					LogMon.Log("LoginUserDataBase.LoadData() : \n" + storageValue.dataString);
+				}
 
-			JsonDotNetHelper.FromJToken(this, storageValue.dataValue);
-			EndLoading();
+				JsonDotNetHelper.FromJToken(this, storageValue.dataValue);
+			}
+			finally
+			{
+				EndLoading();
+			}
 			return true;
 		}
 	}
