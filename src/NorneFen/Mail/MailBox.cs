@@ -195,7 +195,7 @@ namespace NorneFen.Mail
 
 					Mail.onDeleteMail.Invoke(data);
 					if (destroy)
-						GameObject.Destroy(data);
+						GameObject.Destroy(data.gameObject);
 
 					break;
 				}
