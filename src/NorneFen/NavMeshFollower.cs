@@ -59,7 +59,7 @@ namespace NorneFen
                 agent.destination = target.position;
                 agent.Resume();
             }
-            else
+            else if (!agent.pathPending && agent.remainingDistance <= agent.stoppingDistance)
             {
                 agent.Stop();
             }
