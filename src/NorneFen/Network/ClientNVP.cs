@@ -167,6 +167,10 @@ namespace NorneFen.Network
 			if (packetSet.sentTime == 0)
 				return true;
 
+			// A set that was already sent is sent again only after packetDelay seconds.
+			if (Time.time - packetSet.sentTime < packetDelay)
+				return false;
+
 			for (int i = 0 ; i < packetSet.packetUnits.Count ; i++)
 			{
 				if (packetSet.packetUnits [i].IsExpired(true))
@@ -184,10 +188,6 @@ namespace NorneFen.Network
 				drop= true;
 				return false;
 			}
-
-			// A set that was already sent is sent again only after packetDelay seconds.
-			if (Time.time - packetSet.sentTime < packetDelay)
-				return false;
 
 			return true;
 		}
@@ -360,7 +360,7 @@ namespace NorneFen.Network
 			string	jsonString = packetSet.responseText;
 			// The response must be a JSON array with one object per packet; any other shape fails
 			// the whole batch.
-			List<object>	jsonObject = Newtonsoft.Json.JsonConvert.DeserializeObject<List<object>>(jsonString);
+			List<object>	jsonObject = Json.Deserialize(jsonString) as List<object>;
 			if (jsonObject == null)
 			{
 				LogMon.LogError("ClientNVP.OnReceive() error : can't parse packet '" + packetSet.responseText + "' !!!");
@@ -377,9 +377,9 @@ namespace NorneFen.Network
 					continue;
 				}
 
-				// ret becomes false when a reply entry was handled, so ret stays true only if no
-				// entry was handled.
-				if (OnReceive(packetSet, data))
+				// ret becomes false when a reply entry is not an object or is not handled, so ret
+				// stays true only if every entry was handled.
+				if (!OnReceive(packetSet, data))
 					ret = false;
 			}
 
