@@ -378,7 +378,7 @@ namespace NorneFen.Network
 				{
 					mBackgroundTimer.Stop();
 					mBackgroundTimer.Reset();
-	        		PhotonNetwork.Disconnect();
+					clientPeer.Disconnect();
 					return false;
 				}
 
