@@ -37,7 +37,7 @@ namespace NorneFen.Network
             var pk = base.NewDummyResponse();
 			var pd = pk.packetData as FindUserResponse;
 			pd.UserId = System.Guid.Empty;
-			pd.userSnsInfo = null;
+			pd.userSnsInfo.Clear();
 			pd.FindResult = FindUserResult.NotFound;
             return pk;
         }
