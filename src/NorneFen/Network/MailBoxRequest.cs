@@ -132,6 +132,11 @@ namespace NorneFen.Network
 			}
 
 			var mailBox = MailManager.instance.GetMailBox(owner);
+			if (mailBox == null)
+			{
+				LogMon.LogWarning(string.Format("MailBoxResponse.OnPostReceive() warning : mailbox not found !!!\n{0}", this.ToJson(true)));
+				return;
+			}
 			// Loads the mail map into the owner's mailbox.
 			mailBox.FromDict(MailDatas);
 		}
