@@ -544,7 +544,7 @@ public void RensendRequests()
 		// This relies on entries being appended in roughly send-time order.
 		if (packet.sendTime + resendRequestDelay > Time.unscaledTime)
 			break;
-		if (!LoginManager.instance.isLoggedIn && packet.packetData.needAuthentication)
+		if (LoginManager.instance && !LoginManager.instance.isLoggedIn && packet.packetData.needAuthentication)
 			continue;
 		mResendRequestPacketList.RemoveAt(i--);
 		SendRequest(packet);
@@ -609,9 +609,9 @@ public static LogType systemLogLevel
 bool ILogger._loggerEnabled { get { return isConnected; } }
 void ILogger._Log(LogType logType, string condition, string stackTrace)
 {
-	// Compares the enum values of LogType directly. A log is sent when its value is not below
-	// systemLogLevel.
-	if (systemLogLevel <= logType)
+	// Compares the enum values of LogType directly. A log is sent when its value is not above
+	// systemLogLevel, and exceptions are always sent.
+	if (logType == LogType.Exception || logType <= systemLogLevel)
 		SystemLogRequest.Send(LoginManager.instance ? LoginManager.instance.selfUserId : Guid.Empty, NetworkSystemLog.FromLogType(logType), condition, stackTrace);
 }
 protected virtual void AddSystemLogger()
