@@ -251,6 +251,10 @@ namespace NorneFen.Network {
 				// The room must already be known locally. Only the member is created on demand
 				// from its type, instance and template ids.
 				var room = GDK.RoomManager.instance.GetInstance(RoomInstanceId);
+                if (room == null) {
+                    LogMon.LogError($"JoinRoomResponse.OnPostReceive() error : can't find room instance({RoomInstanceId})");
+                    return;
+                }
                 // A result that does not implement IRoomMember turns into null through the "as"
                 // cast and is reported as an error.
                 var member = TemplateInstanceExtension.GetOrCreateTemplateInstance(MemberTemplateType, MemberInstanceId, MemberTemplateId) as GDK.IRoomMember;
@@ -366,6 +370,10 @@ namespace NorneFen.Network {
 
 			if (Result == RoomRequestResult.Success) {
 				var room = GDK.RoomManager.instance.GetInstance(RoomInstanceId);
+                if (room == null) {
+                    LogMon.LogWarning($"LeaveRoomResponse.OnPostReceive() warning : can't find room instance({RoomInstanceId})");
+                    return;
+                }
                 var member = TemplateInstanceExtension.GetOrCreateTemplateInstance(MemberTemplateType, MemberInstanceId, MemberTemplateId) as GDK.IRoomMember;
                 if (member == null) {
                     LogMon.LogWarning($"LeaveRoomResponse.OnPostReceive() warning : can't get member type({MemberTemplateType}), instance({MemberInstanceId}), template({MemberTemplateId}) in room({room.debugInfo})");
