@@ -142,6 +142,9 @@ namespace NorneFen.Network
 			// Clock and asset bundle sizes are only set on a successful reply.
 			if (response.errorCode == NetworkErrorCode.OK)
 			{
+				if (ServerTime == DateTime.MinValue)
+					ServerTime = DateTime.UtcNow;
+
 				// An Unspecified kind cannot be converted safely, so the clock is left
 				// uninitialized.
 				if (ServerTime.Kind == DateTimeKind.Unspecified)
