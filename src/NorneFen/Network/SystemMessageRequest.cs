@@ -15,9 +15,13 @@ namespace NorneFen.Network
 		public override bool needAuthentication { get { return false; } }
 
 		//--------------------------------------------------------------------------------
+		public Guid UserId;
+
+		//--------------------------------------------------------------------------------
 		public override void Clear()
 		{
 			base.Clear();
+			UserId = Guid.Empty;
 		}
 
 		//--------------------------------------------------------------------------------
@@ -26,9 +30,10 @@ namespace NorneFen.Network
 		//--------------------------------------------------------------------------------
 		public static void Send(Guid userId, SystemOperation operation, Dictionary<string, object> operationValues, Action<RequestPacket, ResponsePacket> onResponse)
 		{
-			// The parameters are not copied into the packet; the request carries no fields.
+			// The parameters are not sent; only the user id is kept locally on the request.
 			var packet = ManagerBase<NetworkManager>.instance.NewRequestPacket(typeof(SystemMessageRequest), onResponse);
 			var request = packet.packetData as SystemMessageRequest;
+			request.UserId = userId;
 			ManagerBase<NetworkManager>.instance.SendRequest(packet);
 		}
 
@@ -62,7 +67,7 @@ namespace NorneFen.Network
 		public SystemMessageResponse() { }
 
 		//--------------------------------------------------------------------------------
-		public Guid RequestUserId { get { return (requestPacket.packetData as SystemRequest).UserId; } }
+		public Guid RequestUserId { get { return (requestPacket.packetData as SystemMessageRequest).UserId; } }
 
 		//--------------------------------------------------------------------------------
 		public override void Clear()
