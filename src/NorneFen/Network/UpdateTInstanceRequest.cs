@@ -105,8 +105,8 @@ namespace NorneFen.Network
 			var data = response.packetData as UpdateTInstanceResponse;
 			{
 				data.TemplateType = request.TemplateType;
-				// Reads the slot filled by dataContainers; it is null until that getter has run.
-				data.InstanceId = (mDataContainers[0] as ITemplateInstanceBase).instanceId;
+				// Takes the instance id carried by the request itself.
+				data.InstanceId = request.InstanceId;
 			}
 			return response;
 		}
