@@ -86,7 +86,9 @@ namespace NorneFen
 		{
 			ClearNetworkFlags();
 
+			loadTime = 0;
 			loadedTime = 0;
+			saveTime = 0;
 			savedTime = 0;
 			dirtyTime = 0;
 			savingCount = 0;
