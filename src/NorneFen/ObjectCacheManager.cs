@@ -614,16 +614,14 @@ namespace NorneFen
                     {
                         CachedObject cached = cache.readyObjects[m];
                         if (!cached) continue;
-                        // This calls the static Destroy(GameObject) via implicit conversion only
-                        // if one exists; as written it passes the component, which resolves to
-                        // Object.Destroy on the component itself.
-                        Destroy(cached);
+                        // The whole copy GameObject is destroyed, not only its CachedObject
+                        // component.
+                        WillDestroy(cached.gameObject);
+                        Object.Destroy(cached.gameObject);
                     }
 
-                    // RemoveCache already disposes the cache, so the Dispose on the next line
-                    // returns it to the pool a second time.
+                    // RemoveCache also disposes the cache.
                     RemoveCache(n--);
-                    cache.Dispose();
                 }
             }
         }
