@@ -83,7 +83,7 @@ namespace NorneFen.SNS {
                 mUiSnsUser = UIManager.instance.InstantiateUiTemplate<UISNSUser>(uiTemplateType, uiTemplateParent?uiTemplateParent:transform);
                 if (!mUiSnsUser)
                     LogMon.LogError("UISNSFriendListItem.InitItem() error : UIManager.InstantiateUiTemplate() failed (" + uiTemplateType + ") !!!", null);
-                mUiSnsUser.onClickedUser.Add(OnClickUser);
+                else mUiSnsUser.onClickedUser.Add(OnClickUser);
             }
             RefreshItem();
         }
