@@ -28,6 +28,10 @@ namespace NorneFen.SNS {
             SNSManager.onChangeLoginStatus.Add(OnChangeSNSLogin);
         }
 
+        protected virtual void OnDestroy() {
+            SNSManager.onChangeLoginStatus.Remove(OnChangeSNSLogin);
+        }
+
         protected virtual void OnChangeSNSLogin(ISNSPlatformBase snsPlatform) {
             // Login changes for other platforms are ignored.
             if (this.snsPlatform != snsPlatform) return;
