@@ -82,7 +82,7 @@ namespace NorneFen
 				platformComponents.Clear();
 				// Searches inactive children too, but keeps only behaviours whose enabled flag is
 				// set.
-				MonoBehaviour[] components = GetComponentsInChildren(typeof(ISNSPlatformBase), true) as MonoBehaviour[];
+				MonoBehaviour[] components = Array.ConvertAll(GetComponentsInChildren(typeof(ISNSPlatformBase), true), c => c as MonoBehaviour);
 				for (int i = 0; i < components.Length; ++i)
 				{
 					if (components[i].enabled)
@@ -126,9 +126,9 @@ namespace NorneFen
 
 				if (initializeOnStart)
 				{
-					for (int i = 0; i < platformDict.Count; ++i)
+					for (int i = 0; i < platformList.Count; ++i)
 					{
-						ISNSPlatformBase sns = platformComponents[i] as ISNSPlatformBase;
+						ISNSPlatformBase sns = platformList[i];
 						if (sns != null && sns.isEnabled)
 						{
 							sns.Initialize();
