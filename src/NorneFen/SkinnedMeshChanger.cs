@@ -43,8 +43,8 @@ namespace NorneFen
             boneMatchingTables.Clear();
             // A missing root bone is logged but the bone loop still runs, so the table may be
             // partly usable.
-            rootBoneIndex = sourceHierarchy.FindTransformIndex( target.rootBone.name );
-            if( rootBoneIndex < 0 ) LogMon.LogError( "SkinnedMeshChanger.BuildTable() error : can't find root bone transform '" + target.rootBone.name + "' in source hierarchy !!!", null );
+            rootBoneIndex = target.rootBone ? sourceHierarchy.FindTransformIndex( target.rootBone.name ) : -1;
+            if( rootBoneIndex < 0 ) LogMon.LogError( "SkinnedMeshChanger.BuildTable() error : can't find root bone transform '" + ( target.rootBone ? target.rootBone.name : "" ) + "' in source hierarchy !!!", null );
             for( int i = 0; i < lBones.Length; i++ ) {
                 int lIndex = sourceHierarchy.FindTransformIndex( lBones[i].name );
                 boneMatchingTables.Add( lIndex );
