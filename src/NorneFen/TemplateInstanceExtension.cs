@@ -247,7 +247,7 @@ namespace NorneFen {
             if ( templateInstance.networkDataStatus != null && templateInstance.networkDataStatus.isServerData ) {
                 if ( templateInstance.loginUser != null && ( templateInstance.loginUser.readOnly || templateInstance.loginUser.saveNetworkData == false ) ) { } else {
                     Network.DeleteTInstanceRequest.Send( templateInstance );
-                    templateInstance.systemLogs.ClearLogs();
+                    if ( templateInstance.systemLogs != null ) templateInstance.systemLogs.ClearLogs();
                     templateInstance.networkDataStatus.ClearNetworkFlags();
                     templateInstance.RemoveFromDirty();
                 }
