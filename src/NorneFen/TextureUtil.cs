@@ -78,10 +78,9 @@ namespace NorneFen
                 for (int w = 0; w < width; w++)
                 {
                     int tIndex = (h * width + w) * bpp;
-                    // Integer division picks the source step, so a 300-wide source shrunk to 200
-                    // steps by 1 and reads only the left 200 columns. Target is not scaled up from
-                    // smaller sources either.
-                    int sIndex = ((int)(h * (sourceHeight / height) * sourceWidth) + (int)(w * (sourceWidth / width))) * sourceBpp;
+                    // Nearest-neighbour sampling maps each target pixel proportionally onto the
+                    // source, for both shrinking and enlarging.
+                    int sIndex = ((h * sourceHeight / height) * sourceWidth + (w * sourceWidth / width)) * sourceBpp;
                     // Copies only the channels both layouts share; extra target channels stay
                     // zero.
                     for (int i = 0; i < bpp && i < sourceBpp; i++)
@@ -113,9 +112,9 @@ namespace NorneFen
                 for (int w = 0; w < width; w++)
                 {
                     int tIndex = h * width + w;
-                    // Same integer-step sampling as the byte overload; channels the source lacks
+                    // Same nearest-neighbour sampling as the byte overload; channels the source lacks
                     // keep the Color32 default of 0, so a 3-byte source yields alpha 0.
-                    int sIndex = ((int)(h * (sourceHeight / height) * sourceWidth) + (int)(w * (sourceWidth / width))) * sourceBpp;
+                    int sIndex = ((h * sourceHeight / height) * sourceWidth + (w * sourceWidth / width)) * sourceBpp;
                     colors[tIndex].r = source[sIndex];
                     if (sourceBpp >= 2) colors[tIndex].g = source[sIndex + 1];
                     if (sourceBpp >= 3) colors[tIndex].b = source[sIndex + 2];
@@ -333,17 +332,16 @@ namespace NorneFen
                 case TextureFormat.BGRA32:
                     return new Color32(bytes[index + 2], bytes[index + 1], bytes[index + 0], bytes[index + 3]);
                 case TextureFormat.R16:
-                    // Two bytes are passed to ToSingle, which reads four, so this case throws.
-                    float _color16 = BitConverter.ToSingle(new byte[] { bytes[index], bytes[index + 1] }, 0);
+                    // Two bytes form an unsigned 16-bit value normalised to 0..1.
+                    float _color16 = BitConverter.ToUInt16(bytes, index) / 65535f;
                     return new Color(_color16, 0, 0);
                 case TextureFormat.RFloat:
                     return new Color(BitConverter.ToSingle(bytes, index), 0, 0);
                 case TextureFormat.RGBA32:
                     return new Color32(bytes[index], bytes[index + 1], bytes[index + 2], bytes[index + 3]);
                 case TextureFormat.RGBA4444:
-                    // Each 4-bit channel is divided by 127, not 15, so the largest nibble gives
-                    // about 0.118, not 1.
-                    return new Color((bytes[index] >> 4) / 127f, (bytes[index] & 15) / 127f, (bytes[index + 1] >> 4) / 127f, (bytes[index + 1] & 15) / 127f);
+                    // Each 4-bit channel is divided by 15, so the largest nibble gives 1.
+                    return new Color((bytes[index] >> 4) / 15f, (bytes[index] & 15) / 15f, (bytes[index + 1] >> 4) / 15f, (bytes[index + 1] & 15) / 15f);
                 case TextureFormat.RGBAFloat:
                     return new Color(BitConverter.ToSingle(bytes, index), BitConverter.ToSingle(bytes, index + 4), BitConverter.ToSingle(bytes, index + 8), BitConverter.ToSingle(bytes, index + 12));
                 default:
@@ -406,10 +404,9 @@ namespace NorneFen
 
 
                 case TextureFormat.RGBA4444:
-                    // Channels are scaled by 127 before packing into 4 bits, so values over about
-                    // 0.12 overflow into the neighbouring nibble.
-                    bytes[index] = (byte)(((byte)(color.r * 127) << 4) + (byte)(color.g * 127));
-                    bytes[index + 1] = (byte)(((byte)(color.b * 127) << 4) + (byte)(color.a * 127));
+                    // Channels are scaled by 15 before packing into 4 bits.
+                    bytes[index] = (byte)(((byte)(color.r * 15) << 4) + (byte)(color.g * 15));
+                    bytes[index + 1] = (byte)(((byte)(color.b * 15) << 4) + (byte)(color.a * 15));
                     break;
                 case TextureFormat.RGBAFloat:
                     GetBytes(color.r, ref bytes, index);
