@@ -158,9 +158,9 @@ namespace NorneFen
 					continue;
 				}
 
-				// Also reached by running windows; their start is at or before timeUtc, earlier
-				// than anything left in nearestStartTimeUtc.
-				if( startTimeUtc< nearestStartTimeUtc)
+				// Applies only to upcoming windows; running ones were ranked above by latest
+				// start.
+				if( ! isValidTimePeriod && startTimeUtc< nearestStartTimeUtc)
 				{
 					nearestStartTimeUtc= startTimeUtc;
 					nearestTimePeriod= timePeriod;
