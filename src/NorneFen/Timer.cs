@@ -264,8 +264,8 @@ namespace NorneFen
                 // at 4.3 leaves 0.7 of a unit.
                 float subTime = Mathf.Max(0f, valuePerSecond >= 0 ? (Mathf.CeilToInt(currentValue) - currentValue) : (currentValue - Mathf.FloorToInt(currentValue)));
                 
-				// A zero rate gives zero milliseconds instead of dividing by zero.
-				int subMilliseconds = valuePerSecond == 0d ? 0 : (int)(1000f * subTime / valuePerSecond);
+				// A zero rate or scale gives zero milliseconds instead of dividing by zero.
+				int subMilliseconds = (valuePerSecond == 0d || timeScale == 0f) ? 0 : (int)(1000f * subTime / System.Math.Abs(valuePerSecond * timeScale));
                 return new TimeSpan(0, 0, 0, 0, subMilliseconds);
             }
         }
