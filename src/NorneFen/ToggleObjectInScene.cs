@@ -67,8 +67,8 @@ namespace NorneFen
 				if( string.IsNullOrEmpty( objName ) )
 					continue;
 
-				// A match does not descend into its children. A non-match recurses once per
-				// non-matching name, so children can be visited and added more than once.
+				// A match does not descend into its children. An object that matches no name
+				// has its children searched once.
 				if( obj.name.Contains( objName ) )
 				{
 					List<GameObject> currObjs;
@@ -86,16 +86,14 @@ namespace NorneFen
 					else
 						deactiveObjs.Add( obj );
 
-					break;
-				}
-				else
-				{
-					int count = obj.transform.childCount;
-					
-					for( int i = 0; i < count; ++i )
-						GetObjects( obj.transform.GetChild(i).gameObject );
+					return;
 				}
 			}
+
+			int count = obj.transform.childCount;
+			
+			for( int i = 0; i < count; ++i )
+				GetObjects( obj.transform.GetChild(i).gameObject );
 		}
 
 		public void ToggleObjects( int index )
