@@ -105,7 +105,7 @@ namespace NorneFen {
 				// Clamped at zero so the equality check below fires exactly once per countdown.
 				mAutoDisableRemain = Mathf.Max(0f, mAutoDisableRemain - Time.deltaTime);
 				if (mAutoDisableRemain == 0f) {
-					this.Toggle(false);
+					this.Toggle(inverse);
 				}
 			}
 		}
