@@ -45,10 +45,12 @@ namespace NorneFen.UI {
         public void SendEmail() {
             StringBuilder sb = new StringBuilder();
             sb.Append(url);
+            string subject = LocalizationManager.instance && LocalizationManager.instance.HasKey(emailSubject) ? LocalizationManager.instance.Get(emailSubject) : emailSubject;
+            string body = LocalizationManager.instance && LocalizationManager.instance.HasKey(emailBody) ? LocalizationManager.instance.Get(emailBody) : emailBody;
             // EscapeURL writes spaces as "+", which mail clients show literally, so they become
             // "%20"; "a b" becomes "a%20b".
-            sb.Append("?subject=").Append(WWW.EscapeURL(emailSubject).Replace("+", "%20"));
-            sb.Append("&body=").Append(WWW.EscapeURL(emailBody).Replace("+", "%20"));
+            sb.Append("?subject=").Append(WWW.EscapeURL(subject).Replace("+", "%20"));
+            sb.Append("&body=").Append(WWW.EscapeURL(body).Replace("+", "%20"));
             Application.OpenURL(sb.ToString());
         }
     }
