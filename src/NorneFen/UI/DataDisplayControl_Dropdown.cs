@@ -75,7 +75,7 @@ namespace NorneFen.UI
                 // the dropdown empty.
                 dropdown.ClearOptions();
 
-                IList list = dataValue as IList;
+                IList list = dataValue is System.Array ? null : dataValue as IList;
                 if (list != null)
                 {
                     if (list is List<Sprite>)
