@@ -729,6 +729,19 @@ namespace NorneFen.UI
                     }
 
                     dataValue = ((DataStorageValue)dataValue).dataValue;
+                    if (dataValue == null)
+                    {
+                        if (hideIfNull)
+                        {
+                            EnableControls(false);
+                        }
+                        else
+                        {
+                            ResetData();
+                        }
+                        mIsUpdating = false;
+                        return;
+                    }
                     dataType = (dataValue != null) ? dataValue.GetType() : null;
                 }
 
