@@ -80,8 +80,9 @@ namespace NorneFen.UI {
 
                 var local = image.transform.localPosition;
                 // Spreads dots evenly across dotsSize around the template position; 3 dots of size
-                // 100 sit at -50, 0 and 50. A single dot divides by zero.
-                local.x = (local.x - dotsSize / 2f) + (i * dotsSize / (count - 1));
+                // 100 sit at -50, 0 and 50. A single dot stays at the template position.
+                if (count > 1)
+                    local.x = (local.x - dotsSize / 2f) + (i * dotsSize / (count - 1));
                 image.transform.localPosition = local;
 
                 images.Add(image);
