@@ -16,8 +16,13 @@ namespace NorneFen.UI {
 
         public override float _alpha {
             // Converts the page to 0..1 for the thumb; with 5 dots and startIndex 1, page 3 gives
-            // 0.5. A single dot divides by zero.
-            get { return (float)(value - startIndex) / (images.Count - 1); }
+            // 0.5. A single dot gives 0.
+            get {
+                if (images.Count <= 1) {
+                    return 0f;
+                }
+                return (float)(value - startIndex) / (images.Count - 1);
+            }
         }
 
         public int value {
