@@ -93,7 +93,9 @@ namespace NorneFen.UI {
         protected virtual void OnDestroy() {
             // Puts the colour back before destruction so a cached copy reused later starts with
             // the original colour.
-            text.color = mOriginColor;
+            if (text) {
+                text.color = mOriginColor;
+            }
         }
 
         //------------------------------------------------------------
@@ -115,7 +117,7 @@ namespace NorneFen.UI {
             elapsed = 0f;
 
             // Resets the colour from an earlier play so fades start from full colour.
-            if (text.color != originColor) {
+            if (text && text.color != originColor) {
                 text.color = originColor;
             }
             for (int i=0; i<audioStart.Length; ++i) {
