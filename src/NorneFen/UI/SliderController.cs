@@ -191,7 +191,7 @@ namespace NorneFen.UI {
 
             // At rest it only updates flicker, so a value resting in the flicker range keeps
             // pulsing.
-            if (_value == targetValue) {
+            if (_value == value) {
                 if (isFlickering) {
                     UpdateFlicker();
                     mFlickered = true;
@@ -235,12 +235,17 @@ namespace NorneFen.UI {
             // seconds.
             float flickerAlpha = Mathf.InverseLerp(flickerValueRange.x, flickerValueRange.y, _value);
             float clickerTime = Mathf.Lerp(flickerTimeRange.x, flickerTimeRange.y, flickerAlpha);
+            if (clickerTime <= 0f) {
+                mFlickerTime = 0f;
+                UpdateFlickerColor(0f);
+                return;
+            }
 
             // Unscaled time keeps flicker going while the game is paused.
             mFlickerTime += Time.unscaledDeltaTime * mFlickerTimeScale;
             // Bounces the phase between 0 and clickerTime, reflecting any overshoot; with a period
-            // of 0.5 a time of 0.6 becomes 0.4 running backward. A period of zero never ends this
-            // loop.
+            // of 0.5 a time of 0.6 becomes 0.4 running backward. A period of zero or less is
+            // handled above and never reaches this loop.
             while (mFlickerTime < 0f || mFlickerTime > clickerTime) {
                 if (mFlickerTime >= clickerTime) {
                     mFlickerTimeScale = -1f;
