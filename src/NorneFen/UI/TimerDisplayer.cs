@@ -68,10 +68,11 @@ namespace NorneFen.UI
 			if (!textTimer) textTimer = GetComponent< Text >();
 			if (!imageTimer) imageTimer = GetComponent< Image >();
 			
-            // A Slider is only looked up when a SliderController was already assigned.
+            // A SliderController and a Slider are each looked up when not assigned.
             if (!sliderControllerTimer) {
                 sliderControllerTimer = GetComponent< SliderController >();
-            } else if (!sliderTimer) {
+            }
+            if (!sliderTimer) {
                 sliderTimer = GetComponent< Slider >();
             }
             
@@ -227,9 +228,22 @@ namespace NorneFen.UI
 		{
 			if (debug) LogMon.Log(string.Format("<b>" + "TimerDisplayer" + "." + "OnChangeTimers" + "() : " + "timerName({0}), timersName({1})" + "</b>", string.IsNullOrEmpty(timerName) ? string.Empty : timerName, string.IsNullOrEmpty(timersName) ? string.Empty : timersName), null);
 			
+			if (mTimer != null)
+			{
+				mTimer.onComplete.Remove(OnCompleteTimer);
+				mTimer.onRefresh.Remove(OnRefreshTimer);
+			}
+			
 			mTimer = (mTimers != null) ? mTimers.GetTimer(timerKey) : null;
 			
-			LateUpdate();
+			if (mTimer != null)
+			{
+				mTimer.onComplete.Add(OnCompleteTimer);
+				mTimer.onRefresh.Add(OnRefreshTimer);
+			}
+			mNeedDisplay = true;
+			
+			UpdateTimer();
 		}
 
 		protected virtual void LateUpdate()
