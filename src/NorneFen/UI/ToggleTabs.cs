@@ -108,8 +108,13 @@ namespace NorneFen.UI {
 
             activeTabIndex = tabIndex;
             for (int i=0; i<tabList.Count; ++i) {
-                // Panels of every other tab are deactivated, including tabs that share one panel.
-                tabList[i].Toggle(i == activeTabIndex);
+                // Panels of every other tab are deactivated first, so panels shared with the active tab end up enabled.
+                if (i != activeTabIndex)
+                    tabList[i].Toggle(false);
+            }
+            for (int i=0; i<tabList.Count; ++i) {
+                if (i == activeTabIndex)
+                    tabList[i].Toggle(true);
             }
             mIsSettingTab = false;
 
