@@ -636,7 +636,7 @@ namespace NorneFen.UI
 
 					mTextureDict.Remove(source);
 					source.material = null;
-					source.texture = www.texture;
+					source.texture = urlTexture.texture;
 				}
 				for (int i = 0; i < urlTexture.loadingObjects.Count; i++)
 				{
