@@ -47,8 +47,10 @@ namespace NorneFen.UI {
 
             nonTextRoot = Generic.Instantiate(uiRoot, uiRoot.transform.parent, true);
             nonTextRoot.name = uiRoot.name + "(NonText)";
+            nonTextRoot.SetActive(true);
             textRoot = Generic.Instantiate(uiRoot, uiRoot.transform.parent, true);
             textRoot.name = uiRoot.name + "(Text)";
+            textRoot.SetActive(true);
 
             // Non-text copy sits right after the original and the text copy after it, so text
             // draws on top.
