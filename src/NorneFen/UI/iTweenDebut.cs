@@ -57,6 +57,7 @@ namespace NorneFen.UI {
 
     // private
     private Dictionary<Component, float> mInitAlphas = new Dictionary<Component, float>();
+    private Dictionary<Component, float> mOriginAlphas = new Dictionary<Component, float>();
     private Vector3 mOriginLocalPosition;
     private Vector3 mOriginPosition;
     private Vector3 mOriginScale;
@@ -127,7 +128,12 @@ namespace NorneFen.UI {
           continue;
         }
         // init alpha
-        this.mInitAlphas.Add(targetGraphic, targetGraphic.color.a);
+        float originAlpha;
+        if (!this.mOriginAlphas.TryGetValue(targetGraphic, out originAlpha)) {
+          originAlpha = targetGraphic.color.a;
+          this.mOriginAlphas.Add(targetGraphic, originAlpha);
+        }
+        this.mInitAlphas.Add(targetGraphic, alpha >= 0 ? originAlpha : targetGraphic.color.a);
 
         // show : if (alpha >= 0)
         if (alpha >= 0) {
@@ -443,7 +449,7 @@ namespace NorneFen.UI {
       this.mToPosition = this.useLocal ? this.mOriginLocalPosition : this.mOriginPosition;
       this.mToScale = this.mOriginScale;
       this.mFromPosition = this.mToPosition;
-      this.mBounds = rect ? new Bounds(rect.rect.center, rect.rect.size) : new Bounds(this.transform.position, Vector3.zero);
+      this.mBounds = rect ? new Bounds(rect.TransformPoint(rect.rect.center), Vector3.Scale(rect.rect.size, rect.lossyScale)) : new Bounds(this.transform.position, Vector3.zero);
       this.CalcPivot();
       // Makes the bounds relative to the transform position so min and max act as edge offsets
       // from the pivot.
@@ -509,7 +515,7 @@ namespace NorneFen.UI {
     /// </summary>
     private void CalcPivot() {
       if (this.autoPivot) {
-        Vector3 pivot = this.useLocal ? this.transform.InverseTransformPoint(this.mBounds.center) : this.mBounds.center;
+        Vector3 pivot = this.mBounds.center;
         Vector3 screen = this.mCamera.WorldToScreenPoint(pivot);
 
         if (screen.x < Screen.width / 2f) {
