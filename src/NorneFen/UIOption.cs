@@ -69,6 +69,7 @@ namespace NorneFen
                 gameObject.SetActive(false);
                 return;
             }
+            gameObject.SetActive(true);
 
             // Each selection value is cast to string, so non-string values would throw here.
             if (option.valueType == OptionValueType.Selection && selectionTemplate && option.selectionValues != null)
