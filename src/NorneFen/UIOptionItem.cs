@@ -41,6 +41,7 @@ namespace NorneFen
                     option.optionValue = optionValue;
                     break;
             }
+            option.UpdateData("optionValue", option.optionValue);
         }
         #endregion
     }
