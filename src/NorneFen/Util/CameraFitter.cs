@@ -39,13 +39,11 @@ namespace NorneFen.Util
 
         protected virtual void Update()
         {
-            if (!updateAlways)
+            // With updateAlways set, Update refits every frame; otherwise only when the screen
+            // size changes.
+            if (updateAlways || mScreenWidth != Screen.width || mScreenHeight != Screen.height)
             {
-                // With updateAlways set, Update never refits, and Fit then runs only from Start.
-                if (mScreenWidth != Screen.width || mScreenHeight != Screen.height)
-                {
-                    Fit();
-                }
+                Fit();
             }
         }
 
