@@ -22,9 +22,9 @@ namespace NorneFen.Util
             mScreenWidth = Screen.width;
             mScreenHeight = Screen.height;
 
-            // At start Y and Z are multiplied by the aspect, but on resize they are divided by it,
-            // so the two paths give different scales.
-            mTransform.localScale = new Vector3(mTransform.localScale.x, mTransform.localScale.x * camera.aspect, mTransform.localScale.x * camera.aspect);
+            // At start Y and Z are divided by the aspect, the same as on resize,
+            // so the two paths give the same scales.
+            mTransform.localScale = new Vector3(mTransform.localScale.x, mTransform.localScale.x / camera.aspect, mTransform.localScale.x / camera.aspect);
         }
 
         void Update()
