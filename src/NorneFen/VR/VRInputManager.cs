@@ -348,14 +348,14 @@ namespace NorneFen.VR
           else
           {
             if (eyeCursor.gameObject.activeSelf == false)
-              eyeCursor.gameObject.SetActive(false);
-            eyeCursor.transform.position = ray.GetPoint(dist);
+              eyeCursor.gameObject.SetActive(true);
+            eyeCursor.transform.position = ray.GetPoint(Mathf.Min(dist, eyeMaxDist));
           }
         }
         else
         {
           if (eyeCursor.gameObject.activeSelf == false)
-            eyeCursor.gameObject.SetActive(false);
+            eyeCursor.gameObject.SetActive(true);
           eyeCursor.transform.position = ray.GetPoint(dist);
         }
       }
