@@ -237,13 +237,14 @@ namespace NorneFen.VR
 
 		public virtual void SetupVr()
 		{
-			// An eye that is already assigned is kept, so assist cameras are collected only once.
+			// An eye that is already assigned is kept, so assist cameras are collected once per eye.
 			if (!vrEye && !string.IsNullOrEmpty(vrEyeTag))
 			{
 				GameObject go = GameObject.FindGameObjectWithTag(vrEyeTag);
 				if (go)
 				{
 					vrEye = go.transform;
+					assistCameras.Clear();
 					if (!go.GetComponent<PhysicsRaycaster>())
 						LogMon.LogError("VREye has Not PhysicsRaycaster");
 					if (go.transform.parent)
@@ -386,14 +387,14 @@ namespace NorneFen.VR
 				eyeCursor.vrObject = eventHandler;
 
 				Vector3 cursorPosition = rayCastResult.worldPosition;
-				if (rayCastResult.gameObject)
+				if (rayCastResult.gameObject && Camera.main)
 				{
 					// When something is hit, the cursor is placed at the hit distance along the
 					// camera's forward direction from the hit's screen point.
 					cursorPosition = Camera.main.ScreenToWorldPoint(rayCastResult.screenPosition);
 					cursorPosition += Camera.main.transform.forward * rayCastResult.distance;
 				}
-				else
+				else if (vrEye && Camera.main)
 				{
 					// When nothing is hit, the cursor sits at the far clip distance straight ahead
 					// of the eye.
@@ -445,6 +446,7 @@ namespace NorneFen.VR
 					PointerClick(handlerType);
 
 					PlayClickSound();
+					mCurrentLookAtHandlerClickTime = float.PositiveInfinity;
 				}
 			}
 			else
