@@ -222,8 +222,8 @@ namespace Pelnevel.Console
 			} 
 			else if(defValue is bool) 
 			{
-				// defValue is ignored here, so a missing key always loads as false.
-				return (GPlayerPrefs.GetInt(key, 0) == 1)? true: false;
+				// A missing key loads as defValue.
+				return (GPlayerPrefs.GetInt(key, (((bool)defValue) ? 1 : 0)) == 1)? true: false;
 			} 
 			// Unsupported default types return null, which the casts in LoadStates cannot unbox
 			// into value types.
