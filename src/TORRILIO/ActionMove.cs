@@ -152,16 +152,22 @@ namespace TORRILIO
                     sourceActor.LookAt(target);
                     var dir                 = (target - currPosition).normalized;
                     var newPos              = currPosition + dir * moveSpeed * Time.deltaTime;
-                    // This branch uses the mover with no null check, so direction mode needs a
-                    // path mover.
-                    if (!mover.directionalMove)
+                    // This branch steers only through the mover, so without a path mover the
+                    // actor is not moved.
+                    if (mover && !mover.directionalMove)
                     {
                         mover.directionalMove = true;
                     }
-                    mover.velocity          = dir * moveSpeed;
+                    if (mover)
+                    {
+                        mover.velocity      = dir * moveSpeed;
+                    }
                     lastPosition            = currPosition;
                 }
-                mover.Stop();
+                if (mover)
+                {
+                    mover.Stop();
+                }
                 yield break;
             }
 
@@ -251,11 +257,11 @@ namespace TORRILIO
             }
             else
             {
-                // Fallback with no mover: the time is distance over speed, but each step is scaled
-                // by the direction made five times longer. At speed 2 over distance 10, it runs 5
-                // s at 10 units per second.
+                // Fallback with no mover: the time is distance over speed, and each step moves
+                // along the unit direction at that speed. At speed 2 over distance 10, it runs 5
+                // s at 2 units per second.
                 var duration                    = distance / moveSpeed;
-                var direction                   = (position - sourceActor.position).normalized * 5;
+                var direction                   = (position - sourceActor.position).normalized;
                 var elapsed                     = 0.0f;
 
                 var lookAt                      = position;
