@@ -130,15 +130,13 @@ namespace TORRILIO
             {
                 Bounds bounds = resourceRenderers[i].bounds;
                 float size = bounds.size.x * bounds.size.y * bounds.size.z;
-                if(maxSize < size)
+                SkinnedMeshRenderer skinnedRenderer = resourceRenderers[i] as SkinnedMeshRenderer;
+                if(maxSize < size && skinnedRenderer)
                 {
-                    // This assignment happens before the skinned check. A larger non-skinned
-                    // renderer can therefore null out an earlier pick.
-                    dissolveRenderer = resourceRenderers[i] as SkinnedMeshRenderer;
-                    if(dissolveRenderer)
-                    {
-                        maxSize = size;
-                    }
+                    // Only skinned renderers are picked, so a larger non-skinned renderer keeps
+                    // the earlier pick.
+                    dissolveRenderer = skinnedRenderer;
+                    maxSize = size;
                 }
 
                 // Every resource renderer gets its own Dissolve, copied from the root one, so the
