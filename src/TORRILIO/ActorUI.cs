@@ -134,7 +134,7 @@ namespace TORRILIO
             }
 
             Character _selfCharacter = D.selfCharacter;
-            if(!character.showDebugString && !_selfCharacter)
+            if(!_selfCharacter)
             {
                 mNeedVisible = false;
                 if (gameObject.activeSelf)
@@ -144,14 +144,14 @@ namespace TORRILIO
                 return;
             }
 
-            // From here on the local player character is assumed present. This relies on the
-            // earlier guard only when showDebugString is false.
+            // From here on the local player character is assumed present. The earlier guard
+            // ensures this.
             PlayerController selfPlayerController = _selfCharacter.playerController;
             Pet pet = character as Pet;
             // HP shows for the current target or clicked actor. Other players show their name, and
             // their HP only while in PK with us.
             bool isHPEnabled = selfPlayerController.targetActor == character.actor || selfPlayerController.clickedActor == character.actor;
-            if (pet && pet.owner == character)
+            if (pet && pet.owner == _selfCharacter)
             {
                 isHPEnabled = true;
             }
