@@ -418,8 +418,12 @@ namespace TORRILIO
                 if (adminLevel > 0)
                 {
                     // The int round-trip limits editing to int range: gold above int.MaxValue
-                    // wraps when shown and can be cast back as a huge ulong.
-                    D.selfCharacter.gold = (ulong)UnityGUI.IntField("Gold", (int)D.selfCharacter.gold);
+                    // wraps when shown, so gold is written back only when the field is edited.
+                    int goldField = UnityGUI.IntField("Gold", (int)D.selfCharacter.gold);
+                    if (goldField != (int)D.selfCharacter.gold)
+                    {
+                        D.selfCharacter.gold = (ulong)goldField;
+                    }
                     D.selfCharacter.levelContainer.Level = UnityGUI.FloatField("Level", D.selfCharacter.levelContainer.Level);
                     D.selfCharacter.levelContainer.EXPRate = UnityGUI.FloatField("EXPRate", D.selfCharacter.levelContainer.EXPRate);
                     D.selfCharacter.pointContainer.HP = UnityGUI.FloatField("HP", D.selfCharacter.pointContainer.HP);
