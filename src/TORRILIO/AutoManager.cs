@@ -283,7 +283,7 @@ namespace TORRILIO
 				disconnectionDialogMessage = LocalizationManager.instance.Get("Dialog/Disconnected/Message/Reconnecting");
 			else if (testDisconnect || LoginManager.instance.isLoggingIn)
 				disconnectionDialogMessage = LocalizationManager.instance.Get("Dialog/Disconnected/Message/LoggingIn");
-			else if (D.selfCharacter.IsLoadingNetworkData())
+			else if (D.selfCharacter && D.selfCharacter.IsLoadingNetworkData())
 				disconnectionDialogMessage = LocalizationManager.instance.Get("Dialog/Disconnected/Message/Loading");
 			else if (!NetworkManager.instance.isConnected)
 				disconnectionDialogMessage = LocalizationManager.instance.Get("Dialog/Disconnected/Message/Reconnecting");
