@@ -435,6 +435,15 @@ namespace TORRILIO
 				// Landed hits deal at least minDamage; a reflected skill hit deals nothing to the
 				// target and sends the amount scaled by ReflectionScale back.
 				result.resultDamage = Mathf.Max(result.hitDamage, minDamage);
+				if( attackerFactors.MagicalDamage > 0 )
+				{
+					result.magicalDamage = result.resultDamage;
+				}
+				else
+				{
+					result.physicalDamage = result.resultDamage;
+				}
+
 				if( result.isSkill && targetFactors.ReflectionRate > 0 )
 				{
 					float reflectionValue = UnityEngine.Random.Range( 0, 1f );
@@ -443,15 +452,6 @@ namespace TORRILIO
 						result.reflectionDamage = result.resultDamage * targetFactors.ReflectionScale;
 						result.resultDamage = 0;
 					}
-				}
-
-				if( attackerFactors.MagicalDamage > 0 )
-				{
-					result.magicalDamage = result.resultDamage;
-				}
-				else
-				{
-					result.physicalDamage = result.resultDamage;
 				}
 			}
 			else
@@ -480,10 +480,9 @@ namespace TORRILIO
 			result.resultDamage = source.reflectionDamage;
 			result.reflectionDamage = 0;
 			result.reflectedCount = source.reflectedCount + 1;
-			// The split keeps the source's physical and magical share; a source resultDamage of
-			// zero divides by zero.
-			result.physicalDamage = result.resultDamage * (source.physicalDamage / source.resultDamage);
-			result.magicalDamage = result.resultDamage * (source.magicalDamage / source.resultDamage);
+			// The split keeps the source's physical and magical share.
+			result.physicalDamage = result.resultDamage * (source.physicalDamage / (source.physicalDamage + source.magicalDamage));
+			result.magicalDamage = result.resultDamage * (source.magicalDamage / (source.physicalDamage + source.magicalDamage));
 			return result;
 		}
 
