@@ -130,7 +130,7 @@ namespace TORRILIO
         [DataObservable]
         public float Luck
         {
-            get { return 500.0f; }
+            get { return this._Luck; }
             set { this.UpdateValue(ref this._Luck, value, "Luck", true); }
         }
         [DataObservable]
@@ -501,7 +501,7 @@ namespace TORRILIO
         [DataObservable]
         public float Luck
         {
-            get { return 500f; }
+            get { return this._Luck; }
             set { this.UpdateValue(ref this._Luck, value, "Luck", true); }
         }
         [DataObservable]

@@ -107,6 +107,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheWornSwordAndHelmetAddOnlyTheLuckTheyHold()
+		{
+			// Neither holds any luck, so the hero's drop chances keep the luck of 0 it has alone.
+			Assert.Equal(0f, Hero.factorContainer.Luck);
+		}
+
+		[Fact]
 		public void APotionIsUsedAndTheBoxGivesWhatItHolds()
 		{
 			Hero.pointContainer.HP = 50f;
