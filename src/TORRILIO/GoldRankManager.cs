@@ -646,14 +646,16 @@ namespace TORRILIO
 
             // sort
             rankItemList.Sort(CompareRankItem);
+            var newRank = 0;
             for (var i = 0; i < rankItemList.Count; i++)
             {
                 if (rankItemList[i].characterId == D.selfCharacter.instanceId)
                 {
                     // Ranks start at 1, so 0 stays the value for "not on the board".
-                    myRank = i + 1;
+                    newRank = i + 1;
                 }
             }
+            myRank = newRank;
 
             onRefreshRanks.Invoke();
         }

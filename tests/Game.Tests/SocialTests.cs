@@ -445,6 +445,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARankListWithoutTheCharacterLeavesItUnranked()
+		{
+			EnterTown();
+			GoldRankManager ranks = GoldRankManager.instance;
+			ranks.RefreshCompetitors(GoldRankStartRequest.Competitors(D.selfCharacter.instanceId, "Heroine", 1, 100));
+			Assert.Equal(1, ranks.myRank);
+
+			ranks.RefreshCompetitors(GoldRankStartRequest.Competitors(Guid.NewGuid(), "Rival", 1, 100));
+			Assert.Equal(0, ranks.myRank);
+		}
+
+		[Fact]
 		public void TheTournamentDoesNotStartDuringAHotTime()
 		{
 			StartTheHuntingTournament("tap BtnHotTime\ntap Start");
