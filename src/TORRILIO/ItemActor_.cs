@@ -677,13 +677,13 @@ namespace TORRILIO
 				switch (currency.currencyType)
 				{
 				case CurrencyType.Gold:
-					owner.gold += (ulong)(itemCount / currency.baseItemScale);
+					owner.gold += (ulong)(itemCount * currency.baseItemScale);
 					return true;
 
 				case CurrencyType.CC:
 					if (addPlayerCc && owner.player)
 					{
-						owner.player.cc += itemCount / currency.baseItemScale;
+						owner.player.cc += itemCount * currency.baseItemScale;
 						return true;
 					}
 					break;
@@ -691,7 +691,7 @@ namespace TORRILIO
 				case CurrencyType.Money:
 					if (addPlayerMoney && owner.player)
 					{
-						owner.player.money += itemCount / currency.baseItemScale;
+						owner.player.money += itemCount * currency.baseItemScale;
 						return true;
 					}
 					break;
@@ -745,7 +745,7 @@ namespace TORRILIO
 					if (!item)
 					{
 						LogMon.LogError("ItemBagFilterTrash.AddItem() error : ItemBag.GetItem() failed Item (" + itemInstance.debugInfo + "), ItemBag (" + itemBag.debugInfo + ") !!!");
-						continue;
+						break;
 					}
 
 					// 그냥 삭제해 버린다. 아이템을 진짜 삭제하거나 Trash로 보낸다.
