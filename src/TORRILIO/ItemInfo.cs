@@ -40,6 +40,8 @@ namespace TORRILIO
 
         private Item mTargetItem;
 
+        private bool mSourceAuto;
+
         [DataObservable]
         public Item sourceItem
         {
@@ -51,6 +53,7 @@ namespace TORRILIO
                 if (!(mSourceItem == value))
                 {
                     mSourceItem = value;
+                    mSourceAuto = false;
                     RefreshInfo();
                 }
             }
@@ -172,6 +175,12 @@ namespace TORRILIO
                 // diffWithSlot2 compares against the secondary slot, for items that can go in
                 // either of two slots.
                 mSourceItem = targetItem.owner.itemEquipments.GetItem(diffWithSlot2 ? itemEquipment.equipSlot2 : itemEquipment.equipSlot) as Item;
+                mSourceAuto = true;
+            }
+            else if (mSourceAuto)
+            {
+                mSourceItem = null;
+                mSourceAuto = false;
             }
 
             sb.Length = 0;
