@@ -90,14 +90,14 @@ public class ItemRequirement : RequirementBase
 			return;
 
 		ItemRequirement baseItem = _baseRequirement as ItemRequirement;
-		// Unlike the checks, the base count here is added rather than subtracted, and the currency
-		// branch ignores it entirely.
-		int baseCount = baseItem == null ? 0 : baseItem.itemRef.itemCount;
+		// As in the checks, the base count is negated so both branches consume this count minus
+		// the base.
+		int baseCount = baseItem == null ? 0 : -baseItem.itemRef.itemCount;
 
 		ItemCurrency currency = itemRef.item as ItemCurrency;
 		if (currency)
 		{
-			Currency.DecreaseCurrency(character, currency.currencyType, itemRef.itemCount, string.Empty, string.Empty);
+			Currency.DecreaseCurrency(character, currency.currencyType, itemRef.itemCount + baseCount, string.Empty, string.Empty);
 		}
 		else
 		{
