@@ -126,7 +126,7 @@ namespace TORRILIO
                 if (Level == maxLevel)
                 {
                     if (EXPRate > 0)
-                        EXPRate = 0;
+                        this.UpdateValue(ref _EXP, mCurrFactor.PrevMaxEXP, "EXP");
                     return;
                 }
 

@@ -155,6 +155,19 @@ namespace Game.Tests
 			Assert.Equal(2, D.selfCharacter.levelContainer.Level);
 			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) >= 10);
 		}
+
+		[Fact]
+		public void ExperienceEarnedAtTheMaxLevelKeepsTheLevelAndTheBarEmpty()
+		{
+			EnterTown();
+			LevelContainer levels = D.selfCharacter.levelContainer;
+			levels.EXP += 1000000f;
+			Assert.Equal(D.selfCharacter.GetMaxLevel(), (int)levels.Level);
+
+			levels.EXP += 10f;
+			Assert.Equal(D.selfCharacter.GetMaxLevel(), (int)levels.Level);
+			Assert.Equal(0f, levels.EXPRate);
+		}
 		#endregion
 
 		#region Tutorial
