@@ -29,9 +29,9 @@ namespace TORRILIO
                 NetworkManager.instance.networkAddress.selectedAddressName = defaultServerAddress;
             }
 
-            // In debug builds the server dialog shows; release builds, or an empty dialog name, go
-            // straight to the town.
-            if (showOnlyDebugBuild && Debug.isDebugBuild && !string.IsNullOrEmpty(dialogSelectServer))
+            // In debug builds (or every build when showOnlyDebugBuild is off) the server dialog shows;
+            // otherwise, or with an empty dialog name, go straight to the town.
+            if ((!showOnlyDebugBuild || Debug.isDebugBuild) && !string.IsNullOrEmpty(dialogSelectServer))
             {
                 DialogManager.instance._OpenDialog(dialogSelectServer);
             }
