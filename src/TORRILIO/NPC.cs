@@ -43,12 +43,15 @@ namespace TORRILIO
                 // The running upgrade coroutine is stopped before a new one starts, so only one
                 // runs at a time.
                 StopCoroutine("ProcessUpgrade");
+                mPendingUpgradeLevel = value;
                 StartCoroutine("ProcessUpgrade", value);
 
                 this.MakeDirty();
             }
         }
         private          int                mUpgradeLevel           = 1;
+        // Level waiting in ProcessUpgrade to be stored, or -1 when none is pending.
+        private          int                mPendingUpgradeLevel    = -1;
 
         public virtual  int                 maxUpgradeLevel         { get { return _maxUpgradeLevel; } }
 
@@ -83,6 +86,7 @@ namespace TORRILIO
             yield return new WaitForSeconds(upgradeDuration);
 
             mUpgradeLevel = level;
+            mPendingUpgradeLevel = -1;
             this.UpdateData("upgradeLevel", upgradeLevel);
             this.UpdateData("isUpgradable", isUpgradable);
         }
@@ -103,7 +107,7 @@ namespace TORRILIO
         void                                OnCompleteUpgrade(Timer timer)
         {
             if (timer == upgradeTimer)
-                upgradeLevel++;
+                upgradeLevel = (mPendingUpgradeLevel >= 0 ? mPendingUpgradeLevel : mUpgradeLevel) + 1;
             this.UpdateData("isUpgrading", isUpgrading);
         }
 
@@ -151,7 +155,13 @@ namespace TORRILIO
                     return;
                 }
 
+                NPCSlot oldSlot = mNPCSlot;
                 mNPCSlot = value;
+
+                if (oldSlot && oldSlot.npc == this)
+                {
+                    oldSlot.npc = null;
+                }
 
                 // Back link to the slot; the slot's setter bails out when its value is unchanged,
                 // so this does not loop.
