@@ -55,7 +55,7 @@ namespace TORRILIO
                 {
                     LogMon.LogWarning("PathMoverNavMesh.Update() warning : stuck checked (" + name + ")", this);
                     if (actor && actor.sceneRes && actor.sceneRes.accessPoint)
-                        transform.position = actor.sceneRes.accessPoint.position;
+                        agent.Warp(actor.sceneRes.accessPoint.position);
                 }
             }
         }
