@@ -761,7 +761,7 @@ namespace TORRILIO
 				int remainLevel = GetPetMaxLevel() - petLevel - 1;
 
 				float timeRemainCurrentLevel	= Mathf.Max(0.0f, petHunger - FEED_HUNGER) / (-hungerPerSec * speed);
-				float timeRemainAllLevel		= PUSH_DISTANCE_SCALE / (-hungerPerSec * speed) * remainLevel;
+				float timeRemainAllLevel		= (1.0f - FEED_HUNGER) / (-hungerPerSec * speed) * remainLevel;
 
 				return timeRemainCurrentLevel + timeRemainAllLevel;
 			}
