@@ -111,7 +111,7 @@ namespace TORRILIO
 			foreach( RaycastHit h in Physics.RaycastAll(ray) )
 			{
 				NavMeshHit ht;
-				if( NavMesh.SamplePosition(h.point, out ht, 0, 0) )
+				if( NavMesh.SamplePosition(h.point, out ht, 0, NavMesh.AllAreas) )
 				{
 					return h.point;
 				}
