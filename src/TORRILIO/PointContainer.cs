@@ -51,7 +51,7 @@ namespace TORRILIO
             switch (enumValue)
             {
                 case Factor.MaxHP: return MaxHP;
-                case Factor.HP:
+                case Factor.HP: return MaxHP;
                 case Factor.MaxMP: return MaxMP;
                 default:
                     LogMon.LogError("PointContainer.GetValue() error : has no value(" + enumValue.ToString() + ") !!!");
