@@ -26,7 +26,7 @@ namespace TORRILIO
 
 			// Clearing the previous difficulty can waive the ticket, either always or only when
 			// entering straight from that scene.
-			if (scene.prevDifficultScene && character.sceneData.IsCleared(scene.prevDifficultScene))
+			if (scene.prevDifficultScene && character && character.sceneData.IsCleared(scene.prevDifficultScene))
 			{
 				if (passOnClearedPrevScene)
 				{
