@@ -48,7 +48,7 @@ namespace TORRILIO
 			camera = GetComponent< Camera > ();
 
 			// 절전 모드 설정 변경 이벤트 함수 등록.
-			OptionManager.onChangeSavePower.Add (OnChangeOption);
+			OptionManager.onChangeSavePower.Add (RefreshEffects);
 			// Fog export is skipped unless power saving is on.
 			SceneSettingGeneric< SceneSetting_GlobalFog >.ignoreExport.Add (IgnoreGlobalFog);
 
@@ -74,7 +74,7 @@ namespace TORRILIO
 			instanceList.Remove (this);
 
 			// 절전 모드 설정 변경 이벤트 함수 해제.
-			OptionManager.onChangeSavePower.Remove (OnChangeOption);
+			OptionManager.onChangeSavePower.Remove (RefreshEffects);
 			SceneSettingGeneric< SceneSetting_GlobalFog >.ignoreExport.Remove (IgnoreGlobalFog);
 
 			// 포스트 효과 옵션 해제.
