@@ -165,7 +165,7 @@ namespace TORRILIO
 
 		protected override void FindBuffsToApply(List<Buffs> buffsList)
 		{
-			if (D.selfCharacter)
+			if (includeSelfPlayer && D.selfCharacter)
 			{
 				buffsList.Add(D.selfCharacter.buffs);
 			}
