@@ -314,6 +314,7 @@ namespace TORRILIO
 
 		public override string GetDescription(Character character, RequirementBase _baseRequirement)
 		{
+			if (!this.skill) return string.Empty;
 			if (this.IsSatisfied(character, _baseRequirement))
 				return LocalizationManager.instance.FormatLocalized("Requirement/Skill/Satisfied", this.skill.templateName);
 
@@ -352,7 +353,7 @@ namespace TORRILIO
 		public override void Consume(Character character, RequirementBase _baseRequirement)
 		{
 			// Spending a skill requirement starts its cooldown.
-			Skill characterSkill = character ? character.GetSkillInstance<Skill>(this.skill.templateId) : null;
+			Skill characterSkill = character && this.skill ? character.GetSkillInstance<Skill>(this.skill.templateId) : null;
 			if (characterSkill)
 				characterSkill.PlayCoolTime();
 		}
