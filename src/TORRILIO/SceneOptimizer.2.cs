@@ -211,7 +211,7 @@ namespace TORRILIO
                         SceneOptGrid gridGroup = gridList[j];
                         if (gridGroup.bounds.Contains(origin.TransformPoint(resultCutMesh.bounds.center)))
                         {
-                            GetGroup(material).meshRenderers.Add(AddCutMesh(gridGroup, origin, resultCutMesh, material));
+                            AddCutMesh(gridGroup, origin, resultCutMesh, material);
                             break;
                         }
                     }
@@ -253,7 +253,7 @@ namespace TORRILIO
             for (int i = 0; i < originTriangles.Length; i += 3)
             {
                 int[] originTrianglesIndex = new int[] { originTriangles[i], originTriangles[i + 1], originTriangles[i + 2] };
-                Vector3[] worldVertices = new Vector3[] { meshConverter.originVertices[i], meshConverter.originVertices[i + 1], meshConverter.originVertices[i + 2] };
+                Vector3[] worldVertices = new Vector3[] { meshConverter.originVertices[originTrianglesIndex[0]], meshConverter.originVertices[originTrianglesIndex[1]], meshConverter.originVertices[originTrianglesIndex[2]] };
                 bool[] contains = new bool[] { bounds.Contains(transform.TransformPoint(worldVertices[0])), bounds.Contains(transform.TransformPoint(worldVertices[1])), bounds.Contains(transform.TransformPoint(worldVertices[2])) };
                 if (!contains[0] && !contains[1] && !contains[2])
                 {
