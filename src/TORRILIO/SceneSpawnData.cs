@@ -83,7 +83,7 @@ namespace TORRILIO
             if (!base.LoadData (key, storageValue))
                 return false;
             // saved spawn timer
-            if (scene.spawnManager)
+            if (scene && scene.spawnManager)
             {
                 // Matched by index: reordering the spawn manager's timed list pairs saved timers
                 // with the wrong spawns, and extra entries on either side are skipped.
