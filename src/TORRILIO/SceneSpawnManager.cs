@@ -651,9 +651,10 @@ namespace TORRILIO
 				Debug.LogError("SceneSpawnManager.OnResponseSpawnAuto() error : Response is AutoResponse and isLastPacket(false) !!!");
 
 			// When the limit is already reached, the server-side instances for this packet are
-			// rolled back. spawningOtherPlayerCount is not decremented on this path.
+			// rolled back. spawningOtherPlayerCount is released on this path as well.
 			if(otherPlayers.Count >= maxOtherPlayerCount)
 			{
+				spawningOtherPlayerCount--;
 				RollbackAutoSpawningInfo(response.packetId);
 				Debug.LogError("SceneSpawnManager.OnResponseSpawnAuto() error : spawned player(" + otherPlayers.Count + "), Spawning(" + spawningOtherPlayerCount + "), respawn info(" + playerRespawnInfo.Count + ") is bigger than max count (" + maxOtherPlayerCount + ") !!!");
 				return;
@@ -670,14 +671,13 @@ namespace TORRILIO
 				return;
 			}
 
-			CommitAutoSpawningInfo(autoResponse);
-
 			// An empty UserId means the server had no rival to supply. The slot is released and
 			// nothing is requeued here.
 			if(autoResponse.UserId == Guid.Empty)
 			{
 				if(AppManager.debugMode)
 					Debug.Log("<color=#00ff00>AutoManager.ProcessCompleteSpawnOtherPlayer() : No Other Player, character (" + D.selfCharacter.debugInfo + "), scene (" + scene.templateName + ")");
+				CommitAutoSpawningInfo(autoResponse);
 				return;
 			}
 
@@ -710,6 +710,8 @@ namespace TORRILIO
 				SpawnOtherPlayers(1, dummyOnly);
 				return;
 			}
+
+			CommitAutoSpawningInfo(autoResponse);
 
 			// Dummy rivals start at full points straight away.
 			if(autoResponse.IsDummy)
