@@ -322,7 +322,7 @@ namespace TORRILIO
 				return false;
 			}
 
-			if (this.targetTypes.sceneBoss && targetActor.character && targetActor.character.monsterController && targetActor.character.monsterController.isBoss)
+			if (!this.targetTypes.sceneBoss && targetActor.character && targetActor.character.monsterController && targetActor.character.monsterController.isBoss)
 			{
 				return false;
 			}

@@ -239,6 +239,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheSkillIsCastAtTheTimedBoss()
+		{
+			ToTown();
+			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
+			ItemSkill strike = Assert.IsType<ItemSkill>(D.selfCharacter.skillEquipments.GetItem(0));
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
+
+			CharacterActor boss = D.selfScene.spawnManager.GetSpawnedTimedBossMonster().character.actor;
+			D.selfController.targetActor = boss;
+			Play(10, "tap BtnAttack", "wait 5");
+			Assert.True(PlayUntil(() => boss.uiObject && Array.Exists(boss.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
+			float mp = D.selfCharacter.pointContainer.MP;
+			Play(60, "tap SkillSlot", "wait 50");
+
+			Assert.Equal(mp - 10f, D.selfCharacter.pointContainer.MP, 3);
+			Assert.True(strike.skill.coolTimer.isActive);
+		}
+
+		[Fact]
 		public void ASkillCastsAgainOnceItsCooldownHasPassedInFramesAndASpentTicketComesBackAfterItsRefillTime()
 		{
 			ToTown();
