@@ -100,7 +100,7 @@ namespace TORRILIO
 
 			if (this.targetRange == 0.0f)
 			{
-				Vector3 dir = (target.position - owner.position).normalized;
+				Vector3 dir = (targetCharacter.actor.position - owner.position).normalized;
 				var rot = Quaternion.LookRotation(dir, Vector3.up);
 				float damageScale = factor.DamageScale + additionalDamageScale;
 
