@@ -159,7 +159,7 @@ namespace TORRILIO
 			}
 
 			// MP is deducted only after the visibility test, so a failed dash costs nothing.
-			this.owner.pointContainer.MP -= factor.MP;
+			this.owner.pointContainer.MP -= this.MP;
 
 			var targetPosition = this.owner.GetAttackablePosition(targetActor);
 
