@@ -143,7 +143,7 @@ namespace TORRILIO
 
             // MP is taken before any target is affected, and is not refunded if the valueOp turns
             // out to be unsupported.
-            owner.pointContainer.MP -= factor.MP;
+            owner.pointContainer.MP -= factor.MP * MPScale;
 
             // 타겟팅 타입일 경우
             if (targetRange == 0.0f)
