@@ -86,13 +86,13 @@ namespace TORRILIO
 
 
         /// <summary>
-        /// 아이템 드랍율에 영향을 주는 현재 플레이어의 행운 수치. 기본 500
+        /// 아이템 드랍율에 영향을 주는 현재 플레이어의 행운 수치
         /// </summary>
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore), DefaultValue(0f)]
         [DataObservable]
         public float Luck
         {
-            get { return 500; }
+            get { return _Luck; }
             set { this.UpdateValue(ref _Luck, value, "Luck"); }
         }
         [SerializeField] float _Luck;
