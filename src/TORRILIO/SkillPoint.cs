@@ -71,7 +71,7 @@ namespace TORRILIO
                 targetCharacter = owner;
             }
 
-            owner.pointContainer.MP -= factor.MP;
+            owner.pointContainer.MP -= MP;
 
             // 지속시간이 0일 경우
             if (factor.SkillDuration == 0.0f)
