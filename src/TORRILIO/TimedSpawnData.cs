@@ -168,8 +168,8 @@ namespace TORRILIO
                 }
             }
 
-            // Oldest death must come first, because CalcNextSpawnTime uses deathTimes[0] as the
-            // next due time.
+            // Oldest death must come first, because CalcNextSpawnTime uses the oldest death still
+            // awaiting a respawn as the next due time.
             deathTimes.Sort();
             CalcNextSpawnTime();
         }
@@ -194,7 +194,7 @@ namespace TORRILIO
                 else if (deathTimes.Count < spawnCount)
                     this.nextSpawnTime = DateTime.MinValue;
                 else
-                    this.nextSpawnTime = deathTimes[0] + TimeSpan.FromSeconds( repeatSeconds );
+                    this.nextSpawnTime = deathTimes[deathTimes.Count - (spawnCount - spawnedCount)] + TimeSpan.FromSeconds( repeatSeconds );
             }
             else
             {

@@ -168,6 +168,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void OfTwoTimedBossesKilledMinutesApartTheSecondComesBackOnlyAfterItsOwnPeriod()
+		{
+			ToHunting();
+			// Two boss slots: the live boss came back for the one killed 11 minutes ago; the one
+			// killed 5 minutes ago is due in 5 more.
+			TimedSpawnData timed = D.selfScene.spawnManager.timedSpawnList[0];
+			timed.spawnCount = 2;
+			timed.deathTimes.AddRange(new[] { NorneFen.Clock.Now.AddMinutes(-11), NorneFen.Clock.Now.AddMinutes(-5) });
+			timed.CalcNextSpawnTime();
+			Play(10);
+
+			Assert.Single(timed.monsters);
+			Assert.InRange(timed.nextSpawnTime, NorneFen.Clock.Now.AddMinutes(4), NorneFen.Clock.Now.AddMinutes(5));
+		}
+
+		[Fact]
 		public void TheCombatHistoryListsTheDeathWithItsSceneAndKiller()
 		{
 			ToHunting();
