@@ -521,9 +521,9 @@ namespace TORRILIO
 
 			if (LocalizationManager.instance.HasKey(descriptionKey + "/WaitForSeconds"))
 			{
-				// float.Parse depends on the current culture. The loop uses unscaled time so it
+				// float.Parse uses the invariant culture. The loop uses unscaled time so it
 				// also runs while time is frozen.
-				float seconds = float.Parse(LocalizationManager.instance.Get(descriptionKey + "/WaitForSeconds"));
+				float seconds = float.Parse(LocalizationManager.instance.Get(descriptionKey + "/WaitForSeconds"), System.Globalization.CultureInfo.InvariantCulture);
 				float elapsed = 0.0f;
 
 				while (elapsed < seconds)
