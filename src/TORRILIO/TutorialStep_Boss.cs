@@ -124,13 +124,17 @@ namespace TORRILIO
 		{
 			TutorialStep.speaker = "Jacob";
 
-			// Read once before the loop. If the scene starts as null or a different scene, the
-			// condition never changes and the wait does not end.
+			// Read before the loop and again each frame, so the wait ends once the SinkRuins
+			// scene is current.
 			Scene scene = D.selfScene;
 			SceneRes sceneRes = scene ? scene.sceneRes : null;
 
 			while (!scene || scene.sceneGroup != SceneGroup.SinkRuins || !D.selfController.isPlayingGame)
+			{
 				yield return null;
+				scene = D.selfScene;
+				sceneRes = scene ? scene.sceneRes : null;
+			}
 
 			D.selfCharacter.pathMover.Warp(scene.defaultTeleportTarget.targetPosition);
 			// Moves other characters out of the tutorial zone so only the player and the boss
