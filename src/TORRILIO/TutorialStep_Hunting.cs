@@ -113,7 +113,7 @@ namespace TORRILIO
                 D.selfController.ToggleAutoPlay();
                 D.selfController.PlayAi();
                 // 1번 몹을 타겟으로 지정한다.
-                D.selfController.targetActor = mFirstMonsterInstance.actor;
+                if (mFirstMonsterInstance) D.selfController.targetActor = mFirstMonsterInstance.actor;
 
                 yield return null;
                 dialog.ClearObjects();
@@ -226,7 +226,7 @@ namespace TORRILIO
             base.Release();
 
             // 그 동안 안받았으면 한 번 지급한다.
-            if ((isRewarded == false) && (isComplete))
+            if ((isRewarded == false) && (isComplete) && D.selfCharacter)
             {
                 mRewardedItem = ItemManager.instance.CreateInstance(firstDropItem.templateGuid, Guid.NewGuid()) as Item;
                 mRewardedItem.isUnknown = true;
@@ -313,9 +313,9 @@ namespace TORRILIO
 
         IEnumerator ProcessMove()
         {
+            while (!D.selfScene || !D.selfController.isPlayingGame) yield return null;
             Scene scene = D.selfScene;
             SceneRes sceneRes = scene ? D.selfScene.sceneRes : null;
-            while (!D.selfScene || !D.selfController.isPlayingGame) yield return null;
 
             // 플레이어 입력 차단 및 위치 조정
             controllerInput = D.selfController.GetComponent<PlayerControllerInput>();
