@@ -42,6 +42,8 @@ public class UIDlgCraftItem : DlgCommon
 
 	private ItemExchangeData mItemExchangeData;
 
+	private ItemExchangeSlots mSubscribedSlots;
+
 	[DataObservable]
 	public string craftsman {
 		set {
@@ -146,9 +148,9 @@ public class UIDlgCraftItem : DlgCommon
 			this.uiItemExchange.onClickItem.Add(this.OnClickItemExchange);
 		
 		this.uiSlots.onClickSlot.Add(this.OnClickExchangeSlot);
-		// Subscribes on the slots the UI holds now; OnDestroy removes from whatever slots it holds
-		// then.
-		this.uiSlots.itemExchangeSlots.onCompleteExchange.Add(OnCompleteCraft);
+		// Subscribes on the slots the UI holds now; OnDestroy removes from those same slots.
+		this.mSubscribedSlots = this.uiSlots.itemExchangeSlots;
+		this.mSubscribedSlots.onCompleteExchange.Add(OnCompleteCraft);
 		
 		this.mTargetItem = UIManager.instance.InstantiateUiTemplate<UIItem>(this.targetItemType, this.targetItemParent);
 		
@@ -166,10 +168,10 @@ public class UIDlgCraftItem : DlgCommon
 
 		if(this.uiSlots) {
 			this.uiSlots.onClickSlot.Remove(this.OnClickExchangeSlot);
-
-			if(this.uiSlots.itemExchangeSlots)
-				this.uiSlots.itemExchangeSlots.onCompleteExchange.Remove(OnCompleteCraft);
 		}
+
+		if(this.mSubscribedSlots)
+			this.mSubscribedSlots.onCompleteExchange.Remove(OnCompleteCraft);
 	}
 
 	protected override void OnCloseDialog()
