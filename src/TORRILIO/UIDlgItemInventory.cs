@@ -42,6 +42,7 @@ namespace TORRILIO
 		public UI3DRenderer ui3DRenderer;
 		public Transform characterParent;
 		protected ActorRes mCharacterRes;
+		int mRefresh3DVersion;
 
 		public bool unload3DOnClose { get; set; }
 
@@ -287,6 +288,8 @@ namespace TORRILIO
 		/// </summary>
 		public IEnumerator ProcessRefresh3D()
 		{
+			int version = ++mRefresh3DVersion;
+
 			if (mCharacterRes)
 			{
 				// Destroy character
@@ -310,6 +313,9 @@ namespace TORRILIO
 
 				// Waits one more frame after loading before the resource is copied.
 				yield return null;
+
+				if (version != mRefresh3DVersion)
+					yield break;
 			}
 
 			mCharacterRes = Generic.Instantiate(character.actor.actorRes, characterParent, true);
