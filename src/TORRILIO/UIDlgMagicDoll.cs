@@ -1021,7 +1021,7 @@ namespace TORRILIO
 				// Data updates tagged "PetEvolution" are paused while the result plays, so bound
 				// views don't jump to the new generation before the effect reveals it. Every later
 				// exit must resume them. The early break on a failed pet.Evolve comes after this
-				// pause and only clears isEvolving.
+				// pause, so it resumes them before clearing isEvolving.
 				ManagerBase<DataManager>.instance.PauseUpdateData("PetEvolution");
 
 				var success = false;
@@ -1044,6 +1044,7 @@ namespace TORRILIO
 				{
 					if (!pet.Evolve(evolutionItem, out success, isTest))
 					{
+						ManagerBase<DataManager>.instance.ResumeUpdateData("PetEvolution");
 						isEvolving = false;
 						yield break;
 					}
