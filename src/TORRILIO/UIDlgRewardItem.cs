@@ -549,24 +549,44 @@ namespace TORRILIO
 		{
 			mRewardPageNumber = Mathf.Min(mRewardMaxPage, mRewardPageNumber + 1);
 			RefreshRewardItems();
+			ShowPageItems(mUiRewardItemList, mRewardCanvasGroup);
 		}
 
 		public void OnClickPrev()
 		{
 			mRewardPageNumber = Mathf.Max(1, mRewardPageNumber - 1);
 			RefreshRewardItems();
+			ShowPageItems(mUiRewardItemList, mRewardCanvasGroup);
 		}
 
 		public void OnClickNextDrop()
 		{
 			mDropPageNumber = Mathf.Min(mDropMaxPage, mDropPageNumber + 1);
 			RefreshDropItems();
+			ShowPageItems(mUiDropItemList, mDropCanvasGroup);
 		}
 
 		public void OnClickPrevDrop()
 		{
 			mDropPageNumber = Mathf.Max(1, mDropPageNumber - 1);
 			RefreshDropItems();
+			ShowPageItems(mUiDropItemList, mDropCanvasGroup);
+		}
+
+		private void ShowPageItems(List<UIItem> uiItemList, List<CanvasGroup> canvasGroup)
+		{
+			if (!tweenItems)
+			{
+				return;
+			}
+			for (int i = 0; i < uiItemList.Count; i++)
+			{
+				if ((bool)canvasGroup[i])
+				{
+					canvasGroup[i].alpha = 1f;
+				}
+				uiItemList[i].tweener.Play();
+			}
 		}
 	}
 }
