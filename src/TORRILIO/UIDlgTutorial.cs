@@ -240,9 +240,9 @@ namespace TORRILIO
 					{
 						if(tagStart)
 						{
-							// Only the tag name up to '=' or a space is kept, so "<color=red>" is
-							// closed as "</color>".
-							if(mDescription[index] == '=' || mDescription[index] == ' ')
+							// Only the tag name up to '=', a space or '>' is kept, so "<color=red>"
+							// is closed as "</color>".
+							if(mDescription[index] == '=' || mDescription[index] == ' ' || mDescription[index] == '>')
 							{
 								tagStart = false;
 							}
@@ -259,7 +259,7 @@ namespace TORRILIO
 				}
 				else
 				{
-					textDescription.text = mDescription.Substring(0, index);
+					textDescription.text = mDescription.Substring(0, index + 1);
 					if(!string.IsNullOrEmpty(tag))
 						textDescription.text += string.Format("</{0}>", tag);
 
@@ -376,7 +376,8 @@ namespace TORRILIO
 				// of the original, matching by type and name; each original is used once. Reads
 				// mInputHierarchy left from an earlier call when the input was already under
 				// inputObjectParent.
-				var originRefs = new List<UITemplateRef>(mInputHierarchy[0].GetComponentsInChildren<UITemplateRef>(true));
+				var originRoot = mInputHierarchy.Count > 0 ? mInputHierarchy[0] : input.transform;
+				var originRefs = new List<UITemplateRef>(originRoot.GetComponentsInChildren<UITemplateRef>(true));
 				var copyRefs = new List<UITemplateRef>(copyInput.GetComponentsInChildren<UITemplateRef>(true));
 				for(int index = 0; index < copyRefs.Count; ++index)
 				{

@@ -234,6 +234,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ATutorialLineIsTypedOutToItsLastCharacter()
+		{
+			EnterTown();
+			const string line = "Welcome to Chastel, adventurer. I am Tyler.";
+			PlayUntil(() => UIDlgTutorial.instance.textDescription.text == line, 600);
+			Assert.Equal(line, UIDlgTutorial.instance.textDescription.text);
+		}
+
+		[Fact]
 		public void TheHuntingStepFightsTheFirstSlimeAndTheReturnIdentifiesItsDrop()
 		{
 			ToSinkRuins();
