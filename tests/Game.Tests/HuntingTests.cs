@@ -168,6 +168,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void OfTwoTimedBossesKilledMinutesApartTheSecondComesBackOnlyAfterItsOwnPeriod()
+		{
+			ToHunting();
+			// Two boss slots: the live boss came back for the one killed 11 minutes ago; the one
+			// killed 5 minutes ago is due in 5 more.
+			TimedSpawnData timed = D.selfScene.spawnManager.timedSpawnList[0];
+			timed.spawnCount = 2;
+			timed.deathTimes.AddRange(new[] { NorneFen.Clock.Now.AddMinutes(-11), NorneFen.Clock.Now.AddMinutes(-5) });
+			timed.CalcNextSpawnTime();
+			Play(10);
+
+			Assert.Single(timed.monsters);
+			Assert.InRange(timed.nextSpawnTime, NorneFen.Clock.Now.AddMinutes(4), NorneFen.Clock.Now.AddMinutes(5));
+		}
+
+		[Fact]
 		public void TheCombatHistoryListsTheDeathWithItsSceneAndKiller()
 		{
 			ToHunting();
@@ -236,6 +252,25 @@ namespace Game.Tests
 			D.selfCharacter.pointContainer.HP = 20f;
 			Play(10, "tap BtnAuto", "wait 5");
 			Assert.Equal(potions - 2, Potions());
+		}
+
+		[Fact]
+		public void TheSkillIsCastAtTheTimedBoss()
+		{
+			ToTown();
+			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
+			ItemSkill strike = Assert.IsType<ItemSkill>(D.selfCharacter.skillEquipments.GetItem(0));
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
+
+			CharacterActor boss = D.selfScene.spawnManager.GetSpawnedTimedBossMonster().character.actor;
+			D.selfController.targetActor = boss;
+			Play(10, "tap BtnAttack", "wait 5");
+			Assert.True(PlayUntil(() => boss.uiObject && Array.Exists(boss.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
+			float mp = D.selfCharacter.pointContainer.MP;
+			Play(60, "tap SkillSlot", "wait 50");
+
+			Assert.Equal(mp - 10f, D.selfCharacter.pointContainer.MP, 3);
+			Assert.True(strike.skill.coolTimer.isActive);
 		}
 
 		[Fact]

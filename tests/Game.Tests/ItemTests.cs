@@ -107,6 +107,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheWornSwordAndHelmetAddOnlyTheLuckTheyHold()
+		{
+			// Neither holds any luck, so the hero's drop chances keep the luck of 0 it has alone.
+			Assert.Equal(0f, Hero.factorContainer.Luck);
+		}
+
+		[Fact]
 		public void APotionIsUsedAndTheBoxGivesWhatItHolds()
 		{
 			Hero.pointContainer.HP = 50f;
@@ -122,6 +129,21 @@ namespace Game.Tests
 			Assert.Null(Find(Hero.itemInventory, ItemCatalogue.BoxId));
 			Assert.True(Find(Hero.itemInventory, ItemCatalogue.ArmorId).isUnknown);
 			Assert.Equal(3, Find(Hero.itemInventory, ItemCatalogue.OreId).itemCount);
+		}
+
+		[Fact]
+		public void APotionShortcutTakenOutOfItsCellCanBePlacedBackAndUsed()
+		{
+			NorneFen.GDK.ShortcutSlots bar = Hero.shortcutSlotsHP;
+			NorneFen.GDK.IShortcutItem potion = bar.GetItem(0);
+			NorneFen.GDK.IShortcutItem old;
+			Assert.True(bar.SetItem(null, 0, true, out old));
+
+			Assert.True(bar.SetItem(potion, 0, true, out old));
+			Hero.pointContainer.HP = 20f;
+			int potions = Hero.itemInventory.GetItemCount(new Guid(Items.PotionId));
+			Play(20, "tap BtnInventory", "wait 5", "tap BtnPotion", "wait 1", "tap BtnClose");
+			Assert.Equal(potions - 1, Hero.itemInventory.GetItemCount(new Guid(Items.PotionId)));
 		}
 	
 		[Fact]

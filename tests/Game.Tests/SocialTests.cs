@@ -155,6 +155,19 @@ namespace Game.Tests
 			Assert.Equal(2, D.selfCharacter.levelContainer.Level);
 			Assert.True(D.selfCharacter.huntingStats.GetKillCount(new Guid(Fighters.SlimeId)) >= 10);
 		}
+
+		[Fact]
+		public void ExperienceEarnedAtTheMaxLevelKeepsTheLevelAndTheBarEmpty()
+		{
+			EnterTown();
+			LevelContainer levels = D.selfCharacter.levelContainer;
+			levels.EXP += 1000000f;
+			Assert.Equal(D.selfCharacter.GetMaxLevel(), (int)levels.Level);
+
+			levels.EXP += 10f;
+			Assert.Equal(D.selfCharacter.GetMaxLevel(), (int)levels.Level);
+			Assert.Equal(0f, levels.EXPRate);
+		}
 		#endregion
 
 		#region Tutorial
@@ -218,6 +231,15 @@ namespace Game.Tests
 			Assert.True(TutorialManager.instance.stepChastel.isComplete);
 			Assert.False(TutorialManager.instance.isPlayingTutorial);
 			Assert.Null(UIDlgTutorial.instance);
+		}
+
+		[Fact]
+		public void ATutorialLineIsTypedOutToItsLastCharacter()
+		{
+			EnterTown();
+			const string line = "Welcome to Chastel, adventurer. I am Tyler.";
+			PlayUntil(() => UIDlgTutorial.instance.textDescription.text == line, 600);
+			Assert.Equal(line, UIDlgTutorial.instance.textDescription.text);
 		}
 
 		[Fact]
@@ -343,6 +365,19 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Hello town" }, NorneFen.GDK.ChatManager.instance.GetChannel(0).messageList);
 			Assert.Equal("Hello town", GameObject.Find("MainLayout/ChatConsole/Message(Clone)").GetComponent<UnityEngine.UI.Text>().text);
 		}
+
+		[Fact]
+		public void AChatMessageSentOnACreatedChannelIsListedInThatChannelOnly()
+		{
+			EnterTown();
+			NorneFen.GDK.ChatManager chat = NorneFen.GDK.ChatManager.instance;
+			chat.CreateChannel("World", 7, "Guild");
+			chat.OnInputChatMessage(7, D.selfPlayer.userId, "Heroine", "Hello guild");
+			Play(5, "wait 5");
+
+			Assert.Equal(new[] { "Hello guild" }, chat.GetChannel(7).messageList);
+			Assert.Empty(chat.GetChannel(0).messageList);
+		}
 		#endregion
 
 		#region Friends
@@ -429,6 +464,18 @@ namespace Game.Tests
 			Assert.Equal(1, D.selfCharacter.itemInventory.GetItemCount(new Guid(Items.HelmetId), true));
 			Assert.Equal(Guid.Empty, D.selfCharacter.goldRankId);
 			Assert.False(GoldRankManager.instance.canStartGoldRank);
+		}
+
+		[Fact]
+		public void ARankListWithoutTheCharacterLeavesItUnranked()
+		{
+			EnterTown();
+			GoldRankManager ranks = GoldRankManager.instance;
+			ranks.RefreshCompetitors(GoldRankStartRequest.Competitors(D.selfCharacter.instanceId, "Heroine", 1, 100));
+			Assert.Equal(1, ranks.myRank);
+
+			ranks.RefreshCompetitors(GoldRankStartRequest.Competitors(Guid.NewGuid(), "Rival", 1, 100));
+			Assert.Equal(0, ranks.myRank);
 		}
 
 		[Fact]
