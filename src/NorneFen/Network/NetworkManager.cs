@@ -609,9 +609,9 @@ public static LogType systemLogLevel
 bool ILogger._loggerEnabled { get { return isConnected; } }
 void ILogger._Log(LogType logType, string condition, string stackTrace)
 {
-	// Compares the enum values of LogType directly. A log is sent when its value is not above
-	// systemLogLevel, and exceptions are always sent.
-	if (logType == LogType.Exception || logType <= systemLogLevel)
+	// Compares the enum values of LogType directly. A log is sent when its value is not below
+	// systemLogLevel.
+	if (systemLogLevel <= logType)
 		SystemLogRequest.Send(LoginManager.instance ? LoginManager.instance.selfUserId : Guid.Empty, NetworkSystemLog.FromLogType(logType), condition, stackTrace);
 }
 protected virtual void AddSystemLogger()
