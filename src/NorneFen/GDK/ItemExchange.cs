@@ -50,14 +50,15 @@ namespace NorneFen.GDK
 		/// </summary>
 		public void ExtractItemsInBags(List<Item> items, params ItemBag[] itemBags)
 		{
-            for (int i = 0; i < itemBags.Length; i++)
+            // Every lookup and removal below spans all the bags, so the work is done once.
+            if (itemBags.Length > 0)
             {
                 mTempItemList.Clear();
                 mExtractedItemList.Clear();
 
                 // A consumed upgrade item is removed like a consume item, while a kept one is
                 // extracted so it travels with the sources and comes back on cancel.
-                if (i == 0 && upgradeItem.isValid)
+                if (upgradeItem.isValid)
                 {
                     if (consumeUpgradeItem)
                     {
@@ -73,7 +74,7 @@ namespace NorneFen.GDK
                     }
                 }
 
-                for (int j = 0; i == 0 && j < sourceItems.Count; j++)
+                for (int j = 0; j < sourceItems.Count; j++)
 				{
                     var source = sourceItems[j];
 
@@ -85,7 +86,7 @@ namespace NorneFen.GDK
                     items.AddRange(mExtractedItemList);
 				}
 
-                for (int j = 0; i == 0 && j < consumeItems.Count; j++)
+                for (int j = 0; j < consumeItems.Count; j++)
                 {
                     var consume = consumeItems[j];
 
