@@ -377,6 +377,7 @@ namespace TORRILIO
 				centerPosition = targetPosition;
 				
 				UpdateCenter();
+				if(isMoving) EndMove();
 				this.UpdateData("currentStatus", currentStatus);
 				RefreshHelp();
 			}
