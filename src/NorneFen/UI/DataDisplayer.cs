@@ -587,6 +587,21 @@ namespace NorneFen.UI
                 uiToggle.isOn = mInitToggleData;
         }
 
+        /// <summary>
+        /// A null value hides the controls with hideIfNull set, else shows their initial values.
+        /// </summary>
+        void ShowNull()
+        {
+            if (hideIfNull)
+            {
+                EnableControls(false);
+            }
+            else
+            {
+                ResetData();
+            }
+        }
+
 		public void EnableControls( bool enable )
 		{
             if (uiText && uiText.enabled != enable)
@@ -666,27 +681,13 @@ namespace NorneFen.UI
                 // check data valid
                 if (dataValue is UnityEngine.Object && (dataValue as UnityEngine.Object) == false)
                 {
-                    if (hideIfNull)
-                    {
-                        EnableControls(false);
-                    }
-                    else
-                    {
-                        ResetData();
-                    }
+                    ShowNull();
                     mIsUpdating = false;
                     return;
                 }
                 if (dataValue == null)
                 {
-                    if (hideIfNull)
-                    {
-                        EnableControls(false);
-                    }
-                    else
-                    {
-                        ResetData();
-                    }
+                    ShowNull();
                     mIsUpdating = false;
                     return;
                 }
@@ -731,18 +732,11 @@ namespace NorneFen.UI
                     dataValue = ((DataStorageValue)dataValue).dataValue;
                     if (dataValue == null)
                     {
-                        if (hideIfNull)
-                        {
-                            EnableControls(false);
-                        }
-                        else
-                        {
-                            ResetData();
-                        }
+                        ShowNull();
                         mIsUpdating = false;
                         return;
                     }
-                    dataType = (dataValue != null) ? dataValue.GetType() : null;
+                    dataType = dataValue.GetType();
                 }
 
                 // Check whether we need conversion from Vector3 to float
