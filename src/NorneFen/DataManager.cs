@@ -1499,7 +1499,7 @@ namespace NorneFen
 
 			if(pauseUpdateData || !immediate)
 			{
-				AddPendingUpdateData(container, dataName, dataValue);
+				AddPendingUpdateData(container, dataName, true, dataValue);
 				return;
 			}
 
@@ -1724,10 +1724,11 @@ namespace NorneFen
 
 		// ========================================
 
-		private void																	AddPendingUpdateData(IDataContainer dataContainer, string dataName)
+		private void																	AddPendingUpdateData(IDataContainer dataContainer, string dataName, bool hasValue = false, object dataValue = null)
 		{
-			// Keeps one queue entry per container/name pair. An existing whole-container entry
-			// (null name) already covers any single name for that container, so nothing is added.
+			// Keeps one queue entry per container/name pair, with the latest value given, or with
+			// none when the stored value is to be read. An existing whole-container entry (null
+			// name) already covers any single name queued without a value, so nothing is added.
 			// With containers A and B, queuing (A,"hp") then (A,"hp") then (B,null) leaves two
 			// entries.
 			for(int i = 0; i < mPendingDataList.Count; ++i)
@@ -1737,29 +1738,18 @@ namespace NorneFen
 				// whole-container request does not absorb an existing named one. In the second
 				// case a new null entry is added alongside it.
 				if(mPendingDataList[i].dataName != null) if(!mPendingDataList[i].dataName.Equals(dataName, StringComparison.Ordinal)) continue;
-				// A value queued before for the same name gives way, so the stored value is read.
+				// A value given is delivered as is, so a whole-container entry does not absorb it.
+				if(mPendingDataList[i].dataName == null && hasValue) continue;
+				// A value queued before for the same name gives way to the latest, or to the stored
+				// value when none is given.
 				PendingData pending = mPendingDataList[i];
-				pending.hasValue = false;
-				mPendingDataList[i] = pending;
-				return;
-			}
-			mPendingDataList.Add(new PendingData(dataContainer, dataName));
-		}
-
-		private void																	AddPendingUpdateData(IDataContainer dataContainer, string dataName, object dataValue)
-		{
-			// Keeps the latest value for a container/name pair so it is delivered as is.
-			for(int i = 0; i < mPendingDataList.Count; ++i)
-			{
-				PendingData pending = mPendingDataList[i];
-				if(pending.dataContainer != dataContainer || pending.dataName == null || !pending.dataName.Equals(dataName, StringComparison.Ordinal)) continue;
-				pending.hasValue = true;
+				pending.hasValue = hasValue;
 				pending.dataValue = dataValue;
 				mPendingDataList[i] = pending;
 				return;
 			}
 			PendingData newPending = new PendingData(dataContainer, dataName);
-			newPending.hasValue = true;
+			newPending.hasValue = hasValue;
 			newPending.dataValue = dataValue;
 			mPendingDataList.Add(newPending);
 		}
