@@ -153,8 +153,8 @@ namespace NorneFen.Grid
         }
 
         /// <summary>
-        /// Children present at Awake. ClearChildren never destroys these, only children added
-        /// later.
+        /// Children present at the first Setup. ClearChildren never destroys these, only children
+        /// added later.
         /// </summary>
         protected HashSet<Transform> mOriginChildren = new HashSet<Transform>();
         protected List<Transform> mNewChildren = new List<Transform>();
@@ -174,19 +174,19 @@ namespace NorneFen.Grid
             {
                 mDragCamera = GetComponent<DragCamera>();
             }
+
+            // Collected once, whether Awake or _InitItem comes first.
+            for (int i = 0; !mSetup && i < transform.childCount; ++i)
+            {
+                Transform t = transform.GetChild(i);
+                mOriginChildren.Add(t);
+            }
             mSetup = true;
         }
 
         protected virtual void Awake()
         {
-            bool childrenCollected = mSetup;
             Setup();
-
-            for (int i = 0; !childrenCollected && i < transform.childCount; ++i)
-            {
-                Transform t = transform.GetChild(i);
-                mOriginChildren.Add(t);
-            }
         }
 
         protected virtual void OnDestroy() {}
@@ -197,12 +197,7 @@ namespace NorneFen.Grid
         /// </summary>
         public void _InitItem(Grid list, GridItemData itemData)
         {
-            if (!mSetup)
-            {
-                Setup();
-                for (int i = 0; i < transform.childCount; ++i)
-                    mOriginChildren.Add(transform.GetChild(i));
-            }
+            if (!mSetup) Setup();
 
             mGrid = list;
             mItemData = itemData;
