@@ -72,10 +72,9 @@ namespace NorneFen
 				// The user's cached copy is updated before sending, so LoadString sees it at once.
 				if (DataStorageValue.TryParseValue(value, ref storageValue))
 					loginUser.SetStorageData(key, storageValue);
-			}
-			
-			if (loginUser != null)
+
 				this.SendString(loginUser, key, value, accessLevel);
+			}
 		}
 
         public override string LoadString(LoginUser loginUser, string key)

@@ -112,10 +112,8 @@ namespace NorneFen.UI {
                 if (i != activeTabIndex)
                     tabList[i].Toggle(false);
             }
-            for (int i=0; i<tabList.Count; ++i) {
-                if (i == activeTabIndex)
-                    tabList[i].Toggle(true);
-            }
+            if (activeTabIndex >= 0 && activeTabIndex < tabList.Count)
+                tabList[activeTabIndex].Toggle(true);
             mIsSettingTab = false;
 
             // Fires once the tab and panels are set, after the recursion guard is cleared.
