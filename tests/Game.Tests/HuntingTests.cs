@@ -224,22 +224,33 @@ namespace Game.Tests
 			return D.selfCharacter.itemInventory.GetItemCount<TORRILIO.Item>(new Guid(Items.PotionId));
 		}
 
-		[Fact]
-		public void TheSkillEquippedInItsSlotIsCastAtTheTargetAndThePotionsRestoreHPFromTheShortcutAndTheAutoSlot()
+		/// <summary>Into the town with the Power Strike equipped in the first skill slot.</summary>
+		static ItemSkill ToTownWithTheSkill()
 		{
 			ToTown();
 			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
-			ItemSkill strike = Assert.IsType<ItemSkill>(D.selfCharacter.skillEquipments.GetItem(0));
-			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200", "tap BtnAuto");
+			return Assert.IsType<ItemSkill>(D.selfCharacter.skillEquipments.GetItem(0));
+		}
 
-			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
-			CharacterActor target = D.selfController.targetActor;
+		/// <summary>Once the fight shows its first damage on the target, the skill is cast at it for its 10 MP and cools down.</summary>
+		static void CastTheSkillOnceTheFightHasBegun(CharacterActor target, ItemSkill strike)
+		{
 			Assert.True(PlayUntil(() => target.uiObject && Array.Exists(target.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
 			float mp = D.selfCharacter.pointContainer.MP;
 			Play(60, "tap SkillSlot", "wait 50");
 
 			Assert.Equal(mp - 10f, D.selfCharacter.pointContainer.MP, 3);
 			Assert.True(strike.skill.coolTimer.isActive);
+		}
+
+		[Fact]
+		public void TheSkillEquippedInItsSlotIsCastAtTheTargetAndThePotionsRestoreHPFromTheShortcutAndTheAutoSlot()
+		{
+			ItemSkill strike = ToTownWithTheSkill();
+			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200", "tap BtnAuto");
+
+			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
+			CastTheSkillOnceTheFightHasBegun(D.selfController.targetActor, strike);
 
 			// The bag's HP shortcut uses a potion: 30 HP.
 			D.selfCharacter.pointContainer.HP = 20f;
@@ -257,34 +268,25 @@ namespace Game.Tests
 		[Fact]
 		public void TheSkillIsCastAtTheTimedBoss()
 		{
-			ToTown();
-			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
-			ItemSkill strike = Assert.IsType<ItemSkill>(D.selfCharacter.skillEquipments.GetItem(0));
+			ItemSkill strike = ToTownWithTheSkill();
 			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
 
 			CharacterActor boss = D.selfScene.spawnManager.GetSpawnedTimedBossMonster().character.actor;
 			D.selfController.targetActor = boss;
 			Play(10, "tap BtnAttack", "wait 5");
-			Assert.True(PlayUntil(() => boss.uiObject && Array.Exists(boss.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
-			float mp = D.selfCharacter.pointContainer.MP;
-			Play(60, "tap SkillSlot", "wait 50");
-
-			Assert.Equal(mp - 10f, D.selfCharacter.pointContainer.MP, 3);
-			Assert.True(strike.skill.coolTimer.isActive);
+			CastTheSkillOnceTheFightHasBegun(boss, strike);
 		}
 
 		[Fact]
 		public void ASkillCastsAgainOnceItsCooldownHasPassedInFramesAndASpentTicketComesBackAfterItsRefillTime()
 		{
-			ToTown();
-			Play(60, "tap BtnSkill", "tap BtnItemInventory", "tap PowerStrike", "tap Slot_0", "wait 5", "tap BtnClose");
+			ItemSkill strike = ToTownWithTheSkill();
 			int tickets = D.selfCharacter.entranceTicketTimer.chargeCount;
 			Play(400, "tap BtnDarkTemple", "tap Dark Temple 1F", "wait 200");
 			Assert.Equal(tickets - 1, D.selfCharacter.entranceTicketTimer.chargeCount);
 
 			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
 			Play(60, "tap SkillSlot", "wait 50");
-			ItemSkill strike = (ItemSkill)D.selfCharacter.skillEquipments.GetItem(0);
 			float mp = D.selfCharacter.pointContainer.MP;
 			// The 5 s cooldown: a cast 4 s later is refused, one once it has passed is cast.
 			Play(240, "wait 180", "tap SkillSlot", "wait 50");
