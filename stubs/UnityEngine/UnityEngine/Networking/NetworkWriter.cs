@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.Networking.NetworkWriter (the old networking layer): writes
 // numbers little-endian into a byte buffer that grows as needed, framed as a message behind a
 // 4-byte header (the payload's length, then the message type, two bytes each). Only what
-// src/NorneFen/Crypyion.cs calls is here: it reads each value back from offset 4.
+// src/NorneFen/CryptionManager.cs calls is here: it reads each value back from offset 4.
 using System;
 using System.Buffers.Binary;
 
