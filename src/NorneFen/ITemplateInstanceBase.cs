@@ -6,7 +6,7 @@ using NorneFen.Network;
 namespace NorneFen
 {
     //============================================================
-    [NetworkDataContainerAttribute(206)]
+    [NetworkDataContainerAttribute((byte)BasePacketType.TemplateInstance)]
     public interface ITemplateInstanceBase : INetworkDataContainer, INetworkSystemLogger, IDataContainer
     {
         EventDelegates1<ITemplateInstanceBase> onRemovedInstance { get; }
@@ -16,18 +16,18 @@ namespace NorneFen
         /// other members carry none.
         /// </summary>
         [DataObservable]
-        [NetworkData(11, false, true, false, new string[] { })]
+        [NetworkData((byte)TemplateInstanceNetworkData.InstanceId, false, true, false, new string[] { })]
         Guid instanceId { get; set; }
-        [NetworkData(12, false, true, false, new string[] { })]
+        [NetworkData((byte)TemplateInstanceNetworkData.TemplateId, false, true, false, new string[] { })]
         Guid templateId { get; set; }
         string templateName { get; }
         GuidList idPair { get; set; }
         bool addedToManager { get; set; }
         Guid serverUserId { get; set; }
-        [NetworkData(13, false, true, false, new string[] { })]
+        [NetworkData((byte)TemplateInstanceNetworkData.UserId, false, true, false, new string[] { })]
         Guid userId { get; set; }
         bool useSystemLog { get; }
-        [NetworkData(14, true, true, false, new string[] { "Flush", "SystemLog" })]
+        [NetworkData((byte)TemplateInstanceNetworkData.SystemLog, true, true, false, new string[] { "Flush", "SystemLog" })]
         NetworkSystemLogs systemLogs { get; }
 
         /// <summary>

@@ -719,7 +719,7 @@ namespace TORRILIO
 				// With no scroll selected, a scroll is auto-selected when its grade matches the
 				// source or is grade 0. A scroll that can enchant the source still returns true
 				// even when it is not selected.
-				if (item.itemGrade == this.sourceItem.itemGrade || item.itemGrade == (ItemGrade)0)
+				if (item.itemGrade == this.sourceItem.itemGrade || item.itemGrade == ItemGrade.None)
 				{
 					select = true;
 				}
@@ -732,7 +732,7 @@ namespace TORRILIO
 			{
 				select = true;
 			}
-			else if (item.itemGrade == this.sourceItem.itemGrade && this.scrollItem.itemGrade == (ItemGrade)0)
+			else if (item.itemGrade == this.sourceItem.itemGrade && this.scrollItem.itemGrade == ItemGrade.None)
 			{
 				select = true;
 			}

@@ -67,7 +67,7 @@ namespace NorneFen.Network
 			object	type;
 			// Parameter 255 holds the packet type, 254 the packet op and 253 the packet id; a
 			// reply missing any of them is dropped.
-			if (!operationResponse.Parameters.TryGetValue(255, out type))
+			if (!operationResponse.Parameters.TryGetValue((byte)PacketData.PacketType, out type))
 			{
 				LogMon.LogError("<color=#ff0000>ClientPUN.OnPerationResponse() error</color> : can't find packetType (parameter : 255) in packet (" + operationResponse.OperationCode + ") !!!\n" + RawPacketPUN.ToJson(operationResponse.Parameters));
 				return;
@@ -80,14 +80,14 @@ namespace NorneFen.Network
 			}
 
 			object	opType;
-			if (!operationResponse.Parameters.TryGetValue(254, out opType))
+			if (!operationResponse.Parameters.TryGetValue((byte)PacketData.PacketOp, out opType))
 			{
 				LogMon.LogError("<color=#ff0000>ClientPUN.OnPerationResponse() error</color> : can't find packetOP (parameter : 254) in packet (" + operationResponse.OperationCode + ") !!!\n" + RawPacketPUN.ToJson(operationResponse.Parameters));
 				return;
 			}
 
 			object	packet;
-			if (!operationResponse.Parameters.TryGetValue(253, out packet))
+			if (!operationResponse.Parameters.TryGetValue((byte)PacketData.PacketId, out packet))
 			{
 				LogMon.LogError("<color=#ff0000>ClientPUN.OnPerationResponse() error</color> : can't find packetId (parameter : 253) in packet (" + operationResponse.OperationCode + ") !!!\n" + RawPacketPUN.ToJson(operationResponse.Parameters));
 				return;
