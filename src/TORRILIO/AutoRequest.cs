@@ -8,7 +8,7 @@ namespace TORRILIO
 	/// <summary>
 	/// Request and response share the same PacketData id, which pairs them.
 	/// </summary>
-	[PacketData("Auto", 101, 1)]
+	[PacketData("Auto", (byte)PacketType.Auto, (byte)BasePacketOp.Data)]
 	public class AutoRequest : RequestPacketData
 	{
 		[PacketDataMember(1)]

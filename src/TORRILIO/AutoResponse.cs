@@ -6,7 +6,7 @@ namespace TORRILIO
 	/// <summary>
 	/// Field numbers must match the server's response layout.
 	/// </summary>
-	[PacketData("Auto", 101, 1)]
+	[PacketData("Auto", (byte)PacketType.Auto, (byte)BasePacketOp.Data)]
 	public class AutoResponse : ResponsePacketData
 	{
 

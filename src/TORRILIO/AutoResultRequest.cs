@@ -8,7 +8,7 @@ namespace TORRILIO
 	/// <summary>
 	/// Asks the server for the auto-play result of one character.
 	/// </summary>
-	[PacketData("Auto", 101, 21)]
+	[PacketData("Auto", (byte)PacketType.Auto, (byte)BasePacketOp.Result)]
 	public class AutoResultRequest : RequestPacketData
 	{
 		[PacketDataMember(1)]

@@ -11,7 +11,7 @@ namespace TORRILIO
     /// Carries the outcome of an auto-play run; fields are filled by deserialization in
     /// PacketDataMember order, so the numbers must match the server's layout.
     /// </summary>
-    [PacketData("Auto", 101, 21)]
+    [PacketData("Auto", (byte)PacketType.Auto, (byte)BasePacketOp.Result)]
     public class AutoResultResponse : ResponsePacketData
     {
         [PacketDataMember(1)]
@@ -83,7 +83,7 @@ namespace TORRILIO
     /// Opens a gold-ranking run; member number 6 is skipped, and renumbering would break the wire
     /// format.
     /// </summary>
-    [PacketData("StartGoldRank", 102, 1)]
+    [PacketData("StartGoldRank", (byte)PacketType.GoldRank, (byte)GoldRankOp.Start)]
     public class GoldRankStartRequest : RequestPacketData
     {
         [PacketDataMember(1)]
@@ -178,7 +178,7 @@ namespace TORRILIO
     /// <summary>
     /// Member number 7 is skipped; GoldRankType sits at 8 to match the server's layout.
     /// </summary>
-    [PacketData("GoldRank", 102, 1)]
+    [PacketData("GoldRank", (byte)PacketType.GoldRank, (byte)GoldRankOp.Start)]
     public class GoldRankStartResponse : ResponsePacketData
     {
         [PacketDataMember(1)]
@@ -245,7 +245,7 @@ namespace TORRILIO
     /// Asks for the state of the current run; SceneId is always sent as empty and the server fills
     /// it in the reply.
     /// </summary>
-    [PacketData("GoldRankResult", 102, 2)]
+    [PacketData("GoldRankResult", (byte)PacketType.GoldRank, (byte)GoldRankOp.GetRank)]
     public class GoldRankResultRequest : RequestPacketData
     {
         [PacketDataMember(1)]
@@ -304,7 +304,7 @@ namespace TORRILIO
     /// <summary>
     /// Holds the run state and whether its reward has been claimed.
     /// </summary>
-    [PacketData("GoldRank", 102, 2)]
+    [PacketData("GoldRank", (byte)PacketType.GoldRank, (byte)GoldRankOp.GetRank)]
     public class GoldRankResultResponse : ResponsePacketData
     {
         [PacketDataMember(1)]
@@ -399,7 +399,7 @@ namespace TORRILIO
     /// <summary>
     /// Marks the current run as rewarded; autoResend lets the network layer send it again.
     /// </summary>
-    [PacketData("GoldRankUpdate", 102, 3)]
+    [PacketData("GoldRankUpdate", (byte)PacketType.GoldRank, (byte)GoldRankOp.Update)]
     public class GoldRankUpdateRequest : RequestPacketData
     {
         [PacketDataMember(1)]
@@ -460,7 +460,7 @@ namespace TORRILIO
         }
     }
 
-    [PacketData("GoldRankUpdate", 102, 3)]
+    [PacketData("GoldRankUpdate", (byte)PacketType.GoldRank, (byte)GoldRankOp.Update)]
     public class GoldRankUpdateResponse : ResponsePacketData
     {
         [PacketDataMember(1)]

@@ -6,7 +6,7 @@ namespace TORRILIO
 	/// <summary>
 	/// Sub-id 2 of group 101; UpdateAutoResponse uses the same id.
 	/// </summary>
-	[PacketData("Auto", 101, 2)]
+	[PacketData("Auto", (byte)PacketType.Auto, (byte)BasePacketOp.Update)]
 	public class UpdateAutoRequest : RequestPacketData
 	{
 		[PacketDataMember(1)]

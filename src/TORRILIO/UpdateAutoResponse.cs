@@ -6,7 +6,7 @@ namespace TORRILIO
 	/// <summary>
 	/// Pairs with UpdateAutoRequest by the same packet id.
 	/// </summary>
-	[PacketData("Auto", 101, 2)]
+	[PacketData("Auto", (byte)PacketType.Auto, (byte)BasePacketOp.Update)]
 	public class UpdateAutoResponse : ResponsePacketData
 	{
 

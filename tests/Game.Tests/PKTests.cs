@@ -127,7 +127,7 @@ namespace Game.Tests
 			{
 				if (request.packetData is SNSFriendDetailRequest)
 				{
-					ResponsePacket record = NetworkManager.instance.NewResponsePacket(206, 1, request);
+					ResponsePacket record = NetworkManager.instance.NewResponsePacket((byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data, request);
 					TInstanceResponse data = (TInstanceResponse)record.packetData;
 					data.TemplateType = TORRILIO.CharacterManager.instance.networkBranchName;
 					data.InstanceId = friend.instanceId;

@@ -8,7 +8,7 @@ namespace NorneFen.GDK
 	/// Channel lookup shares type 217 with enter (op 2), leave (op 3) and message (op 1); ops must
 	/// stay distinct.
 	/// </summary>
-	[NorneFen.Network.PacketData("Chat", 217, 4)]
+	[NorneFen.Network.PacketData("Chat", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Channel)]
 	public class ChatChannelRequest : NorneFen.Network.RequestPacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -50,7 +50,7 @@ namespace NorneFen.GDK
 	/// <summary>
 	/// The name differs from the request's "Chat"; the type and op numbers still match the request.
 	/// </summary>
-	[NorneFen.Network.PacketData("Char", 217, 4)]
+	[NorneFen.Network.PacketData("Char", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Channel)]
 	public class ChaChannelResponse : NorneFen.Network.ResponsePacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -86,7 +86,7 @@ namespace NorneFen.GDK
 		}
 	}
 
-	[NorneFen.Network.PacketData("Chat", 217, 2)]
+	[NorneFen.Network.PacketData("Chat", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Enter)]
 	public class ChatEnterRequest : NorneFen.Network.RequestPacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -135,7 +135,7 @@ namespace NorneFen.GDK
 		}
 	}
 
-	[NorneFen.Network.PacketData("Char", 217, 2)]
+	[NorneFen.Network.PacketData("Char", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Enter)]
 	public class ChatEnterResponse : NorneFen.Network.ResponsePacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -173,7 +173,7 @@ namespace NorneFen.GDK
 		}
 	}
 
-	[NorneFen.Network.PacketData("Chat", 217, 3)]
+	[NorneFen.Network.PacketData("Chat", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Leave)]
 	public class ChatLeaveRequest : NorneFen.Network.RequestPacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -215,7 +215,7 @@ namespace NorneFen.GDK
 		}
 	}
 
-	[NorneFen.Network.PacketData("Char", 217, 3)]
+	[NorneFen.Network.PacketData("Char", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Leave)]
 	public class ChatLeaveResponse : NorneFen.Network.ResponsePacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -244,7 +244,7 @@ namespace NorneFen.GDK
 		}
 	}
 
-	[NorneFen.Network.PacketData("Chat", 217, 1)]
+	[NorneFen.Network.PacketData("Chat", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Message)]
 	public class ChatMessageRequest : NorneFen.Network.RequestPacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]
@@ -291,7 +291,7 @@ namespace NorneFen.GDK
 		}
 	}
 
-	[NorneFen.Network.PacketData("Char", 217, 1)]
+	[NorneFen.Network.PacketData("Char", (byte)NorneFen.Network.BasePacketType.Chat, (byte)ChatPacketOp.Message)]
 	public class ChatMessageResponse : NorneFen.Network.ResponsePacketData
 	{
 		[NorneFen.Network.PacketDataMember(1)]

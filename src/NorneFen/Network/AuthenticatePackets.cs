@@ -7,7 +7,7 @@ namespace NorneFen.Network
 	//
 	//Login
 	//
-	[PacketData("Authenticate", 231, 1)]
+	[PacketData("Authenticate", (byte)BasePacketType.Authenticate, (byte)BasePacketOp.Data)]
 	public class AuthenticateRequest : RequestPacketData
 	{
 		//	Guid UserId : NULL
@@ -98,7 +98,7 @@ namespace NorneFen.Network
 	/// <summary>
 	/// Shares name, type and op with the request so both sides pair up by these numbers.
 	/// </summary>
-	[PacketData("Authenticate", 231, 1)]
+	[PacketData("Authenticate", (byte)BasePacketType.Authenticate, (byte)BasePacketOp.Data)]
 	public class AuthenticateResponse : ResponsePacketData
 	{
 		//Guid UserId
@@ -140,7 +140,7 @@ namespace NorneFen.Network
 	//
 	// UnAuthenticate
 	//
-	[PacketData("UnAuthenticate", 231, 3)]
+	[PacketData("UnAuthenticate", (byte)BasePacketType.Authenticate, (byte)BasePacketOp.Delete)]
 	public class UnAuthenticateRequest : RequestPacketData
 	{
 		[PacketDataMember(1)]
@@ -172,7 +172,7 @@ namespace NorneFen.Network
         }
 	}
 
-	[PacketData("UnAuthenticate", 231, 3)]
+	[PacketData("UnAuthenticate", (byte)BasePacketType.Authenticate, (byte)BasePacketOp.Delete)]
 	public class UnAuthenticateResponse : ResponsePacketData
 	{
 		[PacketDataMember(1)]
@@ -221,7 +221,7 @@ namespace NorneFen.Network
 	//
 	// Authenticate SNS
 	//
-	[PacketData("Authenticate", 231, 11)]
+	[PacketData("Authenticate", (byte)BasePacketType.Authenticate, (byte)BasePacketOp.SNS)]
 	public class AuthenticateSNSRequest : RequestPacketData
 	{
 		//Guid UserId
@@ -265,7 +265,7 @@ namespace NorneFen.Network
         }
 	}
 
-	[PacketData("Authenticate", 231, 11)]
+	[PacketData("Authenticate", (byte)BasePacketType.Authenticate, (byte)BasePacketOp.SNS)]
 	public class AuthenticateSNSResponse : ResponsePacketData
 	{
 		//Guid UserId

@@ -6,7 +6,7 @@ namespace NorneFen.Network
 	/// <summary>
 	/// Coupon requests use type 216, op 1.
 	/// </summary>
-	[PacketData("Coupon", 216, 1)]
+	[PacketData("Coupon", (byte)BasePacketType.Coupon, (byte)BasePacketOp.Data)]
 	public class CouponRequest : RequestPacketData
 	{
 		[PacketDataMember(1)]

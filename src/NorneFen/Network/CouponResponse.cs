@@ -9,7 +9,7 @@ namespace NorneFen.Network
     /// The Coupon response is registered under code 216, written as 215 + 1. A request type sharing
     /// these keys must use the same name, code and index so replies are matched to it.
     /// </summary>
-    [PacketDataAttribute("Coupon", (byte)(215 + 1), 1)]
+    [PacketDataAttribute("Coupon", (byte)BasePacketType.Coupon, (byte)BasePacketOp.Data)]
     public class CouponResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Removes a player's entry from a board.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_Delete", (byte)213, 3)]
+    [PacketDataAttribute("LeaderBoard_Delete", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Delete)]
     public class DeleteLeaderBoardRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -53,7 +53,7 @@ namespace NorneFen.Network
         }
     }
 
-    [PacketDataAttribute("LeaderBoard_Delete", (byte)213, 3)]
+    [PacketDataAttribute("LeaderBoard_Delete", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Delete)]
     public class DeleteLeaderBoardResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

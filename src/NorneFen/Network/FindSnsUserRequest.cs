@@ -9,7 +9,7 @@ namespace NorneFen.Network
     /// The request and response share name, code 232 and index 11. Both classes must keep these
     /// values in step.
     /// </summary>
-    [PacketDataAttribute("FindSnsUser", (byte)232, 11)]
+    [PacketDataAttribute("FindSnsUser", (byte)BasePacketType.FindUser, (byte)BasePacketOp.SNS)]
     public class FindSnsUserRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -76,7 +76,7 @@ namespace NorneFen.Network
         }
     }
 
-    [PacketDataAttribute("FindSnsUser", (byte)232, 11)]
+    [PacketDataAttribute("FindSnsUser", (byte)BasePacketType.FindUser, (byte)BasePacketOp.SNS)]
     public class FindSnsUserResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// FindUser uses code 232 with index 1, and its response must match.
     /// </summary>
-    [PacketDataAttribute("FindUser", (byte)232, 1)]
+    [PacketDataAttribute("FindUser", (byte)BasePacketType.FindUser, (byte)BasePacketOp.Data)]
     public class FindUserRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -43,7 +43,7 @@ namespace NorneFen.Network
         }
     }
 
-    [PacketDataAttribute("FindUser", (byte)232, 1)]
+    [PacketDataAttribute("FindUser", (byte)BasePacketType.FindUser, (byte)BasePacketOp.Data)]
     public class FindUserResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Purchase history uses code 215 with index 1. UpdateIAP shares code 215 and uses index 2.
     /// </summary>
-    [PacketDataAttribute("IAPHistory", (byte)215, 1)]
+    [PacketDataAttribute("IAPHistory", (byte)BasePacketType.IAP, (byte)BasePacketOp.Data)]
     public class IAPHistoryRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -63,7 +63,7 @@ namespace NorneFen.Network
     /// The five lists are parallel, so entry n of each describes the same purchase. They should
     /// always be the same length.
     /// </summary>
-    [PacketDataAttribute("IAPHistory", (byte)215, 1)]
+    [PacketDataAttribute("IAPHistory", (byte)BasePacketType.IAP, (byte)BasePacketOp.Data)]
     public class IAPHistoryResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Asks for the ranks of the listed users on one board.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_Rank", (byte)213, 15)]
+    [PacketDataAttribute("LeaderBoard_Rank", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Rank)]
     public class LeaderBoardRankRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -45,7 +45,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Each response carries a single user's rank. EndList marks the final one.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_Rank", (byte)213, 15)]
+    [PacketDataAttribute("LeaderBoard_Rank", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Rank)]
     public class LeaderBoardRankResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(11)]

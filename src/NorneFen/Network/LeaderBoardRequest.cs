@@ -9,7 +9,7 @@ namespace NorneFen.Network
     /// Leaderboard calls share code 213: Data is 1, Update is 2, Delete is 3, UserList is 5 and
     /// Rank is 15.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_Data", (byte)213, 1)]
+    [PacketDataAttribute("LeaderBoard_Data", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Data)]
     public class LeaderBoardRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -56,7 +56,7 @@ namespace NorneFen.Network
     /// <summary>
     /// OpenTime and ExpiryTime carry meaning only for boards whose HasPeriod is true.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_Data", (byte)213, 1)]
+    [PacketDataAttribute("LeaderBoard_Data", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Data)]
     public class LeaderBoardResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Asks for a page of ranked players, starting at StartRank and listing UserCount entries.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_UserList", (byte)213, 5)]
+    [PacketDataAttribute("LeaderBoard_UserList", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.List)]
     public class LeaderBoardUserListRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -53,7 +53,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Each response carries a single player. EndList marks the last entry of the page.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_UserList", (byte)213, 5)]
+    [PacketDataAttribute("LeaderBoard_UserList", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.List)]
     public class LeaderBoardUserListResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(11)]

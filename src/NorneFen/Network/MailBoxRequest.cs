@@ -9,7 +9,7 @@ namespace NorneFen.Network
     /// The request and response use different names, MailBoxRequest and MailBoxResponse, under the
     /// same code 212 and index 1.
     /// </summary>
-    [PacketDataAttribute("MailBoxRequest", (byte)212, 1)]
+    [PacketDataAttribute("MailBoxRequest", (byte)BasePacketType.Mail, (byte)BasePacketOp.Data)]
     public class MailBoxRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -82,7 +82,7 @@ namespace NorneFen.Network
         }
     }
 
-    [PacketDataAttribute("MailBoxResponse", (byte)212, 1)]
+    [PacketDataAttribute("MailBoxResponse", (byte)BasePacketType.Mail, (byte)BasePacketOp.Data)]
     public class MailBoxResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -9,7 +9,7 @@ namespace NorneFen.Network {
 
 	#region Mail
 
-	[PacketData("MailUpdateRequest", 212, 2)]
+	[PacketData("MailUpdateRequest", (byte)BasePacketType.Mail, (byte)BasePacketOp.Update)]
 	public class MailUpdateRequest : RequestPacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;
@@ -79,7 +79,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("MailUpdateResponse", 212, 2)]
+	[PacketData("MailUpdateResponse", (byte)BasePacketType.Mail, (byte)BasePacketOp.Update)]
 	public class MailUpdateResponse : ResponsePacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;
@@ -107,7 +107,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("MailDeleteRequest", 212, 3)]
+	[PacketData("MailDeleteRequest", (byte)BasePacketType.Mail, (byte)BasePacketOp.Delete)]
 	public class MailDeleteRequest : RequestPacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;
@@ -171,7 +171,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("MailDeleteResponse", 212, 3)]
+	[PacketData("MailDeleteResponse", (byte)BasePacketType.Mail, (byte)BasePacketOp.Delete)]
 	public class MailDeleteResponse : ResponsePacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;
@@ -199,7 +199,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("MailBoxCheckNewRequest", 212, 4)]
+	[PacketData("MailBoxCheckNewRequest", (byte)BasePacketType.Mail, (byte)BasePacketOp.Info)]
 	public class MailBoxCheckNewRequest : RequestPacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;
@@ -251,7 +251,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("MailBoxCheckNewResponse", 212, 4)]
+	[PacketData("MailBoxCheckNewResponse", (byte)BasePacketType.Mail, (byte)BasePacketOp.Info)]
 	public class MailBoxCheckNewResponse : ResponsePacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;

@@ -86,7 +86,7 @@ namespace NorneFen.Network {
 	/// There is no NewDummyResponse override here, so offline replies come from the base class
 	/// only.
 	/// </summary>
-	[PacketData("P2P", 221, 1)]
+	[PacketData("P2P", (byte)BasePacketType.P2P, (byte)BasePacketOp.Data)]
 	public class P2PRequest : RequestPacketData {
 		[PacketDataMember(1)]
 		public Guid SenderId;
@@ -137,7 +137,7 @@ namespace NorneFen.Network {
 
 namespace NorneFen.Network {
 	#region Room
-	[PacketData("Room_Join", 208, 12)]
+	[PacketData("Room_Join", (byte)BasePacketType.Room, (byte)BasePacketOp.Join)]
 	public class JoinRoomRequest : RequestPacketData {
 		/// <summary>
 		/// Has no PacketDataMember attribute, so it is filled locally but not marked for the wire.
@@ -200,7 +200,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("Room_Join", 208, 12)]
+	[PacketData("Room_Join", (byte)BasePacketType.Room, (byte)BasePacketOp.Join)]
 	public class JoinRoomResponse : ResponsePacketData {
         [PacketDataMember(1)]
         public RoomRequestResult Result;
@@ -271,7 +271,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("Room_Leave", 208, 13)]
+	[PacketData("Room_Leave", (byte)BasePacketType.Room, (byte)BasePacketOp.Leave)]
 	public class LeaveRoomRequest : RequestPacketData {
 		/// <summary>
 		/// This has no PacketDataMember attribute and is kept only for the local dummy reply. The
@@ -325,7 +325,7 @@ namespace NorneFen.Network {
 		}		
 	}
 
-	[PacketData("Room_Leave", 208, 13)]
+	[PacketData("Room_Leave", (byte)BasePacketType.Room, (byte)BasePacketOp.Leave)]
 	public class LeaveRoomResponse : ResponsePacketData {
         [PacketDataMember(1)]
         public RoomRequestResult Result;
@@ -392,7 +392,7 @@ namespace NorneFen.Network {
 	/// Member indexes are declared out of order. The numbers in the attributes, not the order of
 	/// the declarations, decide the field ids.
 	/// </summary>
-	[PacketData("Room_Matchmaking", 208, 5)]
+	[PacketData("Room_Matchmaking", (byte)BasePacketType.Room, (byte)BasePacketOp.List)]
 	public class MatchmakingDataRequest : RequestPacketData {
 		[PacketDataMember(2)]
 		public Guid RoomTemplateId;
@@ -450,7 +450,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("Room_Matchmaking", 208, 5)]
+	[PacketData("Room_Matchmaking", (byte)BasePacketType.Room, (byte)BasePacketOp.List)]
 	public class MatchmakingDataResponse : ResponsePacketData {
 		[PacketDataMember(2)]
 		public Guid RoomTemplateId;
@@ -484,7 +484,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("Room_Relay", 208, 14)]
+	[PacketData("Room_Relay", (byte)BasePacketType.Room, (byte)BasePacketOp.Relay)]
 	public class RelayRoomDataRequest : RequestPacketData {
 		[PacketDataMember(2)]
 		public Guid RoomTemplateId;
@@ -541,7 +541,7 @@ namespace NorneFen.Network {
 		}
 	}
 
-	[PacketData("Room_Relay", 208, 14)]
+	[PacketData("Room_Relay", (byte)BasePacketType.Room, (byte)BasePacketOp.Relay)]
 	public class RelayRoomDataResponse : ResponsePacketData {
 		[PacketDataMember(1)]
 		public RoomRequestResult Result;
@@ -595,7 +595,7 @@ namespace NorneFen.Network {
 namespace NorneFen.Network{
 	#region UpdateSNS
 
-	[PacketData("UpdateSNSInfo", 214, 4)]
+	[PacketData("UpdateSNSInfo", (byte)BasePacketType.SNS, (byte)BasePacketOp.Info)]
 	public class UpdateSNSInfoRequest : RequestPacketData {
 		[PacketDataMember(1)]
 		public Guid UserId;
@@ -645,7 +645,7 @@ namespace NorneFen.Network{
 		}
 	}
 
-	[PacketData("UpdateSNSInfo", 214, 4)]
+	[PacketData("UpdateSNSInfo", (byte)BasePacketType.SNS, (byte)BasePacketOp.Info)]
 	public class UpdateSNSInfoResponse : ResponsePacketData {
 		/// <summary>
 		/// These are shared static instances. Anything added to them is seen by every user of the

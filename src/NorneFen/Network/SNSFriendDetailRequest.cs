@@ -3,7 +3,7 @@ using System;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("SNSFriendDetail", (byte)214, (byte)6)]
+	[PacketDataAttribute("SNSFriendDetail", (byte)BasePacketType.SNS, (byte)BasePacketOp.Detail)]
 	public class SNSFriendDetailRequest : RequestPacketData
 	{
 		/// <summary>
@@ -61,7 +61,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("SNSFriendDetail", (byte)214, (byte)6)]
+	[PacketDataAttribute("SNSFriendDetail", (byte)BasePacketType.SNS, (byte)BasePacketOp.Detail)]
 	public class SNSFriendDetailResponse : ResponsePacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]

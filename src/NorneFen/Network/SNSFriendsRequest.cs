@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("SNSFriendList", (byte)214, (byte)5)]
+	[PacketDataAttribute("SNSFriendList", (byte)BasePacketType.SNS, (byte)BasePacketOp.List)]
 	public class SNSFriendsRequest : RequestPacketData
 	{
 		/// <summary>
@@ -61,7 +61,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("SNSFriendList", (byte)214, (byte)5)]
+	[PacketDataAttribute("SNSFriendList", (byte)BasePacketType.SNS, (byte)BasePacketOp.List)]
 	public class SNSFriendsResponse : ResponsePacketData
 	{
 		/// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)4)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Info)]
 	public class SystemInfoRequest : RequestPacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]
@@ -104,7 +104,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)4)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Info)]
 	public class SystemInfoResponse : ResponsePacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]

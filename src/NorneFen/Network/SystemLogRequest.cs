@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Diagnostic log upload uses code 200 with index 31.
     /// </summary>
-    [PacketDataAttribute("Log", (byte)200, 31)]
+    [PacketDataAttribute("Log", (byte)BasePacketType.System, (byte)BasePacketOp.Log)]
     public class SystemLogRequest : RequestPacketData
     {
     	/// <summary>
@@ -184,7 +184,7 @@ namespace NorneFen.Network
         }
     }
 
-    [PacketDataAttribute("Log", (byte)200, 31)]
+    [PacketDataAttribute("Log", (byte)BasePacketType.System, (byte)BasePacketOp.Log)]
     public class SystemLogResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

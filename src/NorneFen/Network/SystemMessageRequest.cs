@@ -5,7 +5,7 @@ using NorneFen.UI;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)7)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Message)]
 	public class SystemMessageRequest : RequestPacketData
 	{
 		//--------------------------------------------------------------------------------
@@ -51,7 +51,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)7)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Message)]
 	public class SystemMessageResponse : ResponsePacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]

@@ -3,7 +3,7 @@ using System;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)33)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Report)]
 	public class SystemReportRequest : RequestPacketData
 	{
 		/// <summary>
@@ -65,7 +65,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)33)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Report)]
 	public class SystemReportResponse : ResponsePacketData
 	{
 		//--------------------------------------------------------------------------------

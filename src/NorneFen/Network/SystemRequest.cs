@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)1)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Data)]
 	public class SystemRequest : RequestPacketData
 	{
 		/// <summary>
@@ -77,7 +77,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("System", (byte)200, (byte)1)]
+	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Data)]
 	public class SystemResponse : ResponsePacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]

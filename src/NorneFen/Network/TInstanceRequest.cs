@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("TemplateInstance_Data", (byte)206, (byte)1)]
+	[PacketDataAttribute("TemplateInstance_Data", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data)]
 	public class TInstanceRequest : RequestPacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]
@@ -102,7 +102,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("TemplateInstance_Data", (byte)206, (byte)1)]
+	[PacketDataAttribute("TemplateInstance_Data", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data)]
 	public class TInstanceResponse : ResponsePacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("Template_Data", (byte)205, (byte)1)]
+	[PacketDataAttribute("Template_Data", (byte)BasePacketType.Template, (byte)BasePacketOp.Data)]
 	public class TemplateRequest : RequestPacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]
@@ -91,7 +91,7 @@ namespace NorneFen.Network
 	}
 
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("Template_Data", (byte)205, (byte)1)]
+	[PacketDataAttribute("Template_Data", (byte)BasePacketType.Template, (byte)BasePacketOp.Data)]
 	public class TemplateResponse : ResponsePacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]

@@ -9,7 +9,7 @@ namespace NorneFen.Network
     /// Receipt confirmation is resent automatically, so the server may see the same purchase more
     /// than once.
     /// </summary>
-    [PacketDataAttribute("UpdateIAP", (byte)215, 2)]
+    [PacketDataAttribute("UpdateIAP", (byte)BasePacketType.IAP, (byte)BasePacketOp.Update)]
     public class UpdateIAPRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -84,7 +84,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Result tells whether the server accepted the receipt. Clear resets it to Confirmed.
     /// </summary>
-    [PacketDataAttribute("UpdateIAP", (byte)215, 2)]
+    [PacketDataAttribute("UpdateIAP", (byte)BasePacketType.IAP, (byte)BasePacketOp.Update)]
     public class UpdateIAPResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

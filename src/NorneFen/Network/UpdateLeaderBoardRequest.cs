@@ -8,7 +8,7 @@ namespace NorneFen.Network
     /// <summary>
     /// Submits a score for a player on board code 213, index 2.
     /// </summary>
-    [PacketDataAttribute("LeaderBoard_Update", (byte)213, 2)]
+    [PacketDataAttribute("LeaderBoard_Update", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Update)]
     public class UpdateLeaderBoardRequest : RequestPacketData
     {
         			[PacketDataMemberAttribute(1)]
@@ -64,7 +64,7 @@ namespace NorneFen.Network
         }
     }
 
-    [PacketDataAttribute("LeaderBoard_Update", (byte)213, 2)]
+    [PacketDataAttribute("LeaderBoard_Update", (byte)BasePacketType.LeaderBoard, (byte)BasePacketOp.Update)]
     public class UpdateLeaderBoardResponse : ResponsePacketData
     {
         			[PacketDataMemberAttribute(1)]

@@ -3,7 +3,7 @@ using System;
 namespace NorneFen.Network
 {
 	//--------------------------------------------------------------------------------
-	[PacketDataAttribute("TemplateInstance_Update", (byte)206, (byte)2)]
+	[PacketDataAttribute("TemplateInstance_Update", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Update)]
 	public class UpdateTInstanceRequest : RequestPacketData
 	{
 		[PacketDataMemberAttribute((byte)1)]
