@@ -44,8 +44,8 @@ namespace Play
 			TORRILIO.Scene floor2 = Floor(scenes, "DarkTemple 2F", Floor2Id, 2);
 			floor2.portalRequirements.minLevel = 5;
 			ItemDropManager drops = root.GetComponentInChildren<ItemDropManager>();
-			floor1.monsterTicketDrop = Template(drops, Fighters.DropId) as ItemDrop;
-			floor1.pkTicketDrop = Template(drops, Fighters.BossDropId) as ItemDrop;
+			floor1.monsterTicketDrop = Template(drops, Fighters.DropId);
+			floor1.pkTicketDrop = Template(drops, Fighters.BossDropId);
 			floor1.nextDifficultScene = floor2;
 			floor2.prevDifficultScene = floor1;
 			floor1.EditorSetupScene();

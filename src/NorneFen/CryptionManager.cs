@@ -138,63 +138,63 @@ namespace NorneFen
         {
             // StartMessage puts a 4-byte header in front of the payload, so the value's bytes
             // begin at offset 4; this is why every call below uses startIndex 4.
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(short value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(System.UInt16 value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(int value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(uint value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(long value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(System.UInt64 value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(float value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();
         }
         public static byte[] GetBytes(double value)
         {
-            writer.StartMessage((short)1);
+            writer.StartMessage(1);
             writer.Write(value);
             writer.FinishMessage();
             return writer.AsArray();

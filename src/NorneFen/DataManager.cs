@@ -781,7 +781,7 @@ namespace NorneFen
 						if(enumerator.Current == null) return (string.Empty);
 						// The innermost level comes first, so each name goes in front.
 						if(!string.IsNullOrEmpty(fullName)) fullName = "." + fullName;
-						fullName = (((KeyValuePair<string, DataItem>)enumerator.Current).Value as DataItem).dataName + fullName;
+						fullName = ((KeyValuePair<string, DataItem>)enumerator.Current).Value.dataName + fullName;
 					}
 					return (fullName);
 				}
@@ -796,7 +796,7 @@ namespace NorneFen
 						if(enumerator.Current == null) return (string.Empty);
 						// The innermost level comes first, so each name goes in front.
 						if(!string.IsNullOrEmpty(fullPath)) fullPath = "/" + fullPath;
-						fullPath = (((KeyValuePair<string, DataItem>)enumerator.Current).Value as DataItem).dataName + fullPath;
+						fullPath = ((KeyValuePair<string, DataItem>)enumerator.Current).Value.dataName + fullPath;
 					}
 					return (fullPath);
 				}
@@ -813,7 +813,7 @@ namespace NorneFen
 			{
 				get
 				{
-					return (((KeyValuePair<string, DataItem>)this.Current).Value as DataItem);
+					return ((KeyValuePair<string, DataItem>)this.Current).Value;
 				}
 			}
 			
@@ -1838,10 +1838,10 @@ namespace NorneFen
 			}
 
 			List<DataClass> dataClassList;
-			if(!packetOpDict.TryGetValue((int)dataClass.networkData.packetOp, out dataClassList))
+			if(!packetOpDict.TryGetValue(dataClass.networkData.packetOp, out dataClassList))
 			{
 				dataClassList = new List<DataClass>();
-				packetOpDict.Add((int)dataClass.networkData.packetOp, dataClassList);
+				packetOpDict.Add(dataClass.networkData.packetOp, dataClassList);
 			}
 			dataClassList.Add(dataClass);
 		}
@@ -1901,8 +1901,8 @@ namespace NorneFen
 
 		private int																		CompareNetworkClassAttribute(NetworkDataContainerAttribute a1, NetworkDataContainerAttribute a2)
 		{
-			if(a1.packetType != a2.packetType) return ((int)a1.packetType - (int)a2.packetType);
-			return ((int)a1.packetOp - (int)a2.packetOp);
+			if(a1.packetType != a2.packetType) return (a1.packetType - a2.packetType);
+			return (a1.packetOp - a2.packetOp);
 		}
 
 		public List<DataItem>															GetNetworkClassItems<T>(byte packetType, int packetOp, string branchName) where T : IDataContainer

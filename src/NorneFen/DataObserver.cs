@@ -74,7 +74,7 @@ namespace NorneFen
 				if (this.debug)
 					LogMon.Log("DataObserver.Start() : IDataContainer.RegisterObserver (" + this.dataName + ")", this);
 				
-				((IDataContainer)this.dataContainer).RegisterObserver(this.dataName, this);
+				this.dataContainer.RegisterObserver(this.dataName, this);
 			}
 			catch (Exception exception)
 			{
@@ -131,7 +131,7 @@ namespace NorneFen
 				
 				// The container is tested again because it can be destroyed between waits.
 				if (this.dataContainer)
-					((IDataContainer)this.dataContainer).UpdateData(this.dataName);
+					this.dataContainer.UpdateData(this.dataName);
 			}
 		}
 		

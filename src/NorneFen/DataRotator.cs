@@ -40,7 +40,7 @@ namespace NorneFen
 			
             // Registers even when dataName is empty.
             if (this.dataContainer != null)
-                ((IDataContainer)this.dataContainer).RegisterObserver(this.dataName, this);
+                this.dataContainer.RegisterObserver(this.dataName, this);
 		}
 		
 		protected virtual void OnDestroy()

@@ -38,11 +38,11 @@ namespace NorneFen
 		/// Reuses the InstanceId key (11), so the sub-data name travels under the number an
 		/// instance id uses.
 		/// </summary>
-		SubDataName = (byte)TemplateInstanceNetworkData.InstanceId,
+		SubDataName = TemplateInstanceNetworkData.InstanceId,
 		/// <summary>
 		/// Takes key 13 from TemplateInstanceNetworkData.UserId, so renumbering that enum moves
 		/// this key too.
 		/// </summary>
-		UserId = (byte)TemplateInstanceNetworkData.UserId
+		UserId = TemplateInstanceNetworkData.UserId
 	}
 }

@@ -205,7 +205,7 @@ namespace NorneFen
             // storage or recomputing rewards while the state is only partly loaded.
             mIsLoading = true;
 
-            JsonDotNetHelper.FromJson(this, (string)loadedString);
+            JsonDotNetHelper.FromJson(this, loadedString);
             for (int i = 0; i < rewardList.Count; i++)
             {
                 // A saved list shorter than rewardList, for example 3 entries against 5 rewards,

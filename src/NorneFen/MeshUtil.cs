@@ -477,7 +477,7 @@ namespace NorneFen
                     // Row-major layout with resX+1 vertices per row. The UV runs from 0 to 1, and
                     // the position is mapped from that UV into rect, whose y becomes world z.
                     var index = z * (resX + 1) + x;
-                    meshInfo.uvs[index] = new Vector2((float)x / (float)resX, (float)z / (float)resZ);
+                    meshInfo.uvs[index] = new Vector2(x / (float)resX, z / (float)resZ);
                     meshInfo.vertices[index] = new Vector3(
                         Mathf.Lerp(rect.xMin, rect.xMax, meshInfo.uvs[index].x),
                         0,

@@ -41,7 +41,7 @@ namespace NorneFen
         public static int GetRoundedHours(this TimeSpan timeSpan)
         {
             // Rounding can return 24 when Hours is 23 and Minutes is at least 30.
-            return (int)timeSpan.Hours + Mathf.RoundToInt(timeSpan.Minutes / 60f);
+            return timeSpan.Hours + Mathf.RoundToInt(timeSpan.Minutes / 60f);
         }
         public static int GetCeiledHours(this TimeSpan timeSpan)
         {

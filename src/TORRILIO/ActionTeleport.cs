@@ -47,7 +47,7 @@ namespace TORRILIO
 
             var instance                    = actionInstance as ActionInstanceTeleport;
             var source                      = instance.source as Actor;
-            var character                   = source.character as Character;
+            var character                   = source.character;
 
             while (instance.castingTime > 0f)
             {

@@ -196,7 +196,7 @@ namespace TORRILIO
 			}
 
 			if (!mDisconnectionDialog && !string.IsNullOrEmpty(disconnectionDialog))
-				mDisconnectionDialog = DialogManager.instance.OpenDialog<UIDlgCommon>(disconnectionDialog, null) as UIDlgCommon;
+				mDisconnectionDialog = DialogManager.instance.OpenDialog<UIDlgCommon>(disconnectionDialog, null);
 
 			// Game time stays frozen under the "AutoReconnection" key until the connection is
 			// back. The same key is reused for fast-forward and removed at the end.

@@ -990,7 +990,7 @@ namespace TORRILIO
                     // The coroutine waits here for the path search, so the world can change before
                     // it resumes: this character may have died or the target may have been
                     // removed.
-                    yield return character.pathMover.ProcessFindPath((Vector3)iterCharacter.position, findResult.pathResult);
+                    yield return character.pathMover.ProcessFindPath(iterCharacter.position, findResult.pathResult);
 
                     // If this character died while waiting, the search stops and the results
                     // gathered so far are still sorted and returned.

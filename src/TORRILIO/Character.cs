@@ -506,12 +506,12 @@ namespace TORRILIO
 				case CurrencyType.CC:
 					if (!player)
 						return;
-					player.cc = (int)System.Math.Min(currencyCount, (ulong)int.MaxValue);
+					player.cc = (int)System.Math.Min(currencyCount, int.MaxValue);
 					break;
 				case CurrencyType.Money:
 					if (!player)
 						return;
-					player.money = (int)System.Math.Min(currencyCount, (ulong)int.MaxValue);
+					player.money = (int)System.Math.Min(currencyCount, int.MaxValue);
 					break;
 				default:
 					LogMon.LogError("Character.SetCurrencyCount() error : Character (" + debugInfo + ") can't hold currency (" + currencyType + ") !!!");
@@ -638,7 +638,7 @@ namespace TORRILIO
 
 			huntingStats.AddKillCount(monster.templateId, count);
 
-			var scene = (monster.actor && monster.actor.scene ? monster.actor.scene : (actor ? actor.scene : null)) as Scene;
+			var scene = monster.actor && monster.actor.scene ? monster.actor.scene : (actor ? actor.scene : null);
 			if (!scene)
 				return;
 
@@ -1386,7 +1386,7 @@ namespace TORRILIO
 			result.isReachable = true;
 
 			var mover = pathMover;
-			var sceneRes = actor ? actor.sceneRes as SceneRes : null;
+			var sceneRes = actor ? actor.sceneRes : null;
 			if (!mover || !sceneRes)
 				yield break;
 
@@ -1437,7 +1437,7 @@ namespace TORRILIO
 			if (itemEquipments)
 			{
 				if (itemEquipments.itemFactorContainer)
-					((IValueContainerBase)itemEquipments.itemFactorContainer).AffectsTo(factorContainer);
+					itemEquipments.itemFactorContainer.AffectsTo(factorContainer);
 				itemEquipments.itemOptionContainer.AffectsTo(factorContainer);
 				// The options' max HP and MP add to the level's in the points.
 				if (levelContainer)
@@ -1460,7 +1460,7 @@ namespace TORRILIO
 			if (itemEquipments)
 			{
 				if (itemEquipments.itemFactorContainer)
-					((IValueContainerBase)itemEquipments.itemFactorContainer).UnAffectsTo(factorContainer);
+					itemEquipments.itemFactorContainer.UnAffectsTo(factorContainer);
 				itemEquipments.itemOptionContainer.UnAffectsTo(factorContainer);
 				if (levelContainer)
 					levelContainer.UnAffectsTo(mPointContainer);

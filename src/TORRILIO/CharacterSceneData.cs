@@ -134,7 +134,7 @@ namespace TORRILIO
 
         public bool SaveNetworkData(bool force = false)
         {
-            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses)
         {
@@ -357,7 +357,7 @@ namespace TORRILIO
             if (point == 0)
             {
                 // Zero points returns the current ratio without saving or raising events.
-                return (float)sceneData.bossPoint / (float)scene.maxBossPoint;
+                return sceneData.bossPoint / (float)scene.maxBossPoint;
             }
             else if (scene.sceneOptions.exceedBossPoint)
             {
@@ -375,7 +375,7 @@ namespace TORRILIO
                 onChangeSceneData.Invoke(scene.templateId, sceneData);
             }
 
-            float bossPointPercent = (float)sceneData.bossPoint / (float)scene.maxBossPoint;
+            float bossPointPercent = sceneData.bossPoint / (float)scene.maxBossPoint;
             // bossPointFull rises only when this call crosses the max, not while the gauge already
             // sits at or above it.
             if (lastBossPoint < scene.maxBossPoint && bossPointPercent >= 1f)

@@ -241,7 +241,7 @@ namespace TORRILIO
                 return character.itemInventory.IncreaseItemCount(currency.currencyItem.templateId, currency.scaledCurrencyCount * multiplier, out item, null, shortMessage);
             }
 
-            return IncreaseCurrency(character, currency.currencyType, (long)(currency.scaledCurrencyCount * multiplier), shortMessage, fullMessage, logValues);
+            return IncreaseCurrency(character, currency.currencyType, currency.scaledCurrencyCount * multiplier, shortMessage, fullMessage, logValues);
         }
 
         public static bool IncreaseCurrency(Character character, CurrencyType currencyType, long currencyCount, string shortMessage = "", string fullMessage = "", params string[] logValues)

@@ -193,7 +193,7 @@ namespace TORRILIO
 
         public void PlayBuyCurrency(Currency currency)
         {
-            var dlg = this.OpenCurrencyShop(null, currency.currencyType) as UIDlgItemShop;
+            var dlg = this.OpenCurrencyShop(null, currency.currencyType);
             dlg.userData = currency;
         }
 

@@ -478,7 +478,7 @@ namespace TORRILIO {
         }
 
         public bool SaveNetworkData(bool force = false) {
-            return NorneFen.TemplateInstanceSubDataExtension.SaveNetworkData((NorneFen.ITemplateInstanceSubData)this, force);
+            return NorneFen.TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
 
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses) {

@@ -136,7 +136,7 @@ namespace TORRILIO
 
 			// Example: 3 drops over 12 kills gives 0.25; a missing item gives -1/12, which is
 			// clamped to 0.
-			var count = (float)GetItemCount(itemId) / (float)killCount;
+			var count = GetItemCount(itemId) / (float)killCount;
 			return count < 0f ? 0f : count;
 		}
 

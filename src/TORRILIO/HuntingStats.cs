@@ -93,7 +93,7 @@ namespace TORRILIO
 
         public bool SaveNetworkData(bool force = false)
         {
-            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses)
         {

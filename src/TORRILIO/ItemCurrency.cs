@@ -141,7 +141,7 @@ namespace TORRILIO
 				// No sub-items: coins are cut by powers of ten, with a single 5x piece per digit
 				// of 5 or more. 2738 gives 1000, 1000, 500, 100, 100, 10, 10, 10, 5, 1, 1, 1 and a
 				// remainder of zero.
-				int							iMaxPower	= (int)Mathf.Log10((float)itemCount);
+				int							iMaxPower	= (int)Mathf.Log10(itemCount);
 				Item						item		= null;
 				for (int i = iMaxPower; i >= 0; --i)
 				{

@@ -118,7 +118,7 @@ namespace TORRILIO
 				// e.g. 25 items with a stack of 10 need 3.
 				if (item.maxStackCount == 0)
 						++maxResultSlotCount;
-					else	maxResultSlotCount += Mathf.CeilToInt((float)item.itemCount / (float)item.maxStackCount);
+					else	maxResultSlotCount += Mathf.CeilToInt(item.itemCount / (float)item.maxStackCount);
 			}
 
 			// Second check against the actual results. Created instances are removed on failure so

@@ -171,7 +171,7 @@ namespace TORRILIO
 					param = child.position;
 				else if (this.action == ActionType.Stun)
 					param = float.MaxValue;
-				character.actor.ClearAndExecute(action, (ActorBase)null, param);
+				character.actor.ClearAndExecute(action, null, param);
 			}
 		}
 

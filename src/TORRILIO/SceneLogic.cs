@@ -129,7 +129,7 @@ namespace TORRILIO
         LogMon.Log("SceneLogic.ProcessCreateSelfPlayer () : Create New Character (" + characterId.ToString() + ") !!!");
 
         newCharacter = true;
-        selfCharacter = CharacterManager.instance.CreatePlayerInstance(new Guid(defaultCharacter), characterId) as Character;
+        selfCharacter = CharacterManager.instance.CreatePlayerInstance(new Guid(defaultCharacter), characterId);
         selfCharacter.characterName = String.Empty;
         player.AddCharacter(selfCharacter, false, true);
 

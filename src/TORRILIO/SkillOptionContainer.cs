@@ -56,7 +56,7 @@ namespace TORRILIO
                 // Any other id logs an error and reads as 0. Callers cannot tell a missing stat
                 // from a stat whose value is zero.
                 default:
-                    LogMon.LogError(string.Format("SkillOptionContainer.GetValue() error : has no value({0}) !!!", (object)enumValue));
+                    LogMon.LogError(string.Format("SkillOptionContainer.GetValue() error : has no value({0}) !!!", enumValue));
                     return 0.0f;
             }
         }
@@ -80,7 +80,7 @@ namespace TORRILIO
 
                 // Unsupported ids are logged and the value is discarded.
                 default:
-                    LogMon.LogError(string.Format("SkillOptionContainer.SetValue() error : has no value({0}) !!!", (object)enumValue));
+                    LogMon.LogError(string.Format("SkillOptionContainer.SetValue() error : has no value({0}) !!!", enumValue));
                     break;
             }
         }

@@ -420,7 +420,7 @@ namespace TORRILIO
 				yield return null;
 			}
 
-			Scene scene = D.selfScene as Scene;
+			Scene scene = D.selfScene;
 			if (!scene)
 			{
 				mCheckingTutorial = false;
@@ -475,7 +475,7 @@ namespace TORRILIO
 				if (D.selfCharacter)
 					D.selfCharacter.AddSystemLog(NetworkSystemLogLevel.Information, "Tutorial.Skip", string.Empty, "Step", currentStep.tutorialName, "Description", currentStep.currentDescription, "Number", currentStep.currentNumber.ToString());
 				if (NorneFen.Analytics.AnalyticsManager.instance)
-					NorneFen.Analytics.AnalyticsManager.instance.LogEvent("Tutorial", string.Format("Skip-{0}/{1}", currentStep.tutorialName, currentStep.currentDescription), "Skip Tutorial", (long)currentStep.currentNumber);
+					NorneFen.Analytics.AnalyticsManager.instance.LogEvent("Tutorial", string.Format("Skip-{0}/{1}", currentStep.tutorialName, currentStep.currentDescription), "Skip Tutorial", currentStep.currentNumber);
 
 				currentStep.isSkip = true;
 				currentStep.isComplete = true;

@@ -162,7 +162,7 @@ public class UIDlgEnchantItem : DlgItemBag, IUIEnchantItemContainer
 		// Equipped items that pass the filter are placed at the head of the list, in EquipSlot
 		// enum order, ahead of bag items.
 		int insertIndex = 0;
-		for(int i=0; i<(int)ObjectContainerEnum_M<NorneFen.GDK.Item, EquipSlot>.enumInfo.valueArray.Length; ++i) {
+		for(int i=0; i<ObjectContainerEnum_M<NorneFen.GDK.Item, EquipSlot>.enumInfo.valueArray.Length; ++i) {
 			EquipSlot slotType = (EquipSlot)ObjectContainerEnum_M<NorneFen.GDK.Item, EquipSlot>.enumInfo.valueArray.GetValue(i);
 			Item item = D.selfCharacter.itemEquipments.GetItem(slotType) as Item;
 			

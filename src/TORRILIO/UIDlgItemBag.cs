@@ -78,7 +78,7 @@ public class UIDlgItemBag : DlgItemBag
 				this.UpdateData("selectedItem", this.selectedItem);
 			}
 		}
-		get { return this.uiItemBag ? this.uiItemBag.selectedItem as Item : null; }
+		get { return this.uiItemBag ? this.uiItemBag.selectedItem : null; }
 	}
 	
 	// Events

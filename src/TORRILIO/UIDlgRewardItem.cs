@@ -294,8 +294,8 @@ namespace TORRILIO
 			base.Start();
 			// Page count rounds up and is at least 1, so an empty list still gives page 1.
 			// Example: 10 items at 4 per page give 3 pages.
-			mRewardMaxPage = Mathf.Max(1, Mathf.CeilToInt((float)rewardItemList.Count / (float)itemsPerPage));
-			mDropMaxPage = Mathf.Max(1, Mathf.CeilToInt((float)dropItemList.Count / (float)dropsPerPage));
+			mRewardMaxPage = Mathf.Max(1, Mathf.CeilToInt(rewardItemList.Count / (float)itemsPerPage));
+			mDropMaxPage = Mathf.Max(1, Mathf.CeilToInt(dropItemList.Count / (float)dropsPerPage));
 		}
 
 		protected virtual void Update()

@@ -542,12 +542,12 @@ public class UIDlgSelectScene : NorneFen.GDK.UIDlgSelectScene
 
 			// A reward count of zero gives a division by zero in float, which is infinity or NaN
 			// rather than an exception.
-			this.monsterTicketRate = (float) sceneData.GetMonsterTicket(selectedScene) / (float) selectedScene.rewardMonsterTickets;
+			this.monsterTicketRate = sceneData.GetMonsterTicket(selectedScene) / (float) selectedScene.rewardMonsterTickets;
 
 			this.displayMonsterTicket = sceneData.GetMonsterTicket(selectedScene) +
 				"/" + selectedScene.rewardMonsterTickets;
 
-			this.pkTicketRate = (float) sceneData.GetPkTicket(selectedScene) / (float) selectedScene.rewardPkTickets;
+			this.pkTicketRate = sceneData.GetPkTicket(selectedScene) / (float) selectedScene.rewardPkTickets;
 
 			this.displayPkTicket = sceneData.GetPkTicket(selectedScene) +
 				"/" + selectedScene.rewardPkTickets;

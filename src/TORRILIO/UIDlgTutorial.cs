@@ -674,7 +674,7 @@ namespace TORRILIO
 			if(camera)
 			{
 				float halfRad = (camera.fieldOfView / 2.0f) * Mathf.Deg2Rad;
-				camera.aspect = (float)camera.targetTexture.width / (float)camera.targetTexture.height;
+				camera.aspect = camera.targetTexture.width / (float)camera.targetTexture.height;
 
 				float height1 = radius / (Mathf.Tan(halfRad));
 				float height2 = (height / 2.0f) / (Mathf.Tan(halfRad)) * camera.aspect;

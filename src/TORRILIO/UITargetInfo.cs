@@ -151,7 +151,7 @@ namespace TORRILIO
 						// Progress wraps each cycle: with maxKillCount 10 and 23 kills the bar
 						// shows 3/10 = 0.3.
 						int rate = killCount % mMonster.maxKillCount;
-						sliderKillCount.value = (float)rate / (float)mMonster.maxKillCount;
+						sliderKillCount.value = rate / (float)mMonster.maxKillCount;
 					}
 				}
 			}

@@ -112,7 +112,7 @@ namespace Game.Tests
 			Play(20, "tap Mover (Slime(Clone))", "wait 5", "tap BtnAttack", "wait 5");
 			// The monster the tap picks: the slime, or one that stands before it on the ray.
 			CharacterActor target = D.selfController.targetActor;
-			Assert.True(((TORRILIO.Character)target.character).isMonster);
+			Assert.True(target.character.isMonster);
 			Assert.True(PlayUntil(() => target.uiObject && Array.Exists(target.uiObject.GetComponentsInChildren<UIDamage>(), damage => damage.text.text.StartsWith("-")), 1200));
 
 			int carried = D.selfCharacter.huntingBag.slots.Where(item => item).Sum(item => item.itemCount);

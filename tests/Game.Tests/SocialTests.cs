@@ -247,7 +247,7 @@ namespace Game.Tests
 		{
 			ToSinkRuins();
 			TutorialManager tutorial = TutorialManager.instance;
-			TORRILIO.SceneRes res = ((TORRILIO.Scene)D.selfScene).sceneRes;
+			TORRILIO.SceneRes res = D.selfScene.sceneRes;
 			Assert.Equal(0f, Time.timeScale);
 			Assert.True(D.selfCharacter.actor.unTargettable);
 

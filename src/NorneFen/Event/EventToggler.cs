@@ -112,7 +112,7 @@ namespace NorneFen.Event
             {
                 if (itemComponent is IEventThrower)
                 {
-                    eventThrower = itemComponent as MonoBehaviour;
+                    eventThrower = itemComponent;
                     return;
                 }//end of if
             }//end of foreach

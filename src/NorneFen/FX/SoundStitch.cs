@@ -129,7 +129,7 @@ namespace NorneFen.FX
         /// </summary>
         public SoundStitch PlaySoundClone()
         {
-            SoundStitch clone = (SoundStitch)UnityEngine.Object.Instantiate(this);
+            SoundStitch clone = UnityEngine.Object.Instantiate(this);
             if (!clone.playOnAwake)
                 clone.PlaySound();
             return clone;

@@ -116,7 +116,7 @@ namespace NorneFen.GDK
 
             // The next queued action runs only if this instance is still the source's current one,
             // so ending a stale instance does not advance the queue.
-            if ((object)actionInstance.source.currentAction == (object)actionInstance)
+            if (actionInstance.source.currentAction == actionInstance)
                 actionInstance.source.ExecuteNext();
         }
 

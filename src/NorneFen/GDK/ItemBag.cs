@@ -163,7 +163,7 @@ namespace NorneFen.GDK
 
         public bool SaveNetworkData(bool force = false)
         {
-            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
         
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses)
@@ -1112,7 +1112,7 @@ namespace NorneFen.GDK
                 if(isValidItem != null && !isValidItem(itemInstance))
                     continue;
                 
-                itemInstances.Add(itemInstance as T);
+                itemInstances.Add(itemInstance);
             }
 
             // The results are sorted with CompareItems_Find, smaller stacks first within the same

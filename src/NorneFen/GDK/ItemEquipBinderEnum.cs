@@ -137,7 +137,7 @@ namespace NorneFen.GDK
 				for (int i = 0; i < this.enumValues.Length; ++i)
 				{
 					string equipSlot = this.enumValues.GetValue(i).ToString();
-					var item = ((IItemContainer)itemEquips).GetItem(i);
+					var item = itemEquips.GetItem(i);
 					if (item && this.GetObjectByIndex(i) != null)
 					{
 						this.OnChangeEquipment(equipSlot, null, item);

@@ -75,7 +75,7 @@ namespace NorneFen.GDK
             {
                 // Both this property and the members below defer to the ITemplateInstanceSubData
                 // default behaviour through an explicit cast to that interface.
-                return ((ITemplateInstanceSubData)this).IsDestroyedSubData();
+                return this.IsDestroyedSubData();
             }
         }
 
@@ -125,7 +125,7 @@ namespace NorneFen.GDK
         {
             get
             {
-                return ((ITemplateInstanceSubData)this).DebugInfo();
+                return this.DebugInfo();
             }
         }
 
@@ -159,7 +159,7 @@ namespace NorneFen.GDK
 
         public bool SaveNetworkData(bool force = false)
         {
-            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
 
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses)
@@ -397,7 +397,7 @@ namespace NorneFen.GDK
         {
             try
             {
-                TEnum equipSlot = (TEnum)enumInfo.nameToValue [slotName];
+                TEnum equipSlot = enumInfo.nameToValue [slotName];
                 return IsEquippable(equipSlot, itemInstance);
             }
             catch (Exception err)
@@ -428,7 +428,7 @@ namespace NorneFen.GDK
         {
             try
             {
-                TEnum equipSlot = (TEnum)enumInfo.nameToValue [slotName];
+                TEnum equipSlot = enumInfo.nameToValue [slotName];
                 return EquipItem(equipSlot, itemInstance, out unequippedItem);
             }
             catch (Exception err)
@@ -459,7 +459,7 @@ namespace NorneFen.GDK
         {
             try
             {
-                TEnum equipSlot = (TEnum)enumInfo.nameToValue [slotName];
+                TEnum equipSlot = enumInfo.nameToValue [slotName];
                 return UnequipItem(equipSlot);
             }
             catch (Exception err)
@@ -559,7 +559,7 @@ namespace NorneFen.GDK
         {
             try
             {
-                TEnum equipSlot = (TEnum)enumInfo.nameToValue [slotName];
+                TEnum equipSlot = enumInfo.nameToValue [slotName];
                 return GetItem(equipSlot);
             }
             catch (Exception err)
@@ -685,7 +685,7 @@ namespace NorneFen.GDK
             // removes them, so each equip must be paired with exactly one unequip.
             if (itemInstance.itemFactorContainer && itemFactorContainer)
             {
-                ((IValueContainerBase)itemInstance.itemFactorContainer).AffectsTo((IValueContainerBase)itemFactorContainer);
+                itemInstance.itemFactorContainer.AffectsTo(itemFactorContainer);
             }
 
             // Slot listeners are notified before the general listeners. Both receive (slotName,
@@ -716,7 +716,7 @@ namespace NorneFen.GDK
 
             if (itemInstance.itemFactorContainer && itemFactorContainer)
             {
-                ((IValueContainerBase)itemInstance.itemFactorContainer).UnAffectsTo((IValueContainerBase)itemFactorContainer);
+                itemInstance.itemFactorContainer.UnAffectsTo(itemFactorContainer);
             }
 
             EventDelegates3<string, Item, Item> eventDelegate;

@@ -146,7 +146,7 @@ namespace NorneFen.GDK
 
         public bool SaveNetworkData(bool force = false)
         {
-            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
 
         public bool LoadNetworkData(params Action<RequestPacket, ResponsePacket>[] onResponses)

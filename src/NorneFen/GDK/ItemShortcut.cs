@@ -15,7 +15,7 @@ namespace NorneFen.GDK
 
 		public string shortcutType { get { return "ItemShortcut"; } }
 		public Guid shortcutId { get { return item ? item.shortcutId : Guid.Empty; } }
-		public virtual IShortcutItem finalShortcut { get { return item ? item.finalShortcut : (IShortcutItem)this; } }
+		public virtual IShortcutItem finalShortcut { get { return item ? item.finalShortcut : this; } }
 		public Sprite shortcutIcon { get { return item ? item.iconSprite : null; } }
 		/// <summary>
 		/// "N0" groups thousands, so a count of 12000 shows as "12,000" in an English culture.

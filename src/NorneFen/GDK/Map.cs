@@ -46,7 +46,7 @@ namespace NorneFen.GDK
         public Texture mapTexture
         {
             // A texture assigned in code takes priority over the one loaded from the reference.
-            get { return mCustomMapTexture ? mCustomMapTexture : (Texture)mapTextureRef.prefab; }
+            get { return mCustomMapTexture ? mCustomMapTexture : mapTextureRef.prefab; }
             set { mCustomMapTexture = value; }
         }
 

@@ -38,7 +38,7 @@ namespace NorneFen.GDK
 		}
 		public virtual ObjectSpawnDataBase GetSpawnData(int index)
 		{
-			return (ObjectSpawnDataBase) this.GetSpawnData<T>(index);
+			return this.GetSpawnData<T>(index);
 		}
 		public void DiceEach(List<T> spawns, float maxRate = 1, float rateScale = 1, Func<T, float> onAdjustRate = null, bool clear = true) => this.DiceEach<T>(spawns, maxRate, rateScale, onAdjustRate, clear);
 		public void DiceCount(List<T> spawns, int count, bool clear = true) => this.DiceCount<T>(spawns, count, clear);
@@ -66,7 +66,7 @@ namespace NorneFen.GDK
 		}
 		public virtual ObjectSpawnDataBase GetSpawnData(int index)
 		{
-			return (ObjectSpawnDataBase) this.GetSpawnData<T>(index);
+			return this.GetSpawnData<T>(index);
 		}
 		public void DiceEach(List<T> spawns, float maxRate = 1, float rateScale = 1, Func<T, float> onAdjustRate = null, bool clear = true) => this.DiceEach<T>(spawns, maxRate, rateScale, onAdjustRate, clear);
 		public void DiceCount(List<T> spawns, int count, bool clear = true) => this.DiceCount<T>(spawns, count, clear);

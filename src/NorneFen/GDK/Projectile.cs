@@ -245,7 +245,7 @@ namespace NorneFen.GDK
             if (source.slots)
                 mReadyFx = readyPrefab.PlayClone(source.slots);
             else
-                mReadyFx = readyPrefab.PlayClone((Transform)null, false, source.position, Quaternion.identity);
+                mReadyFx = readyPrefab.PlayClone(null, false, source.position, Quaternion.identity);
 
             // Waits for the ready effect to finish or for triggeredFly, whichever comes first.
             // Without a ready prefab, flight starts at once.
@@ -389,7 +389,7 @@ namespace NorneFen.GDK
                     if (target.slots)
                         mExplodeFx = explodePrefab.PlayClone(target.slots);
                     else
-                        mExplodeFx = explodePrefab.PlayClone((Transform)null, false, target.position, Quaternion.identity);
+                        mExplodeFx = explodePrefab.PlayClone(null, false, target.position, Quaternion.identity);
                 }
 
                 OnExplode();
@@ -402,7 +402,7 @@ namespace NorneFen.GDK
                     if (target.slots)
                         mExplodeFx = unexplodePrefab.PlayClone(target.slots);
                     else
-                        mExplodeFx = unexplodePrefab.PlayClone((Transform)null, false, target.position, Quaternion.identity);
+                        mExplodeFx = unexplodePrefab.PlayClone(null, false, target.position, Quaternion.identity);
                 }
 
                 OnUnexplode();

@@ -149,7 +149,7 @@ namespace NorneFen.GDK
 
         public bool SaveNetworkData(bool force = false)
         {
-            return TemplateInstanceSubDataExtension.SaveNetworkData((ITemplateInstanceSubData)this, force);
+            return TemplateInstanceSubDataExtension.SaveNetworkData(this, force);
         }
 
         public bool LoadNetworkData(params Action<NorneFen.Network.RequestPacket, NorneFen.Network.ResponsePacket>[] onResponses)

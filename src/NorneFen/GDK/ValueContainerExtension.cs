@@ -195,7 +195,7 @@ namespace NorneFen.GDK
 				timer.valueContainer = container;
 				// The timer counts down from duration to 0 at one unit per second. On completion
 				// ValueTimer clears all of the container's affectees, not only this one.
-				timer.startValue = (double)duration;
+				timer.startValue = duration;
 				timer.endValue = 0;
 				timer.valuePerSecond = -1;
 				timer.timeScale = 1f;

@@ -604,11 +604,11 @@ namespace NorneFen.Grid {
       if (_rows == FLEXIBLE) {
         // Flexible axes are computed last because they divide by the other axis. Example: size 23
         // with 5 columns gives 5 rows.
-        rows = Mathf.CeilToInt((float)size / (float)columns);
+        rows = Mathf.CeilToInt(size / (float)columns);
       }
 
       if (_columns == FLEXIBLE) {
-        columns = Mathf.CeilToInt((float)size / (float)rows);
+        columns = Mathf.CeilToInt(size / (float)rows);
       }
 
       if (debug) {
@@ -682,7 +682,7 @@ namespace NorneFen.Grid {
       }
       // Pages are counted against the whole grid capacity. Example: size 45 with a 4x5 grid gives
       // 3 pages.
-      mMaxPage = Mathf.CeilToInt((float)size / (float)(rows * columns));
+      mMaxPage = Mathf.CeilToInt(size / (float)(rows * columns));
       this.UpdateData("maxPage", mMaxPage);
       this.UpdateData("displayPage", this.displayPage);
 

@@ -338,7 +338,7 @@ namespace NorneFen.Logic
 		public override void EnterStatus(string statusName)
 		{
             if (replacement)
-                (replacement as StatusLogic).EnterStatus(statusName);
+                replacement.EnterStatus(statusName);
             else
                 EnterStatus(enumInfo.nameToValue[statusName]);
 		}

@@ -9,10 +9,10 @@ namespace NorneFen.Network
 		/// <summary>
 		/// Member codes are the serialization keys; they must match the response's.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Guid SnsFriend;
 
 		//--------------------------------------------------------------------------------
@@ -64,10 +64,10 @@ namespace NorneFen.Network
 	[PacketDataAttribute("SNSFriendDetail", (byte)BasePacketType.SNS, (byte)BasePacketOp.Detail)]
 	public class SNSFriendDetailResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Guid SnsFriend;
 
 		//--------------------------------------------------------------------------------

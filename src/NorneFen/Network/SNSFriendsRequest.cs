@@ -11,7 +11,7 @@ namespace NorneFen.Network
 		/// The request and response classes carry the same attribute name and codes, which pair
 		/// them on the wire.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
 		//--------------------------------------------------------------------------------
@@ -67,13 +67,13 @@ namespace NorneFen.Network
 		/// <summary>
 		/// Member codes 1 to 3 are the keys each field is serialized under.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Dictionary<string, object> UserSnsInfo;
 
-		[PacketDataMemberAttribute((byte)3)]
+		[PacketDataMemberAttribute(3)]
 		public Dictionary<string, object> UserCustomInfo;
 
 		//--------------------------------------------------------------------------------

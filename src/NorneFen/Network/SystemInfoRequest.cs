@@ -7,22 +7,22 @@ namespace NorneFen.Network
 	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Info)]
 	public class SystemInfoRequest : RequestPacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public string Version;
 
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Dictionary<string, string> Infomations;
 
-		[PacketDataMemberAttribute((byte)3)]
+		[PacketDataMemberAttribute(3)]
 		public string IpAddress;
 
-		[PacketDataMemberAttribute((byte)4)]
+		[PacketDataMemberAttribute(4)]
 		public string NotificationProvider;
 
-		[PacketDataMemberAttribute((byte)5)]
+		[PacketDataMemberAttribute(5)]
 		public string NotificationRegistrationId;
 
-		[PacketDataMemberAttribute((byte)6)]
+		[PacketDataMemberAttribute(6)]
 		public string Language;
 
 		//--------------------------------------------------------------------------------
@@ -107,16 +107,16 @@ namespace NorneFen.Network
 	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Info)]
 	public class SystemInfoResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public bool NeedUpdate;
 
 		/// <summary>
 		/// MinValue marks "no time received"; it is replaced with the local UTC time.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public DateTime ServerTime = DateTime.MinValue;
 
-		[PacketDataMemberAttribute((byte)10)]
+		[PacketDataMemberAttribute(10)]
 		public Dictionary<string, long> AssetBundles;
 
 		//--------------------------------------------------------------------------------

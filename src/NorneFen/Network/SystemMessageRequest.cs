@@ -54,13 +54,13 @@ namespace NorneFen.Network
 	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Message)]
 	public class SystemMessageResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public string Message;
 
 		/// <summary>
 		/// Duration is passed as is to the popup.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public float Duration;
 
 		//--------------------------------------------------------------------------------

@@ -9,16 +9,16 @@ namespace NorneFen.Network
 		/// <summary>
 		/// The report identifies the character by user id, instance id and name at send time.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Guid CharacterId;
 
-		[PacketDataMemberAttribute((byte)3)]
+		[PacketDataMemberAttribute(3)]
 		public string CharacterName;
 
-		[PacketDataMemberAttribute((byte)4)]
+		[PacketDataMemberAttribute(4)]
 		public string Description;
 
 		//--------------------------------------------------------------------------------

@@ -10,13 +10,13 @@ namespace NorneFen.Network
 		/// <summary>
 		/// Member codes need not be contiguous; Operation is keyed 11, not 2.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
-		[PacketDataMemberAttribute((byte)11)]
+		[PacketDataMemberAttribute(11)]
 		public SystemOperation Operation;
 
-		[PacketDataMemberAttribute((byte)3)]
+		[PacketDataMemberAttribute(3)]
 		public Dictionary<string, object> OperationValues;
 
 		//--------------------------------------------------------------------------------
@@ -80,7 +80,7 @@ namespace NorneFen.Network
 	[PacketDataAttribute("System", (byte)BasePacketType.System, (byte)BasePacketOp.Data)]
 	public class SystemResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Guid UserId;
 
 		//--------------------------------------------------------------------------------

@@ -7,10 +7,10 @@ namespace NorneFen.Network
 	[PacketDataAttribute("TemplateInstance_Data", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data)]
 	public class TInstanceRequest : RequestPacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public string TemplateType;
 
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Guid[] InstanceIds;
 		/// <summary>
 		/// Working list that builds InstanceIds; it is what is reused between sends.
@@ -105,13 +105,13 @@ namespace NorneFen.Network
 	[PacketDataAttribute("TemplateInstance_Data", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data)]
 	public class TInstanceResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public string TemplateType;
 
-		[PacketDataMemberAttribute((byte)11)]
+		[PacketDataMemberAttribute(11)]
 		public Guid InstanceId;
 
-		[PacketDataMemberAttribute((byte)12)]
+		[PacketDataMemberAttribute(12)]
 		public Guid TemplateId;
 
 		/// <summary>

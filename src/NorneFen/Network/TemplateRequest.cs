@@ -7,14 +7,14 @@ namespace NorneFen.Network
 	[PacketDataAttribute("Template_Data", (byte)BasePacketType.Template, (byte)BasePacketOp.Data)]
 	public class TemplateRequest : RequestPacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public string ClientVersion;
 
 		/// <summary>
 		/// Key is the template id as a string; value is the template's JSON, or an empty string to
 		/// clear it.
 		/// </summary>
-		[PacketDataMemberAttribute((byte)2)]
+		[PacketDataMemberAttribute(2)]
 		public Dictionary<string, object> TemplateDict = new Dictionary<string, object>();		//(Key:TemplateBase.templateId, Json:TemplateBase)
 
 		//--------------------------------------------------------------------------------
@@ -94,7 +94,7 @@ namespace NorneFen.Network
 	[PacketDataAttribute("Template_Data", (byte)BasePacketType.Template, (byte)BasePacketOp.Data)]
 	public class TemplateResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public Dictionary<string, object> TemplateDict = new Dictionary<string, object>();		//(Key:TemplateBase.templateId, Json:TemplateBase)
 
 		//--------------------------------------------------------------------------------

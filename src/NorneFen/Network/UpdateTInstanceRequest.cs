@@ -6,16 +6,16 @@ namespace NorneFen.Network
 	[PacketDataAttribute("TemplateInstance_Update", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Update)]
 	public class UpdateTInstanceRequest : RequestPacketData
 	{
-		[PacketDataMemberAttribute((byte)1)]
+		[PacketDataMemberAttribute(1)]
 		public string TemplateType;
 
-		[PacketDataMemberAttribute((byte)11)]
+		[PacketDataMemberAttribute(11)]
 		public Guid InstanceId;
 
-		[PacketDataMemberAttribute((byte)12)]
+		[PacketDataMemberAttribute(12)]
 		public Guid TemplateId;
 
-		[PacketDataMemberAttribute((byte)13)]
+		[PacketDataMemberAttribute(13)]
 		public Guid UserId;
 
 		INetworkDataContainer[] mDataContainers = new INetworkDataContainer[1];

@@ -85,7 +85,7 @@ namespace NorneFen.SNS
 
 		public virtual Texture2D localUserPicture
 		{ 
-			get { return (localUser != null ? localUser.picture : (Texture2D)null); }
+			get { return (localUser != null ? localUser.picture : null); }
 		}
 		#endregion
 

@@ -293,7 +293,7 @@ namespace NorneFen.UI
 
             if (Mathf.Abs((float)val) >= 1f)
             {
-                val = (float)Mathf.RoundToInt((float)val * scale) / scale;
+                val = Mathf.RoundToInt((float)val * scale) / scale;
                 fixedLength = Mathf.Min(fixedLength, digitLength - currLength);
             }
             else
@@ -784,7 +784,7 @@ namespace NorneFen.UI
 				}
 				else if( dataType == typeof(double) )
 				{
-					strData = ((double)dataValue + (double)numericOffset).ToString( numericFormat );
+					strData = ((double)dataValue + numericOffset).ToString( numericFormat );
                     DisplayNumericValue((float)((double)dataValue + (float)numericOffset));
 				}
                 else if (dataType == typeof(Sprite) && uiImage)

@@ -38,7 +38,7 @@ namespace NorneFen.UI
         public void RefreshData()
         {
             if (this.dataContainer && !string.IsNullOrEmpty(this.dataName))
-                ((IDataContainer)this.dataContainer).UpdateData(this.dataName);
+                this.dataContainer.UpdateData(this.dataName);
         }
 
         protected virtual void Awake()
@@ -98,7 +98,7 @@ namespace NorneFen.UI
                 if (this.debug)
                     LogMon.Log("DataPropertySetter.Start() : IDataContainer.RegisterObserver (" + this.dataName + ")", this);
                 
-                ((IDataContainer)this.dataContainer).RegisterObserver(this.dataName, this);
+                this.dataContainer.RegisterObserver(this.dataName, this);
             }
             catch (Exception exception)
             {

@@ -368,7 +368,7 @@ namespace NorneFen.UI {
       this.StopCoroutine("ProcessHiding");
       // A no-op callback stands in for null so the string-based coroutine start always receives an
       // argument.
-      this.StartCoroutine("ProcessHiding", onComplete == null ? (Action<iTweenDebut>)this.OnCompleteDummy : onComplete);
+      this.StartCoroutine("ProcessHiding", onComplete == null ? this.OnCompleteDummy : onComplete);
       #endregion
     }
     private void OnCompleteDummy(iTweenDebut dummy) {}
