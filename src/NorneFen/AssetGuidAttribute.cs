@@ -22,8 +22,7 @@ namespace NorneFen
 		public static T GetAsset<T>(string assetGuid)
 			where T : UnityEngine.Object
 		{
-			var result = GetAsset(assetGuid, typeof(T)) as T;
-			return result;
+			return GetAsset(assetGuid, typeof(T)) as T;
 		}
 		public static string GetGuid(UnityEngine.Object asset)
 		{

@@ -1198,8 +1198,7 @@ namespace NorneFen
 			if(container == null) return null;
 
 			if(!GetDataItem(container.DataClass(), dataName, ref container, out dataItem) || container == null) return null;
-			object dataValue = dataItem.GetValue(container);
-			return dataValue;
+			return dataItem.GetValue(container);
 		}
 
 		/// <summary>

@@ -68,8 +68,7 @@ namespace NorneFen
         /// </summary>
         public override IDataContainer AddContainer(IDataContainer template)
         {
-            T item = _NewContainer(template as T);
-            return item;
+            return _NewContainer(template as T);
         }
 
         public override void RemoveContainer(IDataContainer item)

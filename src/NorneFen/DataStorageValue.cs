@@ -122,8 +122,7 @@ namespace NorneFen
 
 		public T ParseData<T>()
 		{
-			T value = JsonDotNetHelper.FromJson<T>(dataString);
-			return value;
+			return JsonDotNetHelper.FromJson<T>(dataString);
 		}
 
 		public void SetDefault()
@@ -137,8 +136,7 @@ namespace NorneFen
 
 		public override string ToString()
 		{
-			string json = JsonDotNetHelper.ToJson(this);
-			return json;
+			return JsonDotNetHelper.ToJson(this);
 		}
 	}
 

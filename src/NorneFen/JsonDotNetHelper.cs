@@ -226,9 +226,7 @@ namespace NorneFen
                 serializer.jsonSerializer.Serialize(jsonTextWriter, value);
             }
             // StringWriter.ToString still works after disposing the JsonTextWriter closes it.
-            string json = stringWriter.ToString();
-
-            return json;
+            return stringWriter.ToString();
         }
 
         static public bool FromJson(object value, string json)
@@ -474,9 +472,7 @@ namespace NorneFen
             }
             // The writer is disposed first so every byte is written; ToArray still works on the
             // closed MemoryStream.
-            byte[] bson = stream.ToArray();
-
-            return bson;
+            return stream.ToArray();
         }
 
         static public bool FromBson(object value, byte[] bson)

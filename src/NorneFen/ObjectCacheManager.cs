@@ -398,8 +398,7 @@ namespace NorneFen
             // plain destroy.
             if (!useCache)
             {
-                GameObject go = NorneFen.Util.Generic.Instantiate(template, parent, attachToParent);
-                return go;
+                return NorneFen.Util.Generic.Instantiate(template, parent, attachToParent);
             }
 
             Cache cache = GetCache(template, true);

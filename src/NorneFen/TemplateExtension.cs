@@ -5,8 +5,7 @@ namespace NorneFen {
         /// default options.
         /// </summary>
         public static string ToJson(this ITemplateBase template) {
-            var json = JsonDotNetHelper.ToJson(template, null, false);
-            return json;
+            return JsonDotNetHelper.ToJson(template, null, false);
         }
         
         public static void FromJson(this ITemplateBase template, string json) {

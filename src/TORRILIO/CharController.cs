@@ -902,8 +902,7 @@ namespace TORRILIO
                 }
 
                 // The pool is created on first use with 50 entries and allows unlimited growth.
-                var result  = pool.New(int.MaxValue);
-                return result;
+                return pool.New(int.MaxValue);
             }
 
             public static void Reset(FindActorResult result)

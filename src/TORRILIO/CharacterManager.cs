@@ -72,9 +72,7 @@ namespace TORRILIO
 
 		public override NorneFen.GDK.Character CreateInstance(Guid templateId, Guid instanceId)
 		{
-			Character character = base.CreateInstance(templateId, instanceId) as Character;
-
-			return character;
+			return base.CreateInstance(templateId, instanceId) as Character;
 		}
 
 		public void ChangeCharacterName()

@@ -494,8 +494,7 @@ namespace TORRILIO
 			float totalDmg = attacker.factorContainer.PhysicalDamage + attacker.factorContainer.MagicalDamage;
 			float dps = totalDmg * attacker.factorContainer.AttackSpeed;
 			float maxHp = target.pointContainer.MaxHP;
-			float killTime = maxHp / dps;
-			return killTime;
+			return maxHp / dps;
 		}
 
 		/// <summary>

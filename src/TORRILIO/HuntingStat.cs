@@ -67,8 +67,7 @@ namespace TORRILIO
 		{
 			// Pooled object; Dispose resets every field before returning it, so a reused instance
 			// starts empty.
-			var huntingStat = ObjectPoolManager.New<HuntingStat>(int.MaxValue);
-			return huntingStat;
+			return ObjectPoolManager.New<HuntingStat>(int.MaxValue);
 		}
 
 		public void Dispose()

@@ -1041,9 +1041,7 @@ namespace TORRILIO
 			if (level >= currentGenerationTable.exps.Count)
 				return -1;
 
-			int max = currentGenerationTable.exps[level];
-
-			return max;
+			return currentGenerationTable.exps[level];
 		}
 
 		public int GetPetMaxLevel(int generation = 0)

@@ -127,8 +127,7 @@ namespace NorneFen.GDK
                     sceneMapParent = sceneMapParentObj.transform;
                 }
             }
-            var newSceneMap = NorneFen.Util.Generic.Instantiate(sceneMapPrefab, sceneMapParent);
-            return newSceneMap;
+            return NorneFen.Util.Generic.Instantiate(sceneMapPrefab, sceneMapParent);
         }
 
         /// <summary>

@@ -297,8 +297,7 @@ namespace NorneFen.Network
 			// Statistics are recorded before dispatch so they are counted even if handling fails.
 			NetworkManager.instance.AddReceivedStats(response);
 
-			bool result = NetworkManager.instance.OnReceive(response);
-			return result;
+			return NetworkManager.instance.OnReceive(response);
 		}
 		#endregion
 	}

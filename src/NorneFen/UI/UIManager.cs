@@ -598,8 +598,7 @@ namespace NorneFen.UI
 
 		protected virtual GameObject NewLoadingTexture(RawImage source)
 		{
-			var loadingObject = ObjectCacheManager.instance.Instantiate(loadingPrefab, source.transform, true);
-			return loadingObject;
+			return ObjectCacheManager.instance.Instantiate(loadingPrefab, source.transform, true);
 		}
 
 		protected virtual void ReturnLoadingObject(GameObject loadingObject, bool isDestroying)
