@@ -378,7 +378,7 @@ namespace TORRILIO
             }
 
             var goldMailDelay = Clock.UtcNow - autoData.LastUpdatedTime;
-            long collectGold = 0L;
+            long elapsedMSeconds = 0L;
 
             if (autoCharacter.useSystemLog)
               autoCharacter.AddSystemLog(NetworkSystemLogLevel.Information, "AutoPlay.Result", string.Empty,
@@ -390,8 +390,8 @@ namespace TORRILIO
 
             autoCharacter.playerController.isAutoPlaying = true;
             // A SimulatedTime of 0 skips simulation and leaves the remaining time at 0. Otherwise
-            // Simulate returns the time left and adds gold into collectGold.
-            var autoRemainTime = autoData.SimulatedTime == 0f ? 0f : AutoManager.instance.Simulate(autoCharacter, autoScene, autoStartTime, autoData.SimulatedTime, autoData.SimulationSeed, ref collectGold, false);
+            // Simulate returns the time left and sets elapsedMSeconds.
+            var autoRemainTime = autoData.SimulatedTime == 0f ? 0f : AutoManager.instance.Simulate(autoCharacter, autoScene, autoStartTime, autoData.SimulatedTime, autoData.SimulationSeed, ref elapsedMSeconds, false);
 
             // Combat is replayed only when the opponent data is complete: non-empty ids, template
             // and name. The opponent is built from its template with the reported name and level.
