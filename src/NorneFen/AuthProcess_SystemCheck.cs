@@ -96,7 +96,7 @@ namespace NorneFen
 
 						var siResponse = response.packetData as Network.SystemInfoResponse;
 
-						if ( siResponse.ErrorCode == 0 ) {
+						if ( siResponse.ErrorCode == Network.NetworkErrorCode.OK ) {
 							needUpdate = siResponse.NeedUpdate;
 							checkOK = true;
 

@@ -545,7 +545,7 @@ namespace TORRILIO
 		/// </summary>
 		private void AddSpawningInfo(ResponsePacket response)
 		{
-			if(response.errorCode != 0)
+			if(response.errorCode != NetworkErrorCode.OK)
 				return;
 
 			int					packetId = response.packetId;
@@ -664,7 +664,7 @@ namespace TORRILIO
 			// failure below starts one replacement request.
 			spawningOtherPlayerCount--;
 
-			if(response.errorCode != 0)
+			if(response.errorCode != NetworkErrorCode.OK)
 			{
 				RollbackAutoSpawningInfo(response.packetId);
 				SpawnOtherPlayers(1, dummyOnly);
