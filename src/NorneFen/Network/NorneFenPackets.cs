@@ -145,10 +145,10 @@ namespace NorneFen.Network {
 		/// </summary>
 		public Guid RoomTemplateId;
 
-		[PacketDataMember(3)]
+		[PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
         public Guid RoomInstanceId;
 
-		[PacketDataMember(4)]
+		[PacketDataMember((byte)RoomNetworkData.MemberType)]
 		public string MemberTemplateType;
 
 		/// <summary>
@@ -157,7 +157,7 @@ namespace NorneFen.Network {
 		/// </summary>
 		public Guid MemberTemplateId;
 		
-		[PacketDataMember(6)]
+		[PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
 		public Guid MemberInstanceId;
 
 		public override void Clear() {
@@ -202,25 +202,25 @@ namespace NorneFen.Network {
 
 	[PacketData("Room_Join", (byte)BasePacketType.Room, (byte)BasePacketOp.Join)]
 	public class JoinRoomResponse : ResponsePacketData {
-        [PacketDataMember(1)]
+        [PacketDataMember((byte)RoomNetworkData.Result)]
         public RoomRequestResult Result;
 
-		[PacketDataMember(2)]
+		[PacketDataMember((byte)RoomNetworkData.RoomTemplateId)]
         public Guid RoomTemplateId;
 
-        [PacketDataMember(3)]
+        [PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
         public Guid RoomInstanceId;
 
-        [PacketDataMember(4)]
+        [PacketDataMember((byte)RoomNetworkData.MemberType)]
         public string MemberTemplateType;
 
-		[PacketDataMember(5)]
+		[PacketDataMember((byte)RoomNetworkData.MemberTemplateId)]
         public Guid MemberTemplateId;
 
-        [PacketDataMember(6)]
+        [PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
         public Guid MemberInstanceId;
 
-        [PacketDataMember(11)]
+        [PacketDataMember((byte)RoomNetworkData.JoinTime)]
         public DateTime JoinTime;
 
         public override void Clear() {
@@ -279,15 +279,15 @@ namespace NorneFen.Network {
 		/// </summary>
 		public Guid RoomTemplateId;
 
-		[PacketDataMember(3)]
+		[PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
         public Guid RoomInstanceId;
 
-		[PacketDataMember(4)]
+		[PacketDataMember((byte)RoomNetworkData.MemberType)]
 		public string MemberTemplateType;
 
 		public Guid MemberTemplateId;
 
-		[PacketDataMember(6)]
+		[PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
 		public Guid MemberInstanceId;
 
 		public override void Clear() {
@@ -327,22 +327,22 @@ namespace NorneFen.Network {
 
 	[PacketData("Room_Leave", (byte)BasePacketType.Room, (byte)BasePacketOp.Leave)]
 	public class LeaveRoomResponse : ResponsePacketData {
-        [PacketDataMember(1)]
+        [PacketDataMember((byte)RoomNetworkData.Result)]
         public RoomRequestResult Result;
 
-		[PacketDataMember(2)]
+		[PacketDataMember((byte)RoomNetworkData.RoomTemplateId)]
         public Guid RoomTemplateId;
 
-        [PacketDataMember(3)]
+        [PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
         public Guid RoomInstanceId;
 
-        [PacketDataMember(4)]
+        [PacketDataMember((byte)RoomNetworkData.MemberType)]
         public string MemberTemplateType;
 
-		[PacketDataMember(5)]
+		[PacketDataMember((byte)RoomNetworkData.MemberTemplateId)]
         public Guid MemberTemplateId;
 
-        [PacketDataMember(6)]
+        [PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
         public Guid MemberInstanceId;
 
         public override void Clear() {
@@ -394,20 +394,20 @@ namespace NorneFen.Network {
 	/// </summary>
 	[PacketData("Room_Matchmaking", (byte)BasePacketType.Room, (byte)BasePacketOp.List)]
 	public class MatchmakingDataRequest : RequestPacketData {
-		[PacketDataMember(2)]
+		[PacketDataMember((byte)RoomNetworkData.RoomTemplateId)]
 		public Guid RoomTemplateId;
 
-		[PacketDataMember(7)]
+		[PacketDataMember((byte)RoomNetworkData.RoomUserCount)]
 		public int RoomUserCount;
 
-		[PacketDataMember(6)]
+		[PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
 		public Guid MemberInstanceId;
 
-		[PacketDataMember(4)]
+		[PacketDataMember((byte)RoomNetworkData.MemberType)]
 		public string MemberTemplateType;
 		
 
-		[PacketDataMember(8)]
+		[PacketDataMember((byte)RoomNetworkData.RoomCondition)]
 		public Dictionary<string, string> RoomCondition = new Dictionary<string, string>();
 
 		public override void Clear() {
@@ -452,13 +452,13 @@ namespace NorneFen.Network {
 
 	[PacketData("Room_Matchmaking", (byte)BasePacketType.Room, (byte)BasePacketOp.List)]
 	public class MatchmakingDataResponse : ResponsePacketData {
-		[PacketDataMember(2)]
+		[PacketDataMember((byte)RoomNetworkData.RoomTemplateId)]
 		public Guid RoomTemplateId;
 
-		[PacketDataMember(3)]
+		[PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
 		public Guid RoomInstanceId;
 
-		[PacketDataMember(6)]
+		[PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
 		public Guid OwnerMemberInstanceId;
 
 		public override void Clear() {
@@ -486,19 +486,19 @@ namespace NorneFen.Network {
 
 	[PacketData("Room_Relay", (byte)BasePacketType.Room, (byte)BasePacketOp.Relay)]
 	public class RelayRoomDataRequest : RequestPacketData {
-		[PacketDataMember(2)]
+		[PacketDataMember((byte)RoomNetworkData.RoomTemplateId)]
 		public Guid RoomTemplateId;
 
-		[PacketDataMember(3)]
+		[PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
 		public Guid RoomInstanceId;
 
-		[PacketDataMember(6)]
+		[PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
 		public Guid SenderMemberInstanceId;
 		
-		[PacketDataMember(15)]
+		[PacketDataMember((byte)RoomNetworkData.Data)]
 		public byte[] Data;
 
-		[PacketDataMember(16)]
+		[PacketDataMember((byte)RoomNetworkData.DataType)]
 		public int DataType;
 
 		public override void Clear() {
@@ -543,22 +543,22 @@ namespace NorneFen.Network {
 
 	[PacketData("Room_Relay", (byte)BasePacketType.Room, (byte)BasePacketOp.Relay)]
 	public class RelayRoomDataResponse : ResponsePacketData {
-		[PacketDataMember(1)]
+		[PacketDataMember((byte)RoomNetworkData.Result)]
 		public RoomRequestResult Result;
 
-		[PacketDataMember(2)]
+		[PacketDataMember((byte)RoomNetworkData.RoomTemplateId)]
 		public Guid RoomTemplateId;
 
-		[PacketDataMember(3)]
+		[PacketDataMember((byte)RoomNetworkData.RoomInstanceId)]
 		public Guid RoomInstanceId;
 
-		[PacketDataMember(6)]
+		[PacketDataMember((byte)RoomNetworkData.MemberInstanceId)]
 		public Guid SenderMemberInstanceId;
 
-		[PacketDataMember(15)]
+		[PacketDataMember((byte)RoomNetworkData.Data)]
 		public byte[] Data;
 
-		[PacketDataMember(16)]
+		[PacketDataMember((byte)RoomNetworkData.DataType)]
 		public int DataType;
 
 		/// <summary>
