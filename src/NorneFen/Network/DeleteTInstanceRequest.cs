@@ -18,11 +18,11 @@ public class DeleteTInstanceRequest : RequestPacketData
     /// </summary>
     public override bool autoResend { get { return true; } }
 
-    [PacketDataMember(1)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.TemplateType)]
     public string TemplateType;
-    [PacketDataMember(11)]
+    [PacketDataMember((byte)TemplateInstanceNetworkData.InstanceId)]
     public Guid InstanceId;
-    [PacketDataMember(13)]
+    [PacketDataMember((byte)TemplateInstanceNetworkData.UserId)]
     public Guid UserId;
 
     private INetworkDataContainer[] mDataContainers = new INetworkDataContainer[1];

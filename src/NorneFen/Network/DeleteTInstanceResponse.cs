@@ -13,9 +13,9 @@ public class DeleteTInstanceResponse : ResponsePacketData
 {
     public DeleteTInstanceResponse() : base() { }
 
-    [PacketDataMember(1)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.TemplateType)]
     public string TemplateType;
-    [PacketDataMember(11)]
+    [PacketDataMember((byte)TemplateInstanceNetworkData.InstanceId)]
     public Guid InstanceId;
 
     public override void Clear()

@@ -10,13 +10,13 @@ public class TISubDataResponse : ResponsePacketData
 {
     public TISubDataResponse() : base() { }
 
-    [PacketDataMember(1)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.TemplateType)]
     public string TemplateType;
     [PacketDataMember(2)]
     public Guid InstanceId;
     [PacketDataMember(3)]
     public string SubDataType;
-    [PacketDataMember(11)]
+    [PacketDataMember((byte)TISDPacketType.SubDataName)]
     public string SubDataName;
 
     public ITemplateInstanceSubData subData

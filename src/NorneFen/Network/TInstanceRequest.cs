@@ -7,10 +7,10 @@ namespace NorneFen.Network
 	[PacketDataAttribute("TemplateInstance_Data", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data)]
 	public class TInstanceRequest : RequestPacketData
 	{
-		[PacketDataMemberAttribute(1)]
+		[PacketDataMemberAttribute((byte)TInstancePacketNetworkData.TemplateType)]
 		public string TemplateType;
 
-		[PacketDataMemberAttribute(2)]
+		[PacketDataMemberAttribute((byte)TInstancePacketNetworkData.InstanceIds)]
 		public Guid[] InstanceIds;
 		/// <summary>
 		/// Working list that builds InstanceIds; it is what is reused between sends.
@@ -105,13 +105,13 @@ namespace NorneFen.Network
 	[PacketDataAttribute("TemplateInstance_Data", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Data)]
 	public class TInstanceResponse : ResponsePacketData
 	{
-		[PacketDataMemberAttribute(1)]
+		[PacketDataMemberAttribute((byte)TInstancePacketNetworkData.TemplateType)]
 		public string TemplateType;
 
-		[PacketDataMemberAttribute(11)]
+		[PacketDataMemberAttribute((byte)TemplateInstanceNetworkData.InstanceId)]
 		public Guid InstanceId;
 
-		[PacketDataMemberAttribute(12)]
+		[PacketDataMemberAttribute((byte)TemplateInstanceNetworkData.TemplateId)]
 		public Guid TemplateId;
 
 		/// <summary>

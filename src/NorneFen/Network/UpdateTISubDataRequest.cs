@@ -15,13 +15,13 @@ public class UpdateTISubDataRequest : RequestPacketData
     /// </summary>
     private bool mIsFlush;
 
-    [PacketDataMember(1)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.TemplateType)]
     public string TemplateType;
     [PacketDataMember(2)]
     public Guid InstanceId;
     [PacketDataMember(3)]
     public string SubDataType;
-    [PacketDataMember(11)]
+    [PacketDataMember((byte)TISDPacketType.SubDataName)]
     public string SubDataName;
 
     /// <summary>

@@ -6,16 +6,16 @@ namespace NorneFen.Network
 	[PacketDataAttribute("TemplateInstance_Update", (byte)BasePacketType.TemplateInstance, (byte)BasePacketOp.Update)]
 	public class UpdateTInstanceRequest : RequestPacketData
 	{
-		[PacketDataMemberAttribute(1)]
+		[PacketDataMemberAttribute((byte)TInstancePacketNetworkData.TemplateType)]
 		public string TemplateType;
 
-		[PacketDataMemberAttribute(11)]
+		[PacketDataMemberAttribute((byte)TemplateInstanceNetworkData.InstanceId)]
 		public Guid InstanceId;
 
-		[PacketDataMemberAttribute(12)]
+		[PacketDataMemberAttribute((byte)TemplateInstanceNetworkData.TemplateId)]
 		public Guid TemplateId;
 
-		[PacketDataMemberAttribute(13)]
+		[PacketDataMemberAttribute((byte)TemplateInstanceNetworkData.UserId)]
 		public Guid UserId;
 
 		INetworkDataContainer[] mDataContainers = new INetworkDataContainer[1];

@@ -11,14 +11,14 @@ namespace NorneFen.Network
 [PacketData("TemplateInstance_Update", NetworkBranch.templateInstance, NetworkType.update)]
 public class UpdateTInstanceResponse : ResponsePacketData
 {
-    [PacketDataMember(1)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.TemplateType)]
     public string TemplateType;
-    [PacketDataMember(3)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.LogIds)]
     public int[] LogIds;
     
-    [PacketDataMember(11)]
+    [PacketDataMember((byte)TemplateInstanceNetworkData.InstanceId)]
     public Guid InstanceId;
-    [PacketDataMember(4)]
+    [PacketDataMember((byte)TInstancePacketNetworkData.Result)]
     public TInstanceUpdateResult Result;
 
     public UpdateTInstanceResponse() : base() { }
