@@ -84,6 +84,8 @@ namespace Play
 			UIGoldRankListItem item = List<UIGoldRankListItem>(dialog.uiGoldRankList, "Rank");
 			Bind(Text(item.gameObject, "Name"), item, "rankItem.characterName");
 			Bind(Text(item.gameObject, "Gold"), item, "rankItem.goldString");
+			item.rewardItemTemplate = ItemDialogs.ItemReward;
+			item.rewardItemParent = Child(item.gameObject, "Rewards").transform;
 			Bind(Text(dialog.gameObject, "LeftTime"), dialog, "selectedGoldRank.displayLeftTime").GetComponent<DataDisplayer>().prefixes.Add("Dialog/GoldRank/LeftTime");
 			Bind(Text(dialog.gameObject, "HasReward"), manager, "hasReward").GetComponent<DataDisplayer>().prefixes.Add("Dialog/GoldRank/HasReward");
 			Button(dialog.gameObject, "BtnRefresh", dialog.uiGoldRankList, "OnClickRefreshRank");

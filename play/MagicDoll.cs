@@ -143,6 +143,18 @@ namespace Play
 			Button(go, "BtnEvolve", dialog, "OnClickEvolve");
 
 			dialog.incubatorSlots = Child(go, "Incubators").AddComponent<UIIncubatorSlots>();
+			// A row of the incubator slots: the owned ones, then the locked ones and the one to buy.
+			UIIncubatorSlot row = Child(dialog.incubatorSlots.gameObject, "Slot").AddComponent<UIIncubatorSlot>();
+			row.uiItemParent = row.transform;
+			foreach (string state in new[] { "expandable", "locked" })
+			{
+				DataToggler shown = Text(row.gameObject, state, state == "locked" ? "Locked" : "Buy").gameObject.AddComponent<DataToggler>();
+				shown.dataContainer = row;
+				shown.dataName = state;
+				shown.targetValue = "True";
+			}
+			row.gameObject.SetActive(false);
+			dialog.incubatorSlots.incubatorSlot = row;
 			Button(dialog.incubatorSlots.gameObject, "BtnExpandSlot", dialog.incubatorSlots, "ExpandSlot");
 			return dialog;
 		}

@@ -630,17 +630,8 @@ namespace NorneFen
 					userId = friendsRequest.UserId;
 				}
 
-				if (response.errorCode != NetworkErrorCode.OK)
-				{
-					// On any error the request is sent again while a user id is known; listeners
-					// are only notified after a successful response.
-					if (userId != Guid.Empty)
-					{
-						SNSFriendsRequest.Send(userId, this.OnResponseFriends);
-					}
-					return;
-				}
-
+				// An error is told to the listeners as a success is, with the lists as they were:
+				// sent again at once, the request would repeat for as long as the server fails.
 				onRefreshFriendList.Invoke(userId);
 			}
 

@@ -166,6 +166,7 @@ namespace NorneFen {
 					tweenDebut.Show();
 				}
 				else {
+					mCheckDestroyOnHide = checkDestroy;
 					tweenDebut.Hide(OnHideDebut);
 				}
 			}
@@ -183,10 +184,11 @@ namespace NorneFen {
 			}
 		}
 
+		private bool mCheckDestroyOnHide = true;
 		private void OnHideDebut(NorneFen.UI.iTweenDebut debut) {
-			// Always passes true, so the destroy-when-off setting is honoured after a hide tween
-			// even when the caller asked not to check it.
-			_Toggle(true);
+			// Passes on the caller's checkDestroy, so a hide that asked not to check the
+			// destroy-when-off setting does not destroy after its tween either.
+			_Toggle(mCheckDestroyOnHide);
 		}
 		/// <summary>
 		/// Only one branch applies, in priority order: selectable interactivity, destroy, own

@@ -19,11 +19,12 @@ namespace NorneFen {
 
 		#region MonoBehaviour Handlers
 		protected override void Awake() {
-			base.Awake();
-
+			// Rebuilt before the base initializes, so the togglers get this group as controller.
 			if (Application.isPlaying) {
 				RebuildTogglers();
 			}
+
+			base.Awake();
 		}
 
 		/// <summary>

@@ -382,6 +382,8 @@ namespace TORRILIO
             {
                 sceneData.bossPointFull++;
                 justFilled = true;
+                // The pending save was taken before the count rose, so it is taken again.
+                SetDirtySceneData(scene.templateId, BOSSPOINT_DIRTY_DELAY);
             }
             if (sceneData.bossPoint >= scene.maxBossPoint && sceneData.bossPointFull == 0)
             {

@@ -223,6 +223,7 @@ namespace TORRILIO
             * this.dungeonLevel_Penalty_DropScale
             * this.luck_DropScale
             * this.dungeonOffice_DropScale
+            * this.dungeonOffice_HotTime_DropScale
             ;
 
             this.countScale  = 

@@ -457,6 +457,7 @@ namespace TORRILIO
 						itemDropRateScale = SceneManager.instance.GetDropRateScale(killer, item, true);
 
 					ItemCurrency itemCurrency = item as ItemCurrency;
+					int dropCount = item.itemCount;
 					if (itemCurrency)
 					{
 						// Currency Option이 없으면 드랍하지 않는다.
@@ -466,14 +467,14 @@ namespace TORRILIO
 						if (itemCurrency.currencyType == CurrencyType.Gold)
 						{
 							// Gold drops a scaled portion of its count instead of rolling a
-							// chance. For example, 100 gold at a scale of 0.25 drops 25. The scale
-							// is then reset to 1 so the stack is not reduced a second time in the
-							// rate calculation.
-							int goldCount = Mathf.CeilToInt(itemCurrency.itemCount * itemDropRateScale);
-							if (goldCount == 0)
+							// chance. For example, 100 gold at a scale of 0.25 drops 25, split off
+							// the stack below once the drop passes, and 75 stay. The scale is then
+							// reset to 1 so the portion is not reduced a second time in the rate
+							// calculation.
+							dropCount = Mathf.CeilToInt(itemCurrency.itemCount * itemDropRateScale);
+							if (dropCount == 0)
 								continue;
 
-							itemCurrency.itemCount = goldCount;
 							itemDropRateScale = 1.0f;
 						}
 					}
@@ -505,7 +506,7 @@ namespace TORRILIO
 					if ((dropRate < 1.0f) && (rate > dropRate))
 						continue;
 
-					mDropItems.Add(item);
+					mDropItems.Add(dropCount < item.itemCount ? item.SplitItem(dropCount) as Item : item);
 
 					if (itemCurrency == null)
 						itemDropCount++;

@@ -97,9 +97,9 @@ namespace TORRILIO
 			for (int i = 0; i < postEffectList.Count; i++)
 			{
 				var postEffect	= postEffectList[i];
-				// Every entry needs an option name that resolves to a bool; a cast of anything
-				// else throws.
-				var isOn		= (bool)OptionManager.instance.DataClass ().GetDataValue (OptionManager.instance, postEffect.optionItem);
+				// An entry without an option name follows the power saving alone; a named option
+				// must resolve to a bool.
+				var isOn		= string.IsNullOrEmpty (postEffect.optionItem) || (bool)OptionManager.instance.DataClass ().GetDataValue (OptionManager.instance, postEffect.optionItem);
 
 				RefreshOption (postEffect, isOn);
 			}

@@ -649,7 +649,6 @@ namespace TORRILIO
 				}
 			}
 			this.optionFactorNames = UIEnchantItem.sbNames.ToString();
-			this.currentFactorValues = UIEnchantItem.sbCurrent.ToString();
 			this.optionFactorRates = UIEnchantItem.sbRate.ToString();
 			this.optionFactorValues = UIEnchantItem.sbResult.ToString();
 			this.optionFactorNames1 = UIEnchantItem.sbNames1.ToString();
@@ -901,8 +900,7 @@ namespace TORRILIO
 			}
 			this.MakeDiffString();
 			// MakeOptionString runs after MakeDiffString and empties the same shared builders
-			// before reusing them. It also writes currentFactorValues again from sbCurrent, which
-			// it never appends to, so that field ends up empty after every refresh.
+			// before reusing them; the diff's strings are taken before that.
 			this.MakeOptionString();
 			this.UpdateData();
 		}

@@ -30,6 +30,17 @@ public class UIGoldRankListItem : GridItem
 		var itemList = ManagerBase<GoldRankManager>.instance.GetReward(D.selfCharacter.goldRankSceneId, pagedIndex + 1, rewardScale);
 		rankItem = ManagerBase<GoldRankManager>.instance.GetRankItem(pagedIndex);
 
+		for (int ii = 0; itemList != null && ii < itemList.Count; ++ii)
+		{
+			UIItem uiItem = UIManager.instance.InstantiateUiTemplate<UIItem>(rewardItemTemplate, rewardItemParent);
+			if (uiItem)
+			{
+				uiItem.item = itemList[ii].item as Item;
+				uiItem.itemCount = itemList[ii].itemCount;
+				mRewardItems.Add(uiItem);
+			}
+		}
+
 		this.UpdateData();
 	}
 

@@ -101,7 +101,7 @@ namespace TORRILIO
 			}
 			
 			//Locked slot.
-			for(int i = D.selfCharacter.maxIncubatorSlots; i < CharacterManager.instance.maxIncubatorSlots; i ++)
+			for(int i = D.selfCharacter.maxIncubatorSlots + 1; i < CharacterManager.instance.maxIncubatorSlots; i ++)
 			{
 				if(incubatorSlot)
 				{
@@ -122,9 +122,13 @@ namespace TORRILIO
 				//Expandable slot.
 				if(incubatorSlot)
 				{
-					// The buy slot is added after the locked ones at the end of the list, and its
-					// index equals the count at that moment.
-					incubatorSlots.Add(incubatorSlot.AddSlot(incubatorSlots.Count, null, D.selfCharacter));
+					// The buy slot is added after the locked ones at the end of the list, with the
+					// index of the next slot to buy.
+					incubatorSlots.Add(incubatorSlot.AddSlot(D.selfCharacter.maxIncubatorSlots, null, D.selfCharacter));
+				}
+				else if(incubatorSlots.Count > D.selfCharacter.maxIncubatorSlots && incubatorSlots[D.selfCharacter.maxIncubatorSlots])
+				{
+					incubatorSlots[D.selfCharacter.maxIncubatorSlots].Setup(D.selfCharacter.maxIncubatorSlots, null, D.selfCharacter);
 				}
 				
 				// The price is looked up by the current owned count, which is the index of the

@@ -168,6 +168,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BossPointsThatFillTheGaugeAreSavedWithTheGaugeFilled()
+		{
+			ToTown();
+			Scene floor = (Scene)SceneManager.instance.GetTemplate(new Guid(Hunting.Floor1Id));
+			bool justFilled;
+			D.selfCharacter.sceneData.AddBossPoint(floor, floor.maxBossPoint, out justFilled);
+
+			Assert.True(justFilled);
+			Assert.Equal(1, Convert.ToInt32(((System.Collections.Generic.Dictionary<string, object>)D.selfCharacter.sceneData.syncDict[Hunting.Floor1Id])["bossPointFull"]));
+		}
+
+		[Fact]
 		public void OfTwoTimedBossesKilledMinutesApartTheSecondComesBackOnlyAfterItsOwnPeriod()
 		{
 			ToHunting();

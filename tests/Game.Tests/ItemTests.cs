@@ -197,6 +197,7 @@ namespace Game.Tests
 			Assert.Same(sword, enchant.sourceItem);
 			Assert.Equal(ItemCatalogue.ScrollId, enchant.scrollItem.templateId.ToString());
 			Assert.Equal(1f, enchant.totalSuccessRate);
+			Assert.Equal("5", enchant.currentFactorValues);
 
 			Play(60, "tap Enchant/BtnEnchant", "wait 50");
 			Assert.Equal(1, sword.enchantLevel);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NorneFen;
@@ -199,6 +200,28 @@ namespace Game.Tests
 			Assert.False(pk.IsAttackable(attacker, target));
 			D.selfCharacter.factorContainer.MaxPKRate = 0.5f;
 			Assert.True(pk.IsAttackable(attacker, target));
+		}
+
+		[Fact]
+		public void AKilledPlayerDropsTheScaledPartOfItsHuntedGoldAndKeepsTheRest()
+		{
+			ToTown();
+			// The killer's scene is a normal dungeon, whose scaler takes three quarters of a
+			// player's gold off its drop.
+			D.selfScene.sceneOptions.isNormalDungeon = true;
+			TORRILIO.SceneManager.instance.dropRateScalerList.Add(new TORRILIO.SceneManager.DropRateScaler { playerGoldScale = 0.25f });
+			TORRILIO.Character loser = NewPlayer().character;
+			// Its hunting bag holds the gold it picked up, not the character's balance.
+			loser.huntingBag.filterList.RemoveAll(filter => filter is ItemBagFilterCurrency);
+			NorneFen.GDK.Item gold = TORRILIO.ItemManager.instance.CreateInstance(new Guid(Shop.GoldId), Guid.NewGuid());
+			gold.itemCount = 100;
+			Assert.True(loser.huntingBag.AddItem(gold));
+
+			// A rate scale of 4 makes the drop sure.
+			List<TORRILIO.Item> dropped = loser.playerController.SpawnDropItems(D.selfCharacter, 4f);
+
+			Assert.Equal(25, dropped.Single().itemCount);
+			Assert.Equal(75, loser.huntingBag.GetItemCount<TORRILIO.Item>(new Guid(Shop.GoldId)));
 		}
 
 		[Fact]

@@ -143,12 +143,21 @@ namespace Game.Tests
 			Assert.True(pet.canFeed);
 		}
 
+		/// <summary>The incubator slots listed, by index, and whether each is the one to buy or locked.</summary>
+		static string[] IncubatorSlots()
+		{
+			return UIDlgMagicDoll.instance.incubatorSlots.incubatorSlots.ConvertAll(slot => slot.slotIndex + (slot.expandable ? " buy" : slot.locked ? " locked" : "")).ToArray();
+		}
+
 		[Fact]
 		public void AnIncubatorSlotIsBoughtAtItsPriceAndRefusedWithoutIt()
 		{
-			Play(60, "tap BtnMagicDoll", "wait 5", "tap BtnExpandSlot", "tap OK", "wait 2");
+			Play(60, "tap BtnMagicDoll", "wait 5");
+			Assert.Equal(new[] { "0", "2 locked", "1 buy" }, IncubatorSlots());
+			Play(60, "tap BtnExpandSlot", "tap OK", "wait 2");
 
 			Assert.Equal(2, D.selfCharacter.maxIncubatorSlots);
+			Assert.Equal(new[] { "0", "1", "2 buy" }, IncubatorSlots());
 			Assert.Equal(900ul, D.selfCharacter.gold);
 
 			D.selfCharacter.gold = 199;
@@ -238,6 +247,23 @@ namespace Game.Tests
 			{
 				NorneFen.Clock.SetTickCountOffset(0);
 			}
+		}
+
+		[Fact]
+		public void TheOfficesHotTimeScrollBonusRaisesAScrollsDropDuringAHotTime()
+		{
+			Character hero = D.selfCharacter;
+			Item scroll = ItemManager.instance.GetTemplate(new Guid(ItemCatalogue.ScrollId)) as Item;
+			Play(60, "tap BtnHotTime", "tap Start", "wait 2");
+			Drop drop = new Drop();
+			drop.Setup(scroll, null, null, hero);
+			float withoutOffice = drop.dropScale;
+
+			// As the office's level of the hunted scene sets it.
+			hero.dungeonOffice.upgradeValue.SetValue(DungeonOfficeFactor.HotTimeScroll, 0.5f);
+			drop.Setup(scroll, null, null, hero);
+
+			Assert.Equal(withoutOffice * 1.5f, drop.dropScale, 4);
 		}
 
 		[Fact]

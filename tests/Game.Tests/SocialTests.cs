@@ -40,6 +40,17 @@ namespace Game.Tests
 			return TORRILIO.SNSManager.instance.GetPlatform(snsType);
 		}
 
+		/// <summary>The server that the game connects to from here on.</summary>
+		static T ConnectTo<T>() where T : ClientDummy
+		{
+			NetworkManager network = NetworkManager.instance;
+			T server = network.gameObject.AddComponent<T>();
+			network.apis.Add(server);
+			network.clientType = server.clientType;
+			network.ConnectToServer();
+			return server;
+		}
+
 		#region SNS
 		/// <summary>
 		/// A server that has the dummy account linked to another user already: it answers the link
@@ -94,11 +105,7 @@ namespace Game.Tests
 		public void AnAccountLinkedElsewherePlaysThatUserAfterTheConfirmedRestart()
 		{
 			EnterTown();
-			NetworkManager network = NetworkManager.instance;
-			LinkedAccountServer server = network.gameObject.AddComponent<LinkedAccountServer>();
-			network.apis.Add(server);
-			network.clientType = server.clientType;
-			network.ConnectToServer();
+			LinkedAccountServer server = ConnectTo<LinkedAccountServer>();
 			Guid firstUserId = LoginManager.instance.selfUserId;
 
 			Play(60, "tap BtnAccount", "tap Dummy/BtnLink", "wait 5", "type InputField lonk", "tap BtnConfirm", "tap BtnOK", "wait 5");
@@ -115,6 +122,18 @@ namespace Game.Tests
 			Assert.True(Platform("Dummy").isAuthenticated);
 			Assert.Same(LoginManager.instance.selfUser, Platform("Dummy").localUser.loginUser);
 			Assert.Contains(typeof(UpdateSNSInfoRequest), server.requests);
+		}
+
+		[Fact]
+		public void ASocialAccountThatTheServerDoesNotFindLinksNoUser()
+		{
+			EnterTown();
+			FindUserResult? result = null;
+			NetworkErrorCode code = NetworkErrorCode.HANDLER;
+			FindSnsUserRequest.SendSns("Dummy", "nobody", null, (request, response) => { result = ((FindSnsUserResponse)response.packetData).FindResult; code = response.errorCode; });
+
+			Assert.Equal(FindUserResult.NotFound, result);
+			Assert.Equal(NetworkErrorCode.OK, code);
 		}
 		#endregion
 
@@ -378,6 +397,43 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Hello guild" }, chat.GetChannel(7).messageList);
 			Assert.Empty(chat.GetChannel(0).messageList);
 		}
+
+		/// <summary>A channel that lists its members as they enter and leave.</summary>
+		class MemberChannel : NorneFen.GDK.ChatChannel
+		{
+			public List<Guid> members = new List<Guid>();
+
+			protected override void OnEnterMember(Guid userId, string userName) { members.Add(userId); }
+			protected override void OnLeaveMember(Guid userId, string userName) { members.Remove(userId); }
+		}
+
+		[Fact]
+		public void AUserWhoLeavesAChannelIsNoLongerItsMember()
+		{
+			EnterTown();
+			NorneFen.GDK.ChatManager chat = NorneFen.GDK.ChatManager.instance;
+			MemberChannel party = new GameObject("Party").AddComponent<MemberChannel>();
+			party.channelType = "Party";
+			chat.channelTypeList.Add(party);
+			MemberChannel channel = (MemberChannel)chat.CreateChannel("Party", 8, "Party");
+			chat.OnInputChatMessage(8, D.selfPlayer.userId, "Heroine", "Hello party");
+			Play(5, "wait 5");
+			Assert.Equal(new[] { D.selfPlayer.userId }, channel.members);
+
+			NorneFen.GDK.ChatLeaveRequest.Send(D.selfPlayer.userId, 8, string.Empty, true);
+			Play(5, "wait 5");
+			Assert.Empty(channel.members);
+		}
+
+		[Fact]
+		public void AScoreIsSentToTheBoardNamed()
+		{
+			EnterTown();
+			string board = null;
+			UpdateLeaderBoardRequest.Send("Gold", D.selfPlayer.userId, 10, null, DataAccessLevel.Private, (request, response) => board = ((UpdateLeaderBoardResponse)response.packetData).BoardName);
+
+			Assert.Equal("Gold", board);
+		}
 		#endregion
 
 		#region Friends
@@ -409,6 +465,40 @@ namespace Game.Tests
 			Assert.Equal(new[] { "Friend60", "Friend8" }, dialog.uiFriendList.snsFriends.FindAll(u => u.userName != "vm").ConvertAll(u => u.userName));
 			Assert.Equal("Friends' levels: 58", Shown("FriendsLevel"));
 			Assert.Equal("Rewards to receive: 2", Shown("Rewards"));
+		}
+
+		/// <summary>A server that answers the first friend list it is asked for with an error.</summary>
+		class FailingFriendsServer : ClientDummy
+		{
+			public int friendLists;
+
+			public override string clientType { get { return "FailingFriends"; } }
+
+			protected override void _SendRequest(RequestPacket request)
+			{
+				if (!(request.packetData is SNSFriendsRequest) || friendLists++ > 0)
+				{
+					base._SendRequest(request);
+					return;
+				}
+				ResponsePacket response = request.packetData.NewDummyResponse();
+				response.packetId = request.packetId;
+				response.isLastPacket = true;
+				response.errorCode = NetworkErrorCode.TEST;
+				OnReceive(response);
+			}
+		}
+
+		[Fact]
+		public void AFriendListAnsweredWithAnErrorStopsLoadingAndIsNotAskedAgain()
+		{
+			EnterTown();
+			FailingFriendsServer server = ConnectTo<FailingFriendsServer>();
+
+			Play(30, "tap BtnSkip", "wait 5", "tap BtnFriends", "wait 10");
+
+			Assert.False(((UIDlgSNSFriendList)DialogManager.instance.topDialog).isLoading);
+			Assert.Equal(1, server.friendLists);
 		}
 
 		[Fact]
@@ -452,6 +542,7 @@ namespace Game.Tests
 			Assert.Equal(1, GoldRankManager.instance.myRank);
 			Assert.Matches(@"^Time left: 01:59:\d\d$", Shown("LeftTime"));
 			Assert.Equal("Reward to receive: False", Shown("HasReward"));
+			Assert.Equal("Helmet", Shown("RankList/TORRILIO.UIGoldRankListItem (0,0)/Rewards/UIItem(Clone)/Name"));
 
 			// The admin's switch ends the tournament as the rank list is refreshed.
 			GoldRankManager.instance.CompleteRank();

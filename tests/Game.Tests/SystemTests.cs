@@ -81,6 +81,27 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ACameraEffectWithoutAnOptionFollowsThePowerSavingAndTheNextFollowsItsOption()
+		{
+			PlayInTown(600);
+			GameObject go = new GameObject("Camera");
+			go.SetActive(false);
+			go.AddComponent<Camera>();
+			PostEffects effects = go.AddComponent<PostEffects>();
+			effects.optionManager = TORRILIO.OptionManager.instance;
+			UnityStandardAssets.ImageEffects.GlobalFog fog = go.AddComponent<UnityStandardAssets.ImageEffects.GlobalFog>();
+			UnityStandardAssets.ImageEffects.GlobalFog glow = go.AddComponent<UnityStandardAssets.ImageEffects.GlobalFog>();
+			fog.enabled = glow.enabled = false;
+			effects.postEffectList.Add(new PostEffects.PostEffect { effectName = "Fog", effectComponent = fog });
+			effects.postEffectList.Add(new PostEffects.PostEffect { effectName = "Glow", effectComponent = glow, optionItem = "showGameEffect" });
+			go.SetActive(true);
+			Play(2, "wait 2");
+
+			Assert.True(fog.enabled);
+			Assert.True(glow.enabled);
+		}
+
+		[Fact]
 		public void TheOptionListShowsTheQualityLevelInUse()
 		{
 			PlayInTown(600, "tap BtnSettings", "tap TabGraphic", "tap BtnQualityDown", "tap BtnOptions", "wait 2");
@@ -207,6 +228,48 @@ namespace Game.Tests
 				Assert.Contains(".data(Done - )", ProfilerManager.instance.uploadResult);
 			}
 		}
+
+		#region Togglers
+		[Fact]
+		public void AGroupControlsTheTogglersBesideItFromItsStartAndIsOnWhenTheyAre()
+		{
+			GameObject go = new GameObject("Group");
+			go.SetActive(false);
+			Toggler member = go.AddComponent<Toggler>();
+			TogglerGroup group = go.AddComponent<TogglerGroup>();
+			member.toggleSelf = group.toggleSelf = false;
+			go.SetActive(true);
+
+			Assert.Same(group, member.controller);
+			Assert.False(group.isOn);
+			member.Toggle(true);
+			Assert.True(group.isOn);
+		}
+
+		[Fact]
+		public void AHideWithATweenDestroysTheTogglerThatIsOffOnlyWhereItsCallerAsks()
+		{
+			PlayInTown(600);
+			GameObject go = new GameObject("Panel");
+			go.SetActive(false);
+			NorneFen.UI.iTweenDebut tween = go.AddComponent<NorneFen.UI.iTweenDebut>();
+			tween.scale = tween.autoPivot = false;
+			tween.fromPivot = tween.toPivot = NorneFen.UI.iTweenDebut.Pivot.Center;
+			Toggler toggler = go.AddComponent<Toggler>();
+			toggler.tweenDebut = tween;
+			toggler.toggleSelf = false;
+			toggler.destroyWhenOff = true;
+
+			// Its start hides it without the destroy check.
+			go.SetActive(true);
+			Play(60, "wait 60");
+			Assert.True(go);
+
+			toggler.Toggle(false);
+			Play(60, "wait 60");
+			Assert.False(go);
+		}
+		#endregion
 
 		[Fact]
 		public void TheDemoPlaysThePresetCharacterChosen()

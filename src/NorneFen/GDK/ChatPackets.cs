@@ -234,13 +234,13 @@ namespace NorneFen.GDK
 		}
 
 		/// <summary>
-		/// A leave routes to OnSuccessEnterChannel, the same handler a successful enter uses.
+		/// A successful leave takes the user out of the channel's members.
 		/// </summary>
 		public override void OnPostReceive(NorneFen.Network.ResponsePacket response)
 		{
 			base.OnPostReceive(response);
 			if (response.errorCode == NorneFen.Network.NetworkErrorCode.OK && ChatManager.instance)
-				ChatManager.instance.OnSuccessEnterChannel(ChannelId, UserId, UserName);
+				ChatManager.instance.OnLeaveChannel(ChannelId, UserId, UserName);
 		}
 	}
 

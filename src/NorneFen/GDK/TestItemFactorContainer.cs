@@ -4,15 +4,6 @@ using System.Xml.Schema;
 namespace NorneFen.GDK
 {
     /// <summary>
-    /// Each option name must match a property on TestitemFactorContainer for lookup by enum.
-    /// </summary>
-    public enum TestOption
-    {
-        Damage, // float
-        Defense, // float
-    }
-
-    /// <summary>
     /// 아이템의 옵션들을 담은 Container
     /// </summary>
     public class TestitemFactorContainer : ValueContainerEnum_M<TestOption> // Monobehaviour

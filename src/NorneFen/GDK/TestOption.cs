@@ -2,10 +2,11 @@ namespace NorneFen.GDK
 {
 	/// <summary>
 	/// As indices, Damage is 0 and Defense is 1.
+	/// Each option name must match a property on TestitemFactorContainer for lookup by enum.
 	/// </summary>
 	public enum TestOption
 	{
-		Damage,
-		Defense,
+		Damage, // float
+		Defense, // float
 	}
 }

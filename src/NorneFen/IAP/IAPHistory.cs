@@ -29,7 +29,7 @@ namespace NorneFen.IAP //@
 
 		public IAPHistoryStatus currentStatus
 		{
-			// Falls back to Waiting when the list is empty, although the constructor always adds
+			// Falls back to WaitingIAP when the list is empty, although the constructor always adds
 			// one status.
 			get { return (statusList.Count == 0) ? IAPHistoryStatus.WaitingIAP : statusList[statusList.Count - 1]; }
 		}

@@ -105,9 +105,9 @@ namespace NorneFen.Network
 		{
 			base.OnPostReceive(response);
 
-			// Local state changes only on success, and only for the fields the original request
-			// carried.
-			if (response.errorCode == NetworkErrorCode.OK)
+			// Local state changes only on success with the user found, and only for the fields the
+			// original request carried.
+			if (response.errorCode == NetworkErrorCode.OK && FindResult == FindUserResult.Found)
 			{
 				var loginUser = LoginManager.instance.GetUser(UserId);
 				var req = request;

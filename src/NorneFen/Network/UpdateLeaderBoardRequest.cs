@@ -38,11 +38,12 @@ namespace NorneFen.Network
 		/// <summary>
 		/// The access argument is accepted but is not written into the packet.
 		/// </summary>
-		public static void Send(System.Guid userId, double score, System.Collections.Generic.List<System.Double> extraScores, DataAccessLevel access, params System.Action<RequestPacket, ResponsePacket>[] onResponse)
+		public static void Send(string boardName, System.Guid userId, double score, System.Collections.Generic.List<System.Double> extraScores, DataAccessLevel access, params System.Action<RequestPacket, ResponsePacket>[] onResponse)
 		{
 			var requestPacket = ManagerBase<NetworkManager>.instance.NewRequestPacket(typeof(UpdateLeaderBoardRequest), onResponse);
 			var pd = requestPacket.packetData as UpdateLeaderBoardRequest;
 
+  			pd.BoardName = boardName;
   			pd.UserId = userId;
   			pd.Score = score;
   			pd.ExtraScores = extraScores;
