@@ -32,6 +32,7 @@ namespace NorneFen {
 		public IToggleController controller = null;
 		public float autoDisableDelay = 0;
 		private float mAutoDisableRemain = 0;
+		private bool mCheckDestroyOnHide = true;
 
 		private bool mIsOn = false;
 		public bool isOn { get { return mIsOn; } }
@@ -184,7 +185,6 @@ namespace NorneFen {
 			}
 		}
 
-		private bool mCheckDestroyOnHide = true;
 		private void OnHideDebut(NorneFen.UI.iTweenDebut debut) {
 			// Passes on the caller's checkDestroy, so a hide that asked not to check the
 			// destroy-when-off setting does not destroy after its tween either.

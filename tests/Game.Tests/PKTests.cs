@@ -150,13 +150,10 @@ namespace Game.Tests
 			LoginUser friendUser = LoginManager.instance.GetUser(Guid.NewGuid(), true);
 			friendUser.userName = "Valkyrie";
 			LoginManager.instance.selfUser.AddFriend(friendUser);
-			FriendServer server = NetworkManager.instance.gameObject.AddComponent<FriendServer>();
+			FriendServer server = ConnectTo<FriendServer>();
 			server.friend = (TORRILIO.Character)TORRILIO.CharacterManager.instance.CreateInstance(new Guid(Templates.HeroId), Guid.NewGuid());
 			NorneFen.GDK.Item helmet = TORRILIO.ItemManager.instance.CreateInstance(new Guid(Items.HelmetId), Guid.NewGuid()), unequipped;
 			server.friend.itemEquipments.EquipItem(EquipSlot.Head.ToString(), helmet, out unequipped);
-			NetworkManager.instance.apis.Add(server);
-			NetworkManager.instance.clientType = server.clientType;
-			NetworkManager.instance.ConnectToServer();
 
 			Play(40, "tap BtnFriends", "wait 10", "tap BtnDetail", "wait 10");
 

@@ -58,6 +58,17 @@ namespace Game.Tests
 			return condition();
 		}
 
+		/// <summary>The server that the game connects to from here on.</summary>
+		protected static T ConnectTo<T>() where T : NorneFen.Network.ClientDummy
+		{
+			NorneFen.Network.NetworkManager network = NorneFen.Network.NetworkManager.instance;
+			T server = network.gameObject.AddComponent<T>();
+			network.apis.Add(server);
+			network.clientType = server.clientType;
+			network.ConnectToServer();
+			return server;
+		}
+
 		/// <summary>Into the town with a new character named.</summary>
 		protected static string EnterTown()
 		{

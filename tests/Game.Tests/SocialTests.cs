@@ -40,17 +40,6 @@ namespace Game.Tests
 			return TORRILIO.SNSManager.instance.GetPlatform(snsType);
 		}
 
-		/// <summary>The server that the game connects to from here on.</summary>
-		static T ConnectTo<T>() where T : ClientDummy
-		{
-			NetworkManager network = NetworkManager.instance;
-			T server = network.gameObject.AddComponent<T>();
-			network.apis.Add(server);
-			network.clientType = server.clientType;
-			network.ConnectToServer();
-			return server;
-		}
-
 		#region SNS
 		/// <summary>
 		/// A server that has the dummy account linked to another user already: it answers the link
